@@ -1,0 +1,895 @@
+using System;
+using System.Collections;
+using System.Diagnostics;
+using System.IO;
+
+using PimsGOxlp;
+
+namespace PimsGOalgorithm
+{
+  /// <summary>
+  /// GPoolTransformerOrig handles transformation algorithms for GPool.
+  /// </summary>
+  public class GPoolTransformerOrig : IGPoolTransformer
+  {
+    /// <summary>
+    /// Source model. Its equation and variable Index values are negated while rows are inactive,
+    /// and FinalizeTransformations turns them positive again.
+    /// </summary>
+    protected IXLPMgr origXNLPprob;
+    protected IXLPMgr transXNLPprob;
+
+    protected int performRBALSubs;
+    protected int identifyRBALPass;
+    protected int performGenLinSubs;
+    protected int identifyGenLinPass;
+    protected int performMultiBilinearDecomp;
+
+    protected StreamWriter logStream;
+    protected int traceLevel;
+
+    /// <summary>
+    /// Maps each RBAL collector column to its RBALsubRecord.
+    /// </summary>
+    protected Hashtable rbalSubVarToSubRecord;
+    protected Hashtable rbalRowToSubRecord;
+    /// <summary>
+    /// Maps a variable to every SubstitutionLinearEntry in which it appears as a replacement term,
+    /// across all RBAL rows.
+    /// </summary>
+    protected Hashtable rbalReplVarToEntryTable;
+
+    /// <summary>
+    /// Indexed by an original variable's Index. Used to find the transformed copy of a replacement
+    /// variable when its bounds are tightened.
+    /// </summary>
+    protected IXLPVariable[]           origVarIdx2TrfVar;
+    protected IXLPEquation[]           origEqnIdx2TrfEqn;
+
+    /// <summary>
+    /// Maps a variable to the nonlinearities it appears in, counting only nonlinearities on rows
+    /// that IgnoredEquation keeps.
+    /// </summary>
+    protected Hashtable                nlrVarToNonlinearityList;
+    protected Hashtable lin2SubVarToRow;
+    protected Hashtable lin2ReplVarToSubVar;
+    protected ArrayList lin2SubOrder;
+
+    /// <summary>
+    /// Holds both RBALsubRecord and GenLinSubRecord values, keyed by the substituted variable.
+    /// Hashtable.Add throws on a duplicate key, so a variable can be eliminated only once across
+    /// both kinds.
+    /// </summary>
+    protected Hashtable masterSubTable;
+
+    #region Internal data structures for RBAL Substitutions
+    /// <summary>
+    /// One RBAL row solved for its collector column. SubEntries holds the remaining terms, keyed by
+    /// variable, as the collector's replacement expression.
+    /// </summary>
+    protected class RBALsubRecord
+    {
+      public IXLPEquation RbalEqn;
+      public IXLPVariable RbalCollVar;
+      public bool         ContainsVariablesToEliminate;
+
+      /// <summary>
+      /// The coefficients are already moved to the other side of the equation, so collector = sum
+      /// of Coeff * Var.
+      /// </summary>
+      public Hashtable    SubEntries;
+      public RBALsubRecord(IXLPEquation   rbalrow,
+        IXLPVariable   collCol)
+      {
+        RbalEqn     = rbalrow;
+        RbalCollVar = collCol;
+        ContainsVariablesToEliminate = false;
+      }
+    }
+
+    #region Internal data structures for Substitutions
+
+    // Substitution log entry
+    protected class SubstitutionLinearEntry
+    {
+      public IXLPVariable Var;
+      public IXLPEquation Eqn;
+      public double Coeff;
+
+      public SubstitutionLinearEntry(IXLPVariable var, IXLPEquation eqn, double coeff)
+      {
+        Var = var; Eqn = eqn; Coeff = coeff;
+      }
+    }
+
+    // A term in the rule calculations
+    protected class RuleTerm
+    {
+      public IXLPVariable Var;
+      public double Coeff;
+      public double TightestLoBnd;
+      public double TightestUpBnd;
+
+      public RuleTerm(double coeff, IXLPVariable var, double loBnd, double upBnd)
+      {
+        Var            = var;
+        Coeff          = coeff;
+        TightestLoBnd  = loBnd;
+        TightestUpBnd  = upBnd;
+      }
+    }
+    #endregion
+
+    /// <summary>
+    /// Records that SubVar = ReplCoeff * ReplVar, taken from a two-term row with a zero right-hand
+    /// side. It also keeps the tightest bounds known for both variables.
+    /// </summary>
+    protected class GenLinSubRecord
+    {
+      public IXLPEquation ElimRow;
+      public IXLPVariable SubVar;
+      public double SubTightLoBnd;
+      public double SubTightUpBnd;
+      public IXLPVariable ReplVar;
+      public double ReplCoeff;
+      public double ReplTightLoBnd;
+      public double ReplTightUpBnd;
+
+      public GenLinSubRecord(IXLPEquation pElimRow,
+                             IXLPVariable vSubst,      double vSubTightLo,   double vSubTightUp,
+                             IXLPVariable vRepl,       double vReplTightLo,  double vReplTightUp,
+                             double       replCoeff)
+      {
+        ElimRow        = pElimRow;
+        SubVar         = vSubst;
+        SubTightLoBnd  = vSubTightLo;
+        SubTightUpBnd  = vSubTightUp;
+        ReplVar        = vRepl;
+        ReplTightLoBnd = vReplTightLo;
+        ReplTightUpBnd = vReplTightUp;
+        ReplCoeff      = replCoeff;
+      }
+
+      /// <summary>
+      /// SubVar's lower bound mapped onto ReplVar and intersected with ReplVar's own bound.
+      /// Example: SubTightLoBnd 4 and ReplCoeff 2 give 2. If ReplTightLoBnd is 3, the result is 3.
+      /// </summary>
+      public double ReplTightLowerBound
+      {
+        get
+        {
+          double shiftedLoBnd;
+          double replOrigLoBnd = ReplTightLoBnd;
+
+          // A zero coefficient would divide by zero, so the substituted bound is used unscaled.
+          if (ReplCoeff != 0.0)
+            shiftedLoBnd = GPoolPreprocess.BoundedValue(1.0/ReplCoeff*SubTightLoBnd);
+          else
+            shiftedLoBnd = SubTightLoBnd;
+
+          return Math.Max(shiftedLoBnd, replOrigLoBnd);
+        }
+      }
+      /// <summary>
+      /// Same mapping as the lower bound, intersected with Min. Example: SubTightUpBnd 10 and
+      /// ReplCoeff 2 give 5.
+      /// </summary>
+      public double ReplTightUpperBound
+      {
+        get
+        {
+          double shiftedUpBnd;
+          double replOrigUpBnd = ReplTightUpBnd;
+
+          if (ReplCoeff != 0.0)
+            shiftedUpBnd = GPoolPreprocess.BoundedValue(1.0/ReplCoeff*SubTightUpBnd);
+          else
+            shiftedUpBnd = SubTightUpBnd;
+
+          return Math.Min(shiftedUpBnd, replOrigUpBnd);
+        }
+      }
+    }
+    #endregion
+
+    // The Construction Method:
+    public GPoolTransformerOrig(IXLPMgr pOrigProb)
+    {
+      origXNLPprob = pOrigProb;
+    }
+
+    #region Definitions of Interface Methods:
+    public IXLPMgr   OriginalXNLPProblem {get {return origXNLPprob;} set {origXNLPprob = value;}}
+    public IXLPMgr   TransformedXNLPProblem {get {return transXNLPprob;} set {transXNLPprob = value;}}
+
+    public int PerformRBALSubstitutions {get {return performRBALSubs;} set {performRBALSubs = value;}}
+    public int PerformGeneralLinearSubstitutions {get {return performGenLinSubs;} set {performGenLinSubs = value;}}
+    /// <summary>
+    /// Always reports 0, and assigned values are discarded.
+    /// </summary>
+    public int PerformNLSubstitutions{
+      get {return 0;}
+      // Do not allow nonlinear substitutions here
+      set {}
+    }
+    public int PerformMultiBilinearRowDecomp {get {return performMultiBilinearDecomp;} set {performMultiBilinearDecomp = value;}}
+
+    public int TraceLevel {get {return traceLevel;} set {traceLevel = value;}}
+    public StreamWriter LogStream {get {return logStream;} set {logStream = value;}}
+
+    public void InitializeTargetXNLP()
+    {
+      transXNLPprob = new XLPMgr();
+      transXNLPprob.ModelTitle = "GPTransformed " + origXNLPprob.ModelTitle;
+    }
+
+    /// <summary>
+    /// Nonbinding and objective-definition rows are skipped, but the model's objective row itself
+    /// is always kept.
+    /// </summary>
+    protected bool IgnoredEquation(IXLPEquation pEqn)
+    {
+      if ((pEqn.EqnType == EquationType.Nonbinding || pEqn.EqnType == EquationType.ObjDef) &&
+        pEqn != origXNLPprob.ObjectiveRow)
+        return true;
+
+      return false;
+    }
+
+    // Setup all data structures that we need for transformations ...
+    protected void PrepareTargetXNLPForTransformations()
+    {
+      masterSubTable = new Hashtable();
+
+      nlrVarToNonlinearityList = new Hashtable();
+      foreach (IXLPNonLinearity nonLin in origXNLPprob.INonLinearityCollection)
+      {
+        // Ignore non-linearities appearing on Nonbinding equations, or Objective defs. (other than root)
+        if (IgnoredEquation(nonLin.EquationPtr))
+          continue;
+
+        // Only append nonlinearities on unique variables here
+        IXLPVariable var = nonLin.FrstUniqueVar();
+        // One entry per distinct variable of the nonlinearity, so a nonlinearity is listed once
+        // under each of its variables.
+        while(var != null)
+        {
+          ArrayList nonLinList = (ArrayList)nlrVarToNonlinearityList[var];
+          if (nonLinList == null)
+          {
+            nonLinList = new ArrayList();
+            nlrVarToNonlinearityList.Add(var, nonLinList);
+          }
+          nonLinList.Add(nonLin);
+
+          var = nonLin.NextUniqueVar();
+        }
+      }
+    }
+
+    // Pre-processor identifies and removes RBAL Substitutions
+    protected void IdentifyRBALSubstitutions()
+    {
+      // The tables are created only on the first pass. Later passes add to them, so a collector
+      // column found again makes Hashtable.Add throw.
+      if (identifyRBALPass == 0)
+      {
+        rbalSubVarToSubRecord = new Hashtable();
+        rbalRowToSubRecord    = new Hashtable();
+        rbalReplVarToEntryTable = new Hashtable();
+      }
+      IXLPMatrix      curMat = origXNLPprob.IMatrix;
+      foreach (IXLPEquation eqn in origXNLPprob.IEquationCollection)
+      {
+        if (IgnoredEquation(eqn) || !eqn.Name.StartsWith("RBAL"))
+          continue;
+
+        // RBAL rows can only be solved for their collector if they are linear equalities, so any
+        // other row aborts the transformation.
+        if (eqn.NumNonLinear!=0 || eqn.EqnType != EquationType.Eq)
+          throw new Exception("RBAL Equation that is not linear or equality row: " + eqn.Name);
+
+        IXLPNonZero coef = curMat.RowFrstNonZeroObject(eqn);
+        RBALsubRecord rbr = null;
+        Hashtable linincrow = new Hashtable(); 
+        while(coef != null)
+        {
+          // The first term with a coefficient of exactly 1.0 becomes the collector. Any later unit
+          // terms are treated as ordinary replacement terms.
+          if (coef.Coefficient == 1.0 && rbr == null)
+          {
+            rbr = new RBALsubRecord(eqn, coef.VariablePtr);
+            rbalSubVarToSubRecord.Add(coef.VariablePtr, rbr);
+            masterSubTable.Add(coef.VariablePtr, rbr);
+            rbalRowToSubRecord.Add(eqn, rbr);
+            coef = curMat.RowNextNonZeroObject();
+            continue;
+          }
+
+          // The coefficient is negated because the term moves to the collector's side. Example: C
+          // + 2*A - 3*B = 0 gives C = -2*A + 3*B.
+          SubstitutionLinearEntry lineEntry = new SubstitutionLinearEntry(coef.VariablePtr, eqn, (-1.0)*coef.Coefficient);
+          linincrow.Add(coef.VariablePtr, lineEntry);
+
+          ArrayList repList = (ArrayList)rbalReplVarToEntryTable[coef.VariablePtr];
+          if (repList == null)
+          {
+            repList = new ArrayList();
+            rbalReplVarToEntryTable.Add(coef.VariablePtr, repList);
+          }
+          repList.Add(lineEntry);
+
+          coef = curMat.RowNextNonZeroObject();
+        }
+        rbr.SubEntries = linincrow;
+
+        // Inactivate the equation
+        eqn.Index = -eqn.Index;
+      }
+
+      // Just trace out all the stuff that we found ...
+      // and create a replacement variable table
+
+      IDictionaryEnumerator enumer = rbalSubVarToSubRecord.GetEnumerator();
+      enumer.Reset();
+      while(enumer.MoveNext())
+      {
+        IXLPVariable key = (IXLPVariable)enumer.Key;
+        RBALsubRecord value = (RBALsubRecord)enumer.Value;
+
+        // If the collector is also a replacement term in other RBAL rows, it is expanded into
+        // those rows. This way no row depends on another row's collector.
+        ArrayList lep = (ArrayList)rbalReplVarToEntryTable[key];
+
+        // Substitute for any RBAL collector column that appears in other RBAL sub rows ...
+        if (lep != null)
+        {
+          if (TraceLevel>0)
+            LogStream.WriteLine("Found endogenous RBAL collector column " + "... COL: " + key.Name +
+              " of RBAL Row: " + value.RbalEqn.Name + " appears in RBAL rows ...");
+
+          foreach (SubstitutionLinearEntry subEntry in lep)
+          {
+            RBALsubRecord rbrToSubInto = (RBALsubRecord)rbalRowToSubRecord[subEntry.Eqn];
+            if (rbrToSubInto == null)
+              throw new Exception("Failed to lookup RBALSubRecord with collector column in replacement list");
+
+            if (TraceLevel>0)
+              LogStream.WriteLine("    " + rbrToSubInto.RbalEqn.Name);
+
+            // New replacement terms in rbrToSubInto ...
+            SubstitutionLinearEntry subForRbal = (SubstitutionLinearEntry)rbrToSubInto.SubEntries[key];
+
+            // If the column appears, substitute into the target row ...
+            if (subForRbal != null)
+              {
+                // The collector's terms are folded in, scaled by its coefficient in the target
+                // row. Example: the target has 2*C, and C = A - B. This adds 2*A - 2*B, and merges
+                // with an existing A or B entry.
+                foreach (SubstitutionLinearEntry replEntry in value.SubEntries.Values)
+                {
+                  SubstitutionLinearEntry linEntry = (SubstitutionLinearEntry)rbrToSubInto.SubEntries[replEntry.Var];
+                  if (linEntry == null)
+                  {
+                    linEntry = new SubstitutionLinearEntry(replEntry.Var, rbrToSubInto.RbalEqn, replEntry.Coeff * subForRbal.Coeff);
+                    rbrToSubInto.SubEntries.Add(replEntry.Var, linEntry);
+                  }
+                  else
+                    linEntry.Coeff += replEntry.Coeff * subForRbal.Coeff;
+                }
+              }
+            // Then remove the variable to eliminate from the row ...
+            rbrToSubInto.SubEntries.Remove(subForRbal.Var);
+          }
+
+          // This collector column will now have no more substitutions ...
+          rbalReplVarToEntryTable.Remove(key);
+        }
+      }
+
+      ++identifyRBALPass;
+    }
+
+    /// <summary>
+    /// Redirects RBAL entries that use a general-linear substituted variable onto that variable's
+    /// replacement, scaling each coefficient by ReplCoeff. Processing follows lin2SubOrder, so a
+    /// variable moved onto a later-substituted one is moved again when that one comes up.
+    /// </summary>
+    protected void RefreshRbalSubstitutionsForGenLin()
+    {
+      // Post-process substution table to eliminate appearances of variables
+      // that we substitute for when eliminating general linear equations ...
+      //
+      // This algorithm should be O(n), because we shall never revisit the same
+      // substitution again once we have substituted into all the rbal rows
+      // in one of these general linear substitutions.
+
+      foreach (IXLPVariable subVar in lin2SubOrder)
+      {
+        GenLinSubRecord rec = (GenLinSubRecord)lin2SubVarToRow[subVar];
+        ArrayList lep = (ArrayList)rbalReplVarToEntryTable[subVar];
+        if (lep != null)
+        {
+          foreach (SubstitutionLinearEntry linSubEntry in lep)
+          {
+            linSubEntry.Var = rec.ReplVar;
+            linSubEntry.Coeff = linSubEntry.Coeff*rec.ReplCoeff;
+          }
+          rbalReplVarToEntryTable.Remove(subVar);
+          // If the replacement variable already has RBAL entries, the moved entries are appended
+          // rather than replacing the list.
+          ArrayList rep = (ArrayList)rbalReplVarToEntryTable[rec.ReplVar];
+          if (rep == null)
+          {
+            rbalReplVarToEntryTable.Add(rec.ReplVar, lep);
+          }
+          else
+          {
+            foreach (SubstitutionLinearEntry linSubEntry in lep)
+            {
+              rep.Add(linSubEntry);
+            }
+          }
+        }
+      }
+    }
+
+    // Add this subsitution rule to the general linear equation substitution list
+    protected void AddSubstitutionRule(IXLPEquation subRow,
+                                       IXLPVariable subVar,  double vSubTightLo,  double vSubTightUp,
+                                       IXLPVariable replVar, double vReplTightLo, double vReplTightUp,
+                                       double replFactor)
+    {
+      GenLinSubRecord rec = new GenLinSubRecord(subRow,
+                                                subVar,  vSubTightLo,  vSubTightUp,
+                                                replVar, vReplTightLo, vReplTightUp,
+                                                replFactor);
+      lin2SubVarToRow.Add(subVar,  rec);
+      
+      // Remember only the first substitution on each unique replacement variable,
+      // so that we are sure to perform a proper disaggregation ...
+      if (!lin2ReplVarToSubVar.ContainsKey(replVar))
+        lin2ReplVarToSubVar.Add(replVar, rec);
+
+      lin2SubOrder.Add(subVar);
+
+      masterSubTable.Add(subVar, rec);
+
+      subRow.Index = -subRow.Index;
+    }
+
+    // Recursively walk down a substitution chain
+    protected RuleTerm RecursiveSubstitutionOnVariable(double origCoef, IXLPVariable varToSub, double tightestLoBnd, double tightestUpBnd)
+    {
+
+      GenLinSubRecord subEntry = (GenLinSubRecord)lin2SubVarToRow[varToSub];
+      if (subEntry == null)
+        return new RuleTerm(origCoef, varToSub, tightestLoBnd, tightestUpBnd);
+
+      double coef = subEntry.ReplCoeff*origCoef;
+
+      // Each step intersects the running bounds with the next record's mapped bounds, so the
+      // result is the tightest range seen along the chain.
+      RuleTerm rt = RecursiveSubstitutionOnVariable(coef, subEntry.ReplVar,
+        GPoolPreprocess.BoundedValue(Math.Max(tightestLoBnd, subEntry.ReplTightLowerBound)),
+        GPoolPreprocess.BoundedValue(Math.Min(tightestUpBnd, subEntry.ReplTightUpperBound)));
+      return rt;
+    }
+
+    // Recursively walk down a substitution chain
+    protected RuleTerm RecursiveSubstitutionOnVariable(double origCoef, IXLPVariable varToSub)
+    {
+
+      GenLinSubRecord subEntry = (GenLinSubRecord)lin2SubVarToRow[varToSub];
+      if (subEntry == null)
+        return new RuleTerm(origCoef, varToSub, varToSub.BoundLower, varToSub.BoundUpper);
+
+      double coef = subEntry.ReplCoeff*origCoef;
+
+      RuleTerm rt = RecursiveSubstitutionOnVariable(coef, subEntry.ReplVar,
+        subEntry.ReplTightLowerBound, subEntry.ReplTightUpperBound);
+      return rt;
+    }
+
+    // Pre-processor identifies general linear equations that can be eliminated
+    // and manipulates existing RBAL substitutions to rely only on exogeneous variables
+    protected void IdentifyGenLinSubstitutions()
+    {
+      if (identifyGenLinPass == 0)
+      {
+        lin2SubVarToRow      = new Hashtable();
+        lin2ReplVarToSubVar  = new Hashtable();
+        lin2SubOrder         = new ArrayList();
+      }
+      IXLPMatrix      curMat = origXNLPprob.IMatrix;
+
+      foreach (IXLPEquation eqn in origXNLPprob.IEquationCollection)
+      {
+        if (IgnoredEquation(eqn))
+          continue;
+        // Ignore any equations that have been eliminated by prior processing  
+        if (eqn.Index<=0)
+          continue;
+
+        // Only zero right-hand-side, linear, two-nonzero equalities qualify. A record stores a
+        // pure ratio with no constant term.
+        if (eqn.NumNZ!=2 || eqn.EqnType != EquationType.Eq || eqn.NumNonLinear !=0)
+          continue;
+
+        if (eqn.Rhs != 0.0)
+          continue;
+
+        IXLPNonZero firstCoef = curMat.RowFrstNonZeroObject(eqn);
+        IXLPNonZero secondCoef = curMat.RowNextNonZeroObject();
+
+        // If either coefficient is an RBAL collector column, we must SKIP
+        // because the substitution would conflict with the RBAL substitution records.
+
+        if (rbalSubVarToSubRecord[firstCoef.VariablePtr] != null ||
+            rbalSubVarToSubRecord[secondCoef.VariablePtr] != null)
+        {
+          logStream.WriteLine("Gen-Lin NOT generated involving collector column - Eqn: " +
+            eqn.Name + " - " + firstCoef.VariablePtr.Name + "|" + secondCoef.VariablePtr.Name);
+          continue;
+        }
+
+        double shiftCoef;
+        // If possible, we want to choose a pairing that does not add any new
+        // nonlinearities to the problem when it is performed.  This corresponds to
+        // the cases where both variables have the same number of nonlinearities,
+        // or one (or maybe both) have no nonlinearities already.
+
+        // Are they already part of a substitution?
+        GenLinSubRecord rec = (GenLinSubRecord)lin2SubVarToRow[firstCoef.VariablePtr];
+        // The same pair is already linked in this direction, so the row is redundant. It is
+        // deactivated without adding a rule.
+        if (rec != null && rec.ReplVar == secondCoef.VariablePtr)
+        {
+          eqn.Index = -eqn.Index;
+          continue;
+        }
+        rec = (GenLinSubRecord)lin2SubVarToRow[secondCoef.VariablePtr];
+        if (rec!=null && rec.ReplVar == firstCoef.VariablePtr)
+        {
+          eqn.Index = -eqn.Index;
+          continue;
+        }
+
+        // Generate a chain back to the original variable in each case ...
+
+        // Simple case - both variables already have the same number of nonlinearities
+        if ((firstCoef.VariablePtr.NumNonLinear == secondCoef.VariablePtr.NumNonLinear))
+        {
+          // A unit coefficient is preferred for the substituted side, so the factor is just -b or
+          // b.
+          if ((firstCoef.Coefficient == 1.0)||(firstCoef.Coefficient == -1.0))
+          {
+            RuleTerm firstSubVar = RecursiveSubstitutionOnVariable(firstCoef.Coefficient,  firstCoef.VariablePtr);
+            RuleTerm secondSubVar = RecursiveSubstitutionOnVariable(secondCoef.Coefficient, secondCoef.VariablePtr);
+            shiftCoef = (-secondSubVar.Coeff/firstSubVar.Coeff);
+            AddSubstitutionRule(eqn,
+              firstSubVar.Var,  firstSubVar.TightestLoBnd,  firstSubVar.TightestUpBnd,
+              secondSubVar.Var, secondSubVar.TightestLoBnd, secondSubVar.TightestUpBnd,
+              shiftCoef);
+
+          }
+          else if ((secondCoef.Coefficient == 1.0)||(secondCoef.Coefficient == -1.0))
+          {
+            RuleTerm firstSubVar = RecursiveSubstitutionOnVariable(secondCoef.Coefficient, secondCoef.VariablePtr);
+            RuleTerm secondSubVar = RecursiveSubstitutionOnVariable(firstCoef.Coefficient,  firstCoef.VariablePtr);
+            shiftCoef = (-secondSubVar.Coeff/firstSubVar.Coeff);
+            AddSubstitutionRule(eqn,
+              firstSubVar.Var,  firstSubVar.TightestLoBnd,  firstSubVar.TightestUpBnd,
+              secondSubVar.Var, secondSubVar.TightestLoBnd, secondSubVar.TightestUpBnd,
+              shiftCoef);
+          }
+          else if (firstCoef.Coefficient != 0.0)
+          {
+            RuleTerm firstSubVar = RecursiveSubstitutionOnVariable(firstCoef.Coefficient,  firstCoef.VariablePtr);
+            RuleTerm secondSubVar = RecursiveSubstitutionOnVariable(secondCoef.Coefficient, secondCoef.VariablePtr);
+            shiftCoef = (-secondSubVar.Coeff/firstSubVar.Coeff);
+            AddSubstitutionRule(eqn,
+              firstSubVar.Var,  firstSubVar.TightestLoBnd,  firstSubVar.TightestUpBnd,
+              secondSubVar.Var, secondSubVar.TightestLoBnd, secondSubVar.TightestUpBnd,
+              shiftCoef);
+          }
+          else if (secondCoef.Coefficient != 0.0)
+          {
+            RuleTerm firstSubVar = RecursiveSubstitutionOnVariable(secondCoef.Coefficient, secondCoef.VariablePtr);
+            RuleTerm secondSubVar = RecursiveSubstitutionOnVariable(firstCoef.Coefficient,  firstCoef.VariablePtr);
+            shiftCoef = (-secondSubVar.Coeff/firstSubVar.Coeff);
+            AddSubstitutionRule(eqn,
+              firstSubVar.Var,  firstSubVar.TightestLoBnd,  firstSubVar.TightestUpBnd,
+              secondSubVar.Var, secondSubVar.TightestLoBnd, secondSubVar.TightestUpBnd,
+              shiftCoef);
+          }
+        }
+        else
+        {
+          // Distinct number of nonlinearities - they could both be zero, one
+          // could have zero and one nonzero, or they could both be nonzero
+          if (firstCoef.VariablePtr.NumNonLinear == 0 ||
+            secondCoef.VariablePtr.NumNonLinear == 0)
+          {
+            // The variable with no nonlinearities is preferred as the one to substitute, so that
+            // no new nonlinear appearances are introduced.
+            if (firstCoef.VariablePtr.NumNonLinear == 0)
+            {
+              if (firstCoef.Coefficient != 0.0)
+              {
+                RuleTerm firstSubVar = RecursiveSubstitutionOnVariable(firstCoef.Coefficient,  firstCoef.VariablePtr);
+                RuleTerm secondSubVar = RecursiveSubstitutionOnVariable(secondCoef.Coefficient, secondCoef.VariablePtr);
+                shiftCoef = (-secondSubVar.Coeff/firstSubVar.Coeff);
+                AddSubstitutionRule(eqn,
+                  firstSubVar.Var,  firstSubVar.TightestLoBnd,  firstSubVar.TightestUpBnd,
+                  secondSubVar.Var, secondSubVar.TightestLoBnd, secondSubVar.TightestUpBnd,
+                  shiftCoef);
+              }
+              else if (secondCoef.Coefficient != 0.0)
+              {
+                RuleTerm firstSubVar = RecursiveSubstitutionOnVariable(secondCoef.Coefficient,  secondCoef.VariablePtr);
+                RuleTerm secondSubVar = RecursiveSubstitutionOnVariable(firstCoef.Coefficient, firstCoef.VariablePtr);
+                shiftCoef = (-secondSubVar.Coeff/firstSubVar.Coeff);
+                AddSubstitutionRule(eqn,
+                  firstSubVar.Var,  firstSubVar.TightestLoBnd,  firstSubVar.TightestUpBnd,
+                  secondSubVar.Var, secondSubVar.TightestLoBnd, secondSubVar.TightestUpBnd,
+                  shiftCoef);
+              }
+            }
+            else if (secondCoef.Coefficient != 0.0)
+            {
+              RuleTerm firstSubVar = RecursiveSubstitutionOnVariable(secondCoef.Coefficient,  secondCoef.VariablePtr);
+              RuleTerm secondSubVar = RecursiveSubstitutionOnVariable(firstCoef.Coefficient, firstCoef.VariablePtr);
+              shiftCoef = (-secondSubVar.Coeff/firstSubVar.Coeff);
+              AddSubstitutionRule(eqn,
+                firstSubVar.Var,  firstSubVar.TightestLoBnd,  firstSubVar.TightestUpBnd,
+                secondSubVar.Var, secondSubVar.TightestLoBnd, secondSubVar.TightestUpBnd,
+                shiftCoef);
+            }
+            else if (firstCoef.Coefficient != 0.0)
+            {
+              RuleTerm firstSubVar = RecursiveSubstitutionOnVariable(firstCoef.Coefficient,  firstCoef.VariablePtr);
+              RuleTerm secondSubVar = RecursiveSubstitutionOnVariable(secondCoef.Coefficient, secondCoef.VariablePtr);
+              shiftCoef = (-secondSubVar.Coeff/firstSubVar.Coeff);
+              AddSubstitutionRule(eqn,
+                firstSubVar.Var,  firstSubVar.TightestLoBnd,  firstSubVar.TightestUpBnd,
+                secondSubVar.Var, secondSubVar.TightestLoBnd, secondSubVar.TightestUpBnd,
+                shiftCoef);
+            }
+          }
+          else
+          {
+            // Each of these substitutions introduces one or more nonlinearities
+            if ((firstCoef.Coefficient == 1.0)||(firstCoef.Coefficient == -1.0))
+            {
+              RuleTerm firstSubVar = RecursiveSubstitutionOnVariable(firstCoef.Coefficient,  firstCoef.VariablePtr);
+              RuleTerm secondSubVar = RecursiveSubstitutionOnVariable(secondCoef.Coefficient, secondCoef.VariablePtr);
+              shiftCoef = (-secondSubVar.Coeff/firstSubVar.Coeff);
+              AddSubstitutionRule(eqn,
+                firstSubVar.Var,  firstSubVar.TightestLoBnd,  firstSubVar.TightestUpBnd,
+                secondSubVar.Var, secondSubVar.TightestLoBnd, secondSubVar.TightestUpBnd,
+                shiftCoef);
+            }
+            else if ((secondCoef.Coefficient == 1.0)||(secondCoef.Coefficient == -1.0))
+            {
+              RuleTerm firstSubVar = RecursiveSubstitutionOnVariable(secondCoef.Coefficient, secondCoef.VariablePtr);
+              RuleTerm secondSubVar = RecursiveSubstitutionOnVariable(firstCoef.Coefficient,  firstCoef.VariablePtr);
+              shiftCoef = (-secondSubVar.Coeff/firstSubVar.Coeff);
+              AddSubstitutionRule(eqn,
+                firstSubVar.Var,  firstSubVar.TightestLoBnd,  firstSubVar.TightestUpBnd,
+                secondSubVar.Var, secondSubVar.TightestLoBnd, secondSubVar.TightestUpBnd,
+                shiftCoef);
+            }
+            else if (firstCoef.Coefficient != 0.0)
+            {
+              RuleTerm firstSubVar = RecursiveSubstitutionOnVariable(firstCoef.Coefficient,  firstCoef.VariablePtr);
+              RuleTerm secondSubVar = RecursiveSubstitutionOnVariable(secondCoef.Coefficient, secondCoef.VariablePtr);
+              shiftCoef = (-secondSubVar.Coeff/firstSubVar.Coeff);
+              AddSubstitutionRule(eqn,
+                firstSubVar.Var,  firstSubVar.TightestLoBnd,  firstSubVar.TightestUpBnd,
+                secondSubVar.Var, secondSubVar.TightestLoBnd, secondSubVar.TightestUpBnd,
+                shiftCoef);
+            }
+            else if (secondCoef.Coefficient != 0.0)
+            {
+              RuleTerm firstSubVar = RecursiveSubstitutionOnVariable(secondCoef.Coefficient, secondCoef.VariablePtr);
+              RuleTerm secondSubVar = RecursiveSubstitutionOnVariable(firstCoef.Coefficient,  firstCoef.VariablePtr);
+              shiftCoef = (-secondSubVar.Coeff/firstSubVar.Coeff);
+              AddSubstitutionRule(eqn,
+                firstSubVar.Var,  firstSubVar.TightestLoBnd,  firstSubVar.TightestUpBnd,
+                secondSubVar.Var, secondSubVar.TightestLoBnd, secondSubVar.TightestUpBnd,
+                shiftCoef);
+            }
+          }
+        }
+      }
+      ++identifyGenLinPass;
+    }
+
+    // Provide debugging outputs to the logstream
+    public void DumpRBALSubstitutionTables()
+    {
+      if (LogStream == null)  return;
+
+      LogStream.WriteLine();
+      LogStream.WriteLine("**** Dump of RBAL Substitution Tables ****");
+      LogStream.WriteLine();
+      IDictionaryEnumerator enumer = rbalSubVarToSubRecord.GetEnumerator();
+      enumer.Reset();
+      while(enumer.MoveNext())
+      {
+        LogStream.WriteLine();
+        RBALsubRecord rec = (RBALsubRecord)enumer.Value;
+        LogStream.WriteLine("RBAL Row: " + rec.RbalEqn.Name +
+          " Collector Column to Sub: " + rec.RbalCollVar.Name + " ...");
+        foreach (SubstitutionLinearEntry entry in rec.SubEntries.Values)
+        {
+          LogStream.WriteLine("     Repl Term = " + entry.Coeff.ToString() + " * " + entry.Var.Name);
+        }
+      }
+      LogStream.WriteLine();
+      LogStream.WriteLine();
+      LogStream.WriteLine("**** Dump of RBAL Variable Substitution Matrix ****");
+      LogStream.WriteLine();
+      enumer = rbalReplVarToEntryTable.GetEnumerator();
+      enumer.Reset();
+      while(enumer.MoveNext())
+      {
+        LogStream.WriteLine();
+        LogStream.WriteLine("RBAL Repl Var: " + ((IXLPVariable)enumer.Key).Name + " ...");
+        ArrayList lep = (ArrayList)enumer.Value;
+        foreach (SubstitutionLinearEntry line in lep)
+        {
+          LogStream.WriteLine("     Repl Term = " + line.Coeff.ToString() + " * " + line.Var.Name);
+        }
+      }
+      LogStream.WriteLine();
+    }
+
+    // Provide debugging outputs to the logstream
+    public void DumpGenLinSubstitutionTables()
+    {
+      if (LogStream == null)  return;
+
+      LogStream.WriteLine();
+      LogStream.WriteLine("**** Dump of General Linear Substitution Tables ****");
+      LogStream.WriteLine();
+      IDictionaryEnumerator enumer = lin2SubVarToRow.GetEnumerator();
+      enumer.Reset();
+      while(enumer.MoveNext())
+      {
+        LogStream.WriteLine();
+        GenLinSubRecord rec = (GenLinSubRecord)enumer.Value;
+        LogStream.WriteLine("Elim Row: " + rec.ElimRow.Name + " Sub Var: " + rec.SubVar.Name + " / Repl Var: " + rec.ReplVar.Name + " ReplFactor = " + rec.ReplCoeff);
+      }
+      LogStream.WriteLine();
+      LogStream.WriteLine();
+      LogStream.WriteLine("**** General Linear Substitution Order ****");
+      LogStream.WriteLine();
+      foreach (IXLPVariable var in lin2SubOrder)
+      {
+        LogStream.WriteLine();
+        LogStream.WriteLine("    " + var.Name);
+      }
+      LogStream.WriteLine();
+    }
+
+    // Provide debugging outputs to the logstream
+    protected void DumpMasterSubTable()
+    {
+      LogStream.WriteLine();
+      LogStream.WriteLine("**** Dump of Master Substitution Table ****");
+      LogStream.WriteLine();
+      foreach(object sub in masterSubTable.Values)
+      {
+        LogStream.WriteLine();
+        if (sub is RBALsubRecord)
+        {
+          RBALsubRecord rec = (RBALsubRecord)sub;
+          LogStream.WriteLine("RBAL Row: " + rec.RbalEqn.Name +
+            " Collector Column to Sub: " + rec.RbalCollVar.Name + " ...");
+        }
+        else
+        {
+          GenLinSubRecord rec = (GenLinSubRecord)sub;
+          LogStream.WriteLine("Elim Row: " + rec.ElimRow.Name +
+            " Sub Var: " + rec.SubVar.Name + " / Repl Var: " + rec.ReplVar.Name + " ReplFactor = " + rec.ReplCoeff);
+        }
+      }
+      LogStream.WriteLine();
+    }
+
+    // Go back through the general linear substitutions and change coefficients to reflect reality
+    protected void UpdateMasterSubTable()
+    {
+      // Replacements are collected first and written after the loop, because changing a Hashtable
+      // while enumerating it throws InvalidOperationException.
+      ArrayList newEntries = new ArrayList();
+      IDictionaryEnumerator enumer = masterSubTable.GetEnumerator();
+      enumer.Reset();
+      while(enumer.MoveNext())
+      {
+        if (enumer.Value is GenLinSubRecord)
+        {
+          GenLinSubRecord rec = (GenLinSubRecord)enumer.Value;
+          // Resolves each rule to its final non-substituted variable. Example: x = 2*y and y = 3*z
+          // become x = 6*z.
+          RuleTerm newRule = RecursiveSubstitutionOnVariable(1.0, rec.SubVar);
+          newEntries.Add(new GenLinSubRecord(rec.ElimRow, rec.SubVar, rec.SubTightLoBnd, rec.SubTightUpBnd,
+            newRule.Var, newRule.TightestLoBnd, newRule.TightestUpBnd, newRule.Coeff));
+        }
+      }
+      foreach(GenLinSubRecord rec in newEntries)
+      {
+        masterSubTable[rec.SubVar] = rec;
+      }
+    }
+				/// <summary>
+				/// This function narrows the upper and lower bounds on the remaining
+				/// variables in the compact model where the upper and lower bounds have
+				/// been tightened because of their appearance on equations that were
+				/// removed by substitution and their movement to the variables bounds.
+				/// </summary>
+    public void ProcessTightestReplacementVarBounds()
+    {
+      IDictionaryEnumerator enumer = masterSubTable.GetEnumerator();
+      enumer.Reset();
+      while(enumer.MoveNext())
+      {
+        if (enumer.Value is GenLinSubRecord)
+        {
+          GenLinSubRecord rec = (GenLinSubRecord)enumer.Value;
+          IXLPVariable transReplVar = origVarIdx2TrfVar[rec.ReplVar.Index];
+
+          // Bounds only ever narrow here, because Max is taken with the existing lower bound and
+          // Min with the existing upper bound.
+          transReplVar.BoundLower = GPoolPreprocess.BoundedValue(Math.Max(transReplVar.BoundLower, rec.ReplTightLowerBound));
+          transReplVar.BoundUpper = GPoolPreprocess.BoundedValue(Math.Min(transReplVar.BoundUpper, rec.ReplTightUpperBound));
+        }
+      }
+    }
+
+    protected void FinalizeTransformations()
+    {
+      // The collection is processed first so that the NumNZ values are current before empty
+      // columns are chosen.
+      transXNLPprob.ProcessFullCollection();
+
+      // Remove columns with zero NZ
+      ArrayList zeroCols = new ArrayList();
+      foreach (IXLPVariable var in transXNLPprob.IVariableCollection)
+      {
+        if (var.NumNZ == 0)
+          zeroCols.Add(var);
+      }
+      foreach (IXLPVariable var in zeroCols)
+      {
+        transXNLPprob.IVariableCollection.RemoveVariable(var);
+      }
+
+      // Processed again so that the collection reflects the removed columns.
+      transXNLPprob.ProcessFullCollection();
+
+      // Go through and reset the inactive columns back to active status ...
+      foreach (IXLPEquation eqn in origXNLPprob.IEquationCollection)
+      {
+        if (eqn.Index < 0)
+          eqn.Index = (-eqn.Index);
+      }
+      foreach (IXLPVariable var in origXNLPprob.IVariableCollection)
+      {
+        if (var.Index < 0)
+          var.Index = (-var.Index);
+      }
+    }
+
+    // Provide debugging outputs to the logstream
+    public void DumpTransformedOriginalProblem()
+    {
+      transXNLPprob.ProcessFullCollection();
+      transXNLPprob.DisplayHeading(LogStream);
+      transXNLPprob.AlgebraicDisplay(LogStream);
+    }
+    #endregion
+  }
+}
