@@ -11,48 +11,8 @@ namespace PimsGOalgorithm
     /// GPoolAlgorithm controls the generalized pooling algorithm,
     /// including any invocations of one or more solvers.
     /// </summary>
-    public class GPoolAlgorithm : IGPoolAlgorithm
+    public partial class GPoolAlgorithm : IGPoolAlgorithm
     {
-        /// <summary>
-        /// Instance of ILPUpdate serves providing more efficient LP sensitivity analysis
-        /// </summary>
-        protected ILPUpdate lpUpdater;
-
-        /// <summary>
-        /// An ArrayList containing edits needed to re-activate the range and/or
-        /// equality RLT constraints which were dropped in an earlier bound update pass.
-        /// </summary>
-        protected ArrayList rltDeactivatorObjectList;
-
-        /// <summary>
-        /// Internal list of active variables from the candidate set, as determined
-        /// by an initial LP solution.
-        /// </summary>
-        protected Hashtable candVarActiveRLTList;
-
-        protected StreamWriter logStream;
-
-        /// <summary>
-        /// Structure for specifying controls for the algorithm, as provided by the user.
-        /// </summary>
-        public GPoolAlgorithmControl AlgorithmControl { get; set; }
-
-        /// <summary>
-        /// Data structure that comprises the nonconvex portions of the model.
-        /// </summary>
-        public ConvexRlxStructures ConvexRlxStructures { get; set; }
-
-        /// <summary>
-        /// Contains the data on the current state of the algorithm
-        /// </summary>
-        public GPoolAlgorithmState AlgorithmState { get; }
-
-        /// <summary>
-        /// Data structure providing additional controls and internals specifically
-        /// needed in the Algorithm's bounding tightening services.
-        /// </summary>
-        public GPoolAlgBoundUpdData AlgBoundUpdData { get; }
-
         /// <summary>
         /// Prepares data and candidate lists that serve as input to the bound tightening procedures.
         /// This method is meant to serve all situations for updating these candidate lists, for all
@@ -375,7 +335,7 @@ namespace PimsGOalgorithm
                     logStream.WriteLine();
             }
             else if (AlgorithmControl.AlgBoundUpdateControls.FilterCriterionPriority ==
-                    GPoolAlgBoundUpdControl.UpdateSelectionFilterType.eBoundReduceFactor &&
+                    GPoolAlgBoundUpdControl.UpdateSelectionFilterType.eLargestBndReduction &&
                     (AlgorithmControl.AlgBoundUpdateControls.CombineUpdateSelectionCriteria == false))
             {
                 logStream.WriteLine(Strings.LargestBoundReductionSummary);

@@ -908,7 +908,7 @@ namespace PimsGOalgorithm
                         this.RecomputeCandidateRLTActivity();
                     }
                     else if (AlgorithmControl.AlgBoundUpdateControls.FilterCriterionPriority
-                        == GPoolAlgBoundUpdControl.UpdateSelectionFilterType.eVarsInActiveRLT)
+                        == GPoolAlgBoundUpdControl.UpdateSelectionFilterType.eVarsInActiveRLTandCE)
                     {
                         this.RecomputeCandidateRLTandCEActivity();
                     }
@@ -952,7 +952,7 @@ namespace PimsGOalgorithm
                 }
 
                 // Provide default keeping of all nonlinear constraints (if implemented by the user).
-                if (info.RLTType == ConvexRlxStructures.eRLTrowType.NonlinearTransform
+                if (info.RLTType == ConvexRlxStructures.RLTRowType.rltOrigNonlinear
                     && !AlgorithmControl.AlgBoundUpdateControls.DropInactiveNRLT)
                 {
                     info.ActiveBndUpd = true;

@@ -155,7 +155,7 @@ namespace PimsGOalgorithm
 
                     // For an original nonlinear row, the bilinear term's contribution is added
                     // through its W variable value. The linear walk above does not include it.
-                    if (rltRowInfo.RLTType == eRLTtype.eOriginal)
+                    if (rltRowInfo.RLTType == ConvexRlxStructures.RLTRowType.rltOrigNonlinear)
                     {
                         UniqueBilinearity ub = rltRowInfo.NLBilinearity.UniqueParent.RelatedUniqueBilinearity;
                         IXLPVariable wVar = ub.TermWVariable.XNLPVariable;
@@ -338,7 +338,7 @@ namespace PimsGOalgorithm
                         xnlpNonzero = mtx.RowNextNonZeroObject();
                     }
 
-                    if (rltRowInfo.RLTType == eRLTtype.eOriginal)
+                    if (rltRowInfo.RLTType == ConvexRlxStructures.RLTRowType.rltOrigNonlinear)
                     {
                         UniqueBilinearity ub = rltRowInfo.NLBilinearity.UniqueParent.RelatedUniqueBilinearity;
                         candVarActiveRLTList[ub.XVar] = ub.XVar;
@@ -451,7 +451,7 @@ namespace PimsGOalgorithm
                         d = 0;
 
                     logStream.Write("  " + rltRowInfo.RLTRow.Name + " ");
-                    if (rltRowInfo.RLTType == eRLTtype.eOriginal)
+                    if (rltRowInfo.RLTType == ConvexRlxStructures.RLTRowType.rltOrigNonlinear)
                     {
                         logStream.Write(Strings.TypeOrigNonlinear);
                         if (d != 0)
@@ -498,7 +498,7 @@ namespace PimsGOalgorithm
             foreach (ConvexRlxStructures.RLTrowInfo rltRowInfo in ConvexRlxStructures.RLTRowInfoList)
             {
                 logStream.Write("  " + rltRowInfo.RLTRow.Name + " ");
-                if (rltRowInfo.RLTType == eRLTtype.eOriginal)
+                if (rltRowInfo.RLTType == ConvexRlxStructures.RLTRowType.rltOrigNonlinear)
                 {
                     logStream.Write(Strings.TypeOrigNonlinear);
                     if (rltRowInfo.ActiveCR == true)
@@ -848,7 +848,7 @@ namespace PimsGOalgorithm
 
                     // A halt request or a nonzero solver status ends the candidate loop. The
                     // post-pass step still runs.
-                    if (AlgorithmState.AlgorithmHalt != GPoolAlgorithmState.eIterationHalt.Normal ||
+                    if (AlgorithmState.AlgorithmHalt != (int)GPoolAlgorithmState.eGPoolAlgHalt.Run ||
                         AlgorithmState.LastLPSolverStatus != 0)
                         break;
                 }

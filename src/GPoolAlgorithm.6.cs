@@ -361,7 +361,7 @@ namespace PimsGOalgorithm
                         lpUpdater.ClearObjectiveCoefficients();   // ObjectiveFunction_BoundUpdate_CR_LP
 
                         // Incorporate this candidate variable's bounds into the Convex Relaxation at the appropriate level of detail
-                        if (AlgorithmControl.CRMatrixUpdateMode == GPoolAlgorithmControl.eCRMatrixUpdateMode.IncrementalBndsAndElements)
+                        if (AlgorithmControl.CRMatrixUpdateMode == GPoolAlgorithmControl.eCRMatrixUpdateMode.Incremental)
                         {     // 20080102 - Restructure to new incremental and convergence implementations
                             IncrementallyApplyUpdatedBoundsToCnvxRlx(v);
                         }

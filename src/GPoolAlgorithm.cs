@@ -386,7 +386,7 @@ namespace PimsGOalgorithm
             // Any halt state other than the normal begin condition means the relaxation LP was not
             // set up; returning leaves AlgorithmInitialized false so SolveCurrentNonlinearProblem
             // and UpdateAndSolveNonlinearProblem will throw.
-            if (AlgorithmState.AlgorithmHalt != eStartAlgAsync.GoAsyncNormalBeginContions) {
+            if (AlgorithmState.AlgorithmHalt != (int)GPoolAlgorithmState.eGPoolAlgHalt.Run) {
                 // Initialization did not complete normally
                 return;
             }
@@ -993,9 +993,9 @@ namespace PimsGOalgorithm
         {
             IXLPVariable crVar; // convex relaxation LP variable object
             switch (nlpSolverService.GetSolutionStatus()) {
-                // Only this status is handled and it is recorded as success with status 0; any
-                // other status leaves the state unchanged.
-                case eNLPSolverSolutionStatus.NLPSolveStatusLocalInfeasible:
+                // Only a locally optimal solve is handled and it is recorded as success with
+                // status 0; any other status leaves the state unchanged.
+                case eNLPSolverSolutionStatus.NLPSolveStatusLocalOptimal:
                     AlgorithmState.LastNLPSolutionStatus = 0;
                     AlgorithmState.LastNLPSolutionStatusString = "Optimal";
 
@@ -1083,5 +1083,12 @@ namespace PimsGOalgorithm
             return candVarEntry;
         }//protected BoundUpdateCandidateVarEntry NewMasterCandidateBoundUpdateEntry(IXLPVariable crVarCandidate)
         #endregion
+        protected void FirstLoadInitializeConvexRelaxationLP() { throw new NotImplementedException("PENDING-STUB"); }
+        protected void ApplyActiveBoundUpdateRLTConstraintSetToCR() { throw new NotImplementedException("PENDING-STUB"); }
+        protected void DeactivateFullRLTConstraintSet() { throw new NotImplementedException("PENDING-STUB"); }
+        protected void SuccessiveRLTReactivation() { throw new NotImplementedException("PENDING-STUB"); }
+        protected void ResetRefCountWvarsFromRLTConstraints() { throw new NotImplementedException("PENDING-STUB"); }
+        protected void CumulativeResetRefCountWvarsFromRLTConstraints() { throw new NotImplementedException("PENDING-STUB"); }
+        public void LoadInitializeConvexRelaxationLP() { throw new NotImplementedException("PENDING-STUB"); }
     }//public class GPoolAlgorithm : IGPoolAlgorithm
 }//namespace PimsGOalgorithm

@@ -18,6 +18,10 @@ namespace PimsGOalgorithm
 
     public enum eMultiStartStrategy { Standalone = 0, GONone = 1, GOFirstNLP = 2, GOAllNLP = 3};
 
+    public enum eCRBaseSolveType { CRDefaultBaseSolveType = 0 };
+
+    public enum eLPAlgorithmBoundUpdates { Primal = 1, Dual = 2 };
+
     eCRMatrixUpdateMode updateCRMatrixMode;            // what method, if any, to use for updating the CR LP
 
     double lpBoundViolationTolerance = 1e-3;

@@ -18,6 +18,9 @@ namespace PimsGOalgorithm
             PassesInterrupted, GapWithinTolerance, AsymptoticCRObjectiveVal, NonOptimal
         };
 
+        /// <summary>Values of AlgorithmHalt: Run is the normal state, Halt stops the algorithm.</summary>
+        public enum eGPoolAlgHalt { Run = 0, Halt = 1 };
+
         /// <summary>
         /// A run counts as not optimal until some completion status is stored.
         /// </summary>

@@ -2597,5 +2597,6 @@ namespace PimsGOalgorithm
                 logStream.WriteLine();
             }
         }
+        public void InitializeConvexRelaxationStructures() { throw new NotImplementedException("PENDING-STUB"); }
     }
 }

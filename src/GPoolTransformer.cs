@@ -2366,13 +2366,13 @@ namespace PimsGOalgorithm
           trlnrSubRec.TrilinearityList.Add(tlinear);
         }
         ctr = -1;
-        foreach (UniqueTrilinearity utlr in trlnrSubRec.UniqueTlrList)
+        foreach (UniqueTrilinearity utlrEntry in trlnrSubRec.UniqueTlrList)
         {
           ctr++;
           // make changes to the trilinear row with new variable
           IXLPNonZero nzAdded;
           //
-          nzAdded = mdBuilder.MakeAddLinearNonZeroNew(trlnrSubRec.OrigTrlRow,(IXLPVariable)this.utlToSubVarTable[utlr], (double)trlnrSubRec.TermCoefList[ctr]);
+          nzAdded = mdBuilder.MakeAddLinearNonZeroNew(trlnrSubRec.OrigTrlRow,(IXLPVariable)this.utlToSubVarTable[utlrEntry], (double)trlnrSubRec.TermCoefList[ctr]);
           // deactive the trilinear being removed
           this.transXNLPprob.INonLinearModel.TrashNonLinearity((IXLPNonLinearity)trlnrSubRec.TLTList[ctr]);
         }
@@ -3054,6 +3054,7 @@ namespace PimsGOalgorithm
         }
       }
     }
+    protected void PrepareTargetXNLPForTransformations() { throw new NotImplementedException("PENDING-STUB"); }
     //
   }
   //

@@ -891,5 +891,6 @@ namespace PimsGOalgorithm
       transXNLPprob.AlgebraicDisplay(LogStream);
     }
     #endregion
+    public void PerformTransformationSuite(bool bInitialCR) { throw new NotImplementedException("PENDING-STUB"); }
   }
 }
