@@ -25,17 +25,4 @@ namespace PimsGOxlp
 		public void RemoveEquation(IXLPEquation e) { throw new NotImplementedException("PENDING-STUB"); }
 		public void RemoveVariable(IXLPVariable v) { throw new NotImplementedException("PENDING-STUB"); }
 	}
-
-	public interface IMPSManagerBase
-	{
-		string MPSFileSpec { get; set; }
-		void WriteMPSFile();
-	}
-
-	public class XMPSManager : IMPSManagerBase
-	{
-		public XMPSManager(IXLPMgr model) { throw new NotImplementedException("PENDING-STUB"); }
-		public string MPSFileSpec { get; set; }
-		public void WriteMPSFile() { throw new NotImplementedException("PENDING-STUB"); }
-	}
 }
