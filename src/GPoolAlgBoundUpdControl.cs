@@ -82,9 +82,6 @@ namespace PimsGOalgorithm
       defIOptArray = new int[IntOptArrayLength];
       defDOptArray = new double[DbleOptArrayLength];
 
-      // After this call the active arrays are the same objects as the default arrays. Any later
-      // setter call therefore changes the defaults as well, for instances built with this
-      // constructor.
       PopulateInternalDefaultArrays();
       // The cache copies the arrays element by element. Later writes through the setters do not
       // reach it, so RestoreInitialParams can still return to these values.
@@ -250,6 +247,8 @@ namespace PimsGOalgorithm
     private void PopulateInternalDefaultArrays()
     {
       // switch the active options arrays to the defaults and then repopulate
+      int[] ioptArray = actIOptArray;
+      double[] doptArray = actDOptArray;
       actIOptArray = defIOptArray;
       actDOptArray = defDOptArray;
 
@@ -281,6 +280,8 @@ namespace PimsGOalgorithm
       ObjContributionCriterionThreshold = ObjContributionCriterionThreshold;
       MinBoundRangeCriterionThreshold = MinBoundRangeCriterionThreshold;
       BoundGradientCriterionThreshold = BoundGradientCriterionThreshold;
+      actIOptArray = ioptArray;
+      actDOptArray = doptArray;
     }
 
     /// <summary>
@@ -312,9 +313,7 @@ namespace PimsGOalgorithm
     /// </summary>
     public void SetParamsToDefaults()
     {
-      // Reads the current contents of the default arrays. With the parameterless constructor, the
-      // active and default arrays are the same objects, so this has no effect beyond re-reading
-      // them.
+      // Reads the current contents of the default arrays.
       SetOptionsFromArrays(defIOptArray, defDOptArray);
     }
     #endregion Public Methods

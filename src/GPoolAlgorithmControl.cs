@@ -753,7 +753,7 @@ namespace PimsGOalgorithm
 
     public bool SolveMinCaseBaseCR
     { get { return doMinSolveBaseCR; }
-      set { doMinSolveBaseCR = false;
+      set { doMinSolveBaseCR = value;
 
             if (actIOptArray != null)
               actIOptArray[IdxI_SolveMinCaseBaseCR] = value ? 1 : 0;
@@ -837,9 +837,7 @@ namespace PimsGOalgorithm
 
     public bool ReWriteXmpsAtSolution
     { get { return reWriteXmps; }
-      // This setter writes only the field, although the value is read from slot 14 in
-      // SetOptionsFromArrays.
-      set { reWriteXmps = value; }
+      set { reWriteXmps = value; if (actIOptArray != null) actIOptArray[IdxI_ReWriteXmpsAtSolution] = value ? 1 : 0; }
     }
 
     public static int IdxI_ReWriteXmpsAtSolution
@@ -907,7 +905,7 @@ namespace PimsGOalgorithm
 
     public bool CEviolationTestStrict
     { get { return ceViolStrict; }
-      set { ceViolStrict = true;
+      set { ceViolStrict = value;
 
             if (actIOptArray != null)
               actIOptArray[IdxI_CEviolationTestStrict] = value ? 1 : 0;
@@ -935,7 +933,7 @@ namespace PimsGOalgorithm
 
     public bool ApplyCRObjUpperBnd
     { get { return applyUpperBoundCRobj; }
-      set { applyUpperBoundCRobj = true;
+      set { applyUpperBoundCRobj = value;
 
             if (actIOptArray != null)
               actIOptArray[IdxI_ApplyCRObjUpperBnd] = value ? 1 : 0;
