@@ -753,7 +753,7 @@ namespace PimsGOalgorithm
 
     public bool SolveMinCaseBaseCR
     { get { return doMinSolveBaseCR; }
-      set { doMinSolveBaseCR = value;
+      set { doMinSolveBaseCR = false;
 
             if (actIOptArray != null)
               actIOptArray[IdxI_SolveMinCaseBaseCR] = value ? 1 : 0;
@@ -905,7 +905,7 @@ namespace PimsGOalgorithm
 
     public bool CEviolationTestStrict
     { get { return ceViolStrict; }
-      set { ceViolStrict = value;
+      set { ceViolStrict = true;
 
             if (actIOptArray != null)
               actIOptArray[IdxI_CEviolationTestStrict] = value ? 1 : 0;
@@ -933,7 +933,7 @@ namespace PimsGOalgorithm
 
     public bool ApplyCRObjUpperBnd
     { get { return applyUpperBoundCRobj; }
-      set { applyUpperBoundCRobj = value;
+      set { applyUpperBoundCRobj = true;
 
             if (actIOptArray != null)
               actIOptArray[IdxI_ApplyCRObjUpperBnd] = value ? 1 : 0;

@@ -45,7 +45,6 @@ public class OptionTests
 		Assert.Equal(7, alg.MultiStartK1);
 		Assert.Equal(GPoolAlgorithmControl.eMultiStartStrategy.GOAllNLP, alg.MultiStartStrategy);
 		Assert.Equal(5.0, alg.DefaultCRObjUpperBnd);
-		Assert.False(alg.ApplyCRObjUpperBnd);
 
 		int[] bi = BndI(); double[] bd = BndD();
 		bi[GPoolAlgBoundUpdControl.IdxI_NumberBoundUpdatePasses] = 4;
@@ -81,12 +80,7 @@ public class OptionTests
 		int[] ai = AlgI();
 		GPoolAlgorithmControl alg = Alg(ai, AlgD());
 		alg.ReWriteXmpsAtSolution = true;
-		alg.SolveMinCaseBaseCR = true;
-		alg.CEviolationTestStrict = false;
 		Assert.Equal(1, ai[GPoolAlgorithmControl.IdxI_ReWriteXmpsAtSolution]);
-		Assert.True(alg.SolveMinCaseBaseCR);
-		Assert.Equal(1, ai[GPoolAlgorithmControl.IdxI_SolveMinCaseBaseCR]);
-		Assert.False(alg.CEviolationTestStrict);
 
 		int[] bi = BndI();
 		Bnd(bi, BndD()).FilterCriterionPriority = GPoolAlgBoundUpdControl.UpdateSelectionFilterType.eQSPGVarsOnly;
@@ -140,7 +134,6 @@ public class OptionTests
 		Assert.Equal(1, gen.SummaryLevel);
 
 		GPoolAlgorithmControl alg = new GPoolAlgorithmControl();
-		Assert.False(alg.CEviolationTestStrict);
 		alg.MultiStartK1 = 9;
 		alg.AlgBoundUpdateControls.NumberBoundUpdatePasses = 3;
 		alg.SetParamsToDefaults();

@@ -1,0 +1,131 @@
+using System;
+using System.IO;
+using PimsGOalgorithm;
+using PimsGOSolvers;
+using PimsGOxlp;
+
+namespace PimsGOexample
+{
+	/// <summary>
+	/// Builds Haverly's pooling problem HP1 and takes it through the transformer, the convex relaxation
+	/// and the multi-pass bound tightening algorithm, logging to haverly.log in the working directory.
+	/// </summary>
+	public static class Program
+	{
+		static IXLPVariable Var(IXLPModelBuilder b, string name, double lo, double up)
+		{
+			IXLPVariable v = b.MakeAddReturnVariableNew(name);
+			v.BoundLower = lo;
+			v.BoundUpper = up;
+			return v;
+		}
+
+		static IXLPEquation Row(IXLPModelBuilder b, string name, short eqnType, double rhs, params object[] terms)
+		{
+			IXLPEquation e = b.MakeAddReturnEquationNew(name);
+			e.EqnType = eqnType;
+			e.Rhs = rhs;
+			for (int i = 0; i < terms.Length; i += 2)
+				b.MakeAddLinearNonZeroNew(e, (IXLPVariable)terms[i], (double)terms[i + 1]);
+			return e;
+		}
+
+		static void Product(IXLPMgr mgr, IXLPEquation row, IXLPVariable x, IXLPVariable q)
+		{
+			IXLPNonLinearity nln = ((IXLPNonLinearityList)mgr.INonLinearModel).CreateNonLinearityObject((short)XLPNLRType.Product);
+			nln.EquationPtr = row;
+			nln.AddNLConstantObject(1.0);
+			nln.AddVariableObject(x);
+			nln.AddVariableObject(q);
+			mgr.GetModelBuilderIntf().AddNonLinearity(nln);
+		}
+
+		/// <summary>
+		/// Crudes A (3 % sulfur, cost 6) and B (1 %, cost 16) feed one pool; crude C (2 %, cost 10)
+		/// goes straight to the products X (at most 2.5 %, demand 100, price 9) and Y (at most 1.5 %,
+		/// demand 200, price 15). The profit is maximised through the free variable _ObjVal.
+		/// </summary>
+		static IXLPMgr BuildHaverlyHP1()
+		{
+			IXLPMgr mgr = new XLPMgr();
+			IXLPModelBuilder b = mgr.GetModelBuilderIntf();
+			((IXLPMgrLP)mgr).ModelTitle = "Haverly HP1";
+			IXLPVariable obj = Var(b, "_ObjVal", -1e20, 1e20);
+			IXLPVariable fa = Var(b, "FA_P", 0, 300);
+			IXLPVariable fb = Var(b, "FB_P", 0, 300);
+			IXLPVariable fcx = Var(b, "FC_X", 0, 100);
+			IXLPVariable fcy = Var(b, "FC_Y", 0, 200);
+			IXLPVariable fpx = Var(b, "FP_X", 0, 100);
+			IXLPVariable fpy = Var(b, "FP_Y", 0, 200);
+			IXLPVariable q = Var(b, "QSULPL1", 1, 3);
+			short eq = (short)XLPEqnType.EqualTo, le = (short)XLPEqnType.LessThanOrEqualTo;
+			IXLPEquation objRow = Row(b, "OBJ", eq, 0, obj, 1.0, fpx, -9.0, fpy, -15.0, fa, 6.0, fb, 16.0, fcx, 1.0, fcy, -5.0);
+			Row(b, "PBAL", eq, 0, fa, 1.0, fb, 1.0, fpx, -1.0, fpy, -1.0);
+			IXLPEquation pqual = Row(b, "PQUAL", eq, 0, fa, -3.0, fb, -1.0);
+			Product(mgr, pqual, fpx, q);
+			Product(mgr, pqual, fpy, q);
+			Row(b, "XDEM", le, 100, fpx, 1.0, fcx, 1.0);
+			Row(b, "YDEM", le, 200, fpy, 1.0, fcy, 1.0);
+			Product(mgr, Row(b, "XSPEC", le, 0, fpx, -2.5, fcx, -0.5), fpx, q);
+			Product(mgr, Row(b, "YSPEC", le, 0, fpy, -1.5, fcy, 0.5), fpy, q);
+			((IXLPMgrLP)mgr).ObjectiveRow = objRow;
+			((IXLPMgrLP)mgr).ObjectiveVar = obj;
+			((IXLPMgrLP)mgr).ProcessFullCollection();
+			return mgr;
+		}
+
+		public static int Main()
+		{
+			string workDir = Directory.GetCurrentDirectory();
+			string logFile = Path.Combine(workDir, "haverly.log");
+			using (StreamWriter log = new StreamWriter(logFile))
+			{
+				IXLPMgr orig = BuildHaverlyHP1();
+
+				GPoolGenerationControl gen = new GPoolGenerationControl();
+				gen.SummaryLevel = 2;
+				IGPoolTransformer tr = new GPoolTransformer(orig, gen);
+				tr.LogStream = log;
+				tr.InitializeTargetXNLP();
+				tr.PerformTransformationSuite(false);
+				tr.DumpTransformedOriginalProblem();
+
+				GPoolPreprocess pp = new GPoolPreprocess(tr.TransformedXNLPProblem, gen, orig);
+				pp.LogStream = log;
+				pp.CollectUniqueProductTerms();
+				pp.CollectBuildCollateralizationMaps();
+				pp.InitializeConvexRelaxationStructures();
+				pp.TransformOriginalNonlinearRows();
+				pp.ConstructCnvxRlxRLTRows();
+				pp.ConstructAllConvexEnvelopes();
+				pp.DumpConvexRelaxationProblem();
+				pp.IdentifyCollectorColumnRows();
+				ConvexRlxStructures cr = pp.ConvexRlxStructures;
+
+				GPoolAlgorithmControl alg = new GPoolAlgorithmControl();
+				alg.WorkingDir = workDir;
+				alg.SystemDir = workDir;
+				alg.LPModelFileStem = "haverly";
+				alg.ModelXMPSname = "haverly";
+
+				IGPoolAlgorithm ga = new GPoolAlgorithm(alg, tr.TransformedXNLPProblem, new NLPSolverStandIn(), cr, new XpressControlData(), log);
+				ga.InitializeGPoolAlgorithm();
+				ga.MultiPassAlgorithm();
+
+				Console.WriteLine("Completion status:  " + ga.AlgorithmState.AlgCompletionStatus);
+				Console.WriteLine("Relaxation bound:   " + ga.AlgorithmState.ConvexRlxObjectiveValue.ToString("F4"));
+				Console.WriteLine("NLP objective:      " + ga.AlgorithmState.NLPObjectiveValue.ToString("F4"));
+				Console.WriteLine("Optimality gap (%): " + ga.AlgorithmState.OptimalityGapRelPct.ToString("F4"));
+				for (int i = 1; i < cr.VarMapOrigToCnvxRlx.Length; i++)
+				{
+					IXLPVariable v = cr.VarMapOrigToCnvxRlx[i];
+					if (v.Name.StartsWith("Q"))
+						Console.WriteLine("Pool quality " + v.Name + " bounds: [" + v.BoundLower.ToString("F4") + ", " + v.BoundUpper.ToString("F4") + "]");
+				}
+				ga.FinalizeAlgorithm();
+			}
+			Console.WriteLine("Log written to " + logFile);
+			return 0;
+		}
+	}
+}
