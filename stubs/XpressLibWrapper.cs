@@ -17,13 +17,13 @@ namespace PimsGOSolvers
 	public class XpressLibWrapper
 	{
 		public const int XPRS_LPSTATUS = 1010;
-		public const int XPRS_COLS = 1018;
-		public const int XPRS_LPITERLIMIT = 8007;
+		private const int XPRS_COLS = 1018;
+		private const int XPRS_LPITERLIMIT = 8007;
 		public const int XPRS_MAXTIME = 8020;
-		public const int XPRS_CROSSOVER = 8044;
+		private const int XPRS_CROSSOVER = 8044;
 		/// <summary>LP status for a solve GLOP gave up on (numerical trouble).</summary>
-		public const int XPRS_LP_UNSOLVED = 7;
-		public const double XPRS_PLUSINFINITY = 1.0e20;
+		private const int XPRS_LP_UNSOLVED = 7;
+		private const double XPRS_PLUSINFINITY = 1.0e20;
 
 		/// <summary>One problem: its LP data, controls, last solution and its GLOP model.</summary>
 		private class Problem
@@ -126,7 +126,7 @@ namespace PimsGOSolvers
 				return Fail(p, "XPRSloadlp: negative size");
 			try
 			{
-				return LoadLP(p, probName, ncols, nrows, rowType, rhs, rng, obj, start, collen, rowInd, rowCoef, lb, ub);
+				return LoadLP(prob, p, probName, ncols, nrows, rowType, rhs, rng, obj, start, collen, rowInd, rowCoef, lb, ub);
 			}
 			catch (Exception e)
 			{
@@ -135,7 +135,7 @@ namespace PimsGOSolvers
 			}
 		}
 
-		private static int LoadLP(Problem p, string probName, int ncols, int nrows, string rowType,
+		private static int LoadLP(IntPtr prob, Problem p, string probName, int ncols, int nrows, string rowType,
 			double[] rhs, double[] rng, double[] obj, int[] start, int[] collen, int[] rowInd,
 			double[] rowCoef, double[] lb, double[] ub)
 		{
@@ -172,17 +172,12 @@ namespace PimsGOSolvers
 					if (rowCoef[k] != 0) q.RowCoefs[rowInd[k]][j] = rowCoef[k];
 				}
 			}
+			// The handle now names the loaded problem; its log file and controls stay.
 			if (p.Glop != null) p.Glop.Dispose();
-			p.Glop = null;
-			p.Name = q.Name;
-			p.NCols = ncols;
-			p.NRows = nrows;
-			p.Lb = q.Lb; p.Ub = q.Ub; p.Obj = q.Obj;
-			p.Rhs = q.Rhs; p.Rng = q.Rng; p.RowType = q.RowType;
-			p.ColNames = q.ColNames; p.RowNames = q.RowNames; p.RowCoefs = q.RowCoefs;
-			p.LPStatus = 0;
-			p.X = null;
-			p.Duals = null;
+			q.LogFile = p.LogFile;
+			q.IterLimit = p.IterLimit;
+			q.MaxTime = p.MaxTime;
+			lock (problems) problems[prob] = q;
 			return 0;
 		}
 
