@@ -1619,9 +1619,7 @@ namespace PimsGOalgorithm
             IXLPEquation pSpawnedEqn = modelBuilderCnvxRlx.MakeAddReturnEquationNew (rltRowName);		// None* constraints are excluded from the solver subsequently.
             pSpawnedEqn.EqnType = pOrigEqn.EqnType;
             pRLTrowInfo.RLTRow = pSpawnedEqn;
-            // The row info stores the new row's Rhs at this point, which is its default value, not
-            // the source row's Rhs.
-            pRLTrowInfo.OrigRowRhs = pSpawnedEqn.Rhs;
+            pRLTrowInfo.OrigRowRhs = pOrigEqn.Rhs;
             pRLTrowInfo.OrigRow = pOrigEqn;
             pRLTrowInfo.QVarMult = QVar;
             pRLTrowInfo.MultByQBndLo = true;
@@ -1791,7 +1789,7 @@ namespace PimsGOalgorithm
                 IXLPEquation pSpawnedEqn = modelBuilderCnvxRlx.MakeAddReturnEquationNew (rltRowName);		// None* constraints are excluded from the solver subsequently.
                 pSpawnedEqn.EqnType = pOrigEqn.EqnType;
                 pRLTrowInfo.RLTRow = pSpawnedEqn;
-                pRLTrowInfo.OrigRowRhs = pSpawnedEqn.Rhs;
+                pRLTrowInfo.OrigRowRhs = pOrigEqn.Rhs;
                 pRLTrowInfo.OrigRow = pOrigEqn;
                 pRLTrowInfo.QVarMult = QVar;
                 pRLTrowInfo.MultByQBndLo = false;
@@ -2597,6 +2595,153 @@ namespace PimsGOalgorithm
                 logStream.WriteLine();
             }
         }
-        public void InitializeConvexRelaxationStructures() { throw new NotImplementedException("PENDING-STUB"); }
+        /// <summary>
+        /// InitializeConvexRelaxationStructures function: creates the relaxation's copies of the
+        /// source variables (VarMapOrigToCnvxRlx, slot 0 unused), its objective variable, the
+        /// linear rows, the relaxation copies of the unique product terms with their W variables,
+        /// and the map from each bilinear Q variable to the linear rows connected to its terms.
+        /// The nonlinear rows are copied later by TransformOriginalNonlinearRows.
+        /// </summary>
+        public void InitializeConvexRelaxationStructures ()
+        {
+            if (XNLPSourceProblem == null)
+            {
+                throw new Exception (Strings.NoSourceProbSpecified);
+            }
+
+            IXLPMgr mgrOrig = XNLPSourceProblem;
+            IXLPMgr mgrCnvxRlx = ConvexRlxStructures.ConvexRelaxationXNLP;
+            IXLPModelBuilder builderCnvxRlx = mgrCnvxRlx.GetModelBuilderIntf();
+
+            // Variables in source order, so that a relaxation variable has its source's Index.
+            IXLPVariable[] varMap = new IXLPVariable [((IXLPMgrLP) mgrOrig).NumVariables + 1];
+            foreach (IXLPVariable origVar in ((IXLPMgrLP) mgrOrig).IVariableCollection)
+            {
+                IXLPVariable rlxVar = builderCnvxRlx.MakeAddReturnVariableNew (origVar.Name);
+                rlxVar.BoundLower = origVar.BoundLower;
+                rlxVar.BoundUpper = origVar.BoundUpper;
+                rlxVar.Value = origVar.Value;
+                rlxVar.Status = origVar.Status;
+                rlxVar.Active = origVar.Active;
+                varMap [origVar.Index] = rlxVar;
+            }
+            ConvexRlxStructures.VarMapOrigToCnvxRlx = varMap;
+
+            // The objective's infinite upper bound is made finite as ApplyArtificialBoundReduction
+            // does; GPoolAlgorithm recognises 100000 on its first call and installs its own bound.
+            if (((IXLPMgrLP) mgrOrig).ObjectiveVar != null)
+            {
+                IXLPVariable rlxObjVar = varMap [((IXLPMgrLP) mgrOrig).ObjectiveVar.Index];
+                if (rlxObjVar.BoundUpper >= 1.0e20)
+                {
+                    rlxObjVar.BoundUpper = rlxObjVar.BoundLower <= 100000 ? 100000 : 2 * rlxObjVar.BoundLower;
+                }
+                ((IXLPMgrLP) mgrCnvxRlx).ObjectiveVar = rlxObjVar;
+            }
+
+            // Linear rows; the objective row is kept even when its type would be ignored.
+            IXLPMatrix matrixOrig = ((IXLPMgrLP) mgrOrig).IMatrix;
+            foreach (IXLPEquation origEquation in ((IXLPMgrLP) mgrOrig).IEquationCollection)
+            {
+                if (IgnoredEquation (origEquation) || OrigNLPStructures.NonlinearRowsToProductTerms.ContainsKey (origEquation))
+                {
+                    continue;
+                }
+
+                IXLPEquation clonedEquation = (IXLPEquation) ((ICloneable) origEquation).Clone();
+                ((IXLPMgrLP) mgrCnvxRlx).IEquationCollection.AddEquationObject (clonedEquation);
+                if (origEquation == ((IXLPMgrLP) mgrOrig).ObjectiveRow)
+                {
+                    ((IXLPMgrLP) mgrCnvxRlx).ObjectiveRow = clonedEquation;
+                }
+
+                IXLPNonZero pNonZero = matrixOrig.RowFrstNonZeroObject (origEquation);
+                while (pNonZero != null) 
+                {
+                    builderCnvxRlx.MakeAddLinearNonZeroNew (clonedEquation, varMap [pNonZero.VariablePtr.Index], pNonZero.Coefficient);
+                    pNonZero = matrixOrig.RowNextNonZeroObject();
+                }
+            }
+
+            // Relaxation copies of the unique terms, each with its W variable. The bilinear terms
+            // come first so that an XQQ term can find its inner (X, Q) term.
+            foreach (UniqueBilinearity origUnique in OrigNLPStructures.UniqueBilinearities.Keys)
+            {
+                UniqueBilinearity rlxUnique = new UniqueBilinearity (varMap [origUnique.XVar.Index], varMap [origUnique.QVar.Index]);
+                ConvexRlxStructures.UniqueBilinearities.Add (rlxUnique, rlxUnique);
+                origUnique.RelatedUniqueBilinearity = rlxUnique;
+
+                WVariable termWVar = new BilinearityWVariable (rlxUnique);
+                rlxUnique.TermWVariable = termWVar;
+                AddOriginalTermWVariable (termWVar, rlxUnique.XVar, rlxUnique.QVar);
+            }
+
+            foreach (UniqueXQQTrilinearity origUnique in OrigNLPStructures.UniqueXQQTrilinearities.Keys)
+            {
+                UniqueXQQTrilinearity rlxUnique = new UniqueXQQTrilinearity (varMap [origUnique.XVar.Index], varMap [origUnique.QVar.Index]);
+                ConvexRlxStructures.UniqueXQQTrilinearities.Add (rlxUnique, rlxUnique);
+                origUnique.RelatedUniqueXQQTrilinearity = rlxUnique;
+                // Left null when no (X, Q) term exists; ConstructConvexEnvelopes then creates it.
+                rlxUnique.InnerUniqueBilinearTerm = (UniqueBilinearity) ConvexRlxStructures.UniqueBilinearities [new Bilinearity (rlxUnique.XVar, rlxUnique.QVar)];
+
+                WVariable termWVar = new XQQTrilinearityWVariable (rlxUnique);
+                rlxUnique.TermWVariable = termWVar;
+                AddOriginalTermWVariable (termWVar, rlxUnique.XVar, rlxUnique.QVar);
+            }
+
+            foreach (UniqueTrilinearity origUnique in OrigNLPStructures.UniqueTrilinearities.Keys)
+            {
+                UniqueTrilinearity rlxUnique = new UniqueTrilinearity (varMap [origUnique.XVar.Index], varMap [origUnique.QFreeVar.Index], varMap [origUnique.QPosVar.Index]);
+                ConvexRlxStructures.UniqueTrilinearities.Add (rlxUnique, rlxUnique);
+                origUnique.RelatedUniqueTrilinearity = rlxUnique;
+
+                WVariable termWVar = new TrilinearityWVariable (rlxUnique);
+                rlxUnique.TermWVariable = termWVar;
+                AddOriginalTermWVariable (termWVar, rlxUnique.XVar, rlxUnique.QFreeVar, rlxUnique.QPosVar);
+            }
+
+            // Each relaxation Q variable of a bilinear term lists the source linear rows connected
+            // to its terms, once each; ConstructCnvxRlxRLTRows multiplies them by Q.
+            foreach (UniqueBilinearity origUnique in OrigNLPStructures.UniqueBilinearities.Keys)
+            {
+                if (origUnique.UniqueConnectedLinearRows.Count == 0)
+                {
+                    continue;
+                }
+
+                IXLPVariable rlxQVar = origUnique.RelatedUniqueBilinearity.QVar;
+                ArrayList linearRows = (ArrayList) ConvexRlxStructures.UniqueBilinearQVarToOrigLinearRows [rlxQVar];
+                if (linearRows == null)
+                {
+                    linearRows = new ArrayList();
+                    ConvexRlxStructures.UniqueBilinearQVarToOrigLinearRows.Add (rlxQVar, linearRows);
+                }
+
+                foreach (IXLPEquation rowEqn in origUnique.UniqueConnectedLinearRows)
+                {
+                    if (!linearRows.Contains (rowEqn))
+                    {
+                        linearRows.Add (rowEqn);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Gives a W variable of a source term its relaxation column and lists it under the W
+        /// variables and under each of the term's variables.
+        /// </summary>
+        protected void AddOriginalTermWVariable (WVariable termWVar, params IXLPVariable[] termVars)
+        {
+            termWVar.FromOriginalNLP = true;
+            termWVar.XNLPVariable = ConvexRlxStructures.ConvexRelaxationXNLP.GetModelBuilderIntf().MakeAddReturnVariableNew (termWVar.Name);
+            termWVar.SetWVariableAttributes (ConvexRlxStructures);
+            ConvexRlxStructures.WVariableList.Add (termWVar);
+
+            foreach (IXLPVariable termVar in termVars)
+            {
+                ConvexRlxStructures.AddWVarRefToVarTable (termVar, termWVar);
+            }
+        }
     }
 }

@@ -3054,7 +3054,90 @@ namespace PimsGOalgorithm
         }
       }
     }
-    protected void PrepareTargetXNLPForTransformations() { throw new NotImplementedException("PENDING-STUB"); }
+    /// <summary>
+    /// Fills the (empty) target model with a full copy of the original: variables, equations,
+    /// linear nonzeros, product nonlinearities and the objective row and variable. The maps from
+    /// original Index to copied object are filled, and the per-run tables and added counts are
+    /// reset, so every pass of the suite works on the copy.
+    /// </summary>
+    protected void PrepareTargetXNLPForTransformations()
+    {
+      // A target that is missing or already holds a copy from an earlier run is started afresh.
+      if (this.transXNLPprob == null || this.transXNLPprob.NumVariables != 0 || this.transXNLPprob.NumEquations != 0)
+      {
+        this.InitializeTargetXNLP();
+      }
+      IXLPModelBuilder mdBuilder = this.transXNLPprob.GetModelBuilderIntf();
+      //
+      // original indices run 1..N, slot 0 stays unused
+      this.origVarIdx2TrfVar = new IXLPVariable[this.origXNLPprob.NumVariables + 1];
+      this.origEqnIdx2TrfEqn = new IXLPEquation[this.origXNLPprob.NumEquations + 1];
+      //
+      foreach (IXLPVariable pVar in this.origXNLPprob.IVariableCollection)
+      {
+        IXLPVariable tVar = mdBuilder.MakeAddReturnVariableNew(pVar.Name);
+        tVar.BoundLower = pVar.BoundLower;
+        tVar.BoundUpper = pVar.BoundUpper;
+        tVar.Value = pVar.Value;
+        tVar.Status = pVar.Status;
+        tVar.Active = pVar.Active;
+        this.origVarIdx2TrfVar[pVar.Index] = tVar;
+      }
+      //
+      IXLPMatrix iMat = this.origXNLPprob.IMatrix;
+      foreach (IXLPEquation pEqn in this.origXNLPprob.IEquationCollection)
+      {
+        IXLPEquation tEqn = mdBuilder.MakeAddReturnEquationNew(pEqn.Name);
+        tEqn.EqnType = pEqn.EqnType;
+        tEqn.Rhs = pEqn.Rhs;
+        tEqn.Range = pEqn.Range;
+        tEqn.Active = pEqn.Active;
+        this.origEqnIdx2TrfEqn[pEqn.Index] = tEqn;
+        // every nonzero is copied, including the zero-coefficient ones of product-only participants
+        IXLPNonZero nlNonZero = iMat.RowFrstNonZeroObject(pEqn);
+        while (nlNonZero != null)
+        {
+          mdBuilder.MakeAddLinearNonZeroNew(tEqn, this.origVarIdx2TrfVar[nlNonZero.VariablePtr.Index], nlNonZero.Coefficient);
+          nlNonZero = iMat.RowNextNonZeroObject();
+        }
+      }
+      //
+      foreach (IXLPNonLinearity nln in this.origXNLPprob.INonLinearityCollection)
+      {
+        IXLPNonLinearity nlnClone = ((IXLPNonLinearityList)this.transXNLPprob.INonLinearModel).CreateNonLinearityObject(nln.NlrType);
+        nlnClone.EquationPtr = this.origEqnIdx2TrfEqn[nln.EquationPtr.Index];
+        // every variable entry is copied, repeats included, and every constant in order
+        for (IXLPVariable nlVar = nln.FrstVar(); nlVar != null; nlVar = nln.NextVar())
+        {
+          nlnClone.AddVariableObject(this.origVarIdx2TrfVar[nlVar.Index]);
+        }
+        for (IXLPNLConstant nlcst = nln.FrstNLConst(); nlcst != null; nlcst = nln.NextNLConst())
+        {
+          nlnClone.AddNLConstantObject(nlcst.Value);
+        }
+        mdBuilder.AddNonLinearity(nlnClone);
+      }
+      //
+      if (this.origXNLPprob.ObjectiveRow != null)
+      {
+        this.transXNLPprob.ObjectiveRow = this.origEqnIdx2TrfEqn[this.origXNLPprob.ObjectiveRow.Index];
+      }
+      if (this.origXNLPprob.ObjectiveVar != null)
+      {
+        this.transXNLPprob.ObjectiveVar = this.origVarIdx2TrfVar[this.origXNLPprob.ObjectiveVar.Index];
+      }
+      //
+      // per-run state: the bilinear/trilinear tables are only created when missing, and the
+      // added counts are read back by the algorithm
+      this.uniqueBilinearityTable = null;
+      this.ublToSubVarTable = null;
+      this.utlToSubVarTable = null;
+      this.uniqueTrilinearityTable = null;
+      this.genControlParams.NumAddedTransformationVar = 0;
+      this.genControlParams.NumAddedTransformationEqn = 0;
+      //
+      this.transXNLPprob.ProcessFullCollection();
+    }
     //
   }
   //

@@ -891,6 +891,182 @@ namespace PimsGOalgorithm
       transXNLPprob.AlgebraicDisplay(LogStream);
     }
     #endregion
-    public void PerformTransformationSuite(bool bInitialCR) { throw new NotImplementedException("PENDING-STUB"); }
+    /// <summary>
+    /// Runs the identify passes on the original (RBAL and general linear substitutions, as the
+    /// switches say), then builds TransformedXNLPProblem from the original with the
+    /// substitutions applied. With bInitialCR no pass runs and the target is a plain copy.
+    /// </summary>
+    public void PerformTransformationSuite(bool bInitialCR)
+    {
+      // A target that is missing or already holds a copy from an earlier run is started afresh.
+      if (transXNLPprob == null || transXNLPprob.NumVariables != 0 || transXNLPprob.NumEquations != 0)
+        InitializeTargetXNLP();
+
+      // The identify passes create their tables only on pass 0, and the general linear pass reads
+      // the RBAL tables even when no RBAL pass ran.
+      identifyRBALPass = 0;
+      identifyGenLinPass = 0;
+      rbalSubVarToSubRecord = new Hashtable();
+      rbalRowToSubRecord = new Hashtable();
+      rbalReplVarToEntryTable = new Hashtable();
+
+      PrepareTargetXNLPForTransformations();
+      if (!bInitialCR)
+      {
+        if (PerformRBALSubstitutions != 0)
+        {
+          IdentifyRBALSubstitutions();
+          if (TraceLevel > 0) DumpRBALSubstitutionTables();
+        }
+        if (PerformGeneralLinearSubstitutions != 0)
+        {
+          IdentifyGenLinSubstitutions();
+          RefreshRbalSubstitutionsForGenLin();
+          UpdateMasterSubTable();
+          if (TraceLevel > 0)
+          {
+            DumpGenLinSubstitutionTables();
+            DumpMasterSubTable();
+          }
+        }
+      }
+
+      BuildTransformedProblem();
+
+      if (!bInitialCR && PerformGeneralLinearSubstitutions != 0)
+        ProcessTightestReplacementVarBounds();
+      FinalizeTransformations();
+    }
+
+    /// <summary>
+    /// Copies the original into the target: every variable that is not substituted, every row
+    /// that is still active (positive Index), and each row's linear and product terms with the
+    /// substituted variables replaced by their replacement terms.
+    /// </summary>
+    protected void BuildTransformedProblem()
+    {
+      IXLPModelBuilder mdBuilder = transXNLPprob.GetModelBuilderIntf();
+      origVarIdx2TrfVar = new IXLPVariable[origXNLPprob.NumVariables + 1];
+      origEqnIdx2TrfEqn = new IXLPEquation[origXNLPprob.NumEquations + 1];
+
+      foreach (IXLPVariable var in origXNLPprob.IVariableCollection)
+      {
+        if (masterSubTable.ContainsKey(var))
+          continue;
+        IXLPVariable tVar = mdBuilder.MakeAddReturnVariableNew(var.Name);
+        tVar.BoundLower = var.BoundLower;
+        tVar.BoundUpper = var.BoundUpper;
+        tVar.Value = var.Value;
+        tVar.Status = var.Status;
+        tVar.Active = var.Active;
+        origVarIdx2TrfVar[var.Index] = tVar;
+      }
+
+      IXLPMatrix curMat = origXNLPprob.IMatrix;
+      foreach (IXLPEquation eqn in origXNLPprob.IEquationCollection)
+      {
+        // Rows eliminated by the identify passes carry a negated Index.
+        if (eqn.Index <= 0)
+          continue;
+        IXLPEquation tEqn = mdBuilder.MakeAddReturnEquationNew(eqn.Name);
+        tEqn.EqnType = eqn.EqnType;
+        tEqn.Rhs = eqn.Rhs;
+        tEqn.Range = eqn.Range;
+        tEqn.Active = eqn.Active;
+        origEqnIdx2TrfEqn[eqn.Index] = tEqn;
+
+        // Several terms may land on one kept variable; the builder adds them up on its nonzero.
+        IXLPNonZero coef = curMat.RowFrstNonZeroObject(eqn);
+        while (coef != null)
+        {
+          if (coef.NumNonLinear == 0 || coef.Coefficient != 0)
+          {
+            foreach (RuleTerm term in ResolveSubstitutedVariable(coef.VariablePtr, coef.Coefficient))
+              mdBuilder.MakeAddLinearNonZeroNew(tEqn, origVarIdx2TrfVar[term.Var.Index], term.Coeff);
+          }
+          coef = curMat.RowNextNonZeroObject();
+        }
+      }
+
+      foreach (IXLPNonLinearity nonLin in origXNLPprob.INonLinearityCollection)
+      {
+        if (nonLin.EquationPtr.Index <= 0)
+          continue;
+
+        // A product expands into one product per combination of replacement terms of its
+        // variable entries, e.g. C*Q with C = 2*A - B gives 2*A*Q and -B*Q.
+        ArrayList prodCoefs = new ArrayList();
+        ArrayList prodVars = new ArrayList();
+        prodCoefs.Add(nonLin.FrstNLConst().Value);
+        prodVars.Add(new ArrayList());
+        for (IXLPVariable var = nonLin.FrstVar(); var != null; var = nonLin.NextVar())
+        {
+          if (masterSubTable.ContainsKey(var) && nonLin.NlrType != (short)XLPNLRType.Product)
+            throw new Exception("Non Product type nonlinearity with a substitution variable");
+          ArrayList terms = ResolveSubstitutedVariable(var, 1.0);
+          ArrayList newCoefs = new ArrayList();
+          ArrayList newVars = new ArrayList();
+          for (int i = 0; i < prodCoefs.Count; i++)
+          {
+            foreach (RuleTerm term in terms)
+            {
+              ArrayList vars = new ArrayList((ArrayList)prodVars[i]);
+              vars.Add(term.Var);
+              newCoefs.Add((double)prodCoefs[i] * term.Coeff);
+              newVars.Add(vars);
+            }
+          }
+          prodCoefs = newCoefs;
+          prodVars = newVars;
+        }
+
+        for (int i = 0; i < prodCoefs.Count; i++)
+        {
+          IXLPNonLinearity nlnClone = ((IXLPNonLinearityList)transXNLPprob.INonLinearModel).CreateNonLinearityObject(nonLin.NlrType);
+          nlnClone.EquationPtr = origEqnIdx2TrfEqn[nonLin.EquationPtr.Index];
+          foreach (IXLPVariable var in (ArrayList)prodVars[i])
+            nlnClone.AddVariableObject(origVarIdx2TrfVar[var.Index]);
+          // The first constant is the product coefficient; any later constants are copied as they are.
+          nlnClone.AddNLConstantObject((double)prodCoefs[i]);
+          nonLin.FrstNLConst();
+          for (IXLPNLConstant nlcst = nonLin.NextNLConst(); nlcst != null; nlcst = nonLin.NextNLConst())
+            nlnClone.AddNLConstantObject(nlcst.Value);
+          mdBuilder.AddNonLinearity(nlnClone);
+        }
+      }
+
+      if (origXNLPprob.ObjectiveRow != null && origXNLPprob.ObjectiveRow.Index > 0)
+        transXNLPprob.ObjectiveRow = origEqnIdx2TrfEqn[origXNLPprob.ObjectiveRow.Index];
+      if (origXNLPprob.ObjectiveVar != null)
+        transXNLPprob.ObjectiveVar = origVarIdx2TrfVar[origXNLPprob.ObjectiveVar.Index];
+
+      transXNLPprob.ProcessFullCollection();
+    }
+
+    /// <summary>
+    /// Expands coef * var into terms on variables that are kept: a general linear substituted
+    /// variable becomes its ReplCoeff * ReplVar, and an RBAL collector the sum of its
+    /// SubEntries, each followed down further substitutions.
+    /// </summary>
+    protected ArrayList ResolveSubstitutedVariable(IXLPVariable var, double coef)
+    {
+      ArrayList terms = new ArrayList();
+      object sub = masterSubTable[var];
+      if (sub is GenLinSubRecord)
+      {
+        GenLinSubRecord rec = (GenLinSubRecord)sub;
+        terms.AddRange(ResolveSubstitutedVariable(rec.ReplVar, coef * rec.ReplCoeff));
+      }
+      else if (sub is RBALsubRecord)
+      {
+        foreach (SubstitutionLinearEntry entry in ((RBALsubRecord)sub).SubEntries.Values)
+          terms.AddRange(ResolveSubstitutedVariable(entry.Var, coef * entry.Coeff));
+      }
+      else
+      {
+        terms.Add(new RuleTerm(coef, var, var.BoundLower, var.BoundUpper));
+      }
+      return terms;
+    }
   }
 }
