@@ -69,6 +69,28 @@ internal static class TestModels
 		return mgr;
 	}
 
+	/// <summary>
+	/// A flow F_P in [0, 50] whose spec row holds the three-variable product F_P * QSULA * QDENA, with
+	/// QSULA in [qaLo, 3] and QDENA in [2, 4]; the objective is F_P.
+	/// </summary>
+	internal static IXLPMgr BuildTrilinear(double qaLo = 1)
+	{
+		IXLPMgr mgr = new XLPMgr();
+		IXLPModelBuilder b = mgr.GetModelBuilderIntf();
+		((IXLPMgrLP)mgr).ModelTitle = "TRI";
+		IXLPVariable obj = Var(b, "_ObjVal", -1e20, 1e20);
+		IXLPVariable f = Var(b, "F_P", 0, 50);
+		IXLPVariable qa = Var(b, "QSULA", qaLo, 3);
+		IXLPVariable qb = Var(b, "QDENA", 2, 4);
+		IXLPEquation objRow = Row(b, "OBJ", 2, 0, obj, 1.0, f, -1.0);
+		IXLPEquation spec = Row(b, "TSPEC", 3, 0, f, -10.0);
+		AddProduct(mgr, spec, 1.0, f, qa, qb);
+		((IXLPMgrLP)mgr).ObjectiveRow = objRow;
+		((IXLPMgrLP)mgr).ObjectiveVar = obj;
+		((IXLPMgrLP)mgr).ProcessFullCollection();
+		return mgr;
+	}
+
 	/// <summary>Takes a model through GPoolTransformer and GPoolPreprocess in the caller's order.</summary>
 	internal static GPoolPreprocess BuildRelaxation(IXLPMgr orig, GPoolGenerationControl gen, StreamWriter log, bool copyOnly = false)
 	{
