@@ -1083,12 +1083,5 @@ namespace PimsGOalgorithm
             return candVarEntry;
         }//protected BoundUpdateCandidateVarEntry NewMasterCandidateBoundUpdateEntry(IXLPVariable crVarCandidate)
         #endregion
-        protected void FirstLoadInitializeConvexRelaxationLP() { throw new NotImplementedException("PENDING-STUB"); }
-        protected void ApplyActiveBoundUpdateRLTConstraintSetToCR() { throw new NotImplementedException("PENDING-STUB"); }
-        protected void DeactivateFullRLTConstraintSet() { throw new NotImplementedException("PENDING-STUB"); }
-        protected void SuccessiveRLTReactivation() { throw new NotImplementedException("PENDING-STUB"); }
-        protected void ResetRefCountWvarsFromRLTConstraints() { throw new NotImplementedException("PENDING-STUB"); }
-        protected void CumulativeResetRefCountWvarsFromRLTConstraints() { throw new NotImplementedException("PENDING-STUB"); }
-        public void LoadInitializeConvexRelaxationLP() { throw new NotImplementedException("PENDING-STUB"); }
     }//public class GPoolAlgorithm : IGPoolAlgorithm
 }//namespace PimsGOalgorithm
