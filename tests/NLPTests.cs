@@ -92,14 +92,16 @@ public class NLPTests : IDisposable
 	[Fact]
 	public void ImprovedSolutionRewritesXmpsWithBoundsAndValuesKeepingBackup()
 	{
-		string mps = Path.Combine(dir, "hp1.mps");
-		File.WriteAllText(mps, "old model");
 		GPoolAlgorithm ga = BuildAlgorithm();
 		ga.AlgorithmControl.ReWriteXmpsAtSolution = true;
 		ga.InitializeGPoolAlgorithm();
 		IXLPVariable fa = CRVar(ga, "FA_P");
 		fa.BoundUpper = 250;
 		fa.Value = 12.5;
+		// The model file is only ever replaced, never created.
+		Assert.Throws<Exception>(() => ga.UpdateAndWriteNonlinearProblem());
+		string mps = Path.Combine(dir, "hp1.mps");
+		File.WriteAllText(mps, "old model");
 		ga.UpdateAndWriteNonlinearProblem();
 		Assert.Equal("old model", File.ReadAllText(mps + ".bak"));
 		string text = File.ReadAllText(mps);
