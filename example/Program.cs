@@ -108,7 +108,7 @@ namespace PimsGOexample
 				alg.LPModelFileStem = "haverly";
 				alg.ModelXMPSname = "haverly";
 
-				IGPoolAlgorithm ga = new GPoolAlgorithm(alg, tr.TransformedXNLPProblem, new NLPSolverStandIn(), cr, new XpressControlData(), log);
+				IGPoolAlgorithm ga = new GPoolAlgorithm(alg, tr.TransformedXNLPProblem, new SlpNLPSolverService(), cr, new XpressControlData(), log);
 				ga.InitializeGPoolAlgorithm();
 				ga.MultiPassAlgorithm();
 
