@@ -511,7 +511,7 @@ namespace PimsGOalgorithm
         /// </summary>
         protected void SetupPIMSDetailedQualityBoundUpdating()
         {
-            string dataFileName = AlgorithmControl.WorkingDir + "\\" + AlgorithmControl.ModelXMPSname + "_pooltemp.dat";
+            string dataFileName = Path.Combine(AlgorithmControl.WorkingDir, AlgorithmControl.ModelXMPSname + "_pooltemp.dat");
             // Without the data file the detailed quality update is switched off for the rest of
             // the run rather than failing.
             if (!File.Exists(dataFileName)) {

@@ -69,9 +69,9 @@ namespace PimsGOalgorithm
 			// Open binary tableau data file
 			string fname;
 			if (xmpsname != null) {
-				// With a name given, the file is "<dir>\<name>_pooltemp.dat"; without one, the
-				// suffix is appended directly to workingDir.
-				fname = workingDir + "\\" + xmpsname + "_pooltemp.dat";
+				// With a name given, the file is "<name>_pooltemp.dat" in workingDir; without one,
+				// the suffix is appended directly to workingDir.
+				fname = Path.Combine(workingDir, xmpsname + "_pooltemp.dat");
 			} else {
 				fname = workingDir + "_pooltemp.dat";
 			}
