@@ -43,7 +43,7 @@ namespace PimsGOalgorithm
             }
             catch (Exception e)
             {
-                logStream.WriteLine(Strings.LoadLPFailure + " " + e.Message);
+                logStream.WriteLine(Strings.LoadLPFailure + " = " + e.Message);
                 AlgorithmState.AlgorithmHalt = (int)GPoolAlgorithmState.eGPoolAlgHalt.Halt;
                 return;
             }
@@ -95,7 +95,7 @@ namespace PimsGOalgorithm
             }
             catch (Exception e)
             {
-                logStream.WriteLine(Strings.LoadLPFailure + " " + e.Message);
+                logStream.WriteLine(Strings.LoadLPFailure + " = " + e.Message);
                 AlgorithmState.AlgorithmHalt = (int)GPoolAlgorithmState.eGPoolAlgHalt.Halt;
             }
         }
@@ -153,9 +153,9 @@ namespace PimsGOalgorithm
             AlgorithmState.CurrentActiveCRRowCount -= rltDeactivatorObjectList.Count;
 
             logStream.WriteLine(Strings.ActiveRLTConstraintSet);
-            logStream.WriteLine("  " + Strings.RLTRowsDropped + " " + rltDropped);
-            logStream.WriteLine("  " + Strings.NumberConvexEnvelopeConstraintsDropped + " " + (rltDeactivatorObjectList.Count - rltDropped));
-            logStream.WriteLine("  " + Strings.NumCRActiveRLTBoundUpdate + " " + rltKept);
+            logStream.WriteLine("  " + Strings.RLTRowsDropped + " = " + rltDropped);
+            logStream.WriteLine("  " + Strings.NumberConvexEnvelopeConstraintsDropped + " = " + (rltDeactivatorObjectList.Count - rltDropped));
+            logStream.WriteLine("  " + Strings.NumCRActiveRLTBoundUpdate + " = " + rltKept);
             logStream.WriteLine();
         }
 
@@ -207,9 +207,9 @@ namespace PimsGOalgorithm
             AlgorithmState.CurrentActiveRLTrowCount = CountActiveCRRLTRows();
             AlgorithmState.CurrentActiveCErowCount = 0;
 
-            logStream.WriteLine("  " + Strings.NumberRLTConstraintsDropped + " " + rltDropped);
-            logStream.WriteLine("  " + Strings.NumberRLTWvarConvexEnvelopeConstraintsDropped + " " + ceDropped);
-            logStream.WriteLine("  " + Strings.TotalNumberConstraintsDropped + " " + (rltDropped + ceDropped));
+            logStream.WriteLine("  " + Strings.NumberRLTConstraintsDropped + " = " + rltDropped);
+            logStream.WriteLine("  " + Strings.NumberRLTWvarConvexEnvelopeConstraintsDropped + " = " + ceDropped);
+            logStream.WriteLine("  " + Strings.TotalNumberConstraintsDropped + " = " + (rltDropped + ceDropped));
             logStream.WriteLine();
             DumpRLTStatus2();
         }
@@ -250,7 +250,7 @@ namespace PimsGOalgorithm
                     info.ReActivateCR = false;
                     reactivated.Add(info);
                     if (AlgorithmControl.LogRLTDropping)
-                        logStream.WriteLine("  " + Strings.ViolatedRLTSetToActive + " " + info.RLTRow.Name);
+                        logStream.WriteLine("  " + Strings.ViolatedRLTSetToActive + " = " + info.RLTRow.Name);
                 }
                 if (edits.Count == 0)
                 {
@@ -263,8 +263,8 @@ namespace PimsGOalgorithm
                 totalReactivated += edits.Count;
                 int ceCount = AlgorithmState.CurrentActiveCErowCount;
                 ResetRefCountWvarsFromRLTConstraints();
-                logStream.WriteLine("  " + Strings.NumAddRLTConstraintsReactivated + " " + edits.Count);
-                logStream.WriteLine("  " + Strings.NumAddRLTWvarConvexEnvConstraintsReactivated + " " + (AlgorithmState.CurrentActiveCErowCount - ceCount));
+                logStream.WriteLine("  " + Strings.NumAddRLTConstraintsReactivated + " = " + edits.Count);
+                logStream.WriteLine("  " + Strings.NumAddRLTWvarConvexEnvConstraintsReactivated + " = " + (AlgorithmState.CurrentActiveCErowCount - ceCount));
 
                 SolveBaseConvexRelaxation(islv);
                 if (!LastBaseSolveOptimal())
@@ -292,13 +292,13 @@ namespace PimsGOalgorithm
                     ResetRefCountWvarsFromRLTConstraints();
                     int ceDropped = DeactivateUnreferencedWvarEnvelopes();
                     totalReDeactivated += reEdits.Count + ceDropped;
-                    logStream.WriteLine("  " + Strings.NumAddRLTConstraintsReDeactivated + " " + reEdits.Count);
-                    logStream.WriteLine("  " + Strings.NumAddRLTWvarConvexEnvConstraintsReDeactivated + " " + ceDropped);
+                    logStream.WriteLine("  " + Strings.NumAddRLTConstraintsReDeactivated + " = " + reEdits.Count);
+                    logStream.WriteLine("  " + Strings.NumAddRLTWvarConvexEnvConstraintsReDeactivated + " = " + ceDropped);
                 }
 
                 double delta = AlgorithmState.RelativeDeltaSuccCRObjectiveValue;
                 AlgorithmState.PreviousSuccConvexRlxObjectiveValue = AlgorithmState.ConvexRlxObjectiveValue;
-                logStream.WriteLine("  " + Strings.ChangeInSuccessiveCRObjVal + " " + delta);
+                logStream.WriteLine("  " + Strings.ChangeInSuccessiveCRObjVal + " = " + delta);
                 if (delta <= AlgorithmControl.RelativeDeltaSuccCRObjValTol)
                 {
                     logStream.WriteLine("  " + Strings.NoFurtherImprovementInSuccessiveCRObjVal);
@@ -307,10 +307,10 @@ namespace PimsGOalgorithm
             }
 
             AlgorithmState.CurrentActiveRLTrowCount = CountActiveCRRLTRows();
-            logStream.WriteLine("  " + Strings.TotalNumAddConstraintsReactivated + " " + totalReactivated);
-            logStream.WriteLine("  " + Strings.TotalNumAddConstraintsReDeactivated + " " + totalReDeactivated);
-            logStream.WriteLine("  " + Strings.NumActiveRLT + " " + AlgorithmState.CurrentActiveRLTrowCount);
-            logStream.WriteLine("  " + Strings.FinalNumConstraints + " " + AlgorithmState.CurrentActiveCRRowCount);
+            logStream.WriteLine("  " + Strings.TotalNumAddConstraintsReactivated + " = " + totalReactivated);
+            logStream.WriteLine("  " + Strings.TotalNumAddConstraintsReDeactivated + " = " + totalReDeactivated);
+            logStream.WriteLine("  " + Strings.NumActiveRLT + " = " + AlgorithmState.CurrentActiveRLTrowCount);
+            logStream.WriteLine("  " + Strings.FinalNumConstraints + " = " + AlgorithmState.CurrentActiveCRRowCount);
             logStream.WriteLine();
             DumpRLTStatus2();
         }
@@ -352,11 +352,11 @@ namespace PimsGOalgorithm
                 foreach (WVariable w in ConvexRlxStructures.WVariableList)
                 {
                     if (w.FromOriginalNLP && !w.Active)
-                        logStream.WriteLine("  " + Strings.OrgNLPWVarNotActive + " " + w.Name);
+                        logStream.WriteLine("  " + Strings.OrgNLPWVarNotActive + " = " + w.Name);
                     else if (!w.Active)
-                        logStream.WriteLine("  " + Strings.WVarNotActive + " " + w.Name);
+                        logStream.WriteLine("  " + Strings.WVarNotActive + " = " + w.Name);
                     else if (!w.FromOriginalNLP && w.RefCntRLT == 0)
-                        logStream.WriteLine("  " + Strings.WVarActiveWithZeroRef + " " + w.Name);
+                        logStream.WriteLine("  " + Strings.WVarActiveWithZeroRef + " = " + w.Name);
                 }
         }
 
