@@ -1,7 +1,9 @@
 using System;
 using System.IO;
 using PimsGOalgorithm;
+using PimsGOxlp;
 using Xunit;
+using static TestModels;
 
 /// <summary>Quality bounds from the tableau file &lt;model&gt;_pooltemp.dat (QualityBoundEvaluator).</summary>
 public class QualityTableauTests : IDisposable
@@ -18,7 +20,7 @@ public class QualityTableauTests : IDisposable
 	/// indirect entry (999) and crude CRC (sulphur crcToX); product Y takes stream TRT, made from PL1 by
 	/// the pcalc V = 0.5 x + 0.25, through a pcalc entry (998) and CRC. pcalcRows 0 leaves out the pcalc.
 	/// </summary>
-	internal static void WriteTableau(string file, float crcToX = 2f, int pcalcRows = 1)
+	static void WriteTableau(string file, float crcToX = 2f, int pcalcRows = 1)
 	{
 		string[] cols = { "RHS", "MIN", "MAX", "COUNT", "SPL1CRA", "SPL1CRB", "BPRXPL1", "BPRXCRC", "BPRYTRT", "BPRYCRC" };
 		string[] rows = { "RBALPL1", "RSULPL1", "RDENPL1", "RBALPRX", "RSULPRX", "RBALPRY", "RSULPRY" };
@@ -44,6 +46,68 @@ public class QualityTableauTests : IDisposable
 			w.Write("SUL".PadRight(8).ToCharArray());
 			if (pcalcRows > 0) { w.Write(0.5f); w.Write(0.25f); }
 		}
+	}
+
+	/// <summary>
+	/// HP1 (TestModels.BuildHP1) with refinery names: crudes CRA and CRB (sulphur 3 and 1) into pool PL1
+	/// (streams S...), PL1 and crude CRC into products X and Y (blends B...), the pool's sulphur QSULPL1 in
+	/// row RSULPL1 and its density QDENPL1 (0.875 from both crudes) in row RDENPL1.
+	/// </summary>
+	static IXLPMgr BuildModel()
+	{
+		IXLPMgr mgr = new XLPMgr();
+		IXLPModelBuilder b = mgr.GetModelBuilderIntf();
+		((IXLPMgrLP)mgr).ModelTitle = "TABMDL";
+		IXLPVariable obj = Var(b, "_ObjVal", -1e20, 1e20);
+		IXLPVariable fa = Var(b, "SPL1CRA", 0, 300);
+		IXLPVariable fb = Var(b, "SPL1CRB", 0, 300);
+		IXLPVariable fcx = Var(b, "BPRXCRC", 0, 100);
+		IXLPVariable fcy = Var(b, "BPRYCRC", 0, 200);
+		IXLPVariable fpx = Var(b, "BPRXPL1", 0, 100);
+		IXLPVariable fpy = Var(b, "BPRYPL1", 0, 200);
+		IXLPVariable qs = Var(b, "QSULPL1", 1, 3);
+		IXLPVariable qd = Var(b, "QDENPL1", 0.8, 0.9);
+		IXLPEquation objRow = Row(b, "OBJ", 2, 0, obj, 1.0, fpx, -9.0, fpy, -15.0, fa, 6.0, fb, 16.0, fcx, 1.0, fcy, -5.0);
+		Row(b, "RBALPL1", 2, 0, fa, 1.0, fb, 1.0, fpx, -1.0, fpy, -1.0);
+		IXLPEquation sul = Row(b, "RSULPL1", 2, 0, fa, -3.0, fb, -1.0);
+		AddProduct(mgr, sul, 1.0, fpx, qs);
+		AddProduct(mgr, sul, 1.0, fpy, qs);
+		IXLPEquation den = Row(b, "RDENPL1", 2, 0, fa, -0.875, fb, -0.875);
+		AddProduct(mgr, den, 1.0, fpx, qd);
+		AddProduct(mgr, den, 1.0, fpy, qd);
+		Row(b, "XDEM", 3, 100, fpx, 1.0, fcx, 1.0);
+		Row(b, "YDEM", 3, 200, fpy, 1.0, fcy, 1.0);
+		IXLPEquation xspec = Row(b, "XSPEC", 3, 0, fpx, -2.5, fcx, -0.5);
+		AddProduct(mgr, xspec, 1.0, fpx, qs);
+		IXLPEquation yspec = Row(b, "YSPEC", 3, 0, fpy, -1.5, fcy, 0.5);
+		AddProduct(mgr, yspec, 1.0, fpy, qs);
+		((IXLPMgrLP)mgr).ObjectiveRow = objRow;
+		((IXLPMgrLP)mgr).ObjectiveVar = obj;
+		((IXLPMgrLP)mgr).ProcessFullCollection();
+		return mgr;
+	}
+
+	[Fact]
+	public void TransformerFixesPinchedQualityAndTightensTheOther()
+	{
+		WriteTableau(Path.Combine(dir, "TABMDL_pooltemp.dat"));
+		GPoolGenerationControl gen = new GPoolGenerationControl();
+		gen.PerformPinchedQualityBndAnalysis = true;
+		gen.PerformFixedVariableEliminations = false;	// these passes would drop the fixed quality,
+		gen.PerformGenLinSubstitutions = false;			// which is in no row any more
+		gen.ModelNameRoot = Path.Combine(dir, "TABMDL");
+		IGPoolTransformer tr = new GPoolTransformer(BuildModel(), gen);
+		tr.LogStream = StreamWriter.Null;
+		tr.InitializeTargetXNLP();
+		tr.PerformTransformationSuite(false);
+		IXLPMgr t = tr.TransformedXNLPProblem;
+		IXLPVariable qs = t.IVariableCollection.VarNameLookup("QSULPL1");
+		IXLPVariable qd = t.IVariableCollection.VarNameLookup("QDENPL1");
+		Assert.Equal(new[] { 1.25, 2.75 }, new[] { qs.BoundLower, qs.BoundUpper });
+		Assert.Equal(new[] { 0.875, 0.875 }, new[] { qd.BoundLower, qd.BoundUpper });
+		Assert.Equal(3, qd.Status);
+		Assert.Null(t.IEquationCollection.EqnNameLookup("RDENPL1"));
+		Assert.NotNull(t.IEquationCollection.EqnNameLookup("RSULPL1"));
 	}
 
 	[Fact]
