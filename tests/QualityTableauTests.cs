@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text;
 using PimsGOalgorithm;
 using PimsGOxlp;
 using Xunit;
@@ -108,6 +109,56 @@ public class QualityTableauTests : IDisposable
 		Assert.Equal(3, qd.Status);
 		Assert.Null(t.IEquationCollection.EqnNameLookup("RDENPL1"));
 		Assert.NotNull(t.IEquationCollection.EqnNameLookup("RSULPL1"));
+	}
+
+	/// <summary>
+	/// Takes the model through the relaxation into GPoolAlgorithm with detailed quality updates from
+	/// dir/TABMDL_pooltemp.dat, initialises it and runs the given number of passes; returns the log.
+	/// </summary>
+	string RunAlgorithm(int passes, out GPoolAlgorithm alg)
+	{
+		MemoryStream mem = new MemoryStream();
+		StreamWriter log = new StreamWriter(mem);
+		GPoolPreprocess pp = BuildRelaxation(BuildModel(), new GPoolGenerationControl(), log);
+		GPoolAlgorithmControl ctl = new GPoolAlgorithmControl();
+		ctl.IntegrateNLPSolver = false;
+		ctl.WorkingDir = dir;
+		ctl.ModelXMPSname = "TABMDL";
+		ctl.LPModelFileStem = Path.Combine(dir, "TABMDL");
+		ctl.AlgBoundUpdateControls.NumberBoundUpdatePasses = passes;
+		ctl.AlgBoundUpdateControls.DropInactiveLRLT = false;
+		ctl.AlgBoundUpdateControls.OriginalModeCandidateList = true;
+		ctl.AlgBoundUpdateControls.PerformDetailedQualityBoundUpdates = true;
+		alg = new GPoolAlgorithm(ctl, pp.XNLPSourceProblem, null, pp.ConvexRlxStructures, new XpressControlData(), log);
+		alg.InitializeGPoolAlgorithm();
+		if (passes > 0) alg.MultiPassAlgorithm();
+		alg.FinalizeAlgorithm();
+		return Encoding.UTF8.GetString(mem.ToArray());
+	}
+
+	// The tableau's crude sulphur (2.75, 1.25) is narrower than the model's (3, 1), so the relaxation's
+	// LPs leave QSULPL1 wider than the tableau does after the pass.
+	[Fact]
+	public void AlgorithmTightensQualityBoundsFromTableauAfterEachPass()
+	{
+		WriteTableau(Path.Combine(dir, "TABMDL_pooltemp.dat"));
+		GPoolAlgorithm alg;
+		string log = RunAlgorithm(1, out alg);
+		IXLPVariable qs = alg.ConvexRlxStructures.ConvexRelaxationXNLP.IVariableCollection.VarNameLookup("QSULPL1");
+		Assert.Equal(new[] { 1.25, 2.75 }, new[] { qs.BoundLower, qs.BoundUpper });
+		Assert.Contains(Strings.QualityVariableBoundsUpdate + Environment.NewLine + Environment.NewLine + " ... QSULPL1", log);
+		Assert.Contains(string.Format(Strings.QualityVarFixed, "QDENPL1", 0.875), log);
+		Assert.Contains(Strings.QualityBoundUpdateFromTablueaSummary, log);
+		Assert.Contains(string.Format(Strings.UpdatedBoundStats, 1, 1, 100, 1, 1, 100), log);
+	}
+
+	[Fact]
+	public void AlgorithmWithoutTableauFileSwitchesDetailedUpdatesOff()
+	{
+		GPoolAlgorithm alg;
+		string log = RunAlgorithm(0, out alg);
+		Assert.False(alg.AlgorithmControl.AlgBoundUpdateControls.PerformDetailedQualityBoundUpdates);
+		Assert.Contains(string.Format(Strings.PoolTempFileNotExist, Path.Combine(dir, "TABMDL_pooltemp.dat")), log);
 	}
 
 	[Fact]
