@@ -139,7 +139,7 @@ public class QualityTableauTests : IDisposable
 	// The tableau's crude sulphur (2.75, 1.25) is narrower than the model's (3, 1), so the relaxation's
 	// LPs leave QSULPL1 wider than the tableau does after the pass.
 	[Fact]
-	public void AlgorithmTightensQualityBoundsFromTableauAfterEachPass()
+	public void AlgorithmTightensQualityBoundsFromTableauAfterPass()
 	{
 		WriteTableau(Path.Combine(dir, "TABMDL_pooltemp.dat"));
 		GPoolAlgorithm alg;
