@@ -87,7 +87,7 @@ public class RelaxationTests
 		{
 			IXLPVariable c = V(t, v.Name);
 			Assert.NotSame(v, c);
-			Assert.Equal((v.Index, v.BoundLower, v.BoundUpper), (c.Index, c.BoundLower, c.BoundUpper));
+			Assert.Equal((v.Index, v.BoundLower, v.BoundUpper, v.NumNZ, v.NumNonLinear), (c.Index, c.BoundLower, c.BoundUpper, c.NumNZ, c.NumNonLinear));
 			v.Value = c.Value = 1.5 * v.Index;
 		}
 		foreach (IXLPEquation e in orig.IEquationCollection)
@@ -97,24 +97,28 @@ public class RelaxationTests
 			Assert.Equal(Coefs(orig, e), Coefs(t, c));
 			Assert.Equal(Activity(orig, e), Activity(t, c), 9);
 		}
+		Assert.Equal((3, 4), (V(t, "QSULPL1").NumNZ, V(t, "QSULPL1").NumNonLinear));
 		Assert.Same(E(t, "OBJ"), t.ObjectiveRow);
 		Assert.Same(V(t, "_ObjVal"), t.ObjectiveVar);
 	}
 
 	[Fact]
-	public void SuiteFoldsAFixedQualityIntoTheCopy()
+	public void SuiteFoldsFixedVariablesIntoTheCopy()
 	{
 		IXLPMgr orig = TestModels.BuildHP1();
-		V(orig, "QSULPL1").BoundLower = 2;
-		V(orig, "QSULPL1").BoundUpper = 2;
+		V(orig, "QSULPL1").BoundLower = V(orig, "QSULPL1").BoundUpper = 2;
+		V(orig, "FB_P").BoundLower = V(orig, "FB_P").BoundUpper = 100;
 		IXLPMgr t = Transform(new GPoolTransformer(orig, new GPoolGenerationControl()), false);
 
 		Assert.Null(V(t, "QSULPL1"));
+		Assert.Equal(new[] { 1, 2, 3, 4, 5, 6 }, t.IVariableCollection.Cast<IXLPVariable>().Select(v => v.Index));
 		// 2*FP_X from the product lands on the row's existing FP_X nonzero
 		IXLPEquation xspec = E(t, "XSPEC");
 		Assert.Equal(Dict(("FP_X", -0.5), ("FC_X", -0.5)), Coefs(t, xspec));
 		Assert.Equal((2, 0), (xspec.NumNZ, xspec.NumNonLinear));
-		Assert.Equal(Dict(("FA_P", -3), ("FB_P", -1), ("FP_X", 2), ("FP_Y", 2)), Coefs(t, E(t, "PQUAL")));
+		// -1*FB_P with FB_P = 100 moves to the right-hand side
+		Assert.Equal(Dict(("FA_P", -3), ("FP_X", 2), ("FP_Y", 2)), Coefs(t, E(t, "PQUAL")));
+		Assert.Equal(100, E(t, "PQUAL").Rhs);
 		// the original keeps its products
 		Assert.Equal(1, E(orig, "XSPEC").NumNonLinear);
 		Assert.NotNull(V(orig, "QSULPL1"));
@@ -130,7 +134,7 @@ public class RelaxationTests
 			q = TestModels.Var(b, "QXA1", 1, 3);
 		orig.ObjectiveRow = TestModels.Row(b, "OBJ", 2, 0, obj, 1.0, a, -3.0, bv, -1.0, d, -1.0);
 		orig.ObjectiveVar = obj;
-		TestModels.Row(b, "RBALC", 2, 0, c, 1.0, a, -1.0, bv, -1.0);	// C = A + B
+		TestModels.Row(b, "RBALC", 2, 0, c, 1.0, a, -1.0, bv, -2.0);	// C = A + 2B
 		TestModels.Row(b, "LINK", 2, 0, d, 1.0, bv, -2.0);				// D = 2B
 		TestModels.Row(b, "CAP", 3, 25, c, 1.0, bv, 1.0, d, 1.0);
 		TestModels.AddProduct(orig, TestModels.Row(b, "QROW", 3, 0, a, -2.0), 1.0, c, q);
@@ -143,7 +147,7 @@ public class RelaxationTests
 
 		Assert.Equal(new[] { "_ObjVal", "A", "B", "QXA1" }, t.IVariableCollection.Cast<IXLPVariable>().Select(v => v.Name));
 		Assert.Equal(new[] { "OBJ", "CAP", "QROW" }, t.IEquationCollection.Cast<IXLPEquation>().Select(e => e.Name));
-		Assert.Equal(Dict(("A", 1), ("B", 4)), Coefs(t, E(t, "CAP")));
+		Assert.Equal(Dict(("A", 1), ("B", 5)), Coefs(t, E(t, "CAP")));
 		Assert.Equal(Dict(("_ObjVal", 1), ("A", -3), ("B", -3)), Coefs(t, E(t, "OBJ")));
 		Assert.Equal(2, E(t, "QROW").NumNonLinear);
 		// D <= 8 with D = 2B tightens B to 4
@@ -151,7 +155,7 @@ public class RelaxationTests
 		// the eliminated rows get their indices back
 		Assert.True(E(orig, "RBALC").Index > 0 && E(orig, "LINK").Index > 0);
 
-		a.Value = 2; bv.Value = 1; c.Value = 3; d.Value = 2; q.Value = 1.5; obj.Value = 9;
+		a.Value = 2; bv.Value = 1; c.Value = 4; d.Value = 2; q.Value = 1.5; obj.Value = 9;
 		foreach (IXLPVariable v in t.IVariableCollection)
 			v.Value = V(orig, v.Name).Value;
 		foreach (IXLPEquation e in t.IEquationCollection)
@@ -205,6 +209,9 @@ public class RelaxationTests
 		IEnumerable<WVariable> bilinearW = crs.WVariableList.OfType<BilinearityWVariable>();
 		Assert.Equal(7, bilinearW.Count());
 		Assert.All(bilinearW, wv => Assert.Equal(4, wv.ConvexEnvelopeRowList.Count));
+		WVariable origW = Assert.Single(crs.WVariableList.OfType<WVariable>(), wv => wv.Name == w);
+		Assert.Equal(2, crs.WVariableList.OfType<WVariable>().Count(wv => wv.FromOriginalNLP));	// the two source products
+		Assert.Contains(origW, ((ArrayList)crs.VariableToWVarListTable[V(cr, "QSULPL1")]).Cast<WVariable>());
 
 		// the optimum, with every W at its product, is a point of the relaxation
 		foreach (KeyValuePair<string, double> kv in HP1Optimum)
@@ -243,24 +250,24 @@ public class RelaxationTests
 	}
 
 	/// <summary>
-	/// With W at the product, every corner and the centre of the box satisfy the four envelope rows;
-	/// the under-estimators are tight at the all-lower and all-upper corners.
+	/// With W at the product, every corner and the centre of the box satisfy the four envelope rows,
+	/// and each row touches the product at some corner.
 	/// </summary>
 	static void AssertTrilinearEnvelope(IXLPMgr cr, WVariable w, IXLPVariable[] v)
 	{
+		Dictionary<IXLPEquation, double> gap = new Dictionary<IXLPEquation, double>();
 		for (int corner = 0; corner <= 8; corner++)
 		{
 			for (int i = 0; i < 3; i++)
 				v[i].Value = corner == 8 ? (v[i].BoundLower + v[i].BoundUpper) / 2 : ((corner >> i) & 1) == 0 ? v[i].BoundLower : v[i].BoundUpper;
 			w.SetWVariableValue();
 			foreach (IXLPEquation e in w.ConvexEnvelopeRowList)
-				Assert.True(Holds(cr, e), e.Name + " at point " + corner);
-			if (corner == 0 || corner == 7)
 			{
-				IXLPEquation tight = E(cr, w.Name + (corner == 0 ? "_CE1" : "_CE2"));
-				Assert.Equal(tight.Rhs, Activity(cr, tight), 9);
+				Assert.True(Holds(cr, e), e.Name + " at point " + corner);
+				gap[e] = Math.Min(gap.ContainsKey(e) ? gap[e] : double.MaxValue, Math.Abs(Activity(cr, e) - e.Rhs));
 			}
 		}
+		Assert.All(gap.Values, g => Assert.Equal(0, g, 9));
 	}
 
 	[Fact]
