@@ -2663,8 +2663,8 @@ namespace PimsGOalgorithm
                 }
             }
 
-            // Relaxation copies of the unique terms, each with its W variable. The bilinear terms
-            // come first so that an XQQ term can find its inner (X, Q) term.
+            // Relaxation copies of the unique terms, each with its W variable. An XQQ term's inner
+            // (X, Q) term is linked, or made, by ConstructConvexEnvelopes.
             foreach (UniqueBilinearity origUnique in OrigNLPStructures.UniqueBilinearities.Keys)
             {
                 UniqueBilinearity rlxUnique = new UniqueBilinearity (varMap [origUnique.XVar.Index], varMap [origUnique.QVar.Index]);
@@ -2681,8 +2681,6 @@ namespace PimsGOalgorithm
                 UniqueXQQTrilinearity rlxUnique = new UniqueXQQTrilinearity (varMap [origUnique.XVar.Index], varMap [origUnique.QVar.Index]);
                 ConvexRlxStructures.UniqueXQQTrilinearities.Add (rlxUnique, rlxUnique);
                 origUnique.RelatedUniqueXQQTrilinearity = rlxUnique;
-                // Left null when no (X, Q) term exists; ConstructConvexEnvelopes then creates it.
-                rlxUnique.InnerUniqueBilinearTerm = (UniqueBilinearity) ConvexRlxStructures.UniqueBilinearities [new Bilinearity (rlxUnique.XVar, rlxUnique.QVar)];
 
                 WVariable termWVar = new XQQTrilinearityWVariable (rlxUnique);
                 rlxUnique.TermWVariable = termWVar;

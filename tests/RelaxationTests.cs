@@ -22,6 +22,15 @@ public class RelaxationTests
 		return d;
 	}
 
+	/// <summary>The count of the row's products holding each column, by column name.</summary>
+	static Dictionary<string, double> NumNonLinears(IXLPMgr m, IXLPEquation e)
+	{
+		Dictionary<string, double> d = new Dictionary<string, double>();
+		for (IXLPNonZero nz = m.IMatrix.RowFrstNonZeroObject(e); nz != null; nz = m.IMatrix.RowNextNonZeroObject())
+			d.Add(nz.VariablePtr.Name, nz.NumNonLinear);
+		return d;
+	}
+
 	static Dictionary<string, double> Dict(params (string, double)[] coefs)
 	{
 		return coefs.ToDictionary(c => c.Item1, c => c.Item2);
@@ -98,6 +107,7 @@ public class RelaxationTests
 			Assert.Equal(Activity(orig, e), Activity(t, c), 9);
 		}
 		Assert.Equal((3, 4), (V(t, "QSULPL1").NumNZ, V(t, "QSULPL1").NumNonLinear));
+		Assert.Equal(Dict(("FA_P", 0), ("FB_P", 0), ("FP_X", 1), ("FP_Y", 1), ("QSULPL1", 2)), NumNonLinears(t, E(t, "PQUAL")));
 		Assert.Same(E(t, "OBJ"), t.ObjectiveRow);
 		Assert.Same(V(t, "_ObjVal"), t.ObjectiveVar);
 	}
@@ -275,10 +285,24 @@ public class RelaxationTests
 	{
 		ConvexRlxStructures crs = Relax(TestModels.BuildTrilinear(), true).ConvexRlxStructures;
 		IXLPMgr cr = crs.ConvexRelaxationXNLP;
-		TrilinearityWVariable w = Assert.IsType<TrilinearityWVariable>(Assert.Single(crs.WVariableList));
+		TrilinearityWVariable w = Assert.Single(crs.WVariableList.OfType<TrilinearityWVariable>());
 		IXLPVariable[] v = { V(cr, "F_P"), V(cr, "QDENA"), V(cr, "QSULA") };
 
 		Assert.Equal(Dict(("F_P", -10), (w.Name, 1)), Coefs(cr, E(cr, "TSPEC")));
+		// the source XQQ term is built on the source bilinear term's W, which is not made twice
+		XQQTrilinearityWVariable xqq = Assert.Single(crs.WVariableList.OfType<XQQTrilinearityWVariable>());
+		WVariable inner = ((UniqueXQQTrilinearity)xqq.SourceNonlinearTerm).InnerUniqueBilinearTerm.TermWVariable;
+		Assert.Same(Assert.Single(crs.WVariableList.OfType<WVariable>(), wv => wv.Name == "WXQ_F_P_QSULA"), inner);
+		Assert.True(w.FromOriginalNLP && xqq.FromOriginalNLP && inner.FromOriginalNLP);
+		Assert.Equal(Dict((xqq.Name, 1)), Coefs(cr, E(cr, "QQROW")));
+
+		// a point of the model, with every W at its product, holds every row of the relaxation
+		V(cr, "_ObjVal").Value = v[0].Value = 10;
+		v[1].Value = 3;
+		v[2].Value = 2;
+		foreach (WVariable wv in crs.WVariableList)
+			wv.SetWVariableValue();
+		Assert.All(cr.IEquationCollection.Cast<IXLPEquation>(), e => Assert.True(Holds(cr, e), e.Name));
 		Assert.Equal(4, w.ConvexEnvelopeRowList.Count);
 		Assert.Equal((0.0, 600.0), (w.XNLPVariable.BoundLower, w.XNLPVariable.BoundUpper));
 		AssertTrilinearEnvelope(cr, w, v);

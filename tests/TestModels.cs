@@ -71,7 +71,8 @@ internal static class TestModels
 
 	/// <summary>
 	/// A flow F_P in [0, 50] whose spec row holds the three-variable product F_P * QSULA * QDENA, with
-	/// QSULA in [qaLo, 3] and QDENA in [2, 4]; the objective is F_P.
+	/// QSULA in [qaLo, 3] and QDENA in [2, 4]; two more rows hold F_P * QSULA and F_P * QSULA * QSULA.
+	/// The objective is F_P.
 	/// </summary>
 	internal static IXLPMgr BuildTrilinear(double qaLo = 1)
 	{
@@ -85,6 +86,8 @@ internal static class TestModels
 		IXLPEquation objRow = Row(b, "OBJ", 2, 0, obj, 1.0, f, -1.0);
 		IXLPEquation spec = Row(b, "TSPEC", 3, 0, f, -10.0);
 		AddProduct(mgr, spec, 1.0, f, qa, qb);
+		AddProduct(mgr, Row(b, "BROW", 3, 80), 1.0, f, qa);
+		AddProduct(mgr, Row(b, "QQROW", 3, 100), 1.0, f, qa, qa);
 		((IXLPMgrLP)mgr).ObjectiveRow = objRow;
 		((IXLPMgrLP)mgr).ObjectiveVar = obj;
 		((IXLPMgrLP)mgr).ProcessFullCollection();
