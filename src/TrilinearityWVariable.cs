@@ -5,10 +5,10 @@ namespace PimsGOalgorithm
 {
 	/// <summary>
 	/// Substitute variable for a product of three distinct variables, W = X*QFree*QPos. Its
-	/// envelope is the recursive McCormick one for nonnegative bounds: W = X*B with B = QFree*QPos,
-	/// and B replaced by its own McCormick estimators, which is valid because X's bounds are not
-	/// negative. Every coefficient and right-hand side is a product of bounds and follows later bound
-	/// changes through its update object.
+	/// envelope is the recursive McCormick one: W = X*B with B = QFree*QPos, and B replaced by its
+	/// own McCormick estimators, which is valid while no lower bound is negative. Every coefficient
+	/// and right-hand side is a product of bounds and follows later bound changes through its update
+	/// object.
 	/// </summary>
 	public class TrilinearityWVariable : WVariable
 	{
