@@ -43,7 +43,7 @@ namespace PimsGOalgorithm
             }
             catch (Exception e)
             {
-                logStream.WriteLine(Strings.LoadLPFailure + " = " + e.Message);
+                logStream.WriteLine(Strings.LoadLPFailure + " " + e.Message);
                 AlgorithmState.AlgorithmHalt = (int)GPoolAlgorithmState.eGPoolAlgHalt.Halt;
                 return;
             }
@@ -95,7 +95,7 @@ namespace PimsGOalgorithm
             }
             catch (Exception e)
             {
-                logStream.WriteLine(Strings.LoadLPFailure + " = " + e.Message);
+                logStream.WriteLine(Strings.LoadLPFailure + " " + e.Message);
                 AlgorithmState.AlgorithmHalt = (int)GPoolAlgorithmState.eGPoolAlgHalt.Halt;
             }
         }
