@@ -12,7 +12,8 @@ namespace PimsGOexample
 	/// </summary>
 	public static class Program
 	{
-		static IXLPVariable Var(IXLPModelBuilder b, string name, double lo, double up)
+		/// <summary>Adds a variable with its bounds.</summary>
+		public static IXLPVariable Var(IXLPModelBuilder b, string name, double lo, double up)
 		{
 			IXLPVariable v = b.MakeAddReturnVariableNew(name);
 			v.BoundLower = lo;
@@ -20,7 +21,8 @@ namespace PimsGOexample
 			return v;
 		}
 
-		static IXLPEquation Row(IXLPModelBuilder b, string name, short eqnType, double rhs, params object[] terms)
+		/// <summary>Adds a row of the given EqnType and rhs with (variable, coefficient) pairs.</summary>
+		public static IXLPEquation Row(IXLPModelBuilder b, string name, short eqnType, double rhs, params object[] terms)
 		{
 			IXLPEquation e = b.MakeAddReturnEquationNew(name);
 			e.EqnType = eqnType;
@@ -30,13 +32,14 @@ namespace PimsGOexample
 			return e;
 		}
 
-		static void Product(IXLPMgr mgr, IXLPEquation row, IXLPVariable x, IXLPVariable q)
+		/// <summary>Adds the product term coef * vars[0] * vars[1] ... to a row.</summary>
+		public static void AddProduct(IXLPMgr mgr, IXLPEquation row, double coef, params IXLPVariable[] vars)
 		{
 			IXLPNonLinearity nln = ((IXLPNonLinearityList)mgr.INonLinearModel).CreateNonLinearityObject((short)XLPNLRType.Product);
 			nln.EquationPtr = row;
-			nln.AddNLConstantObject(1.0);
-			nln.AddVariableObject(x);
-			nln.AddVariableObject(q);
+			nln.AddNLConstantObject(coef);
+			foreach (IXLPVariable v in vars)
+				nln.AddVariableObject(v);
 			mgr.GetModelBuilderIntf().AddNonLinearity(nln);
 		}
 
@@ -45,7 +48,7 @@ namespace PimsGOexample
 		/// goes straight to the products X (at most 2.5 %, demand 100, price 9) and Y (at most 1.5 %,
 		/// demand 200, price 15). The profit is maximised through the free variable _ObjVal.
 		/// </summary>
-		static IXLPMgr BuildHaverlyHP1()
+		public static IXLPMgr BuildHaverlyHP1()
 		{
 			IXLPMgr mgr = new XLPMgr();
 			IXLPModelBuilder b = mgr.GetModelBuilderIntf();
@@ -62,16 +65,42 @@ namespace PimsGOexample
 			IXLPEquation objRow = Row(b, "OBJ", eq, 0, obj, 1.0, fpx, -9.0, fpy, -15.0, fa, 6.0, fb, 16.0, fcx, 1.0, fcy, -5.0);
 			Row(b, "PBAL", eq, 0, fa, 1.0, fb, 1.0, fpx, -1.0, fpy, -1.0);
 			IXLPEquation pqual = Row(b, "PQUAL", eq, 0, fa, -3.0, fb, -1.0);
-			Product(mgr, pqual, fpx, q);
-			Product(mgr, pqual, fpy, q);
+			AddProduct(mgr, pqual, 1.0, fpx, q);
+			AddProduct(mgr, pqual, 1.0, fpy, q);
 			Row(b, "XDEM", le, 100, fpx, 1.0, fcx, 1.0);
 			Row(b, "YDEM", le, 200, fpy, 1.0, fcy, 1.0);
-			Product(mgr, Row(b, "XSPEC", le, 0, fpx, -2.5, fcx, -0.5), fpx, q);
-			Product(mgr, Row(b, "YSPEC", le, 0, fpy, -1.5, fcy, 0.5), fpy, q);
+			AddProduct(mgr, Row(b, "XSPEC", le, 0, fpx, -2.5, fcx, -0.5), 1.0, fpx, q);
+			AddProduct(mgr, Row(b, "YSPEC", le, 0, fpy, -1.5, fcy, 0.5), 1.0, fpy, q);
 			((IXLPMgrLP)mgr).ObjectiveRow = objRow;
 			((IXLPMgrLP)mgr).ObjectiveVar = obj;
 			((IXLPMgrLP)mgr).ProcessFullCollection();
 			return mgr;
+		}
+
+		/// <summary>
+		/// Takes a model through GPoolTransformer (PerformTransformationSuite(initialCR)) and
+		/// GPoolPreprocess in the order a caller must follow, and returns the preprocessor with the
+		/// convex relaxation built.
+		/// </summary>
+		public static GPoolPreprocess BuildRelaxation(IXLPMgr orig, GPoolGenerationControl gen, StreamWriter log, bool initialCR)
+		{
+			IGPoolTransformer tr = new GPoolTransformer(orig, gen);
+			tr.LogStream = log;
+			tr.InitializeTargetXNLP();
+			tr.PerformTransformationSuite(initialCR);
+			tr.DumpTransformedOriginalProblem();
+
+			GPoolPreprocess pp = new GPoolPreprocess(tr.TransformedXNLPProblem, gen, orig);
+			pp.LogStream = log;
+			pp.CollectUniqueProductTerms();
+			pp.CollectBuildCollateralizationMaps();
+			pp.InitializeConvexRelaxationStructures();
+			pp.TransformOriginalNonlinearRows();
+			pp.ConstructCnvxRlxRLTRows();
+			pp.ConstructAllConvexEnvelopes();
+			pp.DumpConvexRelaxationProblem();
+			pp.IdentifyCollectorColumnRows();
+			return pp;
 		}
 
 		public static int Main()
@@ -84,22 +113,7 @@ namespace PimsGOexample
 
 				GPoolGenerationControl gen = new GPoolGenerationControl();
 				gen.SummaryLevel = 2;
-				IGPoolTransformer tr = new GPoolTransformer(orig, gen);
-				tr.LogStream = log;
-				tr.InitializeTargetXNLP();
-				tr.PerformTransformationSuite(false);
-				tr.DumpTransformedOriginalProblem();
-
-				GPoolPreprocess pp = new GPoolPreprocess(tr.TransformedXNLPProblem, gen, orig);
-				pp.LogStream = log;
-				pp.CollectUniqueProductTerms();
-				pp.CollectBuildCollateralizationMaps();
-				pp.InitializeConvexRelaxationStructures();
-				pp.TransformOriginalNonlinearRows();
-				pp.ConstructCnvxRlxRLTRows();
-				pp.ConstructAllConvexEnvelopes();
-				pp.DumpConvexRelaxationProblem();
-				pp.IdentifyCollectorColumnRows();
+				GPoolPreprocess pp = BuildRelaxation(orig, gen, log, false);
 				ConvexRlxStructures cr = pp.ConvexRlxStructures;
 
 				GPoolAlgorithmControl alg = new GPoolAlgorithmControl();
@@ -108,7 +122,7 @@ namespace PimsGOexample
 				alg.LPModelFileStem = "haverly";
 				alg.ModelXMPSname = "haverly";
 
-				IGPoolAlgorithm ga = new GPoolAlgorithm(alg, tr.TransformedXNLPProblem, new SlpNLPSolverService(), cr, new XpressControlData(), log);
+				IGPoolAlgorithm ga = new GPoolAlgorithm(alg, pp.XNLPSourceProblem, new SlpNLPSolverService(), cr, new XpressControlData(), log);
 				ga.InitializeGPoolAlgorithm();
 				ga.MultiPassAlgorithm();
 

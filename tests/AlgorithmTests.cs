@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using PimsGOalgorithm;
+using PimsGOexample;
 using PimsGOSolvers;
 using PimsGOxlp;
 using Xunit;
@@ -35,7 +36,7 @@ public class AlgorithmTests : IDisposable
 	private GPoolAlgorithm Create(Action<GPoolAlgorithmControl> configure = null)
 	{
 		GPoolGenerationControl gen = new GPoolGenerationControl();
-		GPoolPreprocess pp = TestModels.BuildRelaxation(TestModels.BuildHP1(), gen, log);
+		GPoolPreprocess pp = Program.BuildRelaxation(Program.BuildHaverlyHP1(), gen, log, false);
 		GPoolAlgorithmControl ctl = new GPoolAlgorithmControl();
 		ctl.NLPReSolveUpdatePassFrequency = 0;
 		ctl.IntegrateNLPSolver = false;

@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using PimsGOalgorithm;
+using PimsGOexample;
 using PimsGOSolvers;
 using PimsGOxlp;
 using Xunit;
@@ -28,7 +29,7 @@ public class NLPTests : IDisposable
 	/// <summary>HP1 through the caller's pipeline, with the default algorithm options and files in the temp folder.</summary>
 	private GPoolAlgorithm BuildAlgorithm()
 	{
-		GPoolPreprocess pp = TestModels.BuildRelaxation(TestModels.BuildHP1(), new GPoolGenerationControl(), log);
+		GPoolPreprocess pp = Program.BuildRelaxation(Program.BuildHaverlyHP1(), new GPoolGenerationControl(), log, false);
 		GPoolAlgorithmControl ctl = new GPoolAlgorithmControl();
 		ctl.WorkingDir = dir;
 		ctl.LPModelFileStem = ctl.ModelXMPSname = Path.Combine(dir, "hp1");

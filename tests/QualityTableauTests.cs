@@ -2,9 +2,10 @@ using System;
 using System.IO;
 using System.Text;
 using PimsGOalgorithm;
+using PimsGOexample;
 using PimsGOxlp;
 using Xunit;
-using static TestModels;
+using static PimsGOexample.Program;
 
 /// <summary>Quality bounds from the tableau file &lt;model&gt;_pooltemp.dat (QualityBoundEvaluator).</summary>
 public class QualityTableauTests : IDisposable
@@ -50,7 +51,7 @@ public class QualityTableauTests : IDisposable
 	}
 
 	/// <summary>
-	/// HP1 (TestModels.BuildHP1) with refinery names: crudes CRA and CRB (sulphur 3 and 1) into pool PL1
+	/// HP1 (Program.BuildHaverlyHP1) with refinery names: crudes CRA and CRB (sulphur 3 and 1) into pool PL1
 	/// (streams S...), PL1 and crude CRC into products X and Y (blends B...), the pool's sulphur QSULPL1 in
 	/// row RSULPL1 and its density QDENPL1 (0.875 from both crudes) in row RDENPL1.
 	/// </summary>
@@ -119,7 +120,7 @@ public class QualityTableauTests : IDisposable
 	{
 		MemoryStream mem = new MemoryStream();
 		StreamWriter log = new StreamWriter(mem);
-		GPoolPreprocess pp = BuildRelaxation(BuildModel(), new GPoolGenerationControl(), log);
+		GPoolPreprocess pp = BuildRelaxation(BuildModel(), new GPoolGenerationControl(), log, false);
 		GPoolAlgorithmControl ctl = new GPoolAlgorithmControl();
 		ctl.IntegrateNLPSolver = false;
 		ctl.WorkingDir = dir;

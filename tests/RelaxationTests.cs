@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using PimsGOalgorithm;
+using PimsGOexample;
 using PimsGOxlp;
 using Xunit;
 
@@ -70,7 +71,7 @@ public class RelaxationTests
 
 	static GPoolPreprocess Relax(IXLPMgr orig, bool copyOnly)
 	{
-		return TestModels.BuildRelaxation(orig, new GPoolGenerationControl(), new StreamWriter(Stream.Null), copyOnly);
+		return Program.BuildRelaxation(orig, new GPoolGenerationControl(), new StreamWriter(Stream.Null), copyOnly);
 	}
 
 	static IXLPMgr Transform(IGPoolTransformer tr, bool bInitialCR)
@@ -84,7 +85,7 @@ public class RelaxationTests
 	[Fact]
 	public void CopyOnlySuiteGivesAPlainCopy()
 	{
-		IXLPMgr orig = TestModels.BuildHP1();
+		IXLPMgr orig = Program.BuildHaverlyHP1();
 		GPoolGenerationControl gen = new GPoolGenerationControl();
 		gen.NumAddedTransformationVar = 3;
 		IXLPMgr t = Transform(new GPoolTransformer(orig, gen), true);
@@ -115,7 +116,7 @@ public class RelaxationTests
 	[Fact]
 	public void SuiteFoldsFixedVariablesIntoTheCopy()
 	{
-		IXLPMgr orig = TestModels.BuildHP1();
+		IXLPMgr orig = Program.BuildHaverlyHP1();
 		V(orig, "QSULPL1").BoundLower = V(orig, "QSULPL1").BoundUpper = 2;
 		V(orig, "FB_P").BoundLower = V(orig, "FB_P").BoundUpper = 100;
 		IXLPMgr t = Transform(new GPoolTransformer(orig, new GPoolGenerationControl()), false);
@@ -139,15 +140,15 @@ public class RelaxationTests
 	{
 		IXLPMgr orig = new XLPMgr();
 		IXLPModelBuilder b = orig.GetModelBuilderIntf();
-		IXLPVariable obj = TestModels.Var(b, "_ObjVal", -1e20, 1e20), a = TestModels.Var(b, "A", 0, 10),
-			bv = TestModels.Var(b, "B", 0, 10), c = TestModels.Var(b, "C", 0, 20), d = TestModels.Var(b, "D", 0, 8),
-			q = TestModels.Var(b, "QXA1", 1, 3);
-		orig.ObjectiveRow = TestModels.Row(b, "OBJ", 2, 0, obj, 1.0, a, -3.0, bv, -1.0, d, -1.0);
+		IXLPVariable obj = Program.Var(b, "_ObjVal", -1e20, 1e20), a = Program.Var(b, "A", 0, 10),
+			bv = Program.Var(b, "B", 0, 10), c = Program.Var(b, "C", 0, 20), d = Program.Var(b, "D", 0, 8),
+			q = Program.Var(b, "QXA1", 1, 3);
+		orig.ObjectiveRow = Program.Row(b, "OBJ", 2, 0, obj, 1.0, a, -3.0, bv, -1.0, d, -1.0);
 		orig.ObjectiveVar = obj;
-		TestModels.Row(b, "RBALC", 2, 0, c, 1.0, a, -1.0, bv, -2.0);	// C = A + 2B
-		TestModels.Row(b, "LINK", 2, 0, d, 1.0, bv, -2.0);				// D = 2B
-		TestModels.Row(b, "CAP", 3, 25, c, 1.0, bv, 1.0, d, 1.0);
-		TestModels.AddProduct(orig, TestModels.Row(b, "QROW", 3, 0, a, -2.0), 1.0, c, q);
+		Program.Row(b, "RBALC", 2, 0, c, 1.0, a, -1.0, bv, -2.0);	// C = A + 2B
+		Program.Row(b, "LINK", 2, 0, d, 1.0, bv, -2.0);				// D = 2B
+		Program.Row(b, "CAP", 3, 25, c, 1.0, bv, 1.0, d, 1.0);
+		Program.AddProduct(orig, Program.Row(b, "QROW", 3, 0, a, -2.0), 1.0, c, q);
 		orig.ProcessFullCollection();
 
 		GPoolTransformerOrig tr = new GPoolTransformerOrig(orig);
@@ -179,7 +180,7 @@ public class RelaxationTests
 	[InlineData(true)]
 	public void HP1RelaxationHasTheExpectedRowsAndHoldsTheOptimum(bool copyOnly)
 	{
-		GPoolPreprocess pp = Relax(TestModels.BuildHP1(), copyOnly);
+		GPoolPreprocess pp = Relax(Program.BuildHaverlyHP1(), copyOnly);
 		IXLPMgr src = pp.XNLPSourceProblem;
 		ConvexRlxStructures crs = pp.ConvexRlxStructures;
 		IXLPMgr cr = crs.ConvexRelaxationXNLP;
@@ -237,7 +238,7 @@ public class RelaxationTests
 	[Fact]
 	public void RltRowsKeepTheSourceRowRhs()
 	{
-		IXLPMgr orig = TestModels.BuildHP1();
+		IXLPMgr orig = Program.BuildHaverlyHP1();
 		E(orig, "XDEM").EqnType = (short)XLPEqnType.EqualTo;
 		ArrayList infos = Relax(orig, true).ConvexRlxStructures.RLTRowInfoList;
 
@@ -248,7 +249,7 @@ public class RelaxationTests
 	[Fact]
 	public void MinInfeasFormSlacksEveryEnvelopeRow()
 	{
-		GPoolPreprocess pp = Relax(TestModels.BuildHP1(), true);
+		GPoolPreprocess pp = Relax(Program.BuildHaverlyHP1(), true);
 		IXLPMgr cr = pp.ConvexRlxStructures.ConvexRelaxationXNLP;
 		List<IXLPEquation> envRows = cr.IEquationCollection.Cast<IXLPEquation>().Where(e => e.Name.StartsWith("WXQ")).ToList();
 
@@ -283,7 +284,7 @@ public class RelaxationTests
 	[Fact]
 	public void TrilinearEnvelopeHoldsOverTheBoxAndFollowsBoundChanges()
 	{
-		ConvexRlxStructures crs = Relax(TestModels.BuildTrilinear(), true).ConvexRlxStructures;
+		ConvexRlxStructures crs = Relax(BuildTrilinear(), true).ConvexRlxStructures;
 		IXLPMgr cr = crs.ConvexRelaxationXNLP;
 		TrilinearityWVariable w = Assert.Single(crs.WVariableList.OfType<TrilinearityWVariable>());
 		IXLPVariable[] v = { V(cr, "F_P"), V(cr, "QDENA"), V(cr, "QSULA") };
@@ -319,7 +320,32 @@ public class RelaxationTests
 	[Fact]
 	public void TrilinearWithANegativeLowerBoundThrows()
 	{
-		Exception ex = Assert.Throws<Exception>(() => Relax(TestModels.BuildTrilinear(-1), true));
+		Exception ex = Assert.Throws<Exception>(() => Relax(BuildTrilinear(-1), true));
 		Assert.StartsWith(Strings.UnimplementedTrilinearityEpigraph, ex.Message);
+	}
+
+	/// <summary>
+	/// A flow F_P in [0, 50] whose spec row holds the three-variable product F_P * QSULA * QDENA, with
+	/// QSULA in [qaLo, 3] and QDENA in [2, 4]; two more rows hold F_P * QSULA and F_P * QSULA * QSULA.
+	/// The objective is F_P.
+	/// </summary>
+	static IXLPMgr BuildTrilinear(double qaLo = 1)
+	{
+		IXLPMgr mgr = new XLPMgr();
+		IXLPModelBuilder b = mgr.GetModelBuilderIntf();
+		((IXLPMgrLP)mgr).ModelTitle = "TRI";
+		IXLPVariable obj = Program.Var(b, "_ObjVal", -1e20, 1e20);
+		IXLPVariable f = Program.Var(b, "F_P", 0, 50);
+		IXLPVariable qa = Program.Var(b, "QSULA", qaLo, 3);
+		IXLPVariable qb = Program.Var(b, "QDENA", 2, 4);
+		IXLPEquation objRow = Program.Row(b, "OBJ", 2, 0, obj, 1.0, f, -1.0);
+		IXLPEquation spec = Program.Row(b, "TSPEC", 3, 0, f, -10.0);
+		Program.AddProduct(mgr, spec, 1.0, f, qa, qb);
+		Program.AddProduct(mgr, Program.Row(b, "BROW", 3, 80), 1.0, f, qa);
+		Program.AddProduct(mgr, Program.Row(b, "QQROW", 3, 100), 1.0, f, qa, qa);
+		((IXLPMgrLP)mgr).ObjectiveRow = objRow;
+		((IXLPMgrLP)mgr).ObjectiveVar = obj;
+		((IXLPMgrLP)mgr).ProcessFullCollection();
+		return mgr;
 	}
 }
