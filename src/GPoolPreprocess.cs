@@ -2627,15 +2627,12 @@ namespace PimsGOalgorithm
             }
             ConvexRlxStructures.VarMapOrigToCnvxRlx = varMap;
 
-            // The objective's infinite upper bound is made finite as ApplyArtificialBoundReduction
-            // does; GPoolAlgorithm recognises 100000 on its first call and installs its own bound.
+            // The objective's infinite bounds are made finite; GPoolAlgorithm recognises the upper
+            // bound 100000 on its first call and installs its own bound.
             if (((IXLPMgrLP) mgrOrig).ObjectiveVar != null)
             {
                 IXLPVariable rlxObjVar = varMap [((IXLPMgrLP) mgrOrig).ObjectiveVar.Index];
-                if (rlxObjVar.BoundUpper >= 1.0e20)
-                {
-                    rlxObjVar.BoundUpper = rlxObjVar.BoundLower <= 100000 ? 100000 : 2 * rlxObjVar.BoundLower;
-                }
+                ApplyArtificialBoundReduction (rlxObjVar);
                 ((IXLPMgrLP) mgrCnvxRlx).ObjectiveVar = rlxObjVar;
             }
 
