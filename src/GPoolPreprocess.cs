@@ -2329,6 +2329,21 @@ namespace PimsGOalgorithm
         }
 
         /// <summary>
+        /// Adds to a model, through its builder, a variable with the name, bounds, value, status
+        /// and activity of the source variable.
+        /// </summary>
+        public static IXLPVariable CopyVariable (IXLPModelBuilder builder, IXLPVariable source)
+        {
+            IXLPVariable copy = builder.MakeAddReturnVariableNew (source.Name);
+            copy.BoundLower = source.BoundLower;
+            copy.BoundUpper = source.BoundUpper;
+            copy.Value = source.Value;
+            copy.Status = source.Status;
+            copy.Active = source.Active;
+            return copy;
+        }
+
+        /// <summary>
         /// ApplyArtificialBoundReduction function.
         /// </summary>
         public static void ApplyArtificialBoundReduction (IXLPVariable var)
@@ -2617,13 +2632,7 @@ namespace PimsGOalgorithm
             IXLPVariable[] varMap = new IXLPVariable [((IXLPMgrLP) mgrOrig).NumVariables + 1];
             foreach (IXLPVariable origVar in ((IXLPMgrLP) mgrOrig).IVariableCollection)
             {
-                IXLPVariable rlxVar = builderCnvxRlx.MakeAddReturnVariableNew (origVar.Name);
-                rlxVar.BoundLower = origVar.BoundLower;
-                rlxVar.BoundUpper = origVar.BoundUpper;
-                rlxVar.Value = origVar.Value;
-                rlxVar.Status = origVar.Status;
-                rlxVar.Active = origVar.Active;
-                varMap [origVar.Index] = rlxVar;
+                varMap [origVar.Index] = CopyVariable (builderCnvxRlx, origVar);
             }
             ConvexRlxStructures.VarMapOrigToCnvxRlx = varMap;
 

@@ -3075,23 +3075,14 @@ namespace PimsGOalgorithm
       //
       foreach (IXLPVariable pVar in this.origXNLPprob.IVariableCollection)
       {
-        IXLPVariable tVar = mdBuilder.MakeAddReturnVariableNew(pVar.Name);
-        tVar.BoundLower = pVar.BoundLower;
-        tVar.BoundUpper = pVar.BoundUpper;
-        tVar.Value = pVar.Value;
-        tVar.Status = pVar.Status;
-        tVar.Active = pVar.Active;
-        this.origVarIdx2TrfVar[pVar.Index] = tVar;
+        this.origVarIdx2TrfVar[pVar.Index] = GPoolPreprocess.CopyVariable(mdBuilder, pVar);
       }
       //
       IXLPMatrix iMat = this.origXNLPprob.IMatrix;
       foreach (IXLPEquation pEqn in this.origXNLPprob.IEquationCollection)
       {
-        IXLPEquation tEqn = mdBuilder.MakeAddReturnEquationNew(pEqn.Name);
-        tEqn.EqnType = pEqn.EqnType;
-        tEqn.Rhs = pEqn.Rhs;
-        tEqn.Range = pEqn.Range;
-        tEqn.Active = pEqn.Active;
+        IXLPEquation tEqn = (IXLPEquation)((ICloneable)pEqn).Clone();
+        this.transXNLPprob.IEquationCollection.AddEquationObject(tEqn);
         this.origEqnIdx2TrfEqn[pEqn.Index] = tEqn;
         // every nonzero is copied, including the zero-coefficient ones of product-only participants
         IXLPNonZero nlNonZero = iMat.RowFrstNonZeroObject(pEqn);

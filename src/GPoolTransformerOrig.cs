@@ -953,13 +953,7 @@ namespace PimsGOalgorithm
       {
         if (masterSubTable.ContainsKey(var))
           continue;
-        IXLPVariable tVar = mdBuilder.MakeAddReturnVariableNew(var.Name);
-        tVar.BoundLower = var.BoundLower;
-        tVar.BoundUpper = var.BoundUpper;
-        tVar.Value = var.Value;
-        tVar.Status = var.Status;
-        tVar.Active = var.Active;
-        origVarIdx2TrfVar[var.Index] = tVar;
+        origVarIdx2TrfVar[var.Index] = GPoolPreprocess.CopyVariable(mdBuilder, var);
       }
 
       IXLPMatrix curMat = origXNLPprob.IMatrix;
@@ -968,11 +962,8 @@ namespace PimsGOalgorithm
         // Rows eliminated by the identify passes carry a negated Index.
         if (eqn.Index <= 0)
           continue;
-        IXLPEquation tEqn = mdBuilder.MakeAddReturnEquationNew(eqn.Name);
-        tEqn.EqnType = eqn.EqnType;
-        tEqn.Rhs = eqn.Rhs;
-        tEqn.Range = eqn.Range;
-        tEqn.Active = eqn.Active;
+        IXLPEquation tEqn = (IXLPEquation)((ICloneable)eqn).Clone();
+        transXNLPprob.IEquationCollection.AddEquationObject(tEqn);
         origEqnIdx2TrfEqn[eqn.Index] = tEqn;
 
         // Several terms may land on one kept variable; the builder adds them up on its nonzero.
