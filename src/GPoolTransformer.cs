@@ -283,8 +283,8 @@ namespace PimsGOalgorithm
         // there is some risk we will destroy an underlying block-bordered structure
         foreach(IXLPNonZero extNonZero in nzsInRow)
         {
-          // Substituting collector = sum(c_i * v_i) into a row with coefficient a adds a to each
-          // v_i, where the linear rule would give a * c_i.
+          // Substituting collector = sum(c_i * v_i) into a row with coefficient a adds a * c_i to
+          // each v_i.
           if (extNonZero.Coefficient != 0.0)
           {
             foreach(SubstitutionLinearEntry substEntry in subrec.SubEntries)
@@ -292,10 +292,7 @@ namespace PimsGOalgorithm
               cCol = substEntry.Var;
               rCol = extNonZero.VariablePtr;
               rRow = extNonZero.EquationPtr;
-              // The added coefficient is only extNonZero.Coefficient; the entry's Coeff is not
-              // applied here, unlike the nonlinear case below where it multiplies the product
-              // constant.
-              mdBuilder.MakeAddLinearNonZeroNew( rRow, cCol, extNonZero.Coefficient );
+              mdBuilder.MakeAddLinearNonZeroNew( rRow, cCol, extNonZero.Coefficient * substEntry.Coeff );
             }
           }
         }
@@ -841,7 +838,7 @@ namespace PimsGOalgorithm
                     var = nln.NextVar();
                   }
                   //
-                  nlPrdValue = nNoccur * nlPrdValue * subrec.ReplCoeff;  // where coeff is the term coefficient in the substitution
+                  nlPrdValue = System.Math.Pow(subrec.ReplCoeff, nNoccur) * nlPrdValue;  // where coeff is the term coefficient in the substitution
                   nlnClone.AddNLConstantObject(nlPrdValue);
                   //
                   nlcstOrig = nln.NextNLConst();
@@ -1389,7 +1386,7 @@ namespace PimsGOalgorithm
                   nlcstOrig = nln.NextNLConst();
                   //
                   // leaves only the prd coefficient as the new term's nl constant
-                  nlOrigValue = nNoccur * nlOrigValue * subrec.ReplCoeff;
+                  nlOrigValue = System.Math.Pow(subrec.ReplCoeff, nNoccur) * nlOrigValue;
                   //
                   nlnClone.AddNLConstantObject(nlOrigValue);
                   //
@@ -1605,10 +1602,10 @@ namespace PimsGOalgorithm
         double replCoeff;
         // Example: row 2*S + 4*x*y = 0 gives S = -2 * x*y.
         replCoeff = -nlConst.Value / subNz.Coefficient;
-        // A negative replCoeff flips the sign of the range but leaves loBound above upBound; the
-        // check below does not reorder them.
-        loBound *= replCoeff;
-        upBound *= replCoeff;
+        // A negative replCoeff flips the sign of the range, so its two ends are swapped back.
+        potBound = loBound * replCoeff;
+        loBound = System.Math.Min(potBound, upBound * replCoeff);
+        upBound = System.Math.Max(potBound, upBound * replCoeff);
         //
         double subVarLo;
         double subVarUp;
@@ -2828,8 +2825,8 @@ namespace PimsGOalgorithm
         //
         string[] streamVarNames = new string[streamVarList.Count];
         string[] qualVarNames = new string[qualVarList.Count];
-        // The evaluator fills qualVarFlags; a positive flag means the quality keeps a range, and
-        // zero or less means it is pinched to a single value.
+        // The evaluator fills qualVarFlags; a positive flag means the quality keeps a range, -1
+        // means its R row pinches it to a single value, and 0 leaves it alone.
         int[] qualVarFlags = new int[qualVarList.Count];
         int[] streamVarFlags = new int[streamVarList.Count];
         double[] streamLoBnds = new double[streamVarList.Count];
@@ -2847,8 +2844,6 @@ namespace PimsGOalgorithm
         foreach (IXLPVariable qVar in qualVarList)
         {
           qualVarNames[varIdx] = qVar.Name;
-          // Flags start at zero, so a quality the evaluator does not mark positive is treated as
-          // pinched and fixed.
           qualVarFlags[varIdx++] = 0;
         }
         //
@@ -2898,7 +2893,7 @@ namespace PimsGOalgorithm
             qVar.BoundLower = System.Math.Max(qVar.BoundLower, qualLoBnds[varIdx]);
             qVar.BoundUpper = System.Math.Min(qVar.BoundUpper, qualUpBnds[varIdx]);
           }
-          else
+          else if (qualVarFlags[varIdx] == -1)
           {
             double fixedValue;
             this.genControlParams.QBndEvaluator.GetFixedQualityValue(varIdx, out fixedValue);

@@ -151,7 +151,7 @@ namespace PimsGOalgorithm
       }
 
       /// <summary>
-      /// SubVar's lower bound mapped onto ReplVar and intersected with ReplVar's own bound.
+      /// SubVar's lower bound (upper for a negative ReplCoeff) mapped onto ReplVar, intersected with its own.
       /// Example: SubTightLoBnd 4 and ReplCoeff 2 give 2. If ReplTightLoBnd is 3, the result is 3.
       /// </summary>
       public double ReplTightLowerBound
@@ -163,7 +163,7 @@ namespace PimsGOalgorithm
 
           // A zero coefficient would divide by zero, so the substituted bound is used unscaled.
           if (ReplCoeff != 0.0)
-            shiftedLoBnd = GPoolPreprocess.BoundedValue(1.0/ReplCoeff*SubTightLoBnd);
+            shiftedLoBnd = GPoolPreprocess.BoundedValue(1.0/ReplCoeff*(ReplCoeff > 0 ? SubTightLoBnd : SubTightUpBnd));
           else
             shiftedLoBnd = SubTightLoBnd;
 
@@ -182,7 +182,7 @@ namespace PimsGOalgorithm
           double replOrigUpBnd = ReplTightUpBnd;
 
           if (ReplCoeff != 0.0)
-            shiftedUpBnd = GPoolPreprocess.BoundedValue(1.0/ReplCoeff*SubTightUpBnd);
+            shiftedUpBnd = GPoolPreprocess.BoundedValue(1.0/ReplCoeff*(ReplCoeff > 0 ? SubTightUpBnd : SubTightLoBnd));
           else
             shiftedUpBnd = SubTightUpBnd;
 

@@ -1,0 +1,151 @@
+using System;
+using System.IO;
+using System.Linq;
+using PimsGOalgorithm;
+using PimsGOSolvers;
+using PimsGOxlp;
+using Xunit;
+using static PimsGOexample.Program;
+
+/// <summary>
+/// Issue 11: the transformers' substitutions and the relaxation of ranged rows keep the model; each
+/// case is a small model taken through the transformer and the relaxation as the example joins them.
+/// </summary>
+public class TransformSlipTests : IDisposable
+{
+	readonly string dir = Directory.CreateTempSubdirectory("slip").FullName;
+
+	public void Dispose() { Directory.Delete(dir, true); }
+
+	static IXLPVariable V(IXLPMgr m, string name) { return m.IVariableCollection.VarNameLookup(name); }
+
+	static IXLPEquation E(IXLPMgr m, string name) { return m.IEquationCollection.EqnNameLookup(name); }
+
+	/// <summary>The row's linear part plus its products at the variables' values.</summary>
+	static double Activity(IXLPMgr m, IXLPEquation e)
+	{
+		double act = 0;
+		for (IXLPNonZero nz = m.IMatrix.RowFrstNonZeroObject(e); nz != null; nz = m.IMatrix.RowNextNonZeroObject())
+			act += nz.Coefficient * nz.VariablePtr.Value;
+		for (IXLPNonLinearity nl = m.INonLinearModel.RowFrstNonLinearityObject(e); nl != null; nl = m.INonLinearModel.RowNextNonLinearityObject())
+		{
+			double term = nl.FrstNLConst().Value;
+			for (IXLPVariable v = nl.FrstVar(); v != null; v = nl.NextVar())
+				term *= v.Value;
+			act += term;
+		}
+		return act;
+	}
+
+	static GPoolPreprocess Relax(IXLPMgr orig, GPoolGenerationControl gen)
+	{
+		return BuildRelaxation(orig, gen, StreamWriter.Null, false);
+	}
+
+	/// <summary>The LP maximum of the model's objective variable; NaN when the LP is not optimal.</summary>
+	static double MaxLP(IXLPMgr m)
+	{
+		XnlpXpressDataMgr lp = new XnlpXpressDataMgr(m, new XpressControlData(), "slip");
+		IntPtr p = lp.XpressWrapper.ProblemPtr;
+		XpressLibWrapper.XPRSchgobj(p, 1, new[] { m.ObjectiveVar.Index - 1 }, new[] { 1.0 });
+		XpressLibWrapper.XPRSmaxim(p, "b");
+		int status;
+		XpressLibWrapper.XPRSgetintattrib(p, XpressLibWrapper.XPRS_LPSTATUS, out status);
+		double obj = status == XPRDLL.XPRS_LP_OPTIMAL ? lp.XpressWrapper.CurrentObjValue : double.NaN;
+		lp.DestroyMgr();
+		return obj;
+	}
+
+	// Items 1-2: RBALC gives C = A + 2B, so CAP's C + B is A + 3B; LNK gives QPY = 1 * QSULPL1, so
+	// FP_Y*QPY*QPY keeps its coefficient 1 (r^2, not 2r); DEF gives S = 1 * X*Y, so Z*S*S likewise.
+	[Fact]
+	public void SubstitutedRowsKeepTheirValues()
+	{
+		IXLPMgr orig = new XLPMgr();
+		IXLPModelBuilder b = orig.GetModelBuilderIntf();
+		IXLPVariable obj = Var(b, "_ObjVal", -1e20, 1e20), a = Var(b, "A", 0, 10), bv = Var(b, "B", 0, 10),
+			c = Var(b, "C", 0, 100), fx = Var(b, "FP_X", 0, 100), fy = Var(b, "FP_Y", 0, 200), qpy = Var(b, "QPY", 1, 3),
+			q = Var(b, "QSULPL1", 1, 3), s = Var(b, "S", 0, 5), x = Var(b, "X", 1, 2), y = Var(b, "Y", 1, 2), z = Var(b, "Z", 0, 10);
+		orig.ObjectiveRow = Row(b, "OBJ", 2, 0, obj, 1.0, a, -1.0, z, -1.0);
+		orig.ObjectiveVar = obj;
+		Row(b, "RBALC", 2, 0, c, 1.0, a, -1.0, bv, -2.0);
+		Row(b, "CAP", 3, 25, c, 1.0, bv, 1.0);
+		Row(b, "LNK", 2, 0, qpy, 1.0, q, -1.0);
+		AddProduct(orig, Row(b, "XQ", 3, 250), 1.0, fx, q);
+		AddProduct(orig, Row(b, "YQQ", 3, 1800), 1.0, fy, qpy, qpy);
+		AddProduct(orig, Row(b, "DEF", 2, 0, s, 1.0), -1.0, x, y);
+		AddProduct(orig, Row(b, "ZSS", 3, 100), 1.0, z, s, s);
+		orig.ProcessFullCollection();
+		GPoolGenerationControl gen = new GPoolGenerationControl();
+		gen.PerformRBALSubstitutions = gen.PerformNLReplacements = true;
+		GPoolTransformer tr = new GPoolTransformer(orig, gen);
+		tr.LogStream = StreamWriter.Null;
+		tr.InitializeTargetXNLP();
+		tr.PerformTransformationSuite(false);
+		IXLPMgr t = tr.TransformedXNLPProblem;
+
+		Assert.Equal(new[] { "OBJ", "CAP", "XQ", "YQQ", "ZSS" }, t.IEquationCollection.Cast<IXLPEquation>().Select(e => e.Name));
+		// a point that satisfies the eliminated rows
+		double[] values = { 7, 2, 1, 4, 10, 20, 1.5, 1.5, 3, 1.5, 2, 5 };
+		foreach ((IXLPVariable v, double val) in new[] { obj, a, bv, c, fx, fy, qpy, q, s, x, y, z }.Zip(values))
+			v.Value = val;
+		foreach (IXLPVariable v in t.IVariableCollection)
+			v.Value = V(orig, v.Name).Value;
+		foreach (IXLPEquation e in t.IEquationCollection)
+			Assert.Equal(Activity(orig, E(orig, e.Name)), Activity(t, e), 9);
+	}
+
+	// Items 3-4: DEF: S + X*QY = 0 with S in [-3, -1] is kept, as -X*QY spans [-4, -1], so the
+	// relaxation of max 1 - S stays at 4; S = -2 D with S in [0, 16] maps D into [-8, 0].
+	[Fact]
+	public void NegativeReplacementCoefficientKeepsTheBoundsInOrder()
+	{
+		IXLPMgr orig = new XLPMgr();
+		IXLPModelBuilder b = orig.GetModelBuilderIntf();
+		IXLPVariable obj = Var(b, "_ObjVal", -1e20, 1e20), s = Var(b, "S", -3, -1);
+		orig.ObjectiveRow = Row(b, "OBJ", 2, 1, obj, 1.0, s, 1.0);
+		orig.ObjectiveVar = obj;
+		AddProduct(orig, Row(b, "DEF", 2, 0, s, 1.0), 1.0, Var(b, "X", 1, 2), Var(b, "QY", 1, 2));
+		orig.ProcessFullCollection();
+		GPoolGenerationControl gen = new GPoolGenerationControl();
+		gen.PerformNLReplacements = true;
+		Assert.Equal(4, MaxLP(Relax(orig, gen).ConvexRlxStructures.ConvexRelaxationXNLP), 6);
+
+		orig = new XLPMgr();
+		b = orig.GetModelBuilderIntf();
+		s = Var(b, "S", 0, 16);
+		Row(b, "LINK", 2, 0, s, 1.0, Var(b, "D", -10, 0), 2.0);
+		Row(b, "CAP", 3, 12, s, 1.0);
+		orig.ProcessFullCollection();
+		GPoolTransformerOrig trOrig = new GPoolTransformerOrig(orig);
+		trOrig.PerformGeneralLinearSubstitutions = 1;
+		trOrig.PerformTransformationSuite(false);
+		IXLPVariable d = V(trOrig.TransformedXNLPProblem, "D");
+		Assert.Equal((-8.0, 0.0), (d.BoundLower, d.BoundUpper));
+	}
+
+	// Item 5: a tableau covering pool PL2 only leaves HP1's QSULPL1 (R row RSULPL1) alone, so the
+	// relaxation still gives 400.
+	[Fact]
+	public void PinchedQualityStepLeavesAQualityOutsideTheTableauAlone()
+	{
+		const float N = 1e20f;
+		using (BinaryWriter w = new BinaryWriter(File.Create(Path.Combine(dir, "HP1_pooltemp.dat"))))
+		{
+			w.Write(2);
+			w.Write(6);
+			foreach (string name in new[] { "RBALPL2", "RSULPL2", "RHS", "MIN", "MAX", "COUNT", "SPL2CRA", "SPL2CRB" })
+				w.Write(name.PadRight(8).ToCharArray());
+			foreach (float v in new[] { 0, N, N, 2, 1, 1, 0, 1, 3, 2, 3, 1 })
+				w.Write(v);
+			w.Write(0);	// no pcalc rows or columns
+			w.Write(0);
+		}
+		IXLPMgr orig = BuildHaverlyHP1();
+		E(orig, "PQUAL").Name = "RSULPL1";
+		GPoolGenerationControl gen = new GPoolGenerationControl();
+		gen.PerformPinchedQualityBndAnalysis = true;
+		gen.ModelNameRoot = Path.Combine(dir, "HP1");
+		Assert.Equal(400, MaxLP(Relax(orig, gen).ConvexRlxStructures.ConvexRelaxationXNLP), 6);
+	}
+}
