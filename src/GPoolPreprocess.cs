@@ -1991,7 +1991,7 @@ namespace PimsGOalgorithm
             ConvexRlxStructures.RLTRowInfoList.Add (pRLTrowInfoUpRng);
 
             // Q*b[QVar]
-            if (pOrigEqn.Rhs != 0)
+            if (origRowRhs != 0)
             {
                 double  combinedCoefficient = origCoefFactor * origRowRhs;
                 IMatrixValueUpdate pMatrixUpdate = new RHSValueBoundUpdate (BoundUpdateType.BoundLower, QVar, -combinedCoefficient, pSpawnedEqnLo);
@@ -2424,11 +2424,11 @@ namespace PimsGOalgorithm
 
                     // Use the rows already in place.
                     rangeEqn.Name     = rangeEqn.Name + "_RngLo";
-                    rangeEqn.EqnType  = (short) XLPEqnType.GreaterThanOrEqualTo;
 
-                    // RhsUp is read before the range is cleared.
+                    // RhsUp and RhsLo are read before the type changes and the range is cleared.
                     upEqn.Rhs = rangeEqn.RhsUp;
                     double loBound = rangeEqn.RhsLo;
+                    rangeEqn.EqnType  = (short) XLPEqnType.GreaterThanOrEqualTo;
                     rangeEqn.Range = 0;
                     rangeEqn.Rhs   = loBound;
 

@@ -148,4 +148,29 @@ public class TransformSlipTests : IDisposable
 		gen.ModelNameRoot = Path.Combine(dir, "HP1");
 		Assert.Equal(400, MaxLP(Relax(orig, gen).ConvexRlxStructures.ConvexRelaxationXNLP), 6);
 	}
+
+	// Items 6-7: HP1 with XLINK: FP_X - FC_X in [-50, 0] and TOT: FA_P + FB_P + FC_X + FC_Y in [0, 400].
+	// The optimum holds every relaxation row (XLINK's RLT rows use each half-row's rhs), and the
+	// min-infeasibility form, which splits both ranged rows, solves to 0.
+	[Fact]
+	public void RangedRowsKeepTheirRangeInTheRelaxation()
+	{
+		IXLPMgr orig = BuildHaverlyHP1();
+		IXLPModelBuilder b = orig.GetModelBuilderIntf();
+		Row(b, "XLINK", 3, 0, V(orig, "FP_X"), 1.0, V(orig, "FC_X"), -1.0).Range = 50;
+		Row(b, "TOT", 3, 400, V(orig, "FA_P"), 1.0, V(orig, "FB_P"), 1.0, V(orig, "FC_X"), 1.0, V(orig, "FC_Y"), 1.0).Range = 400;
+		orig.ProcessFullCollection();
+		GPoolPreprocess pp = Relax(orig, new GPoolGenerationControl());
+		IXLPMgr cr = pp.ConvexRlxStructures.ConvexRelaxationXNLP;
+
+		foreach ((string name, double val) in new[] { ("_ObjVal", 400.0), ("FB_P", 100.0), ("FC_Y", 100.0), ("FP_Y", 100.0), ("QSULPL1", 1.0) })
+			V(cr, name).Value = val;
+		foreach (WVariable w in pp.ConvexRlxStructures.WVariableList)
+			w.SetWVariableValue();
+		foreach (IXLPEquation e in cr.IEquationCollection)
+			Assert.True(Activity(cr, e) >= e.RhsLo - 1e-7 && Activity(cr, e) <= e.RhsUp + 1e-7, e.Name);
+
+		pp.CreateMinInfeasFormOfConvexRelaxation();
+		Assert.Equal(0, MaxLP(cr), 6);
+	}
 }
