@@ -10,9 +10,9 @@ using Xunit;
 
 public class RelaxationTests
 {
-	static IXLPVariable V(IXLPMgr m, string name) { return m.IVariableCollection.VarNameLookup(name); }
+	internal static IXLPVariable V(IXLPMgr m, string name) { return m.IVariableCollection.VarNameLookup(name); }
 
-	static IXLPEquation E(IXLPMgr m, string name) { return m.IEquationCollection.EqnNameLookup(name); }
+	internal static IXLPEquation E(IXLPMgr m, string name) { return m.IEquationCollection.EqnNameLookup(name); }
 
 	/// <summary>The row's linear coefficients by column name.</summary>
 	static Dictionary<string, double> Coefs(IXLPMgr m, IXLPEquation e)
@@ -38,7 +38,7 @@ public class RelaxationTests
 	}
 
 	/// <summary>Sum of coef * value over the row's nonzeros plus its products at the current values.</summary>
-	static double Activity(IXLPMgr m, IXLPEquation e)
+	internal static double Activity(IXLPMgr m, IXLPEquation e)
 	{
 		double act = 0;
 		for (IXLPNonZero nz = m.IMatrix.RowFrstNonZeroObject(e); nz != null; nz = m.IMatrix.RowNextNonZeroObject())

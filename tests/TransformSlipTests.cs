@@ -6,9 +6,10 @@ using PimsGOSolvers;
 using PimsGOxlp;
 using Xunit;
 using static PimsGOexample.Program;
+using static RelaxationTests;
 
 /// <summary>
-/// Issue 11: the transformers' substitutions and the relaxation of ranged rows keep the model; each
+/// The transformers' substitutions and the relaxation of ranged rows keep the model; each
 /// case is a small model taken through the transformer and the relaxation as the example joins them.
 /// </summary>
 public class TransformSlipTests : IDisposable
@@ -16,26 +17,6 @@ public class TransformSlipTests : IDisposable
 	readonly string dir = Directory.CreateTempSubdirectory("slip").FullName;
 
 	public void Dispose() { Directory.Delete(dir, true); }
-
-	static IXLPVariable V(IXLPMgr m, string name) { return m.IVariableCollection.VarNameLookup(name); }
-
-	static IXLPEquation E(IXLPMgr m, string name) { return m.IEquationCollection.EqnNameLookup(name); }
-
-	/// <summary>The row's linear part plus its products at the variables' values.</summary>
-	static double Activity(IXLPMgr m, IXLPEquation e)
-	{
-		double act = 0;
-		for (IXLPNonZero nz = m.IMatrix.RowFrstNonZeroObject(e); nz != null; nz = m.IMatrix.RowNextNonZeroObject())
-			act += nz.Coefficient * nz.VariablePtr.Value;
-		for (IXLPNonLinearity nl = m.INonLinearModel.RowFrstNonLinearityObject(e); nl != null; nl = m.INonLinearModel.RowNextNonLinearityObject())
-		{
-			double term = nl.FrstNLConst().Value;
-			for (IXLPVariable v = nl.FrstVar(); v != null; v = nl.NextVar())
-				term *= v.Value;
-			act += term;
-		}
-		return act;
-	}
 
 	static GPoolPreprocess Relax(IXLPMgr orig, GPoolGenerationControl gen)
 	{
