@@ -44,10 +44,10 @@ namespace PimsGOalgorithm {
 			}  // End foreach @varIt
 			// Stop once the cap is reached, so the later loops cannot add more entries. A negative
 			// MaxCandidateVarListSize means no cap. The Count != 0 test keeps a cap of 0 from
-			// ending the method before the W-variable screen lists and the log are produced.
-			if (AlgBoundUpdData.MasterBoundUpdCandidateList.Count != 0 && AlgorithmControl.AlgBoundUpdateControls.MaxCandidateVarListSize >= 0 && AlgBoundUpdData.MasterBoundUpdCandidateList.Count == AlgorithmControl.AlgBoundUpdateControls.MaxCandidateVarListSize)
-				return;
+			// stopping them; the W-variable screen lists and the log follow either way.
 			foreach (IXLPVariable varIt in ConvexRlxStructures.INEQCollectorColCandidateTable.Keys) {
+				if (AlgBoundUpdData.MasterBoundUpdCandidateList.Count != 0 && AlgorithmControl.AlgBoundUpdateControls.MaxCandidateVarListSize >= 0 && AlgBoundUpdData.MasterBoundUpdCandidateList.Count == AlgorithmControl.AlgBoundUpdateControls.MaxCandidateVarListSize)
+					break;
 				// A variable in both collector tables was already taken by the equality loop, so
 				// it is skipped here to avoid a duplicate master entry.
 				if (ConvexRlxStructures.EQCollectorColCandidateTable.ContainsKey(varIt))
@@ -61,11 +61,11 @@ namespace PimsGOalgorithm {
 				if (AlgorithmControl.AlgBoundUpdateControls.MaxCandidateVarListSize >= 0 && AlgBoundUpdData.MasterBoundUpdCandidateList.Count == AlgorithmControl.AlgBoundUpdateControls.MaxCandidateVarListSize)
 					break;
 			}  // End foreach @varIt
-			if (AlgBoundUpdData.MasterBoundUpdCandidateList.Count != 0 && AlgorithmControl.AlgBoundUpdateControls.MaxCandidateVarListSize >= 0 && AlgBoundUpdData.MasterBoundUpdCandidateList.Count == AlgorithmControl.AlgBoundUpdateControls.MaxCandidateVarListSize)
-				return;
 
 			// Now bring in the others
 			foreach (IXLPVariable varIt in ((IXLPMgrLP)WorkingNLPProblem).IVariableCollection) {
+				if (AlgBoundUpdData.MasterBoundUpdCandidateList.Count != 0 && AlgorithmControl.AlgBoundUpdateControls.MaxCandidateVarListSize >= 0 && AlgBoundUpdData.MasterBoundUpdCandidateList.Count == AlgorithmControl.AlgBoundUpdateControls.MaxCandidateVarListSize)
+					break;
 				// This loop indexes the collector tables directly and treats a null result as
 				// absent. Variables already in either table were handled by the first two loops
 				// and must not be added twice.
