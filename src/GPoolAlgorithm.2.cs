@@ -16,10 +16,10 @@ namespace PimsGOalgorithm {
 				// Mark the quality tableau variables and enter them in the master list
 				for (int qtIdx = 0; qtIdx < AlgBoundUpdData.QualTableauBndUpdList.Count; qtIdx++) {
 					BoundUpdateCandidateVarEntry qtEntry = (BoundUpdateCandidateVarEntry)AlgBoundUpdData.QualTableauBndUpdList[qtIdx];
-					// A non-positive Active marks a quality tableau variable and records its list
-					// position for the lookup in the third loop. Index 0 yields 0, which the
-					// Active == 0 tests treat as inactive.
-					qtEntry.XNLPVar.Active = -qtIdx;
+					// A negative Active marks a quality tableau variable and records its list
+					// position for the lookup in the third loop. Index 0 yields -1, so no entry
+					// reads as inactive (Active == 0).
+					qtEntry.XNLPVar.Active = -qtIdx - 1;
 					AlgBoundUpdData.AddToMasterCandidateList(qtEntry);
 				}
 			}
@@ -94,12 +94,10 @@ namespace PimsGOalgorithm {
 				// This candidate endures
 				BoundUpdateCandidateVarEntry newBoundUpdEntry;
 				if (candVar.Active < 0) {	// This is an M-RLT variable; stored in Quality Tableau BoundUpdates List
-					// Active was set to -qtIdx when the quality tableau list was built, so
-					// negating it gives back that list index. Setting it to 1 afterwards stops a
-					// later pass from treating the variable as a tableau entry again. An entry at
-					// index 0 got Active = 0, so the Active == 0 test above skips it before this
-					// line.
-					newBoundUpdEntry = (BoundUpdateCandidateVarEntry)AlgBoundUpdData.QualTableauBndUpdList[-candVar.Active];
+					// Active was set to -qtIdx - 1 when the quality tableau list was built, so
+					// -Active - 1 gives back that list index. Setting it to 1 afterwards stops a
+					// later pass from treating the variable as a tableau entry again.
+					newBoundUpdEntry = (BoundUpdateCandidateVarEntry)AlgBoundUpdData.QualTableauBndUpdList[-candVar.Active - 1];
 					candVar.Active = 1;
 				} else  	// Otherwise, create new master list entry
 					newBoundUpdEntry = NewMasterCandidateBoundUpdateEntry(candVar);
