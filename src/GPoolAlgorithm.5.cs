@@ -202,9 +202,8 @@ namespace PimsGOalgorithm
                     entry.gradLoBnd += ((-2) * triQ.QVar.BoundLower * triQ.XVar.Value + 2 * triQ.InnerUniqueBilinearTerm.TermWVariable.XNLPVariable.Value) * row.DualValue;
 
                     row = (IXLPEquation)W.ConvexEnvelopeRowList[1];
-                    // Row 1 is added both here and in part 2 below, so its contribution counts
-                    // twice. Row 3 is likewise counted twice. Every term here goes into gradLoBnd
-                    // only; gradUpBnd is not changed by this loop.
+                    // Rows 1 and 3 are added both here and in part 2 below. As in the bilinear
+                    // code above, part 2's rows (1, 2, 3, which hold Q's upper bound) feed gradUpBnd.
                     entry.gradLoBnd += ((-QMiddle) * triQ.XVar.Value + triQ.InnerUniqueBilinearTerm.TermWVariable.XNLPVariable.Value) * row.DualValue;
 
                     row = (IXLPEquation)W.ConvexEnvelopeRowList[3];
@@ -212,13 +211,13 @@ namespace PimsGOalgorithm
 
                     // EQ PART 2
                     row = (IXLPEquation)W.ConvexEnvelopeRowList[1];
-                    entry.gradLoBnd += ((-QMiddle) * triQ.XVar.Value + triQ.InnerUniqueBilinearTerm.TermWVariable.XNLPVariable.Value) * row.DualValue;
+                    entry.gradUpBnd += ((-QMiddle) * triQ.XVar.Value + triQ.InnerUniqueBilinearTerm.TermWVariable.XNLPVariable.Value) * row.DualValue;
 
                     row = (IXLPEquation)W.ConvexEnvelopeRowList[2];
-                    entry.gradLoBnd += ((-2) * triQ.QVar.BoundUpper * triQ.XVar.Value + 2 * triQ.InnerUniqueBilinearTerm.TermWVariable.XNLPVariable.Value) * row.DualValue;
+                    entry.gradUpBnd += ((-2) * triQ.QVar.BoundUpper * triQ.XVar.Value + 2 * triQ.InnerUniqueBilinearTerm.TermWVariable.XNLPVariable.Value) * row.DualValue;
 
                     row = (IXLPEquation)W.ConvexEnvelopeRowList[3];
-                    entry.gradLoBnd += (triQ.QVar.BoundUpper * triQ.XVar.Value - triQ.InnerUniqueBilinearTerm.TermWVariable.XNLPVariable.Value) * row.DualValue;
+                    entry.gradUpBnd += (triQ.QVar.BoundUpper * triQ.XVar.Value - triQ.InnerUniqueBilinearTerm.TermWVariable.XNLPVariable.Value) * row.DualValue;
                 }
             }
 
