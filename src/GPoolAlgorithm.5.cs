@@ -367,13 +367,6 @@ namespace PimsGOalgorithm
             RecomputeCandidateRLTActivity();
             ConvexRlxStructures.GenerationControls.SummaryLevel = tmpLevel;
 
-            foreach (ConvexRlxStructures.RLTrowInfo rltRowInfo in ConvexRlxStructures.RLTRowInfoList)
-            {
-                if (rltRowInfo.ActiveBndUpd == true)
-                {
-                    // The W scan does not use rltRowInfo. It is repeated once for each active RLT
-                    // row, so it runs only when at least one such row exists, and the result is
-                    // the same every time.
                     foreach (WVariable W in ConvexRlxStructures.WVariableList)
                     {
                         if (W.Active)
@@ -412,8 +405,6 @@ namespace PimsGOalgorithm
                             }    
                         }
                     }
-                }
-            }
 
             if (ConvexRlxStructures.GenerationControls.SummaryLevel > 1)
             {
