@@ -640,14 +640,12 @@ namespace PimsGOalgorithm
     { get { return nlpReSolveFreq; }
     set { nlpReSolveFreq = value;
 
-          // The active array is written only when the frequency is positive, so a value of 0 or
-          // less changes the field but leaves the array slot as it was.
+          if (actIOptArray != null)
+            actIOptArray[IdxI_NLPReSolveUpdatePassFrequency] = value;
+
           if (nlpReSolveFreq > 0)     // can only activate the use of the NLPSolverService if the NLP is to be resolved during passes.
           {
             useNLPSolverService = true;
-
-            if (actIOptArray != null)
-              actIOptArray[IdxI_NLPReSolveUpdatePassFrequency] = value;
           }
       }
     }
