@@ -1,0 +1,127 @@
+using System;
+using System.IO;
+using System.Reflection;
+using PimsGOalgorithm;
+using PimsGOSolvers;
+using PimsGOxlp;
+using Xunit;
+using static PimsGOexample.Program;
+
+/// <summary>The bound update candidate lists of GPoolAlgorithm, and the bound gradients they are chosen by.</summary>
+public class CandidateListTests : IDisposable
+{
+	readonly string dir = Directory.CreateTempSubdirectory("candlist").FullName;
+	readonly StreamWriter log;
+
+	public CandidateListTests() { log = new StreamWriter(Path.Combine(dir, "run.log")); }
+
+	public void Dispose()
+	{
+		log.Dispose();
+		Directory.Delete(dir, true);
+	}
+
+	/// <summary>Takes the model through the caller's pipeline into an initialised GPoolAlgorithm.</summary>
+	GPoolAlgorithm Run(IXLPMgr model, INLPSolverService nlp, Action<GPoolAlgBoundUpdControl> configure)
+	{
+		GPoolPreprocess pp = BuildRelaxation(model, new GPoolGenerationControl(), log, false);
+		GPoolAlgorithmControl ctl = new GPoolAlgorithmControl();
+		ctl.NLPReSolveUpdatePassFrequency = 0;
+		ctl.IntegrateNLPSolver = nlp != null;
+		ctl.WorkingDir = dir;
+		ctl.LPModelFileStem = ctl.ModelXMPSname = Path.Combine(dir, "m");
+		configure(ctl.AlgBoundUpdateControls);
+		GPoolAlgorithm alg = new GPoolAlgorithm(ctl, pp.XNLPSourceProblem, nlp, pp.ConvexRlxStructures, new XpressControlData(), log);
+		alg.InitializeGPoolAlgorithm();
+		return alg;
+	}
+
+	static IXLPVariable CRVar(GPoolAlgorithm alg, string name)
+	{
+		return alg.ConvexRlxStructures.ConvexRelaxationXNLP.IVariableCollection.VarNameLookup(name);
+	}
+
+	/// <summary>Maximise F_P + 30 QSULA with F_P QSULA^2 &lt;= 100 (optimum 101.11 at QSULA = 3; no RLT rows).</summary>
+	static IXLPMgr BuildXQQ()
+	{
+		IXLPMgr mgr = new XLPMgr();
+		IXLPModelBuilder b = mgr.GetModelBuilderIntf();
+		((IXLPMgrLP)mgr).ModelTitle = "XQQ";
+		IXLPVariable obj = Var(b, "_ObjVal", -1e20, 1e20);
+		IXLPVariable f = Var(b, "F_P", 0, 50);
+		IXLPVariable q = Var(b, "QSULA", 1, 3);
+		((IXLPMgrLP)mgr).ObjectiveRow = Row(b, "OBJ", 2, 0, obj, 1.0, f, -1.0, q, -30.0);
+		AddProduct(mgr, Row(b, "QQROW", 3, 100), 1.0, f, q, q);
+		((IXLPMgrLP)mgr).ObjectiveVar = obj;
+		((IXLPMgrLP)mgr).ProcessFullCollection();
+		return mgr;
+	}
+
+	// XCAP makes FP_X an inequality collector, which reaches the cap of 1 in its collector loop.
+	[Fact]
+	public void CapOnMasterListStillBuildsTheWScreenLists()
+	{
+		IXLPMgr hp1 = BuildHaverlyHP1();
+		IXLPVariableList vars = hp1.IVariableCollection;
+		Row(hp1.GetModelBuilderIntf(), "XCAP", 3, 50, vars.VarNameLookup("FP_X"), 1.0, vars.VarNameLookup("FC_Y"), -1.0);
+		((IXLPMgrLP)hp1).ProcessFullCollection();
+		GPoolAlgorithm alg = Run(hp1, null, c => c.MaxCandidateVarListSize = 1);
+		Assert.Single(alg.AlgBoundUpdData.MasterBoundUpdCandidateList);
+		Assert.Equal(alg.ConvexRlxStructures.WVariableList.Count, alg.AlgBoundUpdData.MasterOrigWvarScreenList.Count + alg.AlgBoundUpdData.MasterRLTWvarScreenList.Count);
+		alg.MultiPassAlgorithm();
+	}
+
+	[Fact]
+	public void BoundGradientOfXQQTermTightensQualityLowerBound()
+	{
+		GPoolAlgorithm alg = Run(BuildXQQ(), new SlpNLPSolverService(), c =>
+		{
+			c.FilterCriterionPriority = GPoolAlgBoundUpdControl.UpdateSelectionFilterType.eBoundGradient;
+			c.NumberBoundUpdatePasses = 1;
+		});
+		alg.MultiPassAlgorithm();
+		Assert.Equal(2.722, CRVar(alg, "QSULA").BoundLower, 3);
+	}
+
+	[Fact]
+	public void EnvelopeDualsBringXQQVariablesInWithoutRLTRows()
+	{
+		GPoolAlgorithm alg = Run(BuildXQQ(), new SlpNLPSolverService(), c =>
+			c.FilterCriterionPriority = GPoolAlgBoundUpdControl.UpdateSelectionFilterType.eVarsInActiveRLTandCE);
+		alg.MultiPassAlgorithm();
+		Assert.Equal(GPoolAlgorithmState.eGPoolAlgCompletionStatus.GapWithinTolerance, alg.AlgorithmState.AlgCompletionStatus);
+		Assert.Equal(101.11, alg.AlgorithmState.ConvexRlxObjectiveValue, 2);
+	}
+
+	// QualityTableauTests' tableau and model; QSULPL1 is the tableau list's entry 0.
+	[Fact]
+	public void FirstQualityTableauEntryIsScreened()
+	{
+		QualityTableauTests qt = new QualityTableauTests();
+		try
+		{
+			string qtDir = (string)typeof(QualityTableauTests).GetField("dir", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(qt);
+			typeof(QualityTableauTests).GetMethod("WriteTableau", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { Path.Combine(qtDir, "TABMDL_pooltemp.dat"), 2f, 1 });
+			object[] args = { 1, null };
+			typeof(QualityTableauTests).GetMethod("RunAlgorithm", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(qt, args);
+			GPoolAlgorithm alg = (GPoolAlgorithm)args[1];
+			Assert.Same(CRVar(alg, "QSULPL1"), ((BoundUpdateCandidateVarEntry)alg.AlgBoundUpdData.QualTableauBndUpdList[0]).XNLPVar);
+			Assert.Contains(alg.AlgBoundUpdData.MasterAllCandidateScreenList.ToArray(), e => ((BoundUpdateCandidateVarEntry)e).XNLPVar.Name == "QSULPL1");
+			Assert.Equal(1, CRVar(alg, "QSULPL1").Active);
+		}
+		finally { qt.Dispose(); }
+	}
+
+	// Built from arrays with the slot at 1; 0 must reach the slot so SetOptionsFromArrays keeps it.
+	[Fact]
+	public void ZeroNLPReSolveFrequencyIsWrittenToTheSlot()
+	{
+		int[] ai = new int[GPoolAlgorithmControl.IntOptArrayLength];
+		double[] ad = new double[GPoolAlgorithmControl.DbleOptArrayLength];
+		ai[GPoolAlgorithmControl.IdxI_NLPReSolveUpdatePassFrequency] = 1;
+		GPoolAlgorithmControl ctl = new GPoolAlgorithmControl(ai, (int[])ai.Clone(), ad, (double[])ad.Clone());
+		ctl.NLPReSolveUpdatePassFrequency = 0;
+		ctl.SetOptionsFromArrays();
+		Assert.Equal(0, ctl.NLPReSolveUpdatePassFrequency);
+	}
+}
