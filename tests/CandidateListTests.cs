@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using PimsGOalgorithm;
 using PimsGOSolvers;
 using PimsGOxlp;
@@ -91,37 +90,5 @@ public class CandidateListTests : IDisposable
 		alg.MultiPassAlgorithm();
 		Assert.Equal(GPoolAlgorithmState.eGPoolAlgCompletionStatus.GapWithinTolerance, alg.AlgorithmState.AlgCompletionStatus);
 		Assert.Equal(101.11, alg.AlgorithmState.ConvexRlxObjectiveValue, 2);
-	}
-
-	// QualityTableauTests' tableau and model; QSULPL1 is the tableau list's entry 0.
-	[Fact]
-	public void FirstQualityTableauEntryIsScreened()
-	{
-		QualityTableauTests qt = new QualityTableauTests();
-		try
-		{
-			string qtDir = (string)typeof(QualityTableauTests).GetField("dir", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(qt);
-			typeof(QualityTableauTests).GetMethod("WriteTableau", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { Path.Combine(qtDir, "TABMDL_pooltemp.dat"), 2f, 1 });
-			object[] args = { 1, null };
-			typeof(QualityTableauTests).GetMethod("RunAlgorithm", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(qt, args);
-			GPoolAlgorithm alg = (GPoolAlgorithm)args[1];
-			Assert.Same(CRVar(alg, "QSULPL1"), ((BoundUpdateCandidateVarEntry)alg.AlgBoundUpdData.QualTableauBndUpdList[0]).XNLPVar);
-			Assert.Contains(alg.AlgBoundUpdData.MasterAllCandidateScreenList.ToArray(), e => ((BoundUpdateCandidateVarEntry)e).XNLPVar.Name == "QSULPL1");
-			Assert.Equal(1, CRVar(alg, "QSULPL1").Active);
-		}
-		finally { qt.Dispose(); }
-	}
-
-	// Built from arrays with the slot at 1; 0 must reach the slot so SetOptionsFromArrays keeps it.
-	[Fact]
-	public void ZeroNLPReSolveFrequencyIsWrittenToTheSlot()
-	{
-		int[] ai = new int[GPoolAlgorithmControl.IntOptArrayLength];
-		double[] ad = new double[GPoolAlgorithmControl.DbleOptArrayLength];
-		ai[GPoolAlgorithmControl.IdxI_NLPReSolveUpdatePassFrequency] = 1;
-		GPoolAlgorithmControl ctl = new GPoolAlgorithmControl(ai, (int[])ai.Clone(), ad, (double[])ad.Clone());
-		ctl.NLPReSolveUpdatePassFrequency = 0;
-		ctl.SetOptionsFromArrays();
-		Assert.Equal(0, ctl.NLPReSolveUpdatePassFrequency);
 	}
 }

@@ -88,14 +88,17 @@ public class OptionTests
 	}
 
 	// A positive NLP re-solve frequency switches the integrated NLP solver back on; zero does not.
+	// Either value reaches the slot, so SetOptionsFromArrays keeps it.
 	[Fact]
 	public void PositiveNLPReSolveFrequencyTurnsOnTheNLPSolver()
 	{
-		int[] ai = AlgI();
+		int[] ai = AlgI(); ai[GPoolAlgorithmControl.IdxI_NLPReSolveUpdatePassFrequency] = 1;
 		GPoolAlgorithmControl alg = Alg(ai, AlgD());
 		alg.IntegrateNLPSolver = false;
 		alg.NLPReSolveUpdatePassFrequency = 0;
 		Assert.False(alg.IntegrateNLPSolver);
+		alg.SetOptionsFromArrays();
+		Assert.Equal(0, alg.NLPReSolveUpdatePassFrequency);
 		alg.NLPReSolveUpdatePassFrequency = 3;
 		Assert.True(alg.IntegrateNLPSolver);
 		Assert.Equal(3, ai[GPoolAlgorithmControl.IdxI_NLPReSolveUpdatePassFrequency]);

@@ -153,6 +153,19 @@ public class QualityTableauTests : IDisposable
 		Assert.Contains(string.Format(Strings.UpdatedBoundStats, 1, 1, 100, 1, 1, 100), log);
 	}
 
+	// QSULPL1 is the tableau list's entry 0: it is screened like the others and made active.
+	[Fact]
+	public void FirstQualityTableauEntryIsScreened()
+	{
+		WriteTableau(Path.Combine(dir, "TABMDL_pooltemp.dat"));
+		GPoolAlgorithm alg;
+		RunAlgorithm(1, out alg);
+		IXLPVariable qs = alg.ConvexRlxStructures.ConvexRelaxationXNLP.IVariableCollection.VarNameLookup("QSULPL1");
+		Assert.Same(qs, ((BoundUpdateCandidateVarEntry)alg.AlgBoundUpdData.QualTableauBndUpdList[0]).XNLPVar);
+		Assert.Contains(alg.AlgBoundUpdData.MasterAllCandidateScreenList.ToArray(), e => ((BoundUpdateCandidateVarEntry)e).XNLPVar == qs);
+		Assert.Equal(1, qs.Active);
+	}
+
 	[Fact]
 	public void AlgorithmWithoutTableauFileSwitchesDetailedUpdatesOff()
 	{
