@@ -429,9 +429,9 @@ namespace PimsGOSolvers
 				Solver.ResultStatus r = s.Solve(prm);
 				if (r == Solver.ResultStatus.INFEASIBLE)
 				{
-					// With presolve GLOP reports an unbounded LP as infeasible; without it tells them apart.
+					// With presolve GLOP may call an unbounded or even a feasible LP infeasible; the answer without it stands.
 					prm.SetIntegerParam(MPSolverParameters.IntegerParam.PRESOLVE, (int)MPSolverParameters.PresolveValues.PRESOLVE_OFF);
-					if (s.Solve(prm) == Solver.ResultStatus.UNBOUNDED) r = Solver.ResultStatus.UNBOUNDED;
+					r = s.Solve(prm);
 				}
 				switch (r)
 				{

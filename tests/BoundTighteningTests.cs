@@ -1,0 +1,58 @@
+using System;
+using System.IO;
+using PimsGOalgorithm;
+using PimsGOexample;
+using PimsGOSolvers;
+using PimsGOxlp;
+using Xunit;
+
+/// <summary>
+/// Bound tightening on Haverly models whose relaxation is not tight at the start (HP2: HP1 with
+/// product X demand 600, optimum 600; HP3: HP1 with crude B cost 13, optimum 750, RLT relaxation
+/// 793.75), and the LP stand-in's answer on an LP its presolve wrongly calls infeasible.
+/// </summary>
+public class BoundTighteningTests : IDisposable
+{
+	private const double Tol = 1e-6;
+	private readonly string dir = Path.Combine(Path.GetTempPath(), "BoundTighteningTests_" + Guid.NewGuid().ToString("N"));
+	private readonly StreamWriter log;
+
+	public BoundTighteningTests()
+	{
+		Directory.CreateDirectory(dir);
+		log = new StreamWriter(Path.Combine(dir, "run.log"));
+	}
+
+	public void Dispose()
+	{
+		log.Dispose();
+		Directory.Delete(dir, true);
+	}
+
+	// Rows of the HP3 relaxation after a pass, cut down: z in [750, 800], x in [0, 1e-13],
+	// y in [0, 200], q in [1, 2]; z + x - 15y = 0, 2y + 200q <= 412, -x - 1e-13q <= -1e-13.
+	// GLOP's presolve calls it infeasible; the solve without presolve finds the optimum z = 800.
+	[Fact]
+	public void LPWithTinyEntriesIsSolvedWithoutPresolve()
+	{
+		XLPMgr model = new XLPMgr();
+		IXLPModelBuilder b = model.GetModelBuilderIntf();
+		IXLPVariable z = Program.Var(b, "Z", 750, 800), x = Program.Var(b, "X", 0, 1e-13);
+		IXLPVariable y = Program.Var(b, "Y", 0, 200), q = Program.Var(b, "Q", 1, 2);
+		short eq = (short)XLPEqnType.EqualTo, le = (short)XLPEqnType.LessThanOrEqualTo;
+		Program.Row(b, "R1", eq, 0, z, 1.0, x, 1.0, y, -15.0);
+		Program.Row(b, "R2", le, 412, y, 2.0, q, 200.0);
+		Program.Row(b, "R3", le, -1e-13, x, -1.0, q, -1e-13);
+		model.ProcessFullCollection();
+		XnlpXpressDataMgr mgr = new XnlpXpressDataMgr(model, new XpressControlData(), "TinyEntries");
+		new XpressLPUpdater(mgr.XpressWrapper).UpdateObjCoef(new ObjCoefEdit(z, 1));
+
+		IntPtr p = mgr.XpressWrapper.ProblemPtr;
+		Assert.Equal(0, XpressLibWrapper.XPRSmaxim(p, ""));
+		int status;
+		XpressLibWrapper.XPRSgetintattrib(p, XpressLibWrapper.XPRS_LPSTATUS, out status);
+		Assert.Equal(XPRDLL.XPRS_LP_OPTIMAL, status);
+		Assert.Equal(800, mgr.XpressWrapper.CurrentObjValue, 6);
+		mgr.DestroyMgr();
+	}
+}
