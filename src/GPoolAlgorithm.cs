@@ -300,7 +300,6 @@ namespace PimsGOalgorithm
             }
             // Assign initial algorithm state
             AlgorithmState.BoundMinMaxPassesCompleted = 0;
-            AlgorithmState.NLPObjectiveValue = AlgorithmControl.InitialNLPObjBound;
             AlgNLPData.NLPObjBound = AlgorithmState.NLPObjectiveValue;
             logStream.WriteLine(Strings.AlgorithmInitialization);
             AlgorithmControl.Display(logStream);

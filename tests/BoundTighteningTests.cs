@@ -29,6 +29,29 @@ public class BoundTighteningTests : IDisposable
 		Directory.Delete(dir, true);
 	}
 
+	/// <summary>HP1 with product X demand 600; FP_X and FC_X get the demand as bound too, since HP1's 100 would cap X at 200.</summary>
+	private static IXLPMgr HP2()
+	{
+		IXLPMgr m = Program.BuildHaverlyHP1();
+		m.IEquationCollection.EqnNameLookup("XDEM").Rhs = 600;
+		m.IVariableCollection.VarNameLookup("FP_X").BoundUpper = 600;
+		m.IVariableCollection.VarNameLookup("FC_X").BoundUpper = 600;
+		return m;
+	}
+
+	/// <summary>The model's relaxation and a GPoolAlgorithm on it, with the example's NLP service when nlp is set.</summary>
+	private GPoolAlgorithm Create(IXLPMgr model, GPoolGenerationControl gen, bool nlp, Action<GPoolAlgorithmControl> configure)
+	{
+		GPoolPreprocess pp = Program.BuildRelaxation(model, gen, log, false);
+		GPoolAlgorithmControl ctl = new GPoolAlgorithmControl();
+		ctl.IntegrateNLPSolver = nlp;
+		ctl.NLPReSolveUpdatePassFrequency = 0;
+		ctl.WorkingDir = ctl.SystemDir = dir;
+		ctl.LPModelFileStem = ctl.ModelXMPSname = "HP";
+		configure(ctl);
+		return new GPoolAlgorithm(ctl, pp.XNLPSourceProblem, nlp ? new SlpNLPSolverService() : null, pp.ConvexRlxStructures, new XpressControlData(), log);
+	}
+
 	// Rows of the HP3 relaxation after a pass, cut down: z in [750, 800], x in [0, 1e-13],
 	// y in [0, 200], q in [1, 2]; z + x - 15y = 0, 2y + 200q <= 412, -x - 1e-13q <= -1e-13.
 	// GLOP's presolve calls it infeasible; the solve without presolve finds the optimum z = 800.
@@ -54,5 +77,26 @@ public class BoundTighteningTests : IDisposable
 		Assert.Equal(XPRDLL.XPRS_LP_OPTIMAL, status);
 		Assert.Equal(800, mgr.XpressWrapper.CurrentObjValue, 6);
 		mgr.DestroyMgr();
+	}
+
+	// HP2 without RLT rows and without the NLP: the caller's bound 600 becomes the objective cut,
+	// and the passes take the relaxation from 1000 down to 600.
+	[Fact]
+	public void InitialNLPObjBoundBecomesTheObjectiveCut()
+	{
+		GPoolGenerationControl gen = new GPoolGenerationControl();
+		gen.GenRLTOriginalRows = gen.GenRLTCollateralLinear = 0;
+		GPoolAlgorithm alg = Create(HP2(), gen, false, c =>
+		{
+			c.InitialNLPObjBound = 600;
+			c.AlgBoundUpdateControls.OriginalModeCandidateList = true;
+		});
+		alg.InitializeGPoolAlgorithm();
+		Assert.InRange(alg.AlgorithmState.ConvexRlxObjectiveValue, 1000 - Tol, 1000 + Tol);
+		Assert.InRange(alg.ConvexRlxStructures.ConvexRelaxationXNLP.ObjectiveVar.BoundLower, 600 - Tol, 600 + Tol);
+		alg.MultiPassAlgorithm();
+		Assert.Equal(GPoolAlgorithmState.eGPoolAlgCompletionStatus.GapWithinTolerance, alg.AlgorithmState.AlgCompletionStatus);
+		Assert.InRange(alg.AlgorithmState.ConvexRlxObjectiveValue, 600 - 1e-3, 600 + 1e-3);
+		alg.FinalizeAlgorithm();
 	}
 }
