@@ -757,11 +757,6 @@ namespace PimsGOalgorithm
         /// </summary>
         protected void ReviseActiveRLTConstraintSet()
         {
-            // Without either drop option, no RLT rows are ever deactivated, so there is no active
-            // set to revise.
-            if (!(AlgorithmControl.AlgBoundUpdateControls.DropInactiveNRLT || AlgorithmControl.AlgBoundUpdateControls.DropInactiveLRLT))
-                return;
-
             //If this is true, then it is desirable to refresh the active RLT constraints used for bound updates.
             //This is generally desirable before the update sequence, since it is likely that the primal/dual LP solutions
             //have changed since the last sequence involving bound updates.

@@ -39,6 +39,17 @@ public class BoundTighteningTests : IDisposable
 		return m;
 	}
 
+	/// <summary>HP1 with crude B cost 13.</summary>
+	private static IXLPMgr HP3()
+	{
+		IXLPMgr m = Program.BuildHaverlyHP1();
+		IXLPEquation obj = m.IEquationCollection.EqnNameLookup("OBJ");
+		for (IXLPNonZero nz = m.IMatrix.RowFrstNonZeroObject(obj); nz != null; nz = m.IMatrix.RowNextNonZeroObject())
+			if (nz.VariablePtr.Name == "FB_P")
+				nz.Coefficient = 13;
+		return m;
+	}
+
 	/// <summary>The model's relaxation and a GPoolAlgorithm on it, with the example's NLP service when nlp is set.</summary>
 	private GPoolAlgorithm Create(IXLPMgr model, GPoolGenerationControl gen, bool nlp, Action<GPoolAlgorithmControl> configure)
 	{
@@ -50,6 +61,19 @@ public class BoundTighteningTests : IDisposable
 		ctl.LPModelFileStem = ctl.ModelXMPSname = "HP";
 		configure(ctl);
 		return new GPoolAlgorithm(ctl, pp.XNLPSourceProblem, nlp ? new SlpNLPSolverService() : null, pp.ConvexRlxStructures, new XpressControlData(), log);
+	}
+
+	/// <summary>Runs HP3 with the example's NLP service and asserts that the bound reaches the optimum 750.</summary>
+	private void AssertHP3ReachesOptimum(Action<GPoolAlgorithmControl> configure)
+	{
+		GPoolAlgorithm alg = Create(HP3(), new GPoolGenerationControl(), true, configure);
+		alg.InitializeGPoolAlgorithm();
+		Assert.InRange(alg.AlgorithmState.ConvexRlxObjectiveValue, 793.75 - Tol, 793.75 + Tol);
+		alg.MultiPassAlgorithm();
+		Assert.Equal(GPoolAlgorithmState.eGPoolAlgCompletionStatus.GapWithinTolerance, alg.AlgorithmState.AlgCompletionStatus);
+		Assert.True(alg.AlgorithmState.BoundMinMaxPassesCompleted >= 1);
+		Assert.InRange(alg.AlgorithmState.ConvexRlxObjectiveValue, 750 - 1e-3, 750 + 1e-3);
+		alg.FinalizeAlgorithm();
 	}
 
 	// Rows of the HP3 relaxation after a pass, cut down: z in [750, 800], x in [0, 1e-13],
@@ -98,5 +122,17 @@ public class BoundTighteningTests : IDisposable
 		Assert.Equal(GPoolAlgorithmState.eGPoolAlgCompletionStatus.GapWithinTolerance, alg.AlgorithmState.AlgCompletionStatus);
 		Assert.InRange(alg.AlgorithmState.ConvexRlxObjectiveValue, 600 - 1e-3, 600 + 1e-3);
 		alg.FinalizeAlgorithm();
+	}
+
+	// With no RLT row dropped, the rows' activity is still evaluated, so the default filter finds
+	// candidates.
+	[Fact]
+	public void RLTActivityIsEvaluatedWithoutDropping()
+	{
+		AssertHP3ReachesOptimum(c =>
+		{
+			c.AlgBoundUpdateControls.DropInactiveLRLT = false;
+			c.AlgBoundUpdateControls.DropInactiveNRLT = false;
+		});
 	}
 }
