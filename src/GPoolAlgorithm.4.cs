@@ -596,8 +596,9 @@ namespace PimsGOalgorithm
             this.ReviseActiveRLTConstraintSet();
 
             // Recreate the bound update candidate list for the first pass, or revise the list for
-            // the second and subsequent passes.
-            if (AlgorithmState.CurrentBoundMinMaxPass == 1)
+            // the second and subsequent passes; eLargestBndReduction has its first pass in the revision.
+            if (AlgorithmState.CurrentBoundMinMaxPass == 1 && (AlgorithmControl.AlgBoundUpdateControls.OriginalModeCandidateList
+                || AlgorithmControl.AlgBoundUpdateControls.FilterCriterionPriority != GPoolAlgBoundUpdControl.UpdateSelectionFilterType.eLargestBndReduction))
             {
                 this.CreateInitialCandidateBoundUpdateList();
             }

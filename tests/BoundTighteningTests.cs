@@ -135,4 +135,11 @@ public class BoundTighteningTests : IDisposable
 			c.AlgBoundUpdateControls.DropInactiveNRLT = false;
 		});
 	}
+
+	// Pass 1 takes the first-pass branch of eLargestBndReduction.
+	[Fact]
+	public void LargestBoundReductionHasAFirstPassList()
+	{
+		AssertHP3ReachesOptimum(c => c.AlgBoundUpdateControls.FilterCriterionPriority = GPoolAlgBoundUpdControl.UpdateSelectionFilterType.eLargestBndReduction);
+	}
 }
