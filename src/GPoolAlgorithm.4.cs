@@ -203,8 +203,9 @@ namespace PimsGOalgorithm
                                 >= 3)
                         {
                             // Create a table comparing the values of the standard NLP variables
-                            // and the variables in these collections.
-                            this.WriteCRcompareNLPtable();
+                            // and the variables in these collections, once an NLP point is kept.
+                            if (AlgNLPData.BestInitialPtArray != null)
+                                this.WriteCRcompareNLPtable();
 
                             // Produce a list of w variables ordered by deviation.
                             this.WriteWVarComparisonTable();

@@ -142,4 +142,17 @@ public class BoundTighteningTests : IDisposable
 	{
 		AssertHP3ReachesOptimum(c => c.AlgBoundUpdateControls.FilterCriterionPriority = GPoolAlgBoundUpdControl.UpdateSelectionFilterType.eLargestBndReduction);
 	}
+
+	// At SummaryLevel 3 without an NLP point the comparison with the NLP is skipped.
+	[Fact]
+	public void SummaryLevel3WithoutNLPSkipsTheNLPCompareTable()
+	{
+		GPoolGenerationControl gen = new GPoolGenerationControl();
+		gen.SummaryLevel = 3;
+		GPoolAlgorithm alg = Create(Program.BuildHaverlyHP1(), gen, false, c => { });
+		alg.InitializeGPoolAlgorithm();
+		Assert.True(alg.AlgorithmState.AlgorithmInitialized);
+		Assert.InRange(alg.AlgorithmState.ConvexRlxObjectiveValue, 400 - Tol, 400 + Tol);
+		alg.FinalizeAlgorithm();
+	}
 }
