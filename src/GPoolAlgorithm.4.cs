@@ -203,8 +203,9 @@ namespace PimsGOalgorithm
                                 >= 3)
                         {
                             // Create a table comparing the values of the standard NLP variables
-                            // and the variables in these collections.
-                            this.WriteCRcompareNLPtable();
+                            // and the variables in these collections, once an NLP point is kept.
+                            if (AlgNLPData.BestInitialPtArray != null)
+                                this.WriteCRcompareNLPtable();
 
                             // Produce a list of w variables ordered by deviation.
                             this.WriteWVarComparisonTable();
@@ -596,8 +597,9 @@ namespace PimsGOalgorithm
             this.ReviseActiveRLTConstraintSet();
 
             // Recreate the bound update candidate list for the first pass, or revise the list for
-            // the second and subsequent passes.
-            if (AlgorithmState.CurrentBoundMinMaxPass == 1)
+            // the second and subsequent passes; eLargestBndReduction has its first pass in the revision.
+            if (AlgorithmState.CurrentBoundMinMaxPass == 1 && (AlgorithmControl.AlgBoundUpdateControls.OriginalModeCandidateList
+                || AlgorithmControl.AlgBoundUpdateControls.FilterCriterionPriority != GPoolAlgBoundUpdControl.UpdateSelectionFilterType.eLargestBndReduction))
             {
                 this.CreateInitialCandidateBoundUpdateList();
             }
