@@ -14,14 +14,10 @@ using Xunit;
 public class BoundTighteningTests : IDisposable
 {
 	private const double Tol = 1e-6;
-	private readonly string dir = Path.Combine(Path.GetTempPath(), "BoundTighteningTests_" + Guid.NewGuid().ToString("N"));
+	private readonly string dir = Directory.CreateTempSubdirectory("bndtight").FullName;
 	private readonly StreamWriter log;
 
-	public BoundTighteningTests()
-	{
-		Directory.CreateDirectory(dir);
-		log = new StreamWriter(Path.Combine(dir, "run.log"));
-	}
+	public BoundTighteningTests() { log = new StreamWriter(Path.Combine(dir, "run.log")); }
 
 	public void Dispose()
 	{
