@@ -513,6 +513,9 @@ namespace PimsGOalgorithm
                     logStream.WriteLine();
                     logStream.WriteLine(string.Format(Strings.MinSumVariableBoundUpdate, errorString));
                     logStream.WriteLine();
+                    foreach (ObjCoefEdit mod in objCoefEditList)
+                        mod.NewObjCoeff = 0;
+                    lpUpdater.BatchUpdateObjCoef(objCoefEditList);
                     return;
                 }
                 else
@@ -649,6 +652,9 @@ namespace PimsGOalgorithm
                     logStream.WriteLine();
                     logStream.WriteLine(string.Format(Strings.MaxBoundUpdateLPSolveError, errorString));    // BoundUpdate_MaxBoundUpdateLPSolveError
                     logStream.WriteLine();
+                    foreach (ObjCoefEdit mod in objCoefEditList)
+                        mod.NewObjCoeff = 0;
+                    lpUpdater.BatchUpdateObjCoef(objCoefEditList);
                     return;
                 }
 

@@ -96,7 +96,8 @@ namespace PimsGOalgorithm
                 );
 
                 // A nonzero return is a solver failure, not a solution status; the error text is
-                // saved and the method returns without running the maximize solve.
+                // saved, the coefficients are reset to 0.0 and the method returns without running
+                // the maximize solve.
                 if ( idxCnvxRlxIntegerError != 0 )
                 {
                     string error = XpressLibWrapper.csXPRSgetlasterror( CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr );
@@ -107,6 +108,9 @@ namespace PimsGOalgorithm
                     Strings.MinSumVariableBoundUpdate,
                     error ) );
                     logStream.WriteLine();
+                    foreach ( ObjCoefEdit objCoefUpdate in coefUpdateList )
+                        objCoefUpdate.NewObjCoeff = 0.0;
+                    lpUpdater.BatchUpdateObjCoef( coefUpdateList );
                     return;
                 }
                 else
@@ -367,13 +371,13 @@ namespace PimsGOalgorithm
                         nDropped ) );
                         logStream.WriteLine();
                     }
-
-                    // Update remains in effect - reset coefficients back to 0.0
-                    foreach ( ObjCoefEdit objCoefUpdate in coefUpdateList )
-                        objCoefUpdate.NewObjCoeff = 0.0;
-
-                    lpUpdater.BatchUpdateObjCoef( coefUpdateList );
                 }
+
+                // Update remains in effect - reset coefficients back to 0.0
+                foreach ( ObjCoefEdit objCoefUpdate in coefUpdateList )
+                    objCoefUpdate.NewObjCoeff = 0.0;
+
+                lpUpdater.BatchUpdateObjCoef( coefUpdateList );
             }
             catch ( Exception e )
             {
