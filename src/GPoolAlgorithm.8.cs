@@ -371,22 +371,13 @@ namespace PimsGOalgorithm {
             }
 
             logStream.WriteLine("*** " + string.Format(Strings.CPUAlgInvoked, algState.BoundMinMaxPassesCompleted));
-            // Reads the first 20 sorted entries directly, so this logging needs at least 20 times
-            // in the list.
+            // Logs the first 20 sorted entries, or all of them when the list is shorter.
             logStream.WriteLine("    " + Strings.SortedCandList
-                                + ": " + (double) tList[0] + "," + (double) tList[1] + ","
-                                + (double) tList[2] + "," + (double) tList[3] + ","
-                                + (double) tList[4] + "," + (double) tList[5] + ","
-                                + (double) tList[6] + "," + (double) tList[7] + ","
-                                + (double) tList[8] + "," + (double) tList[9] + ","
-                                + (double) tList[10] + "," + (double) tList[11] + ","
-                                + (double) tList[12] + "," + (double) tList[13] + ","
-                                + (double) tList[14] + "," + (double) tList[15] + ","
-                                + (double) tList[16] + "," + (double) tList[17] + ","
-                                + (double) tList[18] + "," + (double) tList[19]);
+                                + ": " + string.Join(",", tList.GetRange(0, Math.Min(20, tList.Count)).ToArray()));
 
-            // The outlier count is taken relative to 19, the index of the last logged entry.
-            logStream.WriteLine("    " + Strings.Outliers + ": " + (19 - listSize));
+            // Entries after tList[listSize] are the outliers trimmed above; with 10 or fewer times
+            // nothing is trimmed.
+            logStream.WriteLine("    " + Strings.Outliers + ": " + Math.Max(0, tList.Count - 1 - listSize));
             logStream.WriteLine("    " + Strings.Mean + "    : " + meanQ);
             logStream.WriteLine("    " + Strings.StdDev + " : " + stdQ);
             logStream.WriteLine("    " + Strings.Limit + "   : " + limit);

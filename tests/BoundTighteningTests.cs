@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.IO;
 using PimsGOalgorithm;
 using PimsGOexample;
@@ -150,5 +151,18 @@ public class BoundTighteningTests : IDisposable
 		Assert.True(alg.AlgorithmState.AlgorithmInitialized);
 		Assert.InRange(alg.AlgorithmState.ConvexRlxObjectiveValue, 400 - Tol, 400 + Tol);
 		alg.FinalizeAlgorithm();
+	}
+
+	// The bound-update LP time limit from fewer than 20 times: up to 10 keep the default 1000 s;
+	// from eleven 5 s times and one of 100 s the 100 is trimmed, giving 4 x mean = 20 s.
+	[Fact]
+	public void BoundUpdateLPTimeLimitFromFewerThanTwentyTimes()
+	{
+		GPoolAlgorithm alg = Create(Program.BuildHaverlyHP1(), new GPoolGenerationControl(), false, c => { });
+		Assert.Equal(1000, alg.EvalBndUpdMaxLPTime(new ArrayList { 0.2, 0.1, 0.3 }));
+		ArrayList times = new ArrayList { 100.0 };
+		for (int i = 0; i < 11; i++)
+			times.Add(5.0);
+		Assert.Equal(20, alg.EvalBndUpdMaxLPTime(times));
 	}
 }
