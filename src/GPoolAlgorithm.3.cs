@@ -516,9 +516,11 @@ namespace PimsGOalgorithm
                 logStream.WriteLine();
 
                 //Actually select additional bound candidates with which to operate, based upon the second criteria
+                //(none on the first pass, which has no reduction factors yet)
                 foreach (BoundUpdateCandidateVarEntry entry in AlgBoundUpdData.MasterRevisionWorkingList)
                 {
-                    if (AlgBoundUpdData.ActiveBoundUpdCandidateList.Count ==
+                    if (AlgorithmState.CurrentBoundMinMaxPass == 1 ||
+                        AlgBoundUpdData.ActiveBoundUpdCandidateList.Count ==
                         AlgorithmControl.AlgBoundUpdateControls.MaxCandidateVarListSize)
                         break;
                     // The Contains check stops an entry chosen in the first stage from being added

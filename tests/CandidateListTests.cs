@@ -70,6 +70,20 @@ public class CandidateListTests : IDisposable
 		alg.MultiPassAlgorithm();
 	}
 
+	// Pass 1 has no bound reduction factors yet, so the combined criteria's second stage adds none.
+	[Fact]
+	public void CombinedCriteriaAddNoReductionCandidatesOnPassOne()
+	{
+		GPoolAlgorithm alg = Run(BuildHaverlyHP1(), null, c =>
+		{
+			c.FilterCriterionPriority = GPoolAlgBoundUpdControl.UpdateSelectionFilterType.eLargestBndReduction;
+			c.CombineUpdateSelectionCriteria = true;
+			c.ObjContributionCriterionThreshold = 1;
+		});
+		alg.ResetBoundUpdatePass();
+		Assert.Empty(alg.AlgBoundUpdData.ActiveBoundUpdCandidateList);
+	}
+
 	[Fact]
 	public void BoundGradientOfXQQTermTightensQualityLowerBound()
 	{
