@@ -345,6 +345,7 @@ namespace PimsGOalgorithm
                 {
                     //For the first pass, we go by the original list of candidates
                     logStream.WriteLine(Strings.FirstPass);
+                    AlgBoundUpdData.ActiveBoundUpdCandidateList.Clear();
                     foreach (BoundUpdateCandidateVarEntry cand in AlgBoundUpdData.MasterBoundUpdCandidateList)
                     {
                         if (!cand.CandidatePinched) //don't add variables pinched by a linear program
@@ -355,9 +356,6 @@ namespace PimsGOalgorithm
                                 {
                                     cand.UpdateBoundLoCurrPass = cand.UpdateBoundLo;
                                     cand.UpdateBoundUpCurrPass = cand.UpdateBoundUp;
-                                    // This adds to the active list without clearing it first in
-                                    // this branch. Its contents on entry carry into the first-pass
-                                    // result.
                                     AlgBoundUpdData.AddToActiveCandidateList(cand);
                                 }
                             }

@@ -70,6 +70,18 @@ public class CandidateListTests : IDisposable
 		alg.MultiPassAlgorithm();
 	}
 
+	// Pass 1 of eLargestBndReduction takes each candidate once, also when the list is revised again.
+	[Fact]
+	public void LargestBoundReductionFirstPassRevisionStartsAnew()
+	{
+		GPoolAlgorithm alg = Run(BuildHaverlyHP1(), null, c => c.FilterCriterionPriority = GPoolAlgBoundUpdControl.UpdateSelectionFilterType.eLargestBndReduction);
+		alg.ResetBoundUpdatePass();
+		int n = alg.AlgBoundUpdData.ActiveBoundUpdCandidateList.Count;
+		Assert.True(n > 0);
+		alg.ReviseCandidateBoundUpdateList();
+		Assert.Equal(n, alg.AlgBoundUpdData.ActiveBoundUpdCandidateList.Count);
+	}
+
 	// Pass 1 has no bound reduction factors yet, so the combined criteria's second stage adds none.
 	[Fact]
 	public void CombinedCriteriaAddNoReductionCandidatesOnPassOne()
