@@ -45,9 +45,6 @@ namespace PimsGOalgorithm
                             cand.UpdateBoundLoCurrPass = cand.UpdateBoundLo;
                             cand.UpdateBoundUpCurrPass = cand.UpdateBoundUp;
                             AlgBoundUpdData.ActiveBoundUpdCandidateList.Add(cand);
-
-                            //now make sure that the related candidate data lists are set to remain consistent
-                            ReviseActiveScreeningLists();
                         }
                     }
                 }
@@ -60,10 +57,11 @@ namespace PimsGOalgorithm
                     //has been selected.
                     AddQalgIncidentFlowVarCandidates();
                 }
+                //now make sure that the related candidate data lists are set to remain consistent
+                ReviseActiveScreeningLists();
 
-                // Returning here skips the size computation, the log dump and the trailing
-                // screening revision. The original mode is therefore not limited by
-                // MaxCandidateVarListSizePct.
+                // Returning here skips the size computation and the log dump. The original mode is
+                // therefore not limited by MaxCandidateVarListSizePct.
                 return;
             }
 

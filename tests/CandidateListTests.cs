@@ -96,6 +96,24 @@ public class CandidateListTests : IDisposable
 		Assert.Empty(alg.AlgBoundUpdData.ActiveBoundUpdCandidateList);
 	}
 
+	// HP1 with crude B and both flows to Y fixed at the optimum's 100: under the objective cut 400
+	// pass 1 pinches FC_X, the one candidate left, and pass 2's screening lists empty with its list.
+	[Fact]
+	public void OriginalModeRevisesScreeningListsOfAnEmptyList()
+	{
+		IXLPMgr hp1 = BuildHaverlyHP1();
+		foreach (string name in new[] { "FB_P", "FC_Y", "FP_Y" })
+			hp1.IVariableCollection.VarNameLookup(name).BoundLower = hp1.IVariableCollection.VarNameLookup(name).BoundUpper = 100;
+		GPoolAlgorithm alg = Run(hp1, null, c => c.OriginalModeCandidateList = true);
+		alg.AlgorithmControl.InitialNLPObjBound = 400;
+		alg.ResetBoundUpdatePass();
+		Assert.Single(alg.AlgBoundUpdData.ActiveAllCandidateScreenList);
+		alg.BoundUpdatePass();
+		alg.ResetBoundUpdatePass();
+		Assert.Empty(alg.AlgBoundUpdData.ActiveBoundUpdCandidateList);
+		Assert.Empty(alg.AlgBoundUpdData.ActiveAllCandidateScreenList);
+	}
+
 	[Fact]
 	public void BoundGradientOfXQQTermTightensQualityLowerBound()
 	{
