@@ -381,9 +381,6 @@ namespace PimsGOalgorithm {
 						cvEntry.UpdateBoundLoCurrPass = cvEntry.UpdateBoundLo;
 						cvEntry.UpdateBoundUpCurrPass = cvEntry.UpdateBoundUp;
 						AlgBoundUpdData.ActiveBoundUpdCandidateList.Add(cvEntry);
-						// This revises the screening lists after each single addition, not once
-						// after the loop.
-						ReviseActiveScreeningLists();
 					}
 				}
 			} // End foreach var entry in AlgBoundUpdData.MasterBoundUpdCandidateList
@@ -391,6 +388,8 @@ namespace PimsGOalgorithm {
 			if (AlgorithmControl.AlgBoundUpdateControls.PerformDetailedQualityBoundUpdates &&
 				AlgorithmControl.AlgBoundUpdateControls.QualBndIncidFlowsInCandList)
 				AddQalgIncidentFlowVarCandidates();
+			// The screening lists follow the final list, also when it is empty
+			ReviseActiveScreeningLists();
 		}  // ReviseWithFullCandidateBoundUpdateList
 	}  // End PimsGOalgorithm GPoolAlgorithm
 }  // End namespace PimsGOalgorithm
