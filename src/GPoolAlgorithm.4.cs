@@ -404,6 +404,11 @@ namespace PimsGOalgorithm
                                 var.Value);
                         }
 
+                        if (includeBounds)
+                        {
+                            buf.AppendFormat("    {0:E10}    {1:E10}", var.BoundLower, var.BoundUpper);
+                        }
+
                         writer.WriteLine(buf);
                     }
                 }
