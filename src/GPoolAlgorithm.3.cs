@@ -45,9 +45,6 @@ namespace PimsGOalgorithm
                             cand.UpdateBoundLoCurrPass = cand.UpdateBoundLo;
                             cand.UpdateBoundUpCurrPass = cand.UpdateBoundUp;
                             AlgBoundUpdData.ActiveBoundUpdCandidateList.Add(cand);
-
-                            //now make sure that the related candidate data lists are set to remain consistent
-                            ReviseActiveScreeningLists();
                         }
                     }
                 }
@@ -60,10 +57,11 @@ namespace PimsGOalgorithm
                     //has been selected.
                     AddQalgIncidentFlowVarCandidates();
                 }
+                //now make sure that the related candidate data lists are set to remain consistent
+                ReviseActiveScreeningLists();
 
-                // Returning here skips the size computation, the log dump and the trailing
-                // screening revision. The original mode is therefore not limited by
-                // MaxCandidateVarListSizePct.
+                // Returning here skips the size computation and the log dump. The original mode is
+                // therefore not limited by MaxCandidateVarListSizePct.
                 return;
             }
 
@@ -345,6 +343,7 @@ namespace PimsGOalgorithm
                 {
                     //For the first pass, we go by the original list of candidates
                     logStream.WriteLine(Strings.FirstPass);
+                    AlgBoundUpdData.ActiveBoundUpdCandidateList.Clear();
                     foreach (BoundUpdateCandidateVarEntry cand in AlgBoundUpdData.MasterBoundUpdCandidateList)
                     {
                         if (!cand.CandidatePinched) //don't add variables pinched by a linear program
@@ -355,9 +354,6 @@ namespace PimsGOalgorithm
                                 {
                                     cand.UpdateBoundLoCurrPass = cand.UpdateBoundLo;
                                     cand.UpdateBoundUpCurrPass = cand.UpdateBoundUp;
-                                    // This adds to the active list without clearing it first in
-                                    // this branch. Its contents on entry carry into the first-pass
-                                    // result.
                                     AlgBoundUpdData.AddToActiveCandidateList(cand);
                                 }
                             }
@@ -516,9 +512,11 @@ namespace PimsGOalgorithm
                 logStream.WriteLine();
 
                 //Actually select additional bound candidates with which to operate, based upon the second criteria
+                //(none on the first pass, which has no reduction factors yet)
                 foreach (BoundUpdateCandidateVarEntry entry in AlgBoundUpdData.MasterRevisionWorkingList)
                 {
-                    if (AlgBoundUpdData.ActiveBoundUpdCandidateList.Count ==
+                    if (AlgorithmState.CurrentBoundMinMaxPass == 1 ||
+                        AlgBoundUpdData.ActiveBoundUpdCandidateList.Count ==
                         AlgorithmControl.AlgBoundUpdateControls.MaxCandidateVarListSize)
                         break;
                     // The Contains check stops an entry chosen in the first stage from being added

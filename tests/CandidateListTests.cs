@@ -70,6 +70,50 @@ public class CandidateListTests : IDisposable
 		alg.MultiPassAlgorithm();
 	}
 
+	// Pass 1 of eLargestBndReduction takes each candidate once, also when the list is revised again.
+	[Fact]
+	public void LargestBoundReductionFirstPassRevisionStartsAnew()
+	{
+		GPoolAlgorithm alg = Run(BuildHaverlyHP1(), null, c => c.FilterCriterionPriority = GPoolAlgBoundUpdControl.UpdateSelectionFilterType.eLargestBndReduction);
+		alg.ResetBoundUpdatePass();
+		int n = alg.AlgBoundUpdData.ActiveBoundUpdCandidateList.Count;
+		Assert.True(n > 0);
+		alg.ReviseCandidateBoundUpdateList();
+		Assert.Equal(n, alg.AlgBoundUpdData.ActiveBoundUpdCandidateList.Count);
+	}
+
+	// Pass 1 has no bound reduction factors yet, so the combined criteria's second stage adds none.
+	[Fact]
+	public void CombinedCriteriaAddNoReductionCandidatesOnPassOne()
+	{
+		GPoolAlgorithm alg = Run(BuildHaverlyHP1(), null, c =>
+		{
+			c.FilterCriterionPriority = GPoolAlgBoundUpdControl.UpdateSelectionFilterType.eLargestBndReduction;
+			c.CombineUpdateSelectionCriteria = true;
+			c.ObjContributionCriterionThreshold = 1;
+		});
+		alg.ResetBoundUpdatePass();
+		Assert.Empty(alg.AlgBoundUpdData.ActiveBoundUpdCandidateList);
+	}
+
+	// HP1 with crude B and both flows to Y fixed at the optimum's 100: under the objective cut 400
+	// pass 1 pinches FC_X, the one candidate left, and pass 2's screening lists empty with its list.
+	[Fact]
+	public void OriginalModeRevisesScreeningListsOfAnEmptyList()
+	{
+		IXLPMgr hp1 = BuildHaverlyHP1();
+		foreach (string name in new[] { "FB_P", "FC_Y", "FP_Y" })
+			hp1.IVariableCollection.VarNameLookup(name).BoundLower = hp1.IVariableCollection.VarNameLookup(name).BoundUpper = 100;
+		GPoolAlgorithm alg = Run(hp1, null, c => c.OriginalModeCandidateList = true);
+		alg.AlgorithmControl.InitialNLPObjBound = 400;
+		alg.ResetBoundUpdatePass();
+		Assert.Single(alg.AlgBoundUpdData.ActiveAllCandidateScreenList);
+		alg.BoundUpdatePass();
+		alg.ResetBoundUpdatePass();
+		Assert.Empty(alg.AlgBoundUpdData.ActiveBoundUpdCandidateList);
+		Assert.Empty(alg.AlgBoundUpdData.ActiveAllCandidateScreenList);
+	}
+
 	[Fact]
 	public void BoundGradientOfXQQTermTightensQualityLowerBound()
 	{
