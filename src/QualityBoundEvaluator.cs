@@ -468,11 +468,10 @@ namespace PimsGOalgorithm
 					}
 
 					// Now tally up direct and indirect indidence (changes on row order)
-					// Client flow index should have a value other than -1
-					// at the time this logic is executing; otherwise we're
-					// screwed anyway since we wouldn't know where to plug
-					// in the proper values
-					activeIncidFlowIdx[tEntry.Column.ClientFlowIdx]++;
+					// A column no client flow maps to keeps ClientFlowIdx -1 and has no
+					// slot to tally into, so it is skipped
+					if (tEntry.Column.ClientFlowIdx >= 0)
+						activeIncidFlowIdx[tEntry.Column.ClientFlowIdx]++;
 				}
 			}
 		}

@@ -203,6 +203,19 @@ public class QualityTableauTests : IDisposable
 		Assert.Equal(0.875, fixedValue);
 	}
 
+	// BPRXCRC is in X's sulphur row but in no caller flow: it is left out of the tally.
+	[Fact]
+	public void FlowOrderSkipsTableauColumnsNoFlowMapsTo()
+	{
+		WriteTableau(Path.Combine(dir, "TABMDL_pooltemp.dat"));
+		QualityBoundEvaluator ev = new QualityBoundEvaluator();
+		ev.LogStream = StreamWriter.Null;
+		ev.InitializeQualityBoundEvaluator(dir, "TABMDL");
+		int[] upd = new int[1], incid = new int[3];
+		Assert.Equal(0, ev.SetVariableOrder(new[] { "SPL1CRA", "SPL1CRB", "BPRXPL1" }, new[] { "QSULPRX" }, upd, incid));
+		Assert.Equal(new[] { 1, 1, 1 }, incid);
+	}
+
 	[Theory]
 	[InlineData(999f, 1, "CouldntResolveIndirectRowRef", "SULCRC")]
 	[InlineData(2f, 0, "CouldntFindPCalcEntry", "TRTSUL")]
