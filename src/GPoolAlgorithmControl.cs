@@ -751,7 +751,7 @@ namespace PimsGOalgorithm
 
     public bool SolveMinCaseBaseCR
     { get { return doMinSolveBaseCR; }
-      set { doMinSolveBaseCR = false;
+      set { doMinSolveBaseCR = value;
 
             if (actIOptArray != null)
               actIOptArray[IdxI_SolveMinCaseBaseCR] = value ? 1 : 0;
@@ -903,7 +903,7 @@ namespace PimsGOalgorithm
 
     public bool CEviolationTestStrict
     { get { return ceViolStrict; }
-      set { ceViolStrict = true;
+      set { ceViolStrict = value;
 
             if (actIOptArray != null)
               actIOptArray[IdxI_CEviolationTestStrict] = value ? 1 : 0;
@@ -931,7 +931,7 @@ namespace PimsGOalgorithm
 
     public bool ApplyCRObjUpperBnd
     { get { return applyUpperBoundCRobj; }
-      set { applyUpperBoundCRobj = true;
+      set { applyUpperBoundCRobj = value;
 
             if (actIOptArray != null)
               actIOptArray[IdxI_ApplyCRObjUpperBnd] = value ? 1 : 0;

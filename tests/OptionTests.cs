@@ -40,11 +40,15 @@ public class OptionTests
 		int[] ai = AlgI(); double[] ad = AlgD();
 		ai[GPoolAlgorithmControl.IdxI_MultiStartK1] = 7;
 		ai[GPoolAlgorithmControl.IdxI_MultiStartStrategy] = 3;
+		ai[GPoolAlgorithmControl.IdxI_SolveMinCaseBaseCR] = 1;
 		ad[GPoolAlgorithmControl.IdxD_DefaultCRObjUpperBnd] = 5.0;
 		GPoolAlgorithmControl alg = Alg(ai, ad);
 		Assert.Equal(7, alg.MultiStartK1);
 		Assert.Equal(GPoolAlgorithmControl.eMultiStartStrategy.GOAllNLP, alg.MultiStartStrategy);
 		Assert.Equal(5.0, alg.DefaultCRObjUpperBnd);
+		Assert.True(alg.SolveMinCaseBaseCR);
+		Assert.False(alg.CEviolationTestStrict);
+		Assert.False(alg.ApplyCRObjUpperBnd);
 
 		int[] bi = BndI(); double[] bd = BndD();
 		bi[GPoolAlgBoundUpdControl.IdxI_NumberBoundUpdatePasses] = 4;
