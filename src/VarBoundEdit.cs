@@ -73,7 +73,7 @@ namespace PimsGOalgorithm
 			{
 				case -1 : return String.Format( PimsGOalgorithm.Strings.VarLoBoundEdit, xlpVar.Name, "" + NewBoundLower );
 				case 1  : return String.Format( PimsGOalgorithm.Strings.VarUpBoundEdit, xlpVar.Name, "" + NewBoundUpper );
-				default : return String.Format( PimsGOalgorithm.Strings.VarUpBoundEdit, xlpVar.Name, "" + NewBoundLower, "" + NewBoundUpper );
+				default : return String.Format( PimsGOalgorithm.Strings.VarBothBoundEdit, xlpVar.Name, "" + NewBoundLower, "" + NewBoundUpper );
 			}
 		}
 
