@@ -84,7 +84,7 @@ namespace PimsGOalgorithm
 			}
 			// The reader's default encoding is UTF-8, so ReadChars(8) reads characters, not a
 			// fixed 8 bytes, unless the names are plain ASCII.
-			BinaryReader inStream = new BinaryReader(inFile);	// Note: No need to specify Unicode encoding here
+			using BinaryReader inStream = new BinaryReader(inFile);	// Note: No need to specify Unicode encoding here
 
 			// Read row and column counts (first 8 bytes)
 			Int32 numTabRows, numTabCols;
