@@ -440,6 +440,8 @@ namespace PimsGOalgorithm
                                        IXLPVariable replVar, double vReplTightLo, double vReplTightUp,
                                        double replFactor)
     {
+      // Both chains end at the same variable: no rule, the row stays and is built on that variable.
+      if (subVar == replVar) return;
       GenLinSubRecord rec = new GenLinSubRecord(subRow,
                                                 subVar,  vSubTightLo,  vSubTightUp,
                                                 replVar, vReplTightLo, vReplTightUp,
@@ -468,11 +470,13 @@ namespace PimsGOalgorithm
 
       double coef = subEntry.ReplCoeff*origCoef;
 
-      // Each step intersects the running bounds with the next record's mapped bounds, so the
-      // result is the tightest range seen along the chain.
+      // Each step maps the running bounds of varToSub onto the next record's replacement variable,
+      // as the record maps its own, so the result is the tightest range seen along the chain.
+      GenLinSubRecord step = new GenLinSubRecord(subEntry.ElimRow, varToSub, tightestLoBnd, tightestUpBnd,
+        subEntry.ReplVar, subEntry.ReplTightLoBnd, subEntry.ReplTightUpBnd, subEntry.ReplCoeff);
       RuleTerm rt = RecursiveSubstitutionOnVariable(coef, subEntry.ReplVar,
-        GPoolPreprocess.BoundedValue(Math.Max(tightestLoBnd, subEntry.ReplTightLowerBound)),
-        GPoolPreprocess.BoundedValue(Math.Min(tightestUpBnd, subEntry.ReplTightUpperBound)));
+        GPoolPreprocess.BoundedValue(step.ReplTightLowerBound),
+        GPoolPreprocess.BoundedValue(step.ReplTightUpperBound));
       return rt;
     }
 

@@ -154,4 +154,27 @@ public class TransformSlipTests : IDisposable
 		pp.CreateMinInfeasFormOfConvexRelaxation();
 		Assert.Equal(0, MaxLP(cr), 6);
 	}
+
+	// Issue 16 items 20, 26: A = 0.5 B and B = 0.5 C map A's [0, 8] onto C as [0, 32].
+	// OUT: A - 0.5 C = 0 ends both chains at C (0.25 C - 0.5 C), so no rule C = C is added and
+	// the row stays on C.
+	[Fact]
+	public void GeneralLinearChainsMapBoundsAndKeepARowEndingOnOneVariable()
+	{
+		IXLPMgr orig = new XLPMgr();
+		IXLPModelBuilder b = orig.GetModelBuilderIntf();
+		IXLPVariable a = Var(b, "A", 0, 8), bv = Var(b, "B", 0, 100), c = Var(b, "C", 0, 100);
+		Row(b, "L1", 2, 0, a, 1.0, bv, -0.5);
+		Row(b, "L2", 2, 0, bv, 1.0, c, -0.5);
+		Row(b, "OUT", 2, 0, a, 1.0, c, -0.5);
+		orig.ProcessFullCollection();
+		GPoolTransformerOrig tr = new GPoolTransformerOrig(orig);
+		tr.PerformGeneralLinearSubstitutions = 1;
+		tr.PerformTransformationSuite(false);
+		IXLPMgr t = tr.TransformedXNLPProblem;
+
+		Assert.Equal((0.0, 32.0), (V(t, "C").BoundLower, V(t, "C").BoundUpper));
+		V(t, "C").Value = 4;
+		Assert.Equal(-1, Activity(t, E(t, "OUT")), 9);
+	}
 }
