@@ -547,7 +547,7 @@ namespace PimsGOalgorithm
             nlNonZero = pMat.RowNextNonZeroObject();
           }
         }
-        if (disqualifiedAsSubRow)
+        if (disqualifiedAsSubRow || sbrec == null)
         {
           if (this.genControlParams.SummaryLevel > 3)
           {

@@ -321,6 +321,13 @@ namespace PimsGOalgorithm
 
           coef = curMat.RowNextNonZeroObject();
         }
+        // A row with no unit term has no collector to solve for, so it stays an ordinary row.
+        if (rbr == null)
+        {
+          foreach (SubstitutionLinearEntry entry in linincrow.Values)
+            ((ArrayList)rbalReplVarToEntryTable[entry.Var]).Remove(entry);
+          continue;
+        }
         rbr.SubEntries = linincrow;
 
         // Inactivate the equation
@@ -532,8 +539,9 @@ namespace PimsGOalgorithm
         if (rbalSubVarToSubRecord[firstCoef.VariablePtr] != null ||
             rbalSubVarToSubRecord[secondCoef.VariablePtr] != null)
         {
-          logStream.WriteLine("Gen-Lin NOT generated involving collector column - Eqn: " +
-            eqn.Name + " - " + firstCoef.VariablePtr.Name + "|" + secondCoef.VariablePtr.Name);
+          if (logStream != null)
+            logStream.WriteLine("Gen-Lin NOT generated involving collector column - Eqn: " +
+              eqn.Name + " - " + firstCoef.VariablePtr.Name + "|" + secondCoef.VariablePtr.Name);
           continue;
         }
 

@@ -177,4 +177,44 @@ public class TransformSlipTests : IDisposable
 		V(t, "C").Value = 4;
 		Assert.Equal(-1, Activity(t, E(t, "OUT")), 9);
 	}
+
+	// Issue 16 items 27, 28, 30: RBALD has no unit term (no collector) and stays a row in both
+	// transformers; LINK holds RBALC's collector C, which the general linear pass passes over
+	// without a log stream.
+	[Fact]
+	public void RbalRowWithoutACollectorStaysARow()
+	{
+		IXLPMgr orig = new XLPMgr();
+		IXLPModelBuilder b = orig.GetModelBuilderIntf();
+		IXLPVariable obj = Var(b, "_ObjVal", -1e20, 1e20), a = Var(b, "A", 0, 10), bv = Var(b, "B", 0, 10),
+			c = Var(b, "C", 0, 100), d = Var(b, "D", 0, 10), e = Var(b, "E", 0, 10), f = Var(b, "F", 0, 10);
+		orig.ObjectiveRow = Row(b, "OBJ", 2, 0, obj, 1.0, d, -1.0, f, -1.0);
+		orig.ObjectiveVar = obj;
+		Row(b, "RBALC", 2, 0, c, 1.0, a, -1.0, bv, -1.0);
+		Row(b, "RBALD", 2, -10, d, -1.0, c, -1.0, e, -1.0);
+		Row(b, "LINK", 2, 0, c, 1.0, f, -2.0);
+		orig.ProcessFullCollection();
+		GPoolTransformerOrig trOrig = new GPoolTransformerOrig(orig);
+		trOrig.PerformRBALSubstitutions = trOrig.PerformGeneralLinearSubstitutions = 1;
+		trOrig.PerformTransformationSuite(false);
+		GPoolGenerationControl gen = new GPoolGenerationControl();
+		gen.PerformRBALSubstitutions = true;
+		GPoolTransformer tr = new GPoolTransformer(orig, gen);
+		tr.LogStream = StreamWriter.Null;
+		tr.InitializeTargetXNLP();
+		tr.PerformTransformationSuite(false);
+
+		double[] values = { 7.5, 1, 2, 3, 4, 3, 1.5 };
+		foreach ((IXLPVariable v, double val) in new[] { obj, a, bv, c, d, e, f }.Zip(values))
+			v.Value = val;
+		foreach (IXLPMgr t in new[] { trOrig.TransformedXNLPProblem, tr.TransformedXNLPProblem })
+		{
+			Assert.Equal(new[] { "OBJ", "RBALD", "LINK" }, t.IEquationCollection.Cast<IXLPEquation>().Select(r => r.Name));
+			foreach (IXLPVariable v in t.IVariableCollection)
+				v.Value = V(orig, v.Name).Value;
+			foreach (IXLPEquation r in t.IEquationCollection)
+				Assert.Equal(Activity(orig, E(orig, r.Name)), Activity(t, r), 9);
+		}
+	}
+
 }
