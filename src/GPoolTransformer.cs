@@ -1810,7 +1810,7 @@ namespace PimsGOalgorithm
         if (srERec.singletonVar.BoundLower == srERec.singletonVar.BoundUpper)
         {
           srERec.singletonVar.Status = 3;
-          srERec.singletonVar.Value = srERec.resolvedValue;
+          srERec.singletonVar.Value = srERec.singletonVar.BoundLower;
         }
       }
       foreach (IXLPEquation pEqn in discardRowList)

@@ -217,4 +217,24 @@ public class TransformSlipTests : IDisposable
 		}
 	}
 
+	// Issue 16 item 25: X <= 4 fixes X in [4, 10] at 4, and X >= 3 after it keeps 4, so OBJ's
+	// -X moves 4 to the right-hand side.
+	[Fact]
+	public void SingletonRowsFixAVariableAtItsBound()
+	{
+		IXLPMgr orig = new XLPMgr();
+		IXLPModelBuilder b = orig.GetModelBuilderIntf();
+		IXLPVariable obj = Var(b, "_ObjVal", -1e20, 1e20), x = Var(b, "X", 4, 10);
+		orig.ObjectiveRow = Row(b, "OBJ", 2, 0, obj, 1.0, x, -1.0, Var(b, "Y", 0, 10), -1.0);
+		orig.ObjectiveVar = obj;
+		Row(b, "XUP", 3, 4, x, 1.0);
+		Row(b, "XLO", 4, 3, x, 1.0);
+		orig.ProcessFullCollection();
+		GPoolTransformer tr = new GPoolTransformer(orig, new GPoolGenerationControl());
+		tr.LogStream = StreamWriter.Null;
+		tr.InitializeTargetXNLP();
+		tr.PerformTransformationSuite(false);
+
+		Assert.Equal(4, E(tr.TransformedXNLPProblem, "OBJ").Rhs);
+	}
 }
