@@ -547,7 +547,7 @@ namespace PimsGOalgorithm
             nlNonZero = pMat.RowNextNonZeroObject();
           }
         }
-        if (disqualifiedAsSubRow)
+        if (disqualifiedAsSubRow || sbrec == null)
         {
           if (this.genControlParams.SummaryLevel > 3)
           {
@@ -1810,7 +1810,7 @@ namespace PimsGOalgorithm
         if (srERec.singletonVar.BoundLower == srERec.singletonVar.BoundUpper)
         {
           srERec.singletonVar.Status = 3;
-          srERec.singletonVar.Value = srERec.resolvedValue;
+          srERec.singletonVar.Value = srERec.singletonVar.BoundLower;
         }
       }
       foreach (IXLPEquation pEqn in discardRowList)

@@ -321,6 +321,13 @@ namespace PimsGOalgorithm
 
           coef = curMat.RowNextNonZeroObject();
         }
+        // A row with no unit term has no collector to solve for, so it stays an ordinary row.
+        if (rbr == null)
+        {
+          foreach (SubstitutionLinearEntry entry in linincrow.Values)
+            ((ArrayList)rbalReplVarToEntryTable[entry.Var]).Remove(entry);
+          continue;
+        }
         rbr.SubEntries = linincrow;
 
         // Inactivate the equation
@@ -440,6 +447,8 @@ namespace PimsGOalgorithm
                                        IXLPVariable replVar, double vReplTightLo, double vReplTightUp,
                                        double replFactor)
     {
+      // Both chains end at the same variable: no rule, the row stays and is built on that variable.
+      if (subVar == replVar) return;
       GenLinSubRecord rec = new GenLinSubRecord(subRow,
                                                 subVar,  vSubTightLo,  vSubTightUp,
                                                 replVar, vReplTightLo, vReplTightUp,
@@ -468,11 +477,13 @@ namespace PimsGOalgorithm
 
       double coef = subEntry.ReplCoeff*origCoef;
 
-      // Each step intersects the running bounds with the next record's mapped bounds, so the
-      // result is the tightest range seen along the chain.
+      // Each step maps the running bounds of varToSub onto the next record's replacement variable,
+      // as the record maps its own, so the result is the tightest range seen along the chain.
+      GenLinSubRecord step = new GenLinSubRecord(subEntry.ElimRow, varToSub, tightestLoBnd, tightestUpBnd,
+        subEntry.ReplVar, subEntry.ReplTightLoBnd, subEntry.ReplTightUpBnd, subEntry.ReplCoeff);
       RuleTerm rt = RecursiveSubstitutionOnVariable(coef, subEntry.ReplVar,
-        GPoolPreprocess.BoundedValue(Math.Max(tightestLoBnd, subEntry.ReplTightLowerBound)),
-        GPoolPreprocess.BoundedValue(Math.Min(tightestUpBnd, subEntry.ReplTightUpperBound)));
+        GPoolPreprocess.BoundedValue(step.ReplTightLowerBound),
+        GPoolPreprocess.BoundedValue(step.ReplTightUpperBound));
       return rt;
     }
 
@@ -528,8 +539,9 @@ namespace PimsGOalgorithm
         if (rbalSubVarToSubRecord[firstCoef.VariablePtr] != null ||
             rbalSubVarToSubRecord[secondCoef.VariablePtr] != null)
         {
-          logStream.WriteLine("Gen-Lin NOT generated involving collector column - Eqn: " +
-            eqn.Name + " - " + firstCoef.VariablePtr.Name + "|" + secondCoef.VariablePtr.Name);
+          if (logStream != null)
+            logStream.WriteLine("Gen-Lin NOT generated involving collector column - Eqn: " +
+              eqn.Name + " - " + firstCoef.VariablePtr.Name + "|" + secondCoef.VariablePtr.Name);
           continue;
         }
 
