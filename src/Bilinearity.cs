@@ -83,9 +83,9 @@ namespace PimsGOalgorithm
                     else
                     {
                         //current X variable is being treated as the secondary bilinear variable.
-                        QVarName = XVarName;
-                        QVarIndex = XVarIndex;
-                        QVar = XVar;
+                        QVarName = xnlpVar.Name;
+                        QVarIndex = xnlpVar.Index;
+                        QVar = xnlpVar;
                     }
                 }
 

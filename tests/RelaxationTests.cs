@@ -260,6 +260,24 @@ public class RelaxationTests
 		Assert.All(envRows, e => Assert.Equal(-1.0, Coefs(cr, e)[e.Name + "_Slk"]));
 	}
 
+	[Fact]
+	public void ProductOfTwoFlowsKeepsBothFactors()
+	{
+		IXLPMgr orig = new XLPMgr();
+		IXLPModelBuilder b = orig.GetModelBuilderIntf();
+		IXLPVariable obj = Program.Var(b, "_ObjVal", -1e20, 1e20), a = Program.Var(b, "A", 0, 2), bv = Program.Var(b, "B", 0, 3);
+		orig.ObjectiveRow = Program.Row(b, "OBJ", 2, 0, obj, 1.0, a, -1.0, bv, -1.0);
+		orig.ObjectiveVar = obj;
+		Program.AddProduct(orig, Program.Row(b, "CAP", 3, 4), 1.0, a, bv);
+		orig.ProcessFullCollection();
+		IXLPMgr cr = Relax(orig, true).ConvexRlxStructures.ConvexRelaxationXNLP;
+
+		// A * B in CAP becomes W = A * B, whose over-estimator -W + 3 A + 2 B <= 6 holds both bounds
+		Assert.Equal(Dict(("WXQ_A_B", 1)), Coefs(cr, E(cr, "CAP")));
+		Assert.Equal(Dict(("WXQ_A_B", -1), ("A", 3), ("B", 2)), Coefs(cr, E(cr, "WXQ_A_B_CE2")));
+		Assert.Equal(6, E(cr, "WXQ_A_B_CE2").Rhs);
+	}
+
 	/// <summary>
 	/// With W at the product, every corner and the centre of the box satisfy the four envelope rows,
 	/// and each row touches the product at some corner.
