@@ -25,8 +25,6 @@ namespace PimsGOalgorithm
 			inputValue = inputInitValue;
 
 			baseRhsTerm = baseRhs;
-			// Only the initial value passes through BoundedValue; UpdateWithValue stores the raw
-			// product.
 			termInitValue = GPoolPreprocess.BoundedValue(baseRhsTerm*inputInitValue);
 			termPrevValue = termInitValue;
 			termValue = termInitValue;
@@ -47,7 +45,7 @@ namespace PimsGOalgorithm
 			termPrevValue = termValue;
 
 			// With baseRhs 2.0 and an upper bound of 5.0, the RHS becomes 10.0.
-			termValue = baseRhsTerm*inputValue;
+			termValue = GPoolPreprocess.BoundedValue(baseRhsTerm*inputValue);
 			targetXLPEqn.Rhs = termValue;
 		}
 

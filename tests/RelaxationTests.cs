@@ -247,6 +247,18 @@ public class RelaxationTests
 	}
 
 	[Fact]
+	public void RltRhsUpdateClampsAnInfiniteBoundAsTheBuildDoes()
+	{
+		ConvexRlxStructures crs = Relax(Program.BuildHaverlyHP1(), true).ConvexRlxStructures;
+		IXLPVariable q = V(crs.ConvexRelaxationXNLP, "QSULPL1");
+		q.BoundUpper = 1e20;
+		foreach (RHSValueBoundUpdate upd in ((ArrayList)crs.VariableToMatrixUpdateTable[q]).OfType<RHSValueBoundUpdate>())
+			upd.UpdateWithValue();
+		// XDEM (<= 100) times (Qup - Q): 100 Qup is clamped as when the row was built
+		Assert.Equal(1e20, E(crs.ConvexRelaxationXNLP, "LRLTUp_QSULPL1_XDEM").Rhs);
+	}
+
+	[Fact]
 	public void MinInfeasFormSlacksEveryEnvelopeRow()
 	{
 		GPoolPreprocess pp = Relax(Program.BuildHaverlyHP1(), true);
