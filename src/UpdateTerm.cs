@@ -18,8 +18,7 @@ namespace PimsGOalgorithm
 		{
 			termCoeff = coeff;
 			termVarList = new ArrayList();
-			// Only subclasses that combine child terms create this list. The UndoUpdate and
-			// RestoreInitial methods here iterate it without a null check.
+			// Only subclasses that combine child terms create this list.
 			childTermList = null;
 		}
 
@@ -40,14 +39,22 @@ namespace PimsGOalgorithm
 
 		public virtual void   UndoUpdate()
 		{
-			foreach( IUpdateTerm ut in childTermList )
-				ut.UndoUpdate();
+			if( termVarList != null )
+				foreach( VarBndTypePair xp in termVarList )
+					xp.UndoUpdate();
+			if( childTermList != null )
+				foreach( IUpdateTerm ut in childTermList )
+					ut.UndoUpdate();
 		}
 
 		public virtual void   RestoreInitial()
 		{
-			foreach( IUpdateTerm ut in childTermList )
-				ut.RestoreInitial();
+			if( termVarList != null )
+				foreach( VarBndTypePair xp in termVarList )
+					xp.RestoreInitial();
+			if( childTermList != null )
+				foreach( IUpdateTerm ut in childTermList )
+					ut.RestoreInitial();
 		}
 
 		public virtual void AddChildTerm( IUpdateTerm chTerm ){}

@@ -348,6 +348,21 @@ public class RelaxationTests
 	}
 
 	[Fact]
+	public void XQQEnvelopeCoefficientsRestoreTheirInitialBounds()
+	{
+		ConvexRlxStructures crs = Relax(BuildTrilinear(), true).ConvexRlxStructures;
+		IXLPVariable q = V(crs.ConvexRelaxationXNLP, "QSULA");
+		q.BoundLower = 2;
+		// the _CE2 coefficients hold the midpoint of Q's range, a sum of Q's lower bound and a child
+		foreach (NZExpressionUpdate upd in ((ArrayList)crs.VariableToMatrixUpdateTable[q]).OfType<NZExpressionUpdate>())
+		{
+			upd.UpdateWithValue();
+			upd.RestoreInitialValues();
+			Assert.Equal(upd.TermInitialValue, upd.TermValue, 9);
+		}
+	}
+
+	[Fact]
 	public void TrilinearWithANegativeLowerBoundThrows()
 	{
 		Exception ex = Assert.Throws<Exception>(() => Relax(BuildTrilinear(-1), true));
