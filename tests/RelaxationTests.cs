@@ -247,6 +247,18 @@ public class RelaxationTests
 	}
 
 	[Fact]
+	public void RltRhsUpdateClampsAnInfiniteBoundAsTheBuildDoes()
+	{
+		ConvexRlxStructures crs = Relax(Program.BuildHaverlyHP1(), true).ConvexRlxStructures;
+		IXLPVariable q = V(crs.ConvexRelaxationXNLP, "QSULPL1");
+		q.BoundUpper = 1e20;
+		foreach (RHSValueBoundUpdate upd in ((ArrayList)crs.VariableToMatrixUpdateTable[q]).OfType<RHSValueBoundUpdate>())
+			upd.UpdateWithValue();
+		// XDEM (<= 100) times (Qup - Q): 100 Qup is clamped as when the row was built
+		Assert.Equal(1e20, E(crs.ConvexRelaxationXNLP, "LRLTUp_QSULPL1_XDEM").Rhs);
+	}
+
+	[Fact]
 	public void MinInfeasFormSlacksEveryEnvelopeRow()
 	{
 		GPoolPreprocess pp = Relax(Program.BuildHaverlyHP1(), true);
@@ -258,6 +270,24 @@ public class RelaxationTests
 		Assert.Equal("SumInfeasObjVar", cr.ObjectiveVar.Name);
 		Assert.Equal(envRows.Count + 1, E(cr, "MinInfeasObjective").NumNZ);
 		Assert.All(envRows, e => Assert.Equal(-1.0, Coefs(cr, e)[e.Name + "_Slk"]));
+	}
+
+	[Fact]
+	public void ProductOfTwoFlowsKeepsBothFactors()
+	{
+		IXLPMgr orig = new XLPMgr();
+		IXLPModelBuilder b = orig.GetModelBuilderIntf();
+		IXLPVariable obj = Program.Var(b, "_ObjVal", -1e20, 1e20), a = Program.Var(b, "A", 0, 2), bv = Program.Var(b, "B", 0, 3);
+		orig.ObjectiveRow = Program.Row(b, "OBJ", 2, 0, obj, 1.0, a, -1.0, bv, -1.0);
+		orig.ObjectiveVar = obj;
+		Program.AddProduct(orig, Program.Row(b, "CAP", 3, 4), 1.0, a, bv);
+		orig.ProcessFullCollection();
+		IXLPMgr cr = Relax(orig, true).ConvexRlxStructures.ConvexRelaxationXNLP;
+
+		// A * B in CAP becomes W = A * B, whose over-estimator -W + 3 A + 2 B <= 6 holds both bounds
+		Assert.Equal(Dict(("WXQ_A_B", 1)), Coefs(cr, E(cr, "CAP")));
+		Assert.Equal(Dict(("WXQ_A_B", -1), ("A", 3), ("B", 2)), Coefs(cr, E(cr, "WXQ_A_B_CE2")));
+		Assert.Equal(6, E(cr, "WXQ_A_B_CE2").Rhs);
 	}
 
 	/// <summary>
@@ -315,6 +345,21 @@ public class RelaxationTests
 			upd.UpdateWithValue();
 		Assert.Equal((5 * 2 * 1.0, 20 * 4 * 3.0), (w.XNLPVariable.BoundLower, w.XNLPVariable.BoundUpper));
 		AssertTrilinearEnvelope(cr, w, v);
+	}
+
+	[Fact]
+	public void XQQEnvelopeCoefficientsRestoreTheirInitialBounds()
+	{
+		ConvexRlxStructures crs = Relax(BuildTrilinear(), true).ConvexRlxStructures;
+		IXLPVariable q = V(crs.ConvexRelaxationXNLP, "QSULA");
+		q.BoundLower = 2;
+		// the _CE2 coefficients hold the midpoint of Q's range, a sum of Q's lower bound and a child
+		foreach (NZExpressionUpdate upd in ((ArrayList)crs.VariableToMatrixUpdateTable[q]).OfType<NZExpressionUpdate>())
+		{
+			upd.UpdateWithValue();
+			upd.RestoreInitialValues();
+			Assert.Equal(upd.TermInitialValue, upd.TermValue, 9);
+		}
 	}
 
 	[Fact]
