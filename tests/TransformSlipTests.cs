@@ -155,7 +155,7 @@ public class TransformSlipTests : IDisposable
 		Assert.Equal(0, MaxLP(cr), 6);
 	}
 
-	// Issue 16 items 20, 26: A = 0.5 B and B = 0.5 C map A's [0, 8] onto C as [0, 32].
+	// A = 0.5 B and B = 0.5 C map A's [0, 8] onto C as [0, 32].
 	// OUT: A - 0.5 C = 0 ends both chains at C (0.25 C - 0.5 C), so no rule C = C is added and
 	// the row stays on C.
 	[Fact]
@@ -178,7 +178,7 @@ public class TransformSlipTests : IDisposable
 		Assert.Equal(-1, Activity(t, E(t, "OUT")), 9);
 	}
 
-	// Issue 16 items 27, 28, 30: RBALD has no unit term (no collector) and stays a row in both
+	// RBALD has no unit term (no collector) and stays a row in both
 	// transformers; LINK holds RBALC's collector C, which the general linear pass passes over
 	// without a log stream.
 	[Fact]
@@ -217,7 +217,7 @@ public class TransformSlipTests : IDisposable
 		}
 	}
 
-	// Issue 16 item 25: X <= 4 fixes X in [4, 10] at 4, and X >= 3 after it keeps 4, so OBJ's
+	// X <= 4 fixes X in [4, 10] at 4, and X >= 3 after it keeps 4, so OBJ's
 	// -X moves 4 to the right-hand side.
 	[Fact]
 	public void SingletonRowsFixAVariableAtItsBound()
