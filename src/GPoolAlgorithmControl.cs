@@ -215,7 +215,7 @@ namespace PimsGOalgorithm
       // value, which Display prints as a number.
       CRMatrixUpdateMode               = (eCRMatrixUpdateMode) ioptArray[IdxI_CRMatrixUpdateMode];
 
-      LPBoundViolationTol              = (double)              doptArray[IdxD_LPBoundViolationTol];
+      LPBoundViolationTol              =                       doptArray[IdxD_LPBoundViolationTol];
 
       TimingsLevel                     =                       ioptArray[IdxI_TimingsLevel]; // Validated in the ini file reader
 
@@ -232,7 +232,7 @@ namespace PimsGOalgorithm
       NLPReSolveUpdatePassFrequency    =                       ioptArray[IdxI_NLPReSolveUpdatePassFrequency];
       ConvexRlxReSolveUpdatePassFrequency = ioptArray[IdxI_ConvexRlxReSolveUpdatePassFrequency];
 
-      LPBoundUpdateObjRelaxFactor      = (double)              doptArray[IdxD_LPBoundUpdateObjRelaxFactor];
+      LPBoundUpdateObjRelaxFactor      =                       doptArray[IdxD_LPBoundUpdateObjRelaxFactor];
 
       // Flags are stored as 1 or 0, and only 1 reads as true, so any other stored value (for
       // example 2 or -1) reads as false.
