@@ -3076,7 +3076,7 @@ namespace PimsGOalgorithm
       IXLPMatrix iMat = this.origXNLPprob.IMatrix;
       foreach (IXLPEquation pEqn in this.origXNLPprob.IEquationCollection)
       {
-        IXLPEquation tEqn = (IXLPEquation)((ICloneable)pEqn).Clone();
+        IXLPEquation tEqn = (IXLPEquation)pEqn.Clone();
         this.transXNLPprob.IEquationCollection.AddEquationObject(tEqn);
         this.origEqnIdx2TrfEqn[pEqn.Index] = tEqn;
         // every nonzero is copied, including the zero-coefficient ones of product-only participants

@@ -974,7 +974,7 @@ namespace PimsGOalgorithm
         // Rows eliminated by the identify passes carry a negated Index.
         if (eqn.Index <= 0)
           continue;
-        IXLPEquation tEqn = (IXLPEquation)((ICloneable)eqn).Clone();
+        IXLPEquation tEqn = (IXLPEquation)eqn.Clone();
         transXNLPprob.IEquationCollection.AddEquationObject(tEqn);
         origEqnIdx2TrfEqn[eqn.Index] = tEqn;
 
