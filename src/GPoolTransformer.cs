@@ -154,7 +154,7 @@ namespace PimsGOalgorithm
       // True only for rows of type 1 or 5 that are not the objective; the objective row is never
       // reported as ignored, whatever its type.
       bool conditionFlagged = false;
-      if (pEqn.EqnType == 1 || pEqn.EqnType == 5)
+      if (pEqn.EqnType == (short)XLPEqnType.Free || pEqn.EqnType == (short)XLPEqnType.ManagedExternally)
       {
         if (pEqn != origXNLPprob.ObjectiveRow)
         {
@@ -313,7 +313,7 @@ namespace PimsGOalgorithm
               {
                 // Type 1 is the product term; one clone per substitution entry expands collector*y
                 // into sum(c_i * v_i * y).
-                case 1:
+                case (short)XLPNLRType.Product:
                   //
                   foreach(SubstitutionLinearEntry substEntry in subrec.SubEntries)
                   {
@@ -491,7 +491,7 @@ namespace PimsGOalgorithm
         // Candidacy is decided solely by the "RBAL" name prefix.
         if (!pEqn.Name.StartsWith("RBAL")) continue; 
         //
-        if (pEqn.NumNonLinear!=0 || pEqn.EqnType != 2)
+        if (pEqn.NumNonLinear!=0 || pEqn.EqnType != (short)XLPEqnType.EqualTo)
         {
           throw new Exception("RBAL Equation that is not linear or equality row: " + pEqn.Name);
         }
@@ -808,7 +808,7 @@ namespace PimsGOalgorithm
               short nlrType = nln.NlrType;
               switch(nlrType)
               {
-                case 1:
+                case (short)XLPNLRType.Product:
                   nlnClone = ((IXLPNonLinearityList)this.transXNLPprob.INonLinearModel).CreateNonLinearityObject(nln.NlrType);
                   nlnClone.EquationPtr = nln.EquationPtr;
                   //
@@ -978,7 +978,7 @@ namespace PimsGOalgorithm
         // deal with the cases of 0 == 0 rows, specifically originated by fixed disjunctive variables due to 
         // early pinched variable fixing
         if (!invalidCandidateTable.ContainsKey(pEqn.Name) && pEqn.Active != 0 &&
-            pEqn.NumNZ == 2 && pEqn.EqnType == 2 && pEqn.NumNonLinear == 0 && pEqn.Rhs == 0.0)
+            pEqn.NumNZ == 2 && pEqn.EqnType == (short)XLPEqnType.EqualTo && pEqn.NumNonLinear == 0 && pEqn.Rhs == 0.0)
         {
           // is a candidate equality general lin substitution row - try to select a variable to implement the expression
           GenLinSubRecord sbrec = null;
@@ -1286,7 +1286,7 @@ namespace PimsGOalgorithm
             short nlrType = nlReplacement.NlrType;
             switch(nlrType)
             {
-              case 1:
+              case (short)XLPNLRType.Product:
                 //
                 nlnClone = ((IXLPNonLinearityList)this.transXNLPprob.INonLinearModel).CreateNonLinearityObject(nlReplacement.NlrType);
                 nlnClone.EquationPtr = extNonZero.EquationPtr;
@@ -1343,7 +1343,7 @@ namespace PimsGOalgorithm
               short nlrType = nln.NlrType;
               switch(nlrType)
               {
-                case 1:
+                case (short)XLPNLRType.Product:
                   // build new PRD by hand
                   nlnClone = ((IXLPNonLinearityList)this.transXNLPprob.INonLinearModel).CreateNonLinearityObject(nln.NlrType);
                   nlnClone.EquationPtr = nln.EquationPtr;
@@ -1519,7 +1519,7 @@ namespace PimsGOalgorithm
         if (pEqn.Active == 0) continue;
         if (invalidCandidateTable.ContainsKey(pEqn.Name)) continue;
         // A cheap screen on counts runs before the row's nonlinearities are looked up.
-        if (pEqn.NumNonLinear != 1 || pEqn.EqnType != 2 || pEqn.Rhs != 0.0 || pEqn.NumNZ != 3) continue;
+        if (pEqn.NumNonLinear != 1 || pEqn.EqnType != (short)XLPEqnType.EqualTo || pEqn.Rhs != 0.0 || pEqn.NumNZ != 3) continue;
         //
         IXLPNonLinearity nln;
         nln = this.transXNLPprob.INonLinearModel.RowFrstNonLinearityObject(pEqn);
@@ -1527,7 +1527,7 @@ namespace PimsGOalgorithm
         {
           throw new Exception("No nonlinearities found for a row marked with a single nonlinearity");
         }
-        if (nln.NlrType != 1 || nln.NumberOfVariableTerms() != 2)
+        if (nln.NlrType != (short)XLPNLRType.Product || nln.NumberOfVariableTerms() != 2)
         {
           invalidCandidateTable.Add(pEqn.Name,pEqn);
           continue;
@@ -1719,9 +1719,9 @@ namespace PimsGOalgorithm
             {
               switch (pEqn.EqnType)
               {
-                case 2:      // fix var
-                case 4:      // lower bound val
-                case 3:      // upper bound val
+                case (short)XLPEqnType.EqualTo:                 // fix var
+                case (short)XLPEqnType.GreaterThanOrEqualTo:    // lower bound val
+                case (short)XLPEqnType.LessThanOrEqualTo:       // upper bound val
                   //
                   break;
                 default:
@@ -1736,13 +1736,13 @@ namespace PimsGOalgorithm
               discardRowList.Add(pEqn);
               if (System.Math.Sign(coefficient) == -1)
               {
-                if (srERec.eqnType == 4)
+                if (srERec.eqnType == (short)XLPEqnType.GreaterThanOrEqualTo)
                 {
-                  srERec.eqnType = 3;
+                  srERec.eqnType = (short)XLPEqnType.LessThanOrEqualTo;
                 }
-                else if (srERec.eqnType == 3)
+                else if (srERec.eqnType == (short)XLPEqnType.LessThanOrEqualTo)
                 {
-                  srERec.eqnType = 4;
+                  srERec.eqnType = (short)XLPEqnType.GreaterThanOrEqualTo;
                 }
               }
             }
@@ -1751,8 +1751,8 @@ namespace PimsGOalgorithm
               // not fixing, but tighening bounds
               switch (pEqn.EqnType)
               {
-                case 4:
-                case 3:
+                case (short)XLPEqnType.GreaterThanOrEqualTo:
+                case (short)XLPEqnType.LessThanOrEqualTo:
                   discardRowList.Add(pEqn);
                   // A ranged row gives two bounds; with a negative coefficient RhsLo/coeff becomes
                   // the upper bound and RhsUp/coeff the lower.
@@ -1760,22 +1760,22 @@ namespace PimsGOalgorithm
                   {
                     SingletonRowElimRec srERec = new SingletonRowElimRec(pEqn,srVar);
                     this.singletonRowElimRecList.Add(srERec);
-                    srERec.eqnType = 4;
+                    srERec.eqnType = (short)XLPEqnType.GreaterThanOrEqualTo;
                     srERec.resolvedValue = (pEqn.RhsLo / coefficient);
                     srERec = new SingletonRowElimRec(pEqn,srVar);
                     this.singletonRowElimRecList.Add(srERec);
-                    srERec.eqnType = 3;
+                    srERec.eqnType = (short)XLPEqnType.LessThanOrEqualTo;
                     srERec.resolvedValue = (pEqn.RhsUp / coefficient);
                   }
                   else
                   {
                     SingletonRowElimRec srERec = new SingletonRowElimRec(pEqn,srVar);
                     this.singletonRowElimRecList.Add(srERec);
-                    srERec.eqnType = 3;
+                    srERec.eqnType = (short)XLPEqnType.LessThanOrEqualTo;
                     srERec.resolvedValue = (pEqn.RhsLo / coefficient);
                     srERec = new SingletonRowElimRec(pEqn,srVar);
                     this.singletonRowElimRecList.Add(srERec);
-                    srERec.eqnType = 4;
+                    srERec.eqnType = (short)XLPEqnType.GreaterThanOrEqualTo;
                     srERec.resolvedValue = (pEqn.RhsUp / coefficient);
                   }
                   break;
@@ -1793,14 +1793,14 @@ namespace PimsGOalgorithm
       {
         switch (srERec.eqnType)
         {
-          case 2:
+          case (short)XLPEqnType.EqualTo:
             srERec.singletonVar.BoundLower = srERec.resolvedValue;
             srERec.singletonVar.BoundUpper = srERec.resolvedValue;
             break;
-          case 4:
+          case (short)XLPEqnType.GreaterThanOrEqualTo:
             srERec.singletonVar.BoundLower = System.Math.Max(srERec.singletonVar.BoundLower,srERec.resolvedValue);
             break;
-          case 3:
+          case (short)XLPEqnType.LessThanOrEqualTo:
             srERec.singletonVar.BoundUpper = System.Math.Min(srERec.singletonVar.BoundUpper,srERec.resolvedValue);
             break;
           default:
@@ -1809,7 +1809,7 @@ namespace PimsGOalgorithm
         // test to see if the variable is fixable 
         if (srERec.singletonVar.BoundLower == srERec.singletonVar.BoundUpper)
         {
-          srERec.singletonVar.Status = 3;
+          srERec.singletonVar.Status = (int)eXmpsVariableStatus.Fixed;
           srERec.singletonVar.Value = srERec.singletonVar.BoundLower;
         }
       }
@@ -1844,13 +1844,13 @@ namespace PimsGOalgorithm
         this.LogStream.Write("Singleton Row: " + srER.singletonRow.Name + " Variable: " + srER.singletonVar.Name + " ... ");
         switch (srER.eqnType)
         {
-          case 2:
+          case (short)XLPEqnType.EqualTo:
             this.LogStream.WriteLine("Fixed at value = " + srER.resolvedValue );
             break;
-          case 4:
+          case (short)XLPEqnType.GreaterThanOrEqualTo:
             this.LogStream.WriteLine("Possible tighter lower bound at value = " + srER.resolvedValue );
             break;
-          case 3:
+          case (short)XLPEqnType.LessThanOrEqualTo:
             this.LogStream.WriteLine("Possible tighter upper bound at value = " + srER.resolvedValue );
             break;
         }
@@ -1886,12 +1886,12 @@ namespace PimsGOalgorithm
       foreach (IXLPVariable fVar in this.transXNLPprob.IVariableCollection)
       {
         //
-        if (fVar.Status != 3)
+        if (fVar.Status != (int)eXmpsVariableStatus.Fixed)
         {
           // Catches variables whose bounds were collapsed by earlier passes without being marked
           // fixed.
           if (fVar.BoundLower != fVar.BoundUpper) continue;  // check for stragglers that ought to be fixed -- singleton and LIN2 prep eliminations here ...
-          fVar.Status = 3;
+          fVar.Status = (int)eXmpsVariableStatus.Fixed;
           fVar.Value = fVar.BoundLower;
         }
         //
@@ -1928,7 +1928,7 @@ namespace PimsGOalgorithm
             nln = transXNLPprob.INonLinearModel.RowFrstNonLinearityObject(nzEntry.EquationPtr);
             while (nln!=null)
             {
-              if (nln.NlrType!=1)
+              if (nln.NlrType!=(short)XLPNLRType.Product)
               {
                 throw new Exception("Non-Product Nonlinearity Involving Fixed Variable");
               }
@@ -1999,7 +1999,7 @@ namespace PimsGOalgorithm
                     IXLPNonLinearity nlnClone;
                     // Lower-order clones are held and added after the walk so the row's
                     // nonlinearity iterator is not disturbed.
-                    nlnClone = mdBuilder.MakeNonLinearityFast(1,nln.EquationPtr,nlChangeCoeff);
+                    nlnClone = mdBuilder.MakeNonLinearityFast((short)XLPNLRType.Product,nln.EquationPtr,nlChangeCoeff);
                     varInNl = nln.FrstVar();
                     while (varInNl != null)
                     {
@@ -2174,10 +2174,10 @@ namespace PimsGOalgorithm
           IXLPEquation newRow;
           newRow = mdBuilder.MakeAddReturnEquationNew("E"+blVar.Name);
           genControlParams.NumAddedTransformationEqn++;
-          newRow.EqnType = 2;
+          newRow.EqnType = (short)XLPEqnType.EqualTo;
           mdBuilder.MakeAddLinearNonZeroNew(newRow,blVar,1.0);
           IXLPNonLinearity nlnEntry; 
-          nlnEntry = ((IXLPNonLinearityList)transXNLPprob.INonLinearModel).CreateNonLinearityObject(1);
+          nlnEntry = ((IXLPNonLinearityList)transXNLPprob.INonLinearModel).CreateNonLinearityObject((short)XLPNLRType.Product);
           nlnEntry.EquationPtr = newRow;
           // Defining row: blsVar - x*q = 0.
           nlnEntry.AddNLConstantObject(-1.0);
@@ -2222,7 +2222,7 @@ namespace PimsGOalgorithm
         nln = transXNLPprob.INonLinearModel.RowFrstNonLinearityObject(pEqn);
         while (nln!=null)
         {
-          if (nln.NlrType!=1 || nln.NumberOfUniqueVariableEntries()!=2 || nln.NumberOfVariableTerms()!=2)
+          if (nln.NlrType!=(short)XLPNLRType.Product || nln.NumberOfUniqueVariableEntries()!=2 || nln.NumberOfVariableTerms()!=2)
           {
             // disqualify candidate  row
             validityFail = true;
@@ -2388,11 +2388,11 @@ namespace PimsGOalgorithm
         IXLPEquation newRow;
         newRow = mdBuilder.MakeAddReturnEquationNew("E" + utlVar.Name);
         genControlParams.NumAddedTransformationEqn++;
-        newRow.EqnType = 2;
+        newRow.EqnType = (short)XLPEqnType.EqualTo;
         // x = tsl * tlr
         mdBuilder.MakeAddLinearNonZeroNew(newRow,utlVar,1.0);
         IXLPNonLinearity nlnEntry; 
-        nlnEntry = ((IXLPNonLinearityList)transXNLPprob.INonLinearModel).CreateNonLinearityObject(1);
+        nlnEntry = ((IXLPNonLinearityList)transXNLPprob.INonLinearModel).CreateNonLinearityObject((short)XLPNLRType.Product);
         nlnEntry.EquationPtr = newRow;
         nlnEntry.AddNLConstantObject(-1.0);
         //
@@ -2433,7 +2433,7 @@ namespace PimsGOalgorithm
         nln = transXNLPprob.INonLinearModel.RowFrstNonLinearityObject(pEqn);
         while (nln!=null)
         {
-          if (nln.NlrType!=1 || nln.NumberOfUniqueVariableEntries()!=3 || nln.NumberOfVariableTerms()!=3)
+          if (nln.NlrType!=(short)XLPNLRType.Product || nln.NumberOfUniqueVariableEntries()!=3 || nln.NumberOfVariableTerms()!=3)
           {
             // disqualify candidate  row
             validityFail = true;
@@ -2556,7 +2556,7 @@ namespace PimsGOalgorithm
         }
         // we create a new nonlinearity with the new variable in it - no dereferencing lookup needed this time for the replacing variable
         IXLPNonLinearity binBlr;
-        binBlr = ((IXLPNonLinearityList)this.transXNLPprob.INonLinearModel).CreateNonLinearityObject(1);
+        binBlr = ((IXLPNonLinearityList)this.transXNLPprob.INonLinearModel).CreateNonLinearityObject((short)XLPNLRType.Product);
         binBlr.EquationPtr = srcTlr.EquationPtr;
         // The leading constant -1 matches the sign of the defining row being split.
         binBlr.AddNLConstantObject(-1.0);
@@ -2569,7 +2569,7 @@ namespace PimsGOalgorithm
         {
           if (blTerm.Activity ==0) continue;
           //
-          if (blTerm.NlrType!=1 || blTerm.NumberOfUniqueVariableEntries()!=2 || blTerm.NumberOfVariableTerms()!=2) continue;
+          if (blTerm.NlrType!=(short)XLPNLRType.Product || blTerm.NumberOfUniqueVariableEntries()!=2 || blTerm.NumberOfVariableTerms()!=2) continue;
           Bilinearity trialBLTerm;
           UniqueBilinearity ublEntry;
           trialBLTerm = new Bilinearity(blTerm);
@@ -2597,10 +2597,10 @@ namespace PimsGOalgorithm
         IXLPEquation newRow;
         newRow = mdBuilder.MakeAddReturnEquationNew("E" + bls.Name);
         genControlParams.NumAddedTransformationEqn++;
-        newRow.EqnType = 2;
+        newRow.EqnType = (short)XLPEqnType.EqualTo;
         mdBuilder.MakeAddLinearNonZeroNew(newRow,bls,1.0);
         IXLPNonLinearity nlnEntry; 
-        nlnEntry = ((IXLPNonLinearityList)transXNLPprob.INonLinearModel).CreateNonLinearityObject(1);
+        nlnEntry = ((IXLPNonLinearityList)transXNLPprob.INonLinearModel).CreateNonLinearityObject((short)XLPNLRType.Product);
         nlnEntry.EquationPtr = newRow;
         nlnEntry.AddNLConstantObject(-1.0);
         nlnEntry.AddVariableObject(ublEntry.XVar);
@@ -2812,7 +2812,7 @@ namespace PimsGOalgorithm
           // already fixed qualities (status 3) are left out of the evaluation.
           if (pVar.Name.StartsWith("Q"))
           {
-            if (pVar.Status != 3)
+            if (pVar.Status != (int)eXmpsVariableStatus.Fixed)
             {
               qualVarList.Add(pVar);
             }
@@ -2898,7 +2898,7 @@ namespace PimsGOalgorithm
             double fixedValue;
             this.genControlParams.QBndEvaluator.GetFixedQualityValue(varIdx, out fixedValue);
             qVar.Value = fixedValue;
-            qVar.Status = 3;
+            qVar.Status = (int)eXmpsVariableStatus.Fixed;
             qVar.BoundLower = fixedValue;
             qVar.BoundUpper = fixedValue;
             if (this.genControlParams.SummaryLevel > 3)
