@@ -725,7 +725,7 @@ namespace PimsGOalgorithm
         this.masterSubTable.Add(subrec.SubVar,subrec);
         ArrayList existingTransitiveSubList;
         //
-        // number 1A - sub rules that involve the current Subst Var as the replSubVar, modify the rules to look at the current replacement rules as the
+        // sub rules that involve the current Subst Var as the replSubVar, modify the rules to look at the current replacement rules as the
         // replvar
         existingTransitiveSubList = (ArrayList)lin2ReplToSubRecordHash[subrec.SubVar];
         // Earlier records whose replacement is the variable now being eliminated are chained to
@@ -742,7 +742,7 @@ namespace PimsGOalgorithm
           }
         }
         //
-        // number 2A - prepare any entries for the replacement var in the replVarHash table
+        // prepare any entries for the replacement var in the replVarHash table
         existingTransitiveSubList = (ArrayList)this.lin2ReplToSubRecordHash[subrec.ReplVar];
         if (existingTransitiveSubList==null)
         {
@@ -751,11 +751,11 @@ namespace PimsGOalgorithm
         }
         existingTransitiveSubList.Add(subrec);
         //
-        // number 3A - change the variable bounds to reflect the substition replacement range
+        // change the variable bounds to reflect the substition replacement range
         subrec.ReplVar.BoundLower = subrec.TightLoBnd;
         subrec.ReplVar.BoundUpper = subrec.TightUpBnd;
         //
-        // number 2 - go ahead and alter, now, the matrix rows (linear terms) that use the subst variable
+        // go ahead and alter, now, the matrix rows (linear terms) that use the subst variable
         //
         IXLPEquation eqnElim;
         //
@@ -785,7 +785,7 @@ namespace PimsGOalgorithm
           }
         }
         //
-        // number 3 - replace the nonlinear entries in terms with which the subst variable appears
+        // replace the nonlinear entries in terms with which the subst variable appears
         //
         IXLPVariable cCol;
         cCol = subrec.SubVar;
@@ -1257,7 +1257,7 @@ namespace PimsGOalgorithm
                                  + " Replacing with: " + subrec.ReplTermString);
         }
         //
-        // number 2 - go ahead and alter, now, the matrix rows (linear terms) that use the subst variable
+        // go ahead and alter, now, the matrix rows (linear terms) that use the subst variable
         //
         nzsInRow.Clear();
         nlNonZero = iMat.ColFrstNonZeroObject(subrec.SubVar);
@@ -1327,7 +1327,7 @@ namespace PimsGOalgorithm
           }
         }
         //
-        // number 3 - replace the nonlinear entries in terms with which the subst variable appears
+        // replace the nonlinear entries in terms with which the subst variable appears
         //
         ArrayList needToBeSubstituted = (ArrayList)this.nlrVarToNonlinearityList[cCol];
         if (needToBeSubstituted!=null)
