@@ -500,7 +500,6 @@ namespace PimsGOalgorithm
         IXLPNonZero nlNonZero;
         pMat = this.transXNLPprob.IMatrix;
         //
-        ArrayList nonZerosInRow = new ArrayList(20);
         RBALsubRecord sbrec = null;
         ArrayList subEntries = new ArrayList();
         bool disqualifiedAsSubRow = false;
@@ -1305,7 +1304,7 @@ namespace PimsGOalgorithm
                 IXLPNLConstant nlcstRepl;
                 // The leading constant of the replacement is skipped because it was replaced by
                 // the new coefficient above; only the trailing constants are copied.
-                nlcstRepl = nlReplacement.FrstNLConst();
+                nlReplacement.FrstNLConst();
                 nlcstRepl = nlReplacement.NextNLConst();
                 while (nlcstRepl != null)
                 {
@@ -1692,9 +1691,6 @@ namespace PimsGOalgorithm
     //
     protected void IdentifyAndApplySingletonRowEliminations()
     {
-      IXLPModelBuilder mdBuilder;
-      mdBuilder = this.transXNLPprob.GetModelBuilderIntf();
-      //
       IXLPMatrix iMat;
       iMat = this.transXNLPprob.IMatrix;
       //
@@ -2096,13 +2092,10 @@ namespace PimsGOalgorithm
       //
       this.invalidCandidateTable.Clear();
       //
-      MBTRowSubRecord mbtSubRec = null;
+      MBTRowSubRecord mbtSubRec;
       //
       IXLPModelBuilder mdBuilder;
       mdBuilder = this.transXNLPprob.GetModelBuilderIntf();
-      //
-      IXLPMatrix iMat;
-      iMat = this.transXNLPprob.IMatrix;
       //
       mbtSubRec = this.FindCandidateMultiBilinearTermRow();
       while(mbtSubRec!=null)
@@ -2148,10 +2141,9 @@ namespace PimsGOalgorithm
         {
           ctr++;
           // make changes to the mbt row with new variable
-          IXLPNonZero nzAdded;
           // The positions of UniqueBlrList, BLTList and TermCoefList correspond, so the counter
           // pairs each new variable with its term's coefficient.
-          nzAdded = mdBuilder.MakeAddLinearNonZeroNew(mbtSubRec.OrigMBTRow,(IXLPVariable)ublToSubVarTable[ubl], (double)mbtSubRec.TermCoefList[ctr]);
+          mdBuilder.MakeAddLinearNonZeroNew(mbtSubRec.OrigMBTRow,(IXLPVariable)ublToSubVarTable[ubl], (double)mbtSubRec.TermCoefList[ctr]);
           // deactive the blinear being removed
           this.transXNLPprob.INonLinearModel.TrashNonLinearity((IXLPNonLinearity)mbtSubRec.BLTList[ctr]);
         }
@@ -2205,9 +2197,6 @@ namespace PimsGOalgorithm
     // -------- -------------- --- ---------- --- ------------- -------------
     protected MBTRowSubRecord FindCandidateMultiBilinearTermRow()
     {
-      IXLPMatrix pMat;
-      pMat = this.transXNLPprob.IMatrix;
-      //
       foreach (IXLPEquation pEqn in this.transXNLPprob.IEquationCollection)
       {
         // -1 marks a row already taken this pass, so the repeated search moves on to the next row.
@@ -2319,13 +2308,10 @@ namespace PimsGOalgorithm
       //
       this.invalidCandidateTable.Clear();
       //
-      TrilinearityRowSubRecord trlnrSubRec = null;
+      TrilinearityRowSubRecord trlnrSubRec;
       //
       IXLPModelBuilder mdBuilder;
       mdBuilder = this.transXNLPprob.GetModelBuilderIntf();
-      //
-      IXLPMatrix iMat;
-      iMat = this.transXNLPprob.IMatrix;
       //
       trlnrSubRec = this.FindCandidateTrilinearTermRow();
       while(trlnrSubRec!=null)
@@ -2367,9 +2353,7 @@ namespace PimsGOalgorithm
         {
           ctr++;
           // make changes to the trilinear row with new variable
-          IXLPNonZero nzAdded;
-          //
-          nzAdded = mdBuilder.MakeAddLinearNonZeroNew(trlnrSubRec.OrigTrlRow,(IXLPVariable)this.utlToSubVarTable[utlrEntry], (double)trlnrSubRec.TermCoefList[ctr]);
+          mdBuilder.MakeAddLinearNonZeroNew(trlnrSubRec.OrigTrlRow,(IXLPVariable)this.utlToSubVarTable[utlrEntry], (double)trlnrSubRec.TermCoefList[ctr]);
           // deactive the trilinear being removed
           this.transXNLPprob.INonLinearModel.TrashNonLinearity((IXLPNonLinearity)trlnrSubRec.TLTList[ctr]);
         }
@@ -2419,9 +2403,6 @@ namespace PimsGOalgorithm
     // -------- -------------- --- ---------- --- -----------
     protected TrilinearityRowSubRecord FindCandidateTrilinearTermRow()
     {
-      IXLPMatrix pMat;
-      pMat = this.transXNLPprob.IMatrix;
-      //
       foreach (IXLPEquation pEqn in this.transXNLPprob.IEquationCollection)
       {
         if (pEqn.Active==-1) continue;    // already processed by this method
@@ -2505,9 +2486,6 @@ namespace PimsGOalgorithm
       IXLPModelBuilder mdBuilder;
       mdBuilder = this.transXNLPprob.GetModelBuilderIntf();
       //
-      IXLPMatrix iMat;
-      iMat = this.transXNLPprob.IMatrix;
-      //
       IXLPVariable xVar;
       IXLPVariable qVar1;
       IXLPVariable qVar2;
@@ -2576,9 +2554,7 @@ namespace PimsGOalgorithm
           ublEntry = (UniqueBilinearity)uniqueBilinearityTable[trialBLTerm];
           if (ublEntry!=null)
           {
-            IXLPNonZero blSubNz;
-            //
-            blSubNz = mdBuilder.MakeAddLinearNonZeroNew(blTerm.EquationPtr,(IXLPVariable)this.ublToSubVarTable[ublEntry],blTerm.FrstNLConst().Value);
+            mdBuilder.MakeAddLinearNonZeroNew(blTerm.EquationPtr,(IXLPVariable)this.ublToSubVarTable[ublEntry],blTerm.FrstNLConst().Value);
             //
             this.transXNLPprob.INonLinearModel.TrashNonLinearity(blTerm);
             //
