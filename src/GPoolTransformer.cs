@@ -167,15 +167,13 @@ namespace PimsGOalgorithm
     //
     protected void CreateVarIdxToNonlinearityHashTable()
     {
-      IXLPNonLinearity       nlNonLinearity;
       IXLPVariable           nlVar;
       ArrayList              nlArrayList;
       //
       nlrVarToNonlinearityList = new Hashtable();
       //
-      foreach(IXLPNonLinearity pNLTrn in this.transXNLPprob.INonLinearityCollection)
+      foreach(IXLPNonLinearity nlNonLinearity in this.transXNLPprob.INonLinearityCollection)
       {
-        nlNonLinearity = pNLTrn;
         // Uses the unique-variable walk so a term such as x*x*y is listed once under x, not twice.
         nlVar = nlNonLinearity.FrstUniqueVar();
         while (nlVar != null)
@@ -237,7 +235,6 @@ namespace PimsGOalgorithm
       //
       IXLPNonZero nlNonZero;
       IXLPVariable cCol, rCol;
-      IXLPEquation rRow;
       //
       RBALsubRecord subrec;
       //
@@ -270,10 +267,9 @@ namespace PimsGOalgorithm
         nlNonZero = iMat.ColFrstNonZeroObject(subrec.RbalCollVar);
         while (nlNonZero != null)
         {
-          rRow = nlNonZero.EquationPtr;
           // The RBAL row itself is skipped because it is deactivated below; nonzero index 0 is
           // skipped as well.
-          if (rRow != rbalRow && nlNonZero.Index != 0)
+          if (nlNonZero.EquationPtr != rbalRow && nlNonZero.Index != 0)
           {
             nzsInRow.Add(nlNonZero);
           }
@@ -289,10 +285,7 @@ namespace PimsGOalgorithm
           {
             foreach(SubstitutionLinearEntry substEntry in subrec.SubEntries)
             {
-              cCol = substEntry.Var;
-              rCol = extNonZero.VariablePtr;
-              rRow = extNonZero.EquationPtr;
-              mdBuilder.MakeAddLinearNonZeroNew( rRow, cCol, extNonZero.Coefficient * substEntry.Coeff );
+              mdBuilder.MakeAddLinearNonZeroNew( extNonZero.EquationPtr, substEntry.Var, extNonZero.Coefficient * substEntry.Coeff );
             }
           }
         }
@@ -308,8 +301,7 @@ namespace PimsGOalgorithm
             // trash pass.
             if (nln.Activity != 0)
             {
-              short nlrType = nln.NlrType;
-              switch(nlrType)
+              switch(nln.NlrType)
               {
                 // Type 1 is the product term; one clone per substitution entry expands collector*y
                 // into sum(c_i * v_i * y).
@@ -699,7 +691,6 @@ namespace PimsGOalgorithm
       //
       ArrayList nzsInRow = new ArrayList(20);
       //
-      IXLPEquation eqn;
       IXLPNonZero nlNonZero;
       IXLPVariable var;
       while (true)
@@ -731,13 +722,10 @@ namespace PimsGOalgorithm
         // this record, so DumpGenLinSubstitutionTables can trace the rule to the final survivor.
         if (existingTransitiveSubList!=null)   // repl subrule found, need to alter  it
         {
-          GenLinSubRecord prevSubRec;
-          //
           foreach (GenLinSubRecord prsubrec in existingTransitiveSubList)
           {
             //
-            prevSubRec = prsubrec;
-            prevSubRec.SuccReplacementRec = subrec;
+            prsubrec.SuccReplacementRec = subrec;
           }
         }
         //
@@ -763,10 +751,9 @@ namespace PimsGOalgorithm
         nlNonZero = iMat.ColFrstNonZeroObject(subrec.SubVar);
         while (nlNonZero != null)
         {
-          eqn = nlNonZero.EquationPtr;
           // Collected before rewriting, as in the RBAL pass, so the column walk is not disturbed
           // by the new nonzeros.
-          if (eqn != eqnElim && nlNonZero.Index != 0)
+          if (nlNonZero.EquationPtr != eqnElim && nlNonZero.Index != 0)
           {
             nzsInRow.Add(nlNonZero);
           }
@@ -804,8 +791,7 @@ namespace PimsGOalgorithm
             {
               IXLPNonLinearity nlnClone = null;
               //
-              short nlrType = nln.NlrType;
-              switch(nlrType)
+              switch(nln.NlrType)
               {
                 case (short)XLPNLRType.Product:
                   nlnClone = ((IXLPNonLinearityList)this.transXNLPprob.INonLinearModel).CreateNonLinearityObject(nln.NlrType);
@@ -980,7 +966,6 @@ namespace PimsGOalgorithm
             pEqn.NumNZ == 2 && pEqn.EqnType == (short)XLPEqnType.EqualTo && pEqn.NumNonLinear == 0 && pEqn.Rhs == 0.0)
         {
           // is a candidate equality general lin substitution row - try to select a variable to implement the expression
-          GenLinSubRecord sbrec = null;
           IXLPNonZero nz1, nz2;
           nz1 = pMat.RowFrstNonZeroObject(pEqn);   // note - rows not columns
           nz2 = pMat.RowNextNonZeroObject();
@@ -993,26 +978,22 @@ namespace PimsGOalgorithm
             if (nz1.Coefficient == 1.0)   // pick first column with a single (+1) coefficeint as the collector col in the row
             {
               // Row S + a*R = 0 gives S = -a * R.
-              sbrec = new GenLinSubRecord(pEqn,nz1.VariablePtr,nz2.VariablePtr,-nz2.Coefficient);  
-              return sbrec;
+              return new GenLinSubRecord(pEqn,nz1.VariablePtr,nz2.VariablePtr,-nz2.Coefficient);  
             }
             else if (nz2.Coefficient == 1.0)
             {
-              sbrec = new GenLinSubRecord(pEqn,nz2.VariablePtr,nz1.VariablePtr,-nz1.Coefficient);
-              return sbrec;
+              return new GenLinSubRecord(pEqn,nz2.VariablePtr,nz1.VariablePtr,-nz1.Coefficient);
             }
             else if (nz1.Coefficient != 0.0)
             {
               // Row a*S + b*R = 0 gives S = (-b/a) * R; for example 2*S - 4*R = 0 gives S = 2*R.
               replCoeff = -nz2.Coefficient / nz1.Coefficient;
-              sbrec = new GenLinSubRecord(pEqn,nz1.VariablePtr,nz2.VariablePtr,replCoeff);
-              return sbrec;
+              return new GenLinSubRecord(pEqn,nz1.VariablePtr,nz2.VariablePtr,replCoeff);
             }
             else if (nz2.Coefficient != 0.0)
             {
               replCoeff = -nz1.Coefficient / nz2.Coefficient;
-              sbrec = new GenLinSubRecord(pEqn,nz2.VariablePtr,nz1.VariablePtr,replCoeff);  
-              return sbrec;
+              return new GenLinSubRecord(pEqn,nz2.VariablePtr,nz1.VariablePtr,replCoeff);  
             }
             else
             {
@@ -1029,14 +1010,12 @@ namespace PimsGOalgorithm
               if (nz1.Coefficient != 0.0)
               {
                 replCoeff = -nz2.Coefficient / nz1.Coefficient;
-                sbrec = new GenLinSubRecord(pEqn,nz1.VariablePtr,nz2.VariablePtr,replCoeff);
-                return sbrec;
+                return new GenLinSubRecord(pEqn,nz1.VariablePtr,nz2.VariablePtr,replCoeff);
               }
               else if (nz2.Coefficient != 0.0)
               {
                 replCoeff = -nz1.Coefficient / nz2.Coefficient;
-                sbrec = new GenLinSubRecord(pEqn,nz2.VariablePtr,nz1.VariablePtr,replCoeff);  
-                return sbrec;
+                return new GenLinSubRecord(pEqn,nz2.VariablePtr,nz1.VariablePtr,replCoeff);  
               }
               else
               {
@@ -1048,14 +1027,12 @@ namespace PimsGOalgorithm
               if (nz2.Coefficient != 0.0)
               {
                 replCoeff = -nz1.Coefficient / nz2.Coefficient;
-                sbrec = new GenLinSubRecord(pEqn,nz2.VariablePtr,nz1.VariablePtr,replCoeff);  
-                return sbrec;
+                return new GenLinSubRecord(pEqn,nz2.VariablePtr,nz1.VariablePtr,replCoeff);  
               }
               else if (nz1.Coefficient != 0.0)
               {
                 replCoeff = -nz2.Coefficient / nz1.Coefficient;
-                sbrec = new GenLinSubRecord(pEqn,nz1.VariablePtr,nz2.VariablePtr,replCoeff);
-                return sbrec;
+                return new GenLinSubRecord(pEqn,nz1.VariablePtr,nz2.VariablePtr,replCoeff);
               }
               else 
               {
@@ -1142,11 +1119,9 @@ namespace PimsGOalgorithm
             break;
         }
         //
-        double retVal;
         // The maximum of the two keeps the bound tighter, never looser, than the replacement's
         // own.
-        retVal = System.Math.Max(candidateLoBnd,currReplVarLoBnd);
-        return retVal;
+        return System.Math.Max(candidateLoBnd,currReplVarLoBnd);
       }
       /// <summary>
       /// The upper-bound mirror of the method above: coefficient 2 and sub in [4, 10] give repl
@@ -1185,9 +1160,7 @@ namespace PimsGOalgorithm
             break;
         }
         //
-        double retVal;
-        retVal = System.Math.Min(candidateUpBnd,currReplVarUpBnd);
-        return retVal;
+        return System.Math.Min(candidateUpBnd,currReplVarUpBnd);
       }
     }
     #endregion
@@ -1228,7 +1201,6 @@ namespace PimsGOalgorithm
       ArrayList nzsInRow = new ArrayList(20);
       // generic use variables
       IXLPVariable var;
-      IXLPEquation eqn;
       IXLPNonZero nlNonZero;
       //
       while (true)
@@ -1262,8 +1234,7 @@ namespace PimsGOalgorithm
         nlNonZero = iMat.ColFrstNonZeroObject(subrec.SubVar);
         while (nlNonZero != null)
         {
-          eqn = nlNonZero.EquationPtr;
-          if (eqn != eqnElim && nlNonZero.Index != 0)
+          if (nlNonZero.EquationPtr != eqnElim && nlNonZero.Index != 0)
           {
             nzsInRow.Add(nlNonZero);
           }
@@ -1282,8 +1253,7 @@ namespace PimsGOalgorithm
             IXLPNonLinearity nlnClone;
             nlnClone = null;
             //
-            short nlrType = nlReplacement.NlrType;
-            switch(nlrType)
+            switch(nlReplacement.NlrType)
             {
               case (short)XLPNLRType.Product:
                 //
@@ -1339,8 +1309,7 @@ namespace PimsGOalgorithm
               IXLPNonLinearity nlnClone;
               nlnClone = null;
               //
-              short nlrType = nln.NlrType;
-              switch(nlrType)
+              switch(nln.NlrType)
               {
                 case (short)XLPNLRType.Product:
                   // build new PRD by hand
@@ -1352,7 +1321,6 @@ namespace PimsGOalgorithm
                   // should have single coefficient
                   double nlOrigValue;
                   nlOrigValue = nlcstOrig.Value;
-                  double newNlValue;
                   //
                   var = nln.FrstVar();
                   int nNoccur = 0;
@@ -1392,9 +1360,7 @@ namespace PimsGOalgorithm
                   while (nlcstOrig!=null)
                   {
                     //  constants in this nln are the exponents ... do not change
-                    newNlValue = nlcstOrig.Value;
-                    //
-                    nlnClone.AddNLConstantObject(newNlValue);
+                    nlnClone.AddNLConstantObject(nlcstOrig.Value);
                     //
                     nlcstOrig = nln.NextNLConst();
                   }
@@ -2233,9 +2199,7 @@ namespace PimsGOalgorithm
         while (nln!=null)
         {
           mbtSubRec.BLTList.Add(nln);
-          IXLPNLConstant nlnConstValue; // should have only one for this type of nonlinearity
-          nlnConstValue = nln.FrstNLConst();
-          mbtSubRec.TermCoefList.Add(nlnConstValue.Value);
+          mbtSubRec.TermCoefList.Add(nln.FrstNLConst().Value); // should have only one for this type of nonlinearity
           nln = transXNLPprob.INonLinearModel.RowNextNonLinearityObject(); 
         }
         //
@@ -2436,9 +2400,7 @@ namespace PimsGOalgorithm
         while (nln!=null)
         {
           tlrSubRec.TLTList.Add(nln);
-          IXLPNLConstant nlnConstValue; // should have only one for this type of nonlinearity
-          nlnConstValue = nln.FrstNLConst();
-          tlrSubRec.TermCoefList.Add(nlnConstValue.Value);
+          tlrSubRec.TermCoefList.Add(nln.FrstNLConst().Value); // should have only one for this type of nonlinearity
           nln = transXNLPprob.INonLinearModel.RowNextNonLinearityObject(); 
         }
         //

@@ -481,10 +481,9 @@ namespace PimsGOalgorithm
       // as the record maps its own, so the result is the tightest range seen along the chain.
       GenLinSubRecord step = new GenLinSubRecord(subEntry.ElimRow, varToSub, tightestLoBnd, tightestUpBnd,
         subEntry.ReplVar, subEntry.ReplTightLoBnd, subEntry.ReplTightUpBnd, subEntry.ReplCoeff);
-      RuleTerm rt = RecursiveSubstitutionOnVariable(coef, subEntry.ReplVar,
+      return RecursiveSubstitutionOnVariable(coef, subEntry.ReplVar,
         GPoolPreprocess.BoundedValue(step.ReplTightLowerBound),
         GPoolPreprocess.BoundedValue(step.ReplTightUpperBound));
-      return rt;
     }
 
     // Recursively walk down a substitution chain
@@ -497,9 +496,8 @@ namespace PimsGOalgorithm
 
       double coef = subEntry.ReplCoeff*origCoef;
 
-      RuleTerm rt = RecursiveSubstitutionOnVariable(coef, subEntry.ReplVar,
+      return RecursiveSubstitutionOnVariable(coef, subEntry.ReplVar,
         subEntry.ReplTightLowerBound, subEntry.ReplTightUpperBound);
-      return rt;
     }
 
     // Pre-processor identifies general linear equations that can be eliminated
