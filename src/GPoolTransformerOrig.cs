@@ -308,7 +308,7 @@ namespace PimsGOalgorithm
 
           // The coefficient is negated because the term moves to the collector's side. Example: C
           // + 2*A - 3*B = 0 gives C = -2*A + 3*B.
-          SubstitutionLinearEntry lineEntry = new SubstitutionLinearEntry(coef.VariablePtr, eqn, (-1.0)*coef.Coefficient);
+          SubstitutionLinearEntry lineEntry = new SubstitutionLinearEntry(coef.VariablePtr, eqn, -coef.Coefficient);
           linincrow.Add(coef.VariablePtr, lineEntry);
 
           ArrayList repList = (ArrayList)rbalReplVarToEntryTable[coef.VariablePtr];
