@@ -244,7 +244,7 @@ namespace PimsGOalgorithm
       IXLPMatrix iMat;
       iMat = this.transXNLPprob.IMatrix;
       //
-      ArrayList nzsInRow = new ArrayList(20);
+      ArrayList colNzs = new ArrayList(20);
       //
       while (true)
       {  
@@ -260,8 +260,8 @@ namespace PimsGOalgorithm
         IXLPEquation rbalRow;
         rbalRow = subrec.RbalEqn;
         //
-        // scan columns for non-rbalrow non-zeros = nzsInRow, then proceed with Substituting AND ELIMINATION of RBAL row
-        nzsInRow.Clear(); 
+        // scan columns for non-rbalrow non-zeros = colNzs, then proceed with Substituting AND ELIMINATION of RBAL row
+        colNzs.Clear(); 
         // Collects the column's nonzeros first, because adding nonzeros during the column walk
         // would change what the iterator visits.
         nlNonZero = iMat.ColFrstNonZeroObject(subrec.RbalCollVar);
@@ -271,13 +271,13 @@ namespace PimsGOalgorithm
           // skipped as well.
           if (nlNonZero.EquationPtr != rbalRow && nlNonZero.Index != 0)
           {
-            nzsInRow.Add(nlNonZero);
+            colNzs.Add(nlNonZero);
           }
           nlNonZero = iMat.ColNextNonZeroObject();
         }
         //
         // there is some risk we will destroy an underlying block-bordered structure
-        foreach(IXLPNonZero extNonZero in nzsInRow)
+        foreach(IXLPNonZero extNonZero in colNzs)
         {
           // Substituting collector = sum(c_i * v_i) into a row with coefficient a adds a * c_i to
           // each v_i.
@@ -322,13 +322,13 @@ namespace PimsGOalgorithm
                     nlPrdValue = nlcstOrig.Value;
                     //
                     rCol = nln.FrstVar();
-                    int nNoccur = 0;
+                    int nOccur = 0;
                     while (rCol != null)
                     {
                       if (rCol.Index == cCol.Index)
                       {
                         // replacing this column
-                        nNoccur++;
+                        nOccur++;
                         //
                         nlnClone.AddVariableObject(substEntry.Var);
                       }
@@ -341,7 +341,7 @@ namespace PimsGOalgorithm
                     }
                     // A power of the collector such as collector^2 cannot be expanded term by term
                     // here, so it aborts.
-                    if (nNoccur!=1)
+                    if (nOccur!=1)
                     {
                       throw new Exception("RBAL collector column appears more than once in a term");
                     }
@@ -358,16 +358,16 @@ namespace PimsGOalgorithm
                     // should be fully constructed  -- identify the position in the nonlinearity structure behind the cloned NLN object
                     mdBuilder.AddNonLinearity(nlnClone);
                     //
-                    IXLPVariable repVarName;
+                    IXLPVariable cloneVar;
                     //
-                    repVarName = nlnClone.FrstUniqueVar();
-                    while (repVarName != null)
+                    cloneVar = nlnClone.FrstUniqueVar();
+                    while (cloneVar != null)
                     {
-                      ArrayList nlnArrList = (ArrayList)nlrVarToNonlinearityList[repVarName];
+                      ArrayList nlnArrList = (ArrayList)nlrVarToNonlinearityList[cloneVar];
                       // Every other variable of the clone already has a list, since it occurred in
                       // the original term; only the substituted entry variable may need a new
                       // list.
-                      if (repVarName.Index != substEntry.Var.Index)
+                      if (cloneVar.Index != substEntry.Var.Index)
                       {
                         nlnArrList.Add(nlnClone);
                         nlnArrList.Remove(nln);
@@ -382,7 +382,7 @@ namespace PimsGOalgorithm
                         nlnArrList.Add(nlnClone);
                       }
                       //
-                      repVarName = nlnClone.NextUniqueVar();
+                      cloneVar = nlnClone.NextUniqueVar();
                       //
                     }
                   }
@@ -689,10 +689,10 @@ namespace PimsGOalgorithm
       IXLPMatrix iMat;
       iMat = this.transXNLPprob.IMatrix;
       //
-      ArrayList nzsInRow = new ArrayList(20);
+      ArrayList colNzs = new ArrayList(20);
       //
       IXLPNonZero nlNonZero;
-      IXLPVariable var;
+      IXLPVariable termVar;
       while (true)
       {  
         //
@@ -747,7 +747,7 @@ namespace PimsGOalgorithm
         IXLPEquation eqnElim;
         //
         eqnElim = subrec.ElimRow;
-        nzsInRow.Clear();
+        colNzs.Clear();
         nlNonZero = iMat.ColFrstNonZeroObject(subrec.SubVar);
         while (nlNonZero != null)
         {
@@ -755,12 +755,12 @@ namespace PimsGOalgorithm
           // by the new nonzeros.
           if (nlNonZero.EquationPtr != eqnElim && nlNonZero.Index != 0)
           {
-            nzsInRow.Add(nlNonZero);
+            colNzs.Add(nlNonZero);
           }
           nlNonZero = iMat.ColNextNonZeroObject();
         }
         // there is some risk we will destroy an underlying block-bordered structure
-        foreach(IXLPNonZero extNonZero in nzsInRow)
+        foreach(IXLPNonZero extNonZero in colNzs)
         {
           if (extNonZero.Coefficient != 0.0)
           {
@@ -773,8 +773,8 @@ namespace PimsGOalgorithm
         //
         // replace the nonlinear entries in terms with which the subst variable appears
         //
-        IXLPVariable cCol;
-        cCol = subrec.SubVar;
+        IXLPVariable subVar;
+        subVar = subrec.SubVar;
         //
         if (this.genControlParams.SummaryLevel > 3)
         {
@@ -782,7 +782,7 @@ namespace PimsGOalgorithm
                                   + " Replacing with: " + subrec.ReplVarName);
         }
         //
-        ArrayList needToBeSubstituted = (ArrayList)this.nlrVarToNonlinearityList[cCol];
+        ArrayList needToBeSubstituted = (ArrayList)this.nlrVarToNonlinearityList[subVar];
         if (needToBeSubstituted!=null)
         {
           foreach(IXLPNonLinearity nln in needToBeSubstituted)
@@ -804,26 +804,26 @@ namespace PimsGOalgorithm
                   double nlPrdValue;
                   nlPrdValue = nlcstOrig.Value;
                   //
-                  var = nln.FrstVar();
-                  int nNoccur = 0;
-                  while (var != null)
+                  termVar = nln.FrstVar();
+                  int nOccur = 0;
+                  while (termVar != null)
                   {
                     // Matching uses Index, not reference equality.
-                    if (var.Index == cCol.Index)
+                    if (termVar.Index == subVar.Index)
                     {
                       // replacing this column
-                      nNoccur++;
+                      nOccur++;
                       nlnClone.AddVariableObject(subrec.ReplVar);
                     }
                     else
                     {
-                      nlnClone.AddVariableObject(var);
+                      nlnClone.AddVariableObject(termVar);
                     }
                     //
-                    var = nln.NextVar();
+                    termVar = nln.NextVar();
                   }
                   //
-                  nlPrdValue = System.Math.Pow(subrec.ReplCoeff, nNoccur) * nlPrdValue;  // where coeff is the term coefficient in the substitution
+                  nlPrdValue = System.Math.Pow(subrec.ReplCoeff, nOccur) * nlPrdValue;  // where coeff is the term coefficient in the substitution
                   nlnClone.AddNLConstantObject(nlPrdValue);
                   //
                   nlcstOrig = nln.NextNLConst();
@@ -838,15 +838,15 @@ namespace PimsGOalgorithm
                   mdBuilder.AddNonLinearity(nlnClone);
                   //
                   // Now, place clone in the Unique Var to NLN-Object Hash Table
-                  IXLPVariable repVarName;
-                  repVarName = nlnClone.FrstUniqueVar();
-                  while (repVarName != null)
+                  IXLPVariable cloneVar;
+                  cloneVar = nlnClone.FrstUniqueVar();
+                  while (cloneVar != null)
                   {
-                    // looking in Hashtable for repVar ...
-                    ArrayList nlnArrList = (ArrayList)nlrVarToNonlinearityList[repVarName];
+                    // looking in Hashtable for cloneVar ...
+                    ArrayList nlnArrList = (ArrayList)nlrVarToNonlinearityList[cloneVar];
                     // Every other variable of the clone already has a list, as it occurred in the
                     // original term.
-                    if (repVarName.Index != subrec.ReplVar.Index)
+                    if (cloneVar.Index != subrec.ReplVar.Index)
                     {
                       // add clone to it (should already be there)
                       nlnArrList.Add(nlnClone);
@@ -864,7 +864,7 @@ namespace PimsGOalgorithm
                       nlnArrList.Add(nlnClone);
                     }
                     //
-                    repVarName = nlnClone.NextUniqueVar();
+                    cloneVar = nlnClone.NextUniqueVar();
                     //
                   }
                   break;
@@ -888,10 +888,10 @@ namespace PimsGOalgorithm
         //
         if (this.genControlParams.SummaryLevel > 3)
         {
-          this.logStream.WriteLine(" ... Removing variable: " + cCol.Name);
+          this.logStream.WriteLine(" ... Removing variable: " + subVar.Name);
         }
         // remove variable from matrix AND the actual row (kill them both)
-        this.transXNLPprob.RemoveVariable(cCol);
+        this.transXNLPprob.RemoveVariable(subVar);
         // The elimination row is only deactivated, then deleted in the sweep, as in the RBAL pass.
         eqnElim.Active = 0;
         //
@@ -1092,10 +1092,10 @@ namespace PimsGOalgorithm
         double currReplVarLoBnd;
         currReplVarLoBnd = this.ReplVar.BoundLower;
         //
-        int lotInterval;  // interval boundary signed status 
-        lotInterval = System.Math.Sign(this.ReplCoeff);
+        int coeffSign;  // interval boundary signed status 
+        coeffSign = System.Math.Sign(this.ReplCoeff);
         //
-        switch(lotInterval)
+        switch(coeffSign)
         {
           case 1: // positive component coefficient in substituted variable value
             //
@@ -1134,10 +1134,10 @@ namespace PimsGOalgorithm
         double currReplVarUpBnd;
         currReplVarUpBnd = this.ReplVar.BoundUpper;
         //
-        int lotInterval;  // interval boundary signed status 
-        lotInterval = System.Math.Sign(this.ReplCoeff);
+        int coeffSign;  // interval boundary signed status 
+        coeffSign = System.Math.Sign(this.ReplCoeff);
         //
-        switch(lotInterval)
+        switch(coeffSign)
         {
           case 1: // positive component coefficient in substituted variable value
             //
@@ -1198,9 +1198,9 @@ namespace PimsGOalgorithm
       IXLPMatrix iMat;
       iMat = this.transXNLPprob.IMatrix;
       //
-      ArrayList nzsInRow = new ArrayList(20);
+      ArrayList colNzs = new ArrayList(20);
       // generic use variables
-      IXLPVariable var;
+      IXLPVariable termVar;
       IXLPNonZero nlNonZero;
       //
       while (true)
@@ -1215,8 +1215,8 @@ namespace PimsGOalgorithm
         }
         //
         // localize subrec variable references
-        IXLPVariable cCol;
-        cCol     = subrec.SubVar;
+        IXLPVariable subVar;
+        subVar   = subrec.SubVar;
         IXLPNonLinearity nlReplacement;
         nlReplacement = subrec.ReplNLTerm;
         IXLPEquation eqnElim;
@@ -1230,20 +1230,20 @@ namespace PimsGOalgorithm
         //
         // go ahead and alter, now, the matrix rows (linear terms) that use the subst variable
         //
-        nzsInRow.Clear();
+        colNzs.Clear();
         nlNonZero = iMat.ColFrstNonZeroObject(subrec.SubVar);
         while (nlNonZero != null)
         {
           if (nlNonZero.EquationPtr != eqnElim && nlNonZero.Index != 0)
           {
-            nzsInRow.Add(nlNonZero);
+            colNzs.Add(nlNonZero);
           }
           nlNonZero = iMat.ColNextNonZeroObject();
         }
         //
         double newNonlinearityCoeff;
         // go through and do all of the block-bordered affected rows first
-        foreach(IXLPNonZero extNonZero in nzsInRow)
+        foreach(IXLPNonZero extNonZero in colNzs)
         {
           // Each linear use a*S becomes a new product term with constant a * ReplCoeff in the same
           // row; the linear nonzero itself leaves with the variable.
@@ -1262,12 +1262,12 @@ namespace PimsGOalgorithm
                 // should have single coefficient
                 nlnClone.AddNLConstantObject(newNonlinearityCoeff);
                 //
-                var = nlReplacement.FrstVar();
-                while (var != null)
+                termVar = nlReplacement.FrstVar();
+                while (termVar != null)
                 {
-                  nlnClone.AddVariableObject(var);
+                  nlnClone.AddVariableObject(termVar);
                   //
-                  var = nlReplacement.NextVar();
+                  termVar = nlReplacement.NextVar();
                 }
                 //
                 // the leading NL constant of the replacement is already replaced by the new coefficient above
@@ -1298,7 +1298,7 @@ namespace PimsGOalgorithm
         //
         // replace the nonlinear entries in terms with which the subst variable appears
         //
-        ArrayList needToBeSubstituted = (ArrayList)this.nlrVarToNonlinearityList[cCol];
+        ArrayList needToBeSubstituted = (ArrayList)this.nlrVarToNonlinearityList[subVar];
         if (needToBeSubstituted!=null)
         {
           foreach(IXLPNonLinearity nln in needToBeSubstituted)
@@ -1322,16 +1322,16 @@ namespace PimsGOalgorithm
                   double nlOrigValue;
                   nlOrigValue = nlcstOrig.Value;
                   //
-                  var = nln.FrstVar();
-                  int nNoccur = 0;
-                  while (var != null)
+                  termVar = nln.FrstVar();
+                  int nOccur = 0;
+                  while (termVar != null)
                   {
                     // Inside a product the substituted variable is expanded into both replacement
                     // factors, so S*z becomes x*y*z and raises the term's order.
-                    if (var.Index == cCol.Index)
+                    if (termVar.Index == subVar.Index)
                     {
                       // replacing this column
-                      nNoccur++;
+                      nOccur++;
                       //
                       IXLPVariable replVar;
                       //
@@ -1345,15 +1345,15 @@ namespace PimsGOalgorithm
                     }
                     else
                     {
-                      nlnClone.AddVariableObject(var);
+                      nlnClone.AddVariableObject(termVar);
                     }
                     //
-                    var = nln.NextVar();
+                    termVar = nln.NextVar();
                   }
                   nlcstOrig = nln.NextNLConst();
                   //
                   // leaves only the prd coefficient as the new term's nl constant
-                  nlOrigValue = System.Math.Pow(subrec.ReplCoeff, nNoccur) * nlOrigValue;
+                  nlOrigValue = System.Math.Pow(subrec.ReplCoeff, nOccur) * nlOrigValue;
                   //
                   nlnClone.AddNLConstantObject(nlOrigValue);
                   //
@@ -1369,25 +1369,25 @@ namespace PimsGOalgorithm
                   mdBuilder.AddNonLinearity(nlnClone);
                   if (this.genControlParams.SummaryLevel > 3)
                   {
-                    this.logStream.WriteLine(" --! higher order NL - replaced " + cCol.Name + " in Row " + nln.EquationPtr.Name 
+                    this.logStream.WriteLine(" --! higher order NL - replaced " + subVar.Name + " in Row " + nln.EquationPtr.Name 
                                              + " with NL term: " 
                                              + subrec.ReplTermString + " new term = " + nlnClone.TermString);
                   }
                   //
                   // Now, place clone in the Unique Var to NLN-Object Hash Table
-                  IXLPVariable repVarName;
-                  repVarName = nlnClone.FrstUniqueVar();
-                  while (repVarName != null)
+                  IXLPVariable cloneVar;
+                  cloneVar = nlnClone.FrstUniqueVar();
+                  while (cloneVar != null)
                   {
-                    // looking in Hashtable for repVar ...
-                    ArrayList nlnArrList = (ArrayList)nlrVarToNonlinearityList[repVarName];
+                    // looking in Hashtable for cloneVar ...
+                    ArrayList nlnArrList = (ArrayList)nlrVarToNonlinearityList[cloneVar];
                     //
                     // add clone to it (should already be there)
                     nlnArrList.Add(nlnClone);
                     // remove orig from it
                     nlnArrList.Remove(nln);
                     //
-                    repVarName = nlnClone.NextUniqueVar();
+                    cloneVar = nlnClone.NextUniqueVar();
                     //
                   }
                   break;
@@ -1413,9 +1413,9 @@ namespace PimsGOalgorithm
         //
         if (this.genControlParams.SummaryLevel > 3)
         {
-          this.logStream.WriteLine(" ... NLReplacement - Removing variable: " + cCol.Name);
+          this.logStream.WriteLine(" ... NLReplacement - Removing variable: " + subVar.Name);
         }
-        this.transXNLPprob.RemoveVariable(cCol);
+        this.transXNLPprob.RemoveVariable(subVar);
         eqnElim.Active = 0;
         //
       }
@@ -1840,7 +1840,7 @@ namespace PimsGOalgorithm
       fixedVarElimList = new ArrayList();
       //
       IXLPNonZero nzEntry;
-      double nlComponent;
+      double rhsShift;
       double nlChangeCoeff;
       //
       ArrayList discardVarList = new ArrayList();
@@ -1872,17 +1872,17 @@ namespace PimsGOalgorithm
           if (nzEntry.NumNonLinear==0)
           {
             // A linear entry a*x with x = v becomes the constant a*v moved to the right side.
-            nlComponent =  nzEntry.Coefficient * fVar.Value;
-            nzEntry.EquationPtr.Rhs -= nlComponent;
+            rhsShift =  nzEntry.Coefficient * fVar.Value;
+            nzEntry.EquationPtr.Rhs -= rhsShift;
           }
           else
           {
-            nlComponent = 0.0;
-            // This row's linear part, if any, is carried in nlComponent so it and any fully fixed
+            rhsShift = 0.0;
+            // This row's linear part, if any, is carried in rhsShift so it and any fully fixed
             // product are subtracted together below.
             if (nzEntry.Coefficient != 0.0 )
             {
-              nlComponent = nzEntry.Coefficient * fVar.Value;
+              rhsShift = nzEntry.Coefficient * fVar.Value;
             }
             nonLinTermsReduced.Clear();
             IXLPNonLinearity nln;
@@ -1900,7 +1900,7 @@ namespace PimsGOalgorithm
               nFixedOccur = 0;
               int nTotalOccur;
               nTotalOccur = 0;
-              IXLPVariable usedVar = null;
+              IXLPVariable freeVar = null;
               IXLPVariable varInNl = nln.FrstVar();
               while (varInNl!=null)
               {
@@ -1911,7 +1911,7 @@ namespace PimsGOalgorithm
                 }
                 else
                 {
-                  usedVar = varInNl;
+                  freeVar = varInNl;
                 }
                 varInNl = nln.NextVar();
               }
@@ -1947,11 +1947,11 @@ namespace PimsGOalgorithm
                 {
                     if (this.genControlParams.SummaryLevel > 3)
                     {
-                      this.LogStream.WriteLine("  term reduces to linear entry with var: " + usedVar.Name);
+                      this.LogStream.WriteLine("  term reduces to linear entry with var: " + freeVar.Name);
                       this.LogStream.WriteLine();
                     }
                     // just add a new nonzero entry
-                    mdBuilder.MakeAddLinearNonZeroNew(nzEntry.EquationPtr,usedVar,nlChangeCoeff);
+                    mdBuilder.MakeAddLinearNonZeroNew(nzEntry.EquationPtr,freeVar,nlChangeCoeff);
                     mdBuilder.TrashNonLinearity(nln);
                 }
                 else
@@ -1985,7 +1985,7 @@ namespace PimsGOalgorithm
               {
                 // Every factor is fixed: the term becomes a constant and joins the right-hand side
                 // shift.
-                nlComponent += nln.FrstNLConst().Value * System.Math.Pow(fVar.Value,nFixedOccur);
+                rhsShift += nln.FrstNLConst().Value * System.Math.Pow(fVar.Value,nFixedOccur);
                 mdBuilder.TrashNonLinearity(nln);        //  trashing the orig nln
               }
               //
@@ -1999,9 +1999,9 @@ namespace PimsGOalgorithm
               }
             }
             // ... and rectify the nlr terms right hand side
-            if (nlComponent != 0.0)
+            if (rhsShift != 0.0)
             {
-              nzEntry.EquationPtr.Rhs -= nlComponent;
+              nzEntry.EquationPtr.Rhs -= rhsShift;
             }
           }
           nzEntry = iMat.ColNextNonZeroObject();
