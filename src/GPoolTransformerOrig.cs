@@ -289,46 +289,46 @@ namespace PimsGOalgorithm
         if (eqn.NumNonLinear!=0 || eqn.EqnType != EquationType.Eq)
           throw new Exception("RBAL Equation that is not linear or equality row: " + eqn.Name);
 
-        IXLPNonZero coef = curMat.RowFrstNonZeroObject(eqn);
+        IXLPNonZero nz = curMat.RowFrstNonZeroObject(eqn);
         RBALsubRecord rbr = null;
-        Hashtable linincrow = new Hashtable(); 
-        while(coef != null)
+        Hashtable rowSubEntries = new Hashtable(); 
+        while(nz != null)
         {
           // The first term with a coefficient of exactly 1.0 becomes the collector. Any later unit
           // terms are treated as ordinary replacement terms.
-          if (coef.Coefficient == 1.0 && rbr == null)
+          if (nz.Coefficient == 1.0 && rbr == null)
           {
-            rbr = new RBALsubRecord(eqn, coef.VariablePtr);
-            rbalSubVarToSubRecord.Add(coef.VariablePtr, rbr);
-            masterSubTable.Add(coef.VariablePtr, rbr);
+            rbr = new RBALsubRecord(eqn, nz.VariablePtr);
+            rbalSubVarToSubRecord.Add(nz.VariablePtr, rbr);
+            masterSubTable.Add(nz.VariablePtr, rbr);
             rbalRowToSubRecord.Add(eqn, rbr);
-            coef = curMat.RowNextNonZeroObject();
+            nz = curMat.RowNextNonZeroObject();
             continue;
           }
 
           // The coefficient is negated because the term moves to the collector's side. Example: C
           // + 2*A - 3*B = 0 gives C = -2*A + 3*B.
-          SubstitutionLinearEntry lineEntry = new SubstitutionLinearEntry(coef.VariablePtr, eqn, -coef.Coefficient);
-          linincrow.Add(coef.VariablePtr, lineEntry);
+          SubstitutionLinearEntry lineEntry = new SubstitutionLinearEntry(nz.VariablePtr, eqn, -nz.Coefficient);
+          rowSubEntries.Add(nz.VariablePtr, lineEntry);
 
-          ArrayList repList = (ArrayList)rbalReplVarToEntryTable[coef.VariablePtr];
+          ArrayList repList = (ArrayList)rbalReplVarToEntryTable[nz.VariablePtr];
           if (repList == null)
           {
             repList = new ArrayList();
-            rbalReplVarToEntryTable.Add(coef.VariablePtr, repList);
+            rbalReplVarToEntryTable.Add(nz.VariablePtr, repList);
           }
           repList.Add(lineEntry);
 
-          coef = curMat.RowNextNonZeroObject();
+          nz = curMat.RowNextNonZeroObject();
         }
         // A row with no unit term has no collector to solve for, so it stays an ordinary row.
         if (rbr == null)
         {
-          foreach (SubstitutionLinearEntry entry in linincrow.Values)
+          foreach (SubstitutionLinearEntry entry in rowSubEntries.Values)
             ((ArrayList)rbalReplVarToEntryTable[entry.Var]).Remove(entry);
           continue;
         }
-        rbr.SubEntries = linincrow;
+        rbr.SubEntries = rowSubEntries;
 
         // Inactivate the equation
         eqn.Index = -eqn.Index;
@@ -341,21 +341,21 @@ namespace PimsGOalgorithm
       enumer.Reset();
       while(enumer.MoveNext())
       {
-        IXLPVariable key = (IXLPVariable)enumer.Key;
-        RBALsubRecord value = (RBALsubRecord)enumer.Value;
+        IXLPVariable collVar = (IXLPVariable)enumer.Key;
+        RBALsubRecord rbalRec = (RBALsubRecord)enumer.Value;
 
         // If the collector is also a replacement term in other RBAL rows, it is expanded into
         // those rows. This way no row depends on another row's collector.
-        ArrayList lep = (ArrayList)rbalReplVarToEntryTable[key];
+        ArrayList replEntryList = (ArrayList)rbalReplVarToEntryTable[collVar];
 
         // Substitute for any RBAL collector column that appears in other RBAL sub rows ...
-        if (lep != null)
+        if (replEntryList != null)
         {
           if (TraceLevel>0)
-            LogStream.WriteLine("Found endogenous RBAL collector column " + "... COL: " + key.Name +
-              " of RBAL Row: " + value.RbalEqn.Name + " appears in RBAL rows ...");
+            LogStream.WriteLine("Found endogenous RBAL collector column " + "... COL: " + collVar.Name +
+              " of RBAL Row: " + rbalRec.RbalEqn.Name + " appears in RBAL rows ...");
 
-          foreach (SubstitutionLinearEntry subEntry in lep)
+          foreach (SubstitutionLinearEntry subEntry in replEntryList)
           {
             RBALsubRecord rbrToSubInto = (RBALsubRecord)rbalRowToSubRecord[subEntry.Eqn];
             if (rbrToSubInto == null)
@@ -365,7 +365,7 @@ namespace PimsGOalgorithm
               LogStream.WriteLine("    " + rbrToSubInto.RbalEqn.Name);
 
             // New replacement terms in rbrToSubInto ...
-            SubstitutionLinearEntry subForRbal = (SubstitutionLinearEntry)rbrToSubInto.SubEntries[key];
+            SubstitutionLinearEntry subForRbal = (SubstitutionLinearEntry)rbrToSubInto.SubEntries[collVar];
 
             // If the column appears, substitute into the target row ...
             if (subForRbal != null)
@@ -373,7 +373,7 @@ namespace PimsGOalgorithm
                 // The collector's terms are folded in, scaled by its coefficient in the target
                 // row. Example: the target has 2*C, and C = A - B. This adds 2*A - 2*B, and merges
                 // with an existing A or B entry.
-                foreach (SubstitutionLinearEntry replEntry in value.SubEntries.Values)
+                foreach (SubstitutionLinearEntry replEntry in rbalRec.SubEntries.Values)
                 {
                   SubstitutionLinearEntry linEntry = (SubstitutionLinearEntry)rbrToSubInto.SubEntries[replEntry.Var];
                   if (linEntry == null)
@@ -390,7 +390,7 @@ namespace PimsGOalgorithm
           }
 
           // This collector column will now have no more substitutions ...
-          rbalReplVarToEntryTable.Remove(key);
+          rbalReplVarToEntryTable.Remove(collVar);
         }
       }
 
@@ -414,10 +414,10 @@ namespace PimsGOalgorithm
       foreach (IXLPVariable subVar in lin2SubOrder)
       {
         GenLinSubRecord rec = (GenLinSubRecord)lin2SubVarToRow[subVar];
-        ArrayList lep = (ArrayList)rbalReplVarToEntryTable[subVar];
-        if (lep != null)
+        ArrayList replEntryList = (ArrayList)rbalReplVarToEntryTable[subVar];
+        if (replEntryList != null)
         {
-          foreach (SubstitutionLinearEntry linSubEntry in lep)
+          foreach (SubstitutionLinearEntry linSubEntry in replEntryList)
           {
             linSubEntry.Var = rec.ReplVar;
             linSubEntry.Coeff = linSubEntry.Coeff*rec.ReplCoeff;
@@ -425,16 +425,16 @@ namespace PimsGOalgorithm
           rbalReplVarToEntryTable.Remove(subVar);
           // If the replacement variable already has RBAL entries, the moved entries are appended
           // rather than replacing the list.
-          ArrayList rep = (ArrayList)rbalReplVarToEntryTable[rec.ReplVar];
-          if (rep == null)
+          ArrayList existingEntryList = (ArrayList)rbalReplVarToEntryTable[rec.ReplVar];
+          if (existingEntryList == null)
           {
-            rbalReplVarToEntryTable.Add(rec.ReplVar, lep);
+            rbalReplVarToEntryTable.Add(rec.ReplVar, replEntryList);
           }
           else
           {
-            foreach (SubstitutionLinearEntry linSubEntry in lep)
+            foreach (SubstitutionLinearEntry linSubEntry in replEntryList)
             {
-              rep.Add(linSubEntry);
+              existingEntryList.Add(linSubEntry);
             }
           }
         }
@@ -528,38 +528,38 @@ namespace PimsGOalgorithm
         if (eqn.Rhs != 0.0)
           continue;
 
-        IXLPNonZero firstCoef = curMat.RowFrstNonZeroObject(eqn);
-        IXLPNonZero secondCoef = curMat.RowNextNonZeroObject();
+        IXLPNonZero firstNz = curMat.RowFrstNonZeroObject(eqn);
+        IXLPNonZero secondNz = curMat.RowNextNonZeroObject();
 
         // If either coefficient is an RBAL collector column, we must SKIP
         // because the substitution would conflict with the RBAL substitution records.
 
-        if (rbalSubVarToSubRecord[firstCoef.VariablePtr] != null ||
-            rbalSubVarToSubRecord[secondCoef.VariablePtr] != null)
+        if (rbalSubVarToSubRecord[firstNz.VariablePtr] != null ||
+            rbalSubVarToSubRecord[secondNz.VariablePtr] != null)
         {
           if (logStream != null)
             logStream.WriteLine("Gen-Lin NOT generated involving collector column - Eqn: " +
-              eqn.Name + " - " + firstCoef.VariablePtr.Name + "|" + secondCoef.VariablePtr.Name);
+              eqn.Name + " - " + firstNz.VariablePtr.Name + "|" + secondNz.VariablePtr.Name);
           continue;
         }
 
-        double shiftCoef;
+        double replFactor;
         // If possible, we want to choose a pairing that does not add any new
         // nonlinearities to the problem when it is performed.  This corresponds to
         // the cases where both variables have the same number of nonlinearities,
         // or one (or maybe both) have no nonlinearities already.
 
         // Are they already part of a substitution?
-        GenLinSubRecord rec = (GenLinSubRecord)lin2SubVarToRow[firstCoef.VariablePtr];
+        GenLinSubRecord rec = (GenLinSubRecord)lin2SubVarToRow[firstNz.VariablePtr];
         // The same pair is already linked in this direction, so the row is redundant. It is
         // deactivated without adding a rule.
-        if (rec != null && rec.ReplVar == secondCoef.VariablePtr)
+        if (rec != null && rec.ReplVar == secondNz.VariablePtr)
         {
           eqn.Index = -eqn.Index;
           continue;
         }
-        rec = (GenLinSubRecord)lin2SubVarToRow[secondCoef.VariablePtr];
-        if (rec!=null && rec.ReplVar == firstCoef.VariablePtr)
+        rec = (GenLinSubRecord)lin2SubVarToRow[secondNz.VariablePtr];
+        if (rec!=null && rec.ReplVar == firstNz.VariablePtr)
         {
           eqn.Index = -eqn.Index;
           continue;
@@ -568,147 +568,147 @@ namespace PimsGOalgorithm
         // Generate a chain back to the original variable in each case ...
 
         // Simple case - both variables already have the same number of nonlinearities
-        if ((firstCoef.VariablePtr.NumNonLinear == secondCoef.VariablePtr.NumNonLinear))
+        if ((firstNz.VariablePtr.NumNonLinear == secondNz.VariablePtr.NumNonLinear))
         {
           // A unit coefficient is preferred for the substituted side, so the factor is just -b or
           // b.
-          if ((firstCoef.Coefficient == 1.0)||(firstCoef.Coefficient == -1.0))
+          if ((firstNz.Coefficient == 1.0)||(firstNz.Coefficient == -1.0))
           {
-            RuleTerm firstSubVar = RecursiveSubstitutionOnVariable(firstCoef.Coefficient,  firstCoef.VariablePtr);
-            RuleTerm secondSubVar = RecursiveSubstitutionOnVariable(secondCoef.Coefficient, secondCoef.VariablePtr);
-            shiftCoef = (-secondSubVar.Coeff/firstSubVar.Coeff);
+            RuleTerm subTerm = RecursiveSubstitutionOnVariable(firstNz.Coefficient,  firstNz.VariablePtr);
+            RuleTerm replTerm = RecursiveSubstitutionOnVariable(secondNz.Coefficient, secondNz.VariablePtr);
+            replFactor = (-replTerm.Coeff/subTerm.Coeff);
             AddSubstitutionRule(eqn,
-              firstSubVar.Var,  firstSubVar.TightestLoBnd,  firstSubVar.TightestUpBnd,
-              secondSubVar.Var, secondSubVar.TightestLoBnd, secondSubVar.TightestUpBnd,
-              shiftCoef);
+              subTerm.Var,  subTerm.TightestLoBnd,  subTerm.TightestUpBnd,
+              replTerm.Var, replTerm.TightestLoBnd, replTerm.TightestUpBnd,
+              replFactor);
 
           }
-          else if ((secondCoef.Coefficient == 1.0)||(secondCoef.Coefficient == -1.0))
+          else if ((secondNz.Coefficient == 1.0)||(secondNz.Coefficient == -1.0))
           {
-            RuleTerm firstSubVar = RecursiveSubstitutionOnVariable(secondCoef.Coefficient, secondCoef.VariablePtr);
-            RuleTerm secondSubVar = RecursiveSubstitutionOnVariable(firstCoef.Coefficient,  firstCoef.VariablePtr);
-            shiftCoef = (-secondSubVar.Coeff/firstSubVar.Coeff);
+            RuleTerm subTerm = RecursiveSubstitutionOnVariable(secondNz.Coefficient, secondNz.VariablePtr);
+            RuleTerm replTerm = RecursiveSubstitutionOnVariable(firstNz.Coefficient,  firstNz.VariablePtr);
+            replFactor = (-replTerm.Coeff/subTerm.Coeff);
             AddSubstitutionRule(eqn,
-              firstSubVar.Var,  firstSubVar.TightestLoBnd,  firstSubVar.TightestUpBnd,
-              secondSubVar.Var, secondSubVar.TightestLoBnd, secondSubVar.TightestUpBnd,
-              shiftCoef);
+              subTerm.Var,  subTerm.TightestLoBnd,  subTerm.TightestUpBnd,
+              replTerm.Var, replTerm.TightestLoBnd, replTerm.TightestUpBnd,
+              replFactor);
           }
-          else if (firstCoef.Coefficient != 0.0)
+          else if (firstNz.Coefficient != 0.0)
           {
-            RuleTerm firstSubVar = RecursiveSubstitutionOnVariable(firstCoef.Coefficient,  firstCoef.VariablePtr);
-            RuleTerm secondSubVar = RecursiveSubstitutionOnVariable(secondCoef.Coefficient, secondCoef.VariablePtr);
-            shiftCoef = (-secondSubVar.Coeff/firstSubVar.Coeff);
+            RuleTerm subTerm = RecursiveSubstitutionOnVariable(firstNz.Coefficient,  firstNz.VariablePtr);
+            RuleTerm replTerm = RecursiveSubstitutionOnVariable(secondNz.Coefficient, secondNz.VariablePtr);
+            replFactor = (-replTerm.Coeff/subTerm.Coeff);
             AddSubstitutionRule(eqn,
-              firstSubVar.Var,  firstSubVar.TightestLoBnd,  firstSubVar.TightestUpBnd,
-              secondSubVar.Var, secondSubVar.TightestLoBnd, secondSubVar.TightestUpBnd,
-              shiftCoef);
+              subTerm.Var,  subTerm.TightestLoBnd,  subTerm.TightestUpBnd,
+              replTerm.Var, replTerm.TightestLoBnd, replTerm.TightestUpBnd,
+              replFactor);
           }
-          else if (secondCoef.Coefficient != 0.0)
+          else if (secondNz.Coefficient != 0.0)
           {
-            RuleTerm firstSubVar = RecursiveSubstitutionOnVariable(secondCoef.Coefficient, secondCoef.VariablePtr);
-            RuleTerm secondSubVar = RecursiveSubstitutionOnVariable(firstCoef.Coefficient,  firstCoef.VariablePtr);
-            shiftCoef = (-secondSubVar.Coeff/firstSubVar.Coeff);
+            RuleTerm subTerm = RecursiveSubstitutionOnVariable(secondNz.Coefficient, secondNz.VariablePtr);
+            RuleTerm replTerm = RecursiveSubstitutionOnVariable(firstNz.Coefficient,  firstNz.VariablePtr);
+            replFactor = (-replTerm.Coeff/subTerm.Coeff);
             AddSubstitutionRule(eqn,
-              firstSubVar.Var,  firstSubVar.TightestLoBnd,  firstSubVar.TightestUpBnd,
-              secondSubVar.Var, secondSubVar.TightestLoBnd, secondSubVar.TightestUpBnd,
-              shiftCoef);
+              subTerm.Var,  subTerm.TightestLoBnd,  subTerm.TightestUpBnd,
+              replTerm.Var, replTerm.TightestLoBnd, replTerm.TightestUpBnd,
+              replFactor);
           }
         }
         else
         {
           // Distinct number of nonlinearities - they could both be zero, one
           // could have zero and one nonzero, or they could both be nonzero
-          if (firstCoef.VariablePtr.NumNonLinear == 0 ||
-            secondCoef.VariablePtr.NumNonLinear == 0)
+          if (firstNz.VariablePtr.NumNonLinear == 0 ||
+            secondNz.VariablePtr.NumNonLinear == 0)
           {
             // The variable with no nonlinearities is preferred as the one to substitute, so that
             // no new nonlinear appearances are introduced.
-            if (firstCoef.VariablePtr.NumNonLinear == 0)
+            if (firstNz.VariablePtr.NumNonLinear == 0)
             {
-              if (firstCoef.Coefficient != 0.0)
+              if (firstNz.Coefficient != 0.0)
               {
-                RuleTerm firstSubVar = RecursiveSubstitutionOnVariable(firstCoef.Coefficient,  firstCoef.VariablePtr);
-                RuleTerm secondSubVar = RecursiveSubstitutionOnVariable(secondCoef.Coefficient, secondCoef.VariablePtr);
-                shiftCoef = (-secondSubVar.Coeff/firstSubVar.Coeff);
+                RuleTerm subTerm = RecursiveSubstitutionOnVariable(firstNz.Coefficient,  firstNz.VariablePtr);
+                RuleTerm replTerm = RecursiveSubstitutionOnVariable(secondNz.Coefficient, secondNz.VariablePtr);
+                replFactor = (-replTerm.Coeff/subTerm.Coeff);
                 AddSubstitutionRule(eqn,
-                  firstSubVar.Var,  firstSubVar.TightestLoBnd,  firstSubVar.TightestUpBnd,
-                  secondSubVar.Var, secondSubVar.TightestLoBnd, secondSubVar.TightestUpBnd,
-                  shiftCoef);
+                  subTerm.Var,  subTerm.TightestLoBnd,  subTerm.TightestUpBnd,
+                  replTerm.Var, replTerm.TightestLoBnd, replTerm.TightestUpBnd,
+                  replFactor);
               }
-              else if (secondCoef.Coefficient != 0.0)
+              else if (secondNz.Coefficient != 0.0)
               {
-                RuleTerm firstSubVar = RecursiveSubstitutionOnVariable(secondCoef.Coefficient,  secondCoef.VariablePtr);
-                RuleTerm secondSubVar = RecursiveSubstitutionOnVariable(firstCoef.Coefficient, firstCoef.VariablePtr);
-                shiftCoef = (-secondSubVar.Coeff/firstSubVar.Coeff);
+                RuleTerm subTerm = RecursiveSubstitutionOnVariable(secondNz.Coefficient,  secondNz.VariablePtr);
+                RuleTerm replTerm = RecursiveSubstitutionOnVariable(firstNz.Coefficient, firstNz.VariablePtr);
+                replFactor = (-replTerm.Coeff/subTerm.Coeff);
                 AddSubstitutionRule(eqn,
-                  firstSubVar.Var,  firstSubVar.TightestLoBnd,  firstSubVar.TightestUpBnd,
-                  secondSubVar.Var, secondSubVar.TightestLoBnd, secondSubVar.TightestUpBnd,
-                  shiftCoef);
+                  subTerm.Var,  subTerm.TightestLoBnd,  subTerm.TightestUpBnd,
+                  replTerm.Var, replTerm.TightestLoBnd, replTerm.TightestUpBnd,
+                  replFactor);
               }
             }
-            else if (secondCoef.Coefficient != 0.0)
+            else if (secondNz.Coefficient != 0.0)
             {
-              RuleTerm firstSubVar = RecursiveSubstitutionOnVariable(secondCoef.Coefficient,  secondCoef.VariablePtr);
-              RuleTerm secondSubVar = RecursiveSubstitutionOnVariable(firstCoef.Coefficient, firstCoef.VariablePtr);
-              shiftCoef = (-secondSubVar.Coeff/firstSubVar.Coeff);
+              RuleTerm subTerm = RecursiveSubstitutionOnVariable(secondNz.Coefficient,  secondNz.VariablePtr);
+              RuleTerm replTerm = RecursiveSubstitutionOnVariable(firstNz.Coefficient, firstNz.VariablePtr);
+              replFactor = (-replTerm.Coeff/subTerm.Coeff);
               AddSubstitutionRule(eqn,
-                firstSubVar.Var,  firstSubVar.TightestLoBnd,  firstSubVar.TightestUpBnd,
-                secondSubVar.Var, secondSubVar.TightestLoBnd, secondSubVar.TightestUpBnd,
-                shiftCoef);
+                subTerm.Var,  subTerm.TightestLoBnd,  subTerm.TightestUpBnd,
+                replTerm.Var, replTerm.TightestLoBnd, replTerm.TightestUpBnd,
+                replFactor);
             }
-            else if (firstCoef.Coefficient != 0.0)
+            else if (firstNz.Coefficient != 0.0)
             {
-              RuleTerm firstSubVar = RecursiveSubstitutionOnVariable(firstCoef.Coefficient,  firstCoef.VariablePtr);
-              RuleTerm secondSubVar = RecursiveSubstitutionOnVariable(secondCoef.Coefficient, secondCoef.VariablePtr);
-              shiftCoef = (-secondSubVar.Coeff/firstSubVar.Coeff);
+              RuleTerm subTerm = RecursiveSubstitutionOnVariable(firstNz.Coefficient,  firstNz.VariablePtr);
+              RuleTerm replTerm = RecursiveSubstitutionOnVariable(secondNz.Coefficient, secondNz.VariablePtr);
+              replFactor = (-replTerm.Coeff/subTerm.Coeff);
               AddSubstitutionRule(eqn,
-                firstSubVar.Var,  firstSubVar.TightestLoBnd,  firstSubVar.TightestUpBnd,
-                secondSubVar.Var, secondSubVar.TightestLoBnd, secondSubVar.TightestUpBnd,
-                shiftCoef);
+                subTerm.Var,  subTerm.TightestLoBnd,  subTerm.TightestUpBnd,
+                replTerm.Var, replTerm.TightestLoBnd, replTerm.TightestUpBnd,
+                replFactor);
             }
           }
           else
           {
             // Each of these substitutions introduces one or more nonlinearities
-            if ((firstCoef.Coefficient == 1.0)||(firstCoef.Coefficient == -1.0))
+            if ((firstNz.Coefficient == 1.0)||(firstNz.Coefficient == -1.0))
             {
-              RuleTerm firstSubVar = RecursiveSubstitutionOnVariable(firstCoef.Coefficient,  firstCoef.VariablePtr);
-              RuleTerm secondSubVar = RecursiveSubstitutionOnVariable(secondCoef.Coefficient, secondCoef.VariablePtr);
-              shiftCoef = (-secondSubVar.Coeff/firstSubVar.Coeff);
+              RuleTerm subTerm = RecursiveSubstitutionOnVariable(firstNz.Coefficient,  firstNz.VariablePtr);
+              RuleTerm replTerm = RecursiveSubstitutionOnVariable(secondNz.Coefficient, secondNz.VariablePtr);
+              replFactor = (-replTerm.Coeff/subTerm.Coeff);
               AddSubstitutionRule(eqn,
-                firstSubVar.Var,  firstSubVar.TightestLoBnd,  firstSubVar.TightestUpBnd,
-                secondSubVar.Var, secondSubVar.TightestLoBnd, secondSubVar.TightestUpBnd,
-                shiftCoef);
+                subTerm.Var,  subTerm.TightestLoBnd,  subTerm.TightestUpBnd,
+                replTerm.Var, replTerm.TightestLoBnd, replTerm.TightestUpBnd,
+                replFactor);
             }
-            else if ((secondCoef.Coefficient == 1.0)||(secondCoef.Coefficient == -1.0))
+            else if ((secondNz.Coefficient == 1.0)||(secondNz.Coefficient == -1.0))
             {
-              RuleTerm firstSubVar = RecursiveSubstitutionOnVariable(secondCoef.Coefficient, secondCoef.VariablePtr);
-              RuleTerm secondSubVar = RecursiveSubstitutionOnVariable(firstCoef.Coefficient,  firstCoef.VariablePtr);
-              shiftCoef = (-secondSubVar.Coeff/firstSubVar.Coeff);
+              RuleTerm subTerm = RecursiveSubstitutionOnVariable(secondNz.Coefficient, secondNz.VariablePtr);
+              RuleTerm replTerm = RecursiveSubstitutionOnVariable(firstNz.Coefficient,  firstNz.VariablePtr);
+              replFactor = (-replTerm.Coeff/subTerm.Coeff);
               AddSubstitutionRule(eqn,
-                firstSubVar.Var,  firstSubVar.TightestLoBnd,  firstSubVar.TightestUpBnd,
-                secondSubVar.Var, secondSubVar.TightestLoBnd, secondSubVar.TightestUpBnd,
-                shiftCoef);
+                subTerm.Var,  subTerm.TightestLoBnd,  subTerm.TightestUpBnd,
+                replTerm.Var, replTerm.TightestLoBnd, replTerm.TightestUpBnd,
+                replFactor);
             }
-            else if (firstCoef.Coefficient != 0.0)
+            else if (firstNz.Coefficient != 0.0)
             {
-              RuleTerm firstSubVar = RecursiveSubstitutionOnVariable(firstCoef.Coefficient,  firstCoef.VariablePtr);
-              RuleTerm secondSubVar = RecursiveSubstitutionOnVariable(secondCoef.Coefficient, secondCoef.VariablePtr);
-              shiftCoef = (-secondSubVar.Coeff/firstSubVar.Coeff);
+              RuleTerm subTerm = RecursiveSubstitutionOnVariable(firstNz.Coefficient,  firstNz.VariablePtr);
+              RuleTerm replTerm = RecursiveSubstitutionOnVariable(secondNz.Coefficient, secondNz.VariablePtr);
+              replFactor = (-replTerm.Coeff/subTerm.Coeff);
               AddSubstitutionRule(eqn,
-                firstSubVar.Var,  firstSubVar.TightestLoBnd,  firstSubVar.TightestUpBnd,
-                secondSubVar.Var, secondSubVar.TightestLoBnd, secondSubVar.TightestUpBnd,
-                shiftCoef);
+                subTerm.Var,  subTerm.TightestLoBnd,  subTerm.TightestUpBnd,
+                replTerm.Var, replTerm.TightestLoBnd, replTerm.TightestUpBnd,
+                replFactor);
             }
-            else if (secondCoef.Coefficient != 0.0)
+            else if (secondNz.Coefficient != 0.0)
             {
-              RuleTerm firstSubVar = RecursiveSubstitutionOnVariable(secondCoef.Coefficient, secondCoef.VariablePtr);
-              RuleTerm secondSubVar = RecursiveSubstitutionOnVariable(firstCoef.Coefficient,  firstCoef.VariablePtr);
-              shiftCoef = (-secondSubVar.Coeff/firstSubVar.Coeff);
+              RuleTerm subTerm = RecursiveSubstitutionOnVariable(secondNz.Coefficient, secondNz.VariablePtr);
+              RuleTerm replTerm = RecursiveSubstitutionOnVariable(firstNz.Coefficient,  firstNz.VariablePtr);
+              replFactor = (-replTerm.Coeff/subTerm.Coeff);
               AddSubstitutionRule(eqn,
-                firstSubVar.Var,  firstSubVar.TightestLoBnd,  firstSubVar.TightestUpBnd,
-                secondSubVar.Var, secondSubVar.TightestLoBnd, secondSubVar.TightestUpBnd,
-                shiftCoef);
+                subTerm.Var,  subTerm.TightestLoBnd,  subTerm.TightestUpBnd,
+                replTerm.Var, replTerm.TightestLoBnd, replTerm.TightestUpBnd,
+                replFactor);
             }
           }
         }
@@ -747,10 +747,10 @@ namespace PimsGOalgorithm
       {
         LogStream.WriteLine();
         LogStream.WriteLine("RBAL Repl Var: " + ((IXLPVariable)enumer.Key).Name + " ...");
-        ArrayList lep = (ArrayList)enumer.Value;
-        foreach (SubstitutionLinearEntry line in lep)
+        ArrayList replEntryList = (ArrayList)enumer.Value;
+        foreach (SubstitutionLinearEntry entry in replEntryList)
         {
-          LogStream.WriteLine("     Repl Term = " + line.Coeff.ToString() + " * " + line.Var.Name);
+          LogStream.WriteLine("     Repl Term = " + entry.Coeff.ToString() + " * " + entry.Var.Name);
         }
       }
       LogStream.WriteLine();
@@ -977,15 +977,15 @@ namespace PimsGOalgorithm
         origEqnIdx2TrfEqn[eqn.Index] = tEqn;
 
         // Several terms may land on one kept variable; the builder adds them up on its nonzero.
-        IXLPNonZero coef = curMat.RowFrstNonZeroObject(eqn);
-        while (coef != null)
+        IXLPNonZero nz = curMat.RowFrstNonZeroObject(eqn);
+        while (nz != null)
         {
-          if (coef.NumNonLinear == 0 || coef.Coefficient != 0)
+          if (nz.NumNonLinear == 0 || nz.Coefficient != 0)
           {
-            foreach (RuleTerm term in ResolveSubstitutedVariable(coef.VariablePtr, coef.Coefficient))
+            foreach (RuleTerm term in ResolveSubstitutedVariable(nz.VariablePtr, nz.Coefficient))
               mdBuilder.MakeAddLinearNonZeroNew(tEqn, origVarIdx2TrfVar[term.Var.Index], term.Coeff);
           }
-          coef = curMat.RowNextNonZeroObject();
+          nz = curMat.RowNextNonZeroObject();
         }
       }
 
