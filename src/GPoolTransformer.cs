@@ -154,7 +154,7 @@ namespace PimsGOalgorithm
       // True only for rows of type 1 or 5 that are not the objective; the objective row is never
       // reported as ignored, whatever its type.
       bool conditionFlagged = false;
-      if (pEqn.EqnType == 1 || pEqn.EqnType == 5)
+      if (pEqn.EqnType == (short)XLPEqnType.Free || pEqn.EqnType == (short)XLPEqnType.ManagedExternally)
       {
         if (pEqn != origXNLPprob.ObjectiveRow)
         {
@@ -167,15 +167,13 @@ namespace PimsGOalgorithm
     //
     protected void CreateVarIdxToNonlinearityHashTable()
     {
-      IXLPNonLinearity       nlNonLinearity;
       IXLPVariable           nlVar;
       ArrayList              nlArrayList;
       //
       nlrVarToNonlinearityList = new Hashtable();
       //
-      foreach(IXLPNonLinearity pNLTrn in this.transXNLPprob.INonLinearityCollection)
+      foreach(IXLPNonLinearity nlNonLinearity in this.transXNLPprob.INonLinearityCollection)
       {
-        nlNonLinearity = pNLTrn;
         // Uses the unique-variable walk so a term such as x*x*y is listed once under x, not twice.
         nlVar = nlNonLinearity.FrstUniqueVar();
         while (nlVar != null)
@@ -237,7 +235,6 @@ namespace PimsGOalgorithm
       //
       IXLPNonZero nlNonZero;
       IXLPVariable cCol, rCol;
-      IXLPEquation rRow;
       //
       RBALsubRecord subrec;
       //
@@ -247,7 +244,7 @@ namespace PimsGOalgorithm
       IXLPMatrix iMat;
       iMat = this.transXNLPprob.IMatrix;
       //
-      ArrayList nzsInRow = new ArrayList(20);
+      ArrayList colNzs = new ArrayList(20);
       //
       while (true)
       {  
@@ -263,25 +260,24 @@ namespace PimsGOalgorithm
         IXLPEquation rbalRow;
         rbalRow = subrec.RbalEqn;
         //
-        // scan columns for non-rbalrow non-zeros = nzsInRow, then proceed with Substituting AND ELIMINATION of RBAL row
-        nzsInRow.Clear(); 
+        // scan columns for non-rbalrow non-zeros = colNzs, then proceed with Substituting AND ELIMINATION of RBAL row
+        colNzs.Clear(); 
         // Collects the column's nonzeros first, because adding nonzeros during the column walk
         // would change what the iterator visits.
         nlNonZero = iMat.ColFrstNonZeroObject(subrec.RbalCollVar);
         while (nlNonZero != null)
         {
-          rRow = nlNonZero.EquationPtr;
           // The RBAL row itself is skipped because it is deactivated below; nonzero index 0 is
           // skipped as well.
-          if (rRow != rbalRow && nlNonZero.Index != 0)
+          if (nlNonZero.EquationPtr != rbalRow && nlNonZero.Index != 0)
           {
-            nzsInRow.Add(nlNonZero);
+            colNzs.Add(nlNonZero);
           }
           nlNonZero = iMat.ColNextNonZeroObject();
         }
         //
         // there is some risk we will destroy an underlying block-bordered structure
-        foreach(IXLPNonZero extNonZero in nzsInRow)
+        foreach(IXLPNonZero extNonZero in colNzs)
         {
           // Substituting collector = sum(c_i * v_i) into a row with coefficient a adds a * c_i to
           // each v_i.
@@ -289,10 +285,7 @@ namespace PimsGOalgorithm
           {
             foreach(SubstitutionLinearEntry substEntry in subrec.SubEntries)
             {
-              cCol = substEntry.Var;
-              rCol = extNonZero.VariablePtr;
-              rRow = extNonZero.EquationPtr;
-              mdBuilder.MakeAddLinearNonZeroNew( rRow, cCol, extNonZero.Coefficient * substEntry.Coeff );
+              mdBuilder.MakeAddLinearNonZeroNew( extNonZero.EquationPtr, substEntry.Var, extNonZero.Coefficient * substEntry.Coeff );
             }
           }
         }
@@ -308,12 +301,11 @@ namespace PimsGOalgorithm
             // trash pass.
             if (nln.Activity != 0)
             {
-              short nlrType = nln.NlrType;
-              switch(nlrType)
+              switch(nln.NlrType)
               {
                 // Type 1 is the product term; one clone per substitution entry expands collector*y
                 // into sum(c_i * v_i * y).
-                case 1:
+                case (short)XLPNLRType.Product:
                   //
                   foreach(SubstitutionLinearEntry substEntry in subrec.SubEntries)
                   {
@@ -330,13 +322,13 @@ namespace PimsGOalgorithm
                     nlPrdValue = nlcstOrig.Value;
                     //
                     rCol = nln.FrstVar();
-                    int nNoccur = 0;
+                    int nOccur = 0;
                     while (rCol != null)
                     {
                       if (rCol.Index == cCol.Index)
                       {
                         // replacing this column
-                        nNoccur++;
+                        nOccur++;
                         //
                         nlnClone.AddVariableObject(substEntry.Var);
                       }
@@ -349,7 +341,7 @@ namespace PimsGOalgorithm
                     }
                     // A power of the collector such as collector^2 cannot be expanded term by term
                     // here, so it aborts.
-                    if (nNoccur!=1)
+                    if (nOccur!=1)
                     {
                       throw new Exception("RBAL collector column appears more than once in a term");
                     }
@@ -366,16 +358,16 @@ namespace PimsGOalgorithm
                     // should be fully constructed  -- identify the position in the nonlinearity structure behind the cloned NLN object
                     mdBuilder.AddNonLinearity(nlnClone);
                     //
-                    IXLPVariable repVarName;
+                    IXLPVariable cloneVar;
                     //
-                    repVarName = nlnClone.FrstUniqueVar();
-                    while (repVarName != null)
+                    cloneVar = nlnClone.FrstUniqueVar();
+                    while (cloneVar != null)
                     {
-                      ArrayList nlnArrList = (ArrayList)nlrVarToNonlinearityList[repVarName];
+                      ArrayList nlnArrList = (ArrayList)nlrVarToNonlinearityList[cloneVar];
                       // Every other variable of the clone already has a list, since it occurred in
                       // the original term; only the substituted entry variable may need a new
                       // list.
-                      if (repVarName.Index != substEntry.Var.Index)
+                      if (cloneVar.Index != substEntry.Var.Index)
                       {
                         nlnArrList.Add(nlnClone);
                         nlnArrList.Remove(nln);
@@ -390,7 +382,7 @@ namespace PimsGOalgorithm
                         nlnArrList.Add(nlnClone);
                       }
                       //
-                      repVarName = nlnClone.NextUniqueVar();
+                      cloneVar = nlnClone.NextUniqueVar();
                       //
                     }
                   }
@@ -491,7 +483,7 @@ namespace PimsGOalgorithm
         // Candidacy is decided solely by the "RBAL" name prefix.
         if (!pEqn.Name.StartsWith("RBAL")) continue; 
         //
-        if (pEqn.NumNonLinear!=0 || pEqn.EqnType != 2)
+        if (pEqn.NumNonLinear!=0 || pEqn.EqnType != (short)XLPEqnType.EqualTo)
         {
           throw new Exception("RBAL Equation that is not linear or equality row: " + pEqn.Name);
         }
@@ -500,7 +492,6 @@ namespace PimsGOalgorithm
         IXLPNonZero nlNonZero;
         pMat = this.transXNLPprob.IMatrix;
         //
-        ArrayList nonZerosInRow = new ArrayList(20);
         RBALsubRecord sbrec = null;
         ArrayList subEntries = new ArrayList();
         bool disqualifiedAsSubRow = false;
@@ -698,11 +689,10 @@ namespace PimsGOalgorithm
       IXLPMatrix iMat;
       iMat = this.transXNLPprob.IMatrix;
       //
-      ArrayList nzsInRow = new ArrayList(20);
+      ArrayList colNzs = new ArrayList(20);
       //
-      IXLPEquation eqn;
       IXLPNonZero nlNonZero;
-      IXLPVariable var;
+      IXLPVariable termVar;
       while (true)
       {  
         //
@@ -725,24 +715,21 @@ namespace PimsGOalgorithm
         this.masterSubTable.Add(subrec.SubVar,subrec);
         ArrayList existingTransitiveSubList;
         //
-        // number 1A - sub rules that involve the current Subst Var as the replSubVar, modify the rules to look at the current replacement rules as the
+        // sub rules that involve the current Subst Var as the replSubVar, modify the rules to look at the current replacement rules as the
         // replvar
         existingTransitiveSubList = (ArrayList)lin2ReplToSubRecordHash[subrec.SubVar];
         // Earlier records whose replacement is the variable now being eliminated are chained to
         // this record, so DumpGenLinSubstitutionTables can trace the rule to the final survivor.
         if (existingTransitiveSubList!=null)   // repl subrule found, need to alter  it
         {
-          GenLinSubRecord prevSubRec;
-          //
           foreach (GenLinSubRecord prsubrec in existingTransitiveSubList)
           {
             //
-            prevSubRec = prsubrec;
-            prevSubRec.SuccReplacementRec = subrec;
+            prsubrec.SuccReplacementRec = subrec;
           }
         }
         //
-        // number 2A - prepare any entries for the replacement var in the replVarHash table
+        // prepare any entries for the replacement var in the replVarHash table
         existingTransitiveSubList = (ArrayList)this.lin2ReplToSubRecordHash[subrec.ReplVar];
         if (existingTransitiveSubList==null)
         {
@@ -751,30 +738,29 @@ namespace PimsGOalgorithm
         }
         existingTransitiveSubList.Add(subrec);
         //
-        // number 3A - change the variable bounds to reflect the substition replacement range
+        // change the variable bounds to reflect the substition replacement range
         subrec.ReplVar.BoundLower = subrec.TightLoBnd;
         subrec.ReplVar.BoundUpper = subrec.TightUpBnd;
         //
-        // number 2 - go ahead and alter, now, the matrix rows (linear terms) that use the subst variable
+        // go ahead and alter, now, the matrix rows (linear terms) that use the subst variable
         //
         IXLPEquation eqnElim;
         //
         eqnElim = subrec.ElimRow;
-        nzsInRow.Clear();
+        colNzs.Clear();
         nlNonZero = iMat.ColFrstNonZeroObject(subrec.SubVar);
         while (nlNonZero != null)
         {
-          eqn = nlNonZero.EquationPtr;
           // Collected before rewriting, as in the RBAL pass, so the column walk is not disturbed
           // by the new nonzeros.
-          if (eqn != eqnElim && nlNonZero.Index != 0)
+          if (nlNonZero.EquationPtr != eqnElim && nlNonZero.Index != 0)
           {
-            nzsInRow.Add(nlNonZero);
+            colNzs.Add(nlNonZero);
           }
           nlNonZero = iMat.ColNextNonZeroObject();
         }
         // there is some risk we will destroy an underlying block-bordered structure
-        foreach(IXLPNonZero extNonZero in nzsInRow)
+        foreach(IXLPNonZero extNonZero in colNzs)
         {
           if (extNonZero.Coefficient != 0.0)
           {
@@ -785,10 +771,10 @@ namespace PimsGOalgorithm
           }
         }
         //
-        // number 3 - replace the nonlinear entries in terms with which the subst variable appears
+        // replace the nonlinear entries in terms with which the subst variable appears
         //
-        IXLPVariable cCol;
-        cCol = subrec.SubVar;
+        IXLPVariable subVar;
+        subVar = subrec.SubVar;
         //
         if (this.genControlParams.SummaryLevel > 3)
         {
@@ -796,7 +782,7 @@ namespace PimsGOalgorithm
                                   + " Replacing with: " + subrec.ReplVarName);
         }
         //
-        ArrayList needToBeSubstituted = (ArrayList)this.nlrVarToNonlinearityList[cCol];
+        ArrayList needToBeSubstituted = (ArrayList)this.nlrVarToNonlinearityList[subVar];
         if (needToBeSubstituted!=null)
         {
           foreach(IXLPNonLinearity nln in needToBeSubstituted)
@@ -805,10 +791,9 @@ namespace PimsGOalgorithm
             {
               IXLPNonLinearity nlnClone = null;
               //
-              short nlrType = nln.NlrType;
-              switch(nlrType)
+              switch(nln.NlrType)
               {
-                case 1:
+                case (short)XLPNLRType.Product:
                   nlnClone = ((IXLPNonLinearityList)this.transXNLPprob.INonLinearModel).CreateNonLinearityObject(nln.NlrType);
                   nlnClone.EquationPtr = nln.EquationPtr;
                   //
@@ -819,26 +804,26 @@ namespace PimsGOalgorithm
                   double nlPrdValue;
                   nlPrdValue = nlcstOrig.Value;
                   //
-                  var = nln.FrstVar();
-                  int nNoccur = 0;
-                  while (var != null)
+                  termVar = nln.FrstVar();
+                  int nOccur = 0;
+                  while (termVar != null)
                   {
                     // Matching uses Index, not reference equality.
-                    if (var.Index == cCol.Index)
+                    if (termVar.Index == subVar.Index)
                     {
                       // replacing this column
-                      nNoccur++;
+                      nOccur++;
                       nlnClone.AddVariableObject(subrec.ReplVar);
                     }
                     else
                     {
-                      nlnClone.AddVariableObject(var);
+                      nlnClone.AddVariableObject(termVar);
                     }
                     //
-                    var = nln.NextVar();
+                    termVar = nln.NextVar();
                   }
                   //
-                  nlPrdValue = System.Math.Pow(subrec.ReplCoeff, nNoccur) * nlPrdValue;  // where coeff is the term coefficient in the substitution
+                  nlPrdValue = System.Math.Pow(subrec.ReplCoeff, nOccur) * nlPrdValue;  // where coeff is the term coefficient in the substitution
                   nlnClone.AddNLConstantObject(nlPrdValue);
                   //
                   nlcstOrig = nln.NextNLConst();
@@ -853,15 +838,15 @@ namespace PimsGOalgorithm
                   mdBuilder.AddNonLinearity(nlnClone);
                   //
                   // Now, place clone in the Unique Var to NLN-Object Hash Table
-                  IXLPVariable repVarName;
-                  repVarName = nlnClone.FrstUniqueVar();
-                  while (repVarName != null)
+                  IXLPVariable cloneVar;
+                  cloneVar = nlnClone.FrstUniqueVar();
+                  while (cloneVar != null)
                   {
-                    // looking in Hashtable for repVar ...
-                    ArrayList nlnArrList = (ArrayList)nlrVarToNonlinearityList[repVarName];
+                    // looking in Hashtable for cloneVar ...
+                    ArrayList nlnArrList = (ArrayList)nlrVarToNonlinearityList[cloneVar];
                     // Every other variable of the clone already has a list, as it occurred in the
                     // original term.
-                    if (repVarName.Index != subrec.ReplVar.Index)
+                    if (cloneVar.Index != subrec.ReplVar.Index)
                     {
                       // add clone to it (should already be there)
                       nlnArrList.Add(nlnClone);
@@ -879,7 +864,7 @@ namespace PimsGOalgorithm
                       nlnArrList.Add(nlnClone);
                     }
                     //
-                    repVarName = nlnClone.NextUniqueVar();
+                    cloneVar = nlnClone.NextUniqueVar();
                     //
                   }
                   break;
@@ -903,10 +888,10 @@ namespace PimsGOalgorithm
         //
         if (this.genControlParams.SummaryLevel > 3)
         {
-          this.logStream.WriteLine(" ... Removing variable: " + cCol.Name);
+          this.logStream.WriteLine(" ... Removing variable: " + subVar.Name);
         }
         // remove variable from matrix AND the actual row (kill them both)
-        this.transXNLPprob.RemoveVariable(cCol);
+        this.transXNLPprob.RemoveVariable(subVar);
         // The elimination row is only deactivated, then deleted in the sweep, as in the RBAL pass.
         eqnElim.Active = 0;
         //
@@ -978,10 +963,9 @@ namespace PimsGOalgorithm
         // deal with the cases of 0 == 0 rows, specifically originated by fixed disjunctive variables due to 
         // early pinched variable fixing
         if (!invalidCandidateTable.ContainsKey(pEqn.Name) && pEqn.Active != 0 &&
-            pEqn.NumNZ == 2 && pEqn.EqnType == 2 && pEqn.NumNonLinear == 0 && pEqn.Rhs == 0.0)
+            pEqn.NumNZ == 2 && pEqn.EqnType == (short)XLPEqnType.EqualTo && pEqn.NumNonLinear == 0 && pEqn.Rhs == 0.0)
         {
           // is a candidate equality general lin substitution row - try to select a variable to implement the expression
-          GenLinSubRecord sbrec = null;
           IXLPNonZero nz1, nz2;
           nz1 = pMat.RowFrstNonZeroObject(pEqn);   // note - rows not columns
           nz2 = pMat.RowNextNonZeroObject();
@@ -994,26 +978,22 @@ namespace PimsGOalgorithm
             if (nz1.Coefficient == 1.0)   // pick first column with a single (+1) coefficeint as the collector col in the row
             {
               // Row S + a*R = 0 gives S = -a * R.
-              sbrec = new GenLinSubRecord(pEqn,nz1.VariablePtr,nz2.VariablePtr,-nz2.Coefficient);  
-              return sbrec;
+              return new GenLinSubRecord(pEqn,nz1.VariablePtr,nz2.VariablePtr,-nz2.Coefficient);  
             }
             else if (nz2.Coefficient == 1.0)
             {
-              sbrec = new GenLinSubRecord(pEqn,nz2.VariablePtr,nz1.VariablePtr,-nz1.Coefficient);
-              return sbrec;
+              return new GenLinSubRecord(pEqn,nz2.VariablePtr,nz1.VariablePtr,-nz1.Coefficient);
             }
             else if (nz1.Coefficient != 0.0)
             {
               // Row a*S + b*R = 0 gives S = (-b/a) * R; for example 2*S - 4*R = 0 gives S = 2*R.
               replCoeff = -nz2.Coefficient / nz1.Coefficient;
-              sbrec = new GenLinSubRecord(pEqn,nz1.VariablePtr,nz2.VariablePtr,replCoeff);
-              return sbrec;
+              return new GenLinSubRecord(pEqn,nz1.VariablePtr,nz2.VariablePtr,replCoeff);
             }
             else if (nz2.Coefficient != 0.0)
             {
               replCoeff = -nz1.Coefficient / nz2.Coefficient;
-              sbrec = new GenLinSubRecord(pEqn,nz2.VariablePtr,nz1.VariablePtr,replCoeff);  
-              return sbrec;
+              return new GenLinSubRecord(pEqn,nz2.VariablePtr,nz1.VariablePtr,replCoeff);  
             }
             else
             {
@@ -1030,14 +1010,12 @@ namespace PimsGOalgorithm
               if (nz1.Coefficient != 0.0)
               {
                 replCoeff = -nz2.Coefficient / nz1.Coefficient;
-                sbrec = new GenLinSubRecord(pEqn,nz1.VariablePtr,nz2.VariablePtr,replCoeff);
-                return sbrec;
+                return new GenLinSubRecord(pEqn,nz1.VariablePtr,nz2.VariablePtr,replCoeff);
               }
               else if (nz2.Coefficient != 0.0)
               {
                 replCoeff = -nz1.Coefficient / nz2.Coefficient;
-                sbrec = new GenLinSubRecord(pEqn,nz2.VariablePtr,nz1.VariablePtr,replCoeff);  
-                return sbrec;
+                return new GenLinSubRecord(pEqn,nz2.VariablePtr,nz1.VariablePtr,replCoeff);  
               }
               else
               {
@@ -1049,14 +1027,12 @@ namespace PimsGOalgorithm
               if (nz2.Coefficient != 0.0)
               {
                 replCoeff = -nz1.Coefficient / nz2.Coefficient;
-                sbrec = new GenLinSubRecord(pEqn,nz2.VariablePtr,nz1.VariablePtr,replCoeff);  
-                return sbrec;
+                return new GenLinSubRecord(pEqn,nz2.VariablePtr,nz1.VariablePtr,replCoeff);  
               }
               else if (nz1.Coefficient != 0.0)
               {
                 replCoeff = -nz2.Coefficient / nz1.Coefficient;
-                sbrec = new GenLinSubRecord(pEqn,nz1.VariablePtr,nz2.VariablePtr,replCoeff);
-                return sbrec;
+                return new GenLinSubRecord(pEqn,nz1.VariablePtr,nz2.VariablePtr,replCoeff);
               }
               else 
               {
@@ -1116,10 +1092,10 @@ namespace PimsGOalgorithm
         double currReplVarLoBnd;
         currReplVarLoBnd = this.ReplVar.BoundLower;
         //
-        int lotInterval;  // interval boundary signed status 
-        lotInterval = System.Math.Sign(this.ReplCoeff);
+        int coeffSign;  // interval boundary signed status 
+        coeffSign = System.Math.Sign(this.ReplCoeff);
         //
-        switch(lotInterval)
+        switch(coeffSign)
         {
           case 1: // positive component coefficient in substituted variable value
             //
@@ -1143,11 +1119,9 @@ namespace PimsGOalgorithm
             break;
         }
         //
-        double retVal;
         // The maximum of the two keeps the bound tighter, never looser, than the replacement's
         // own.
-        retVal = System.Math.Max(candidateLoBnd,currReplVarLoBnd);
-        return retVal;
+        return System.Math.Max(candidateLoBnd,currReplVarLoBnd);
       }
       /// <summary>
       /// The upper-bound mirror of the method above: coefficient 2 and sub in [4, 10] give repl
@@ -1160,10 +1134,10 @@ namespace PimsGOalgorithm
         double currReplVarUpBnd;
         currReplVarUpBnd = this.ReplVar.BoundUpper;
         //
-        int lotInterval;  // interval boundary signed status 
-        lotInterval = System.Math.Sign(this.ReplCoeff);
+        int coeffSign;  // interval boundary signed status 
+        coeffSign = System.Math.Sign(this.ReplCoeff);
         //
-        switch(lotInterval)
+        switch(coeffSign)
         {
           case 1: // positive component coefficient in substituted variable value
             //
@@ -1186,9 +1160,7 @@ namespace PimsGOalgorithm
             break;
         }
         //
-        double retVal;
-        retVal = System.Math.Min(candidateUpBnd,currReplVarUpBnd);
-        return retVal;
+        return System.Math.Min(candidateUpBnd,currReplVarUpBnd);
       }
     }
     #endregion
@@ -1226,10 +1198,9 @@ namespace PimsGOalgorithm
       IXLPMatrix iMat;
       iMat = this.transXNLPprob.IMatrix;
       //
-      ArrayList nzsInRow = new ArrayList(20);
+      ArrayList colNzs = new ArrayList(20);
       // generic use variables
-      IXLPVariable var;
-      IXLPEquation eqn;
+      IXLPVariable termVar;
       IXLPNonZero nlNonZero;
       //
       while (true)
@@ -1244,8 +1215,8 @@ namespace PimsGOalgorithm
         }
         //
         // localize subrec variable references
-        IXLPVariable cCol;
-        cCol     = subrec.SubVar;
+        IXLPVariable subVar;
+        subVar   = subrec.SubVar;
         IXLPNonLinearity nlReplacement;
         nlReplacement = subrec.ReplNLTerm;
         IXLPEquation eqnElim;
@@ -1257,23 +1228,22 @@ namespace PimsGOalgorithm
                                  + " Replacing with: " + subrec.ReplTermString);
         }
         //
-        // number 2 - go ahead and alter, now, the matrix rows (linear terms) that use the subst variable
+        // go ahead and alter, now, the matrix rows (linear terms) that use the subst variable
         //
-        nzsInRow.Clear();
+        colNzs.Clear();
         nlNonZero = iMat.ColFrstNonZeroObject(subrec.SubVar);
         while (nlNonZero != null)
         {
-          eqn = nlNonZero.EquationPtr;
-          if (eqn != eqnElim && nlNonZero.Index != 0)
+          if (nlNonZero.EquationPtr != eqnElim && nlNonZero.Index != 0)
           {
-            nzsInRow.Add(nlNonZero);
+            colNzs.Add(nlNonZero);
           }
           nlNonZero = iMat.ColNextNonZeroObject();
         }
         //
         double newNonlinearityCoeff;
         // go through and do all of the block-bordered affected rows first
-        foreach(IXLPNonZero extNonZero in nzsInRow)
+        foreach(IXLPNonZero extNonZero in colNzs)
         {
           // Each linear use a*S becomes a new product term with constant a * ReplCoeff in the same
           // row; the linear nonzero itself leaves with the variable.
@@ -1283,29 +1253,28 @@ namespace PimsGOalgorithm
             IXLPNonLinearity nlnClone;
             nlnClone = null;
             //
-            short nlrType = nlReplacement.NlrType;
-            switch(nlrType)
+            switch(nlReplacement.NlrType)
             {
-              case 1:
+              case (short)XLPNLRType.Product:
                 //
                 nlnClone = ((IXLPNonLinearityList)this.transXNLPprob.INonLinearModel).CreateNonLinearityObject(nlReplacement.NlrType);
                 nlnClone.EquationPtr = extNonZero.EquationPtr;
                 // should have single coefficient
                 nlnClone.AddNLConstantObject(newNonlinearityCoeff);
                 //
-                var = nlReplacement.FrstVar();
-                while (var != null)
+                termVar = nlReplacement.FrstVar();
+                while (termVar != null)
                 {
-                  nlnClone.AddVariableObject(var);
+                  nlnClone.AddVariableObject(termVar);
                   //
-                  var = nlReplacement.NextVar();
+                  termVar = nlReplacement.NextVar();
                 }
                 //
                 // the leading NL constant of the replacement is already replaced by the new coefficient above
                 IXLPNLConstant nlcstRepl;
                 // The leading constant of the replacement is skipped because it was replaced by
                 // the new coefficient above; only the trailing constants are copied.
-                nlcstRepl = nlReplacement.FrstNLConst();
+                nlReplacement.FrstNLConst();
                 nlcstRepl = nlReplacement.NextNLConst();
                 while (nlcstRepl != null)
                 {
@@ -1327,9 +1296,9 @@ namespace PimsGOalgorithm
           }
         }
         //
-        // number 3 - replace the nonlinear entries in terms with which the subst variable appears
+        // replace the nonlinear entries in terms with which the subst variable appears
         //
-        ArrayList needToBeSubstituted = (ArrayList)this.nlrVarToNonlinearityList[cCol];
+        ArrayList needToBeSubstituted = (ArrayList)this.nlrVarToNonlinearityList[subVar];
         if (needToBeSubstituted!=null)
         {
           foreach(IXLPNonLinearity nln in needToBeSubstituted)
@@ -1340,10 +1309,9 @@ namespace PimsGOalgorithm
               IXLPNonLinearity nlnClone;
               nlnClone = null;
               //
-              short nlrType = nln.NlrType;
-              switch(nlrType)
+              switch(nln.NlrType)
               {
-                case 1:
+                case (short)XLPNLRType.Product:
                   // build new PRD by hand
                   nlnClone = ((IXLPNonLinearityList)this.transXNLPprob.INonLinearModel).CreateNonLinearityObject(nln.NlrType);
                   nlnClone.EquationPtr = nln.EquationPtr;
@@ -1353,18 +1321,17 @@ namespace PimsGOalgorithm
                   // should have single coefficient
                   double nlOrigValue;
                   nlOrigValue = nlcstOrig.Value;
-                  double newNlValue;
                   //
-                  var = nln.FrstVar();
-                  int nNoccur = 0;
-                  while (var != null)
+                  termVar = nln.FrstVar();
+                  int nOccur = 0;
+                  while (termVar != null)
                   {
                     // Inside a product the substituted variable is expanded into both replacement
                     // factors, so S*z becomes x*y*z and raises the term's order.
-                    if (var.Index == cCol.Index)
+                    if (termVar.Index == subVar.Index)
                     {
                       // replacing this column
-                      nNoccur++;
+                      nOccur++;
                       //
                       IXLPVariable replVar;
                       //
@@ -1378,24 +1345,22 @@ namespace PimsGOalgorithm
                     }
                     else
                     {
-                      nlnClone.AddVariableObject(var);
+                      nlnClone.AddVariableObject(termVar);
                     }
                     //
-                    var = nln.NextVar();
+                    termVar = nln.NextVar();
                   }
                   nlcstOrig = nln.NextNLConst();
                   //
                   // leaves only the prd coefficient as the new term's nl constant
-                  nlOrigValue = System.Math.Pow(subrec.ReplCoeff, nNoccur) * nlOrigValue;
+                  nlOrigValue = System.Math.Pow(subrec.ReplCoeff, nOccur) * nlOrigValue;
                   //
                   nlnClone.AddNLConstantObject(nlOrigValue);
                   //
                   while (nlcstOrig!=null)
                   {
                     //  constants in this nln are the exponents ... do not change
-                    newNlValue = nlcstOrig.Value;
-                    //
-                    nlnClone.AddNLConstantObject(newNlValue);
+                    nlnClone.AddNLConstantObject(nlcstOrig.Value);
                     //
                     nlcstOrig = nln.NextNLConst();
                   }
@@ -1404,25 +1369,25 @@ namespace PimsGOalgorithm
                   mdBuilder.AddNonLinearity(nlnClone);
                   if (this.genControlParams.SummaryLevel > 3)
                   {
-                    this.logStream.WriteLine(" --! higher order NL - replaced " + cCol.Name + " in Row " + nln.EquationPtr.Name 
+                    this.logStream.WriteLine(" --! higher order NL - replaced " + subVar.Name + " in Row " + nln.EquationPtr.Name 
                                              + " with NL term: " 
                                              + subrec.ReplTermString + " new term = " + nlnClone.TermString);
                   }
                   //
                   // Now, place clone in the Unique Var to NLN-Object Hash Table
-                  IXLPVariable repVarName;
-                  repVarName = nlnClone.FrstUniqueVar();
-                  while (repVarName != null)
+                  IXLPVariable cloneVar;
+                  cloneVar = nlnClone.FrstUniqueVar();
+                  while (cloneVar != null)
                   {
-                    // looking in Hashtable for repVar ...
-                    ArrayList nlnArrList = (ArrayList)nlrVarToNonlinearityList[repVarName];
+                    // looking in Hashtable for cloneVar ...
+                    ArrayList nlnArrList = (ArrayList)nlrVarToNonlinearityList[cloneVar];
                     //
                     // add clone to it (should already be there)
                     nlnArrList.Add(nlnClone);
                     // remove orig from it
                     nlnArrList.Remove(nln);
                     //
-                    repVarName = nlnClone.NextUniqueVar();
+                    cloneVar = nlnClone.NextUniqueVar();
                     //
                   }
                   break;
@@ -1448,9 +1413,9 @@ namespace PimsGOalgorithm
         //
         if (this.genControlParams.SummaryLevel > 3)
         {
-          this.logStream.WriteLine(" ... NLReplacement - Removing variable: " + cCol.Name);
+          this.logStream.WriteLine(" ... NLReplacement - Removing variable: " + subVar.Name);
         }
-        this.transXNLPprob.RemoveVariable(cCol);
+        this.transXNLPprob.RemoveVariable(subVar);
         eqnElim.Active = 0;
         //
       }
@@ -1519,7 +1484,7 @@ namespace PimsGOalgorithm
         if (pEqn.Active == 0) continue;
         if (invalidCandidateTable.ContainsKey(pEqn.Name)) continue;
         // A cheap screen on counts runs before the row's nonlinearities are looked up.
-        if (pEqn.NumNonLinear != 1 || pEqn.EqnType != 2 || pEqn.Rhs != 0.0 || pEqn.NumNZ != 3) continue;
+        if (pEqn.NumNonLinear != 1 || pEqn.EqnType != (short)XLPEqnType.EqualTo || pEqn.Rhs != 0.0 || pEqn.NumNZ != 3) continue;
         //
         IXLPNonLinearity nln;
         nln = this.transXNLPprob.INonLinearModel.RowFrstNonLinearityObject(pEqn);
@@ -1527,7 +1492,7 @@ namespace PimsGOalgorithm
         {
           throw new Exception("No nonlinearities found for a row marked with a single nonlinearity");
         }
-        if (nln.NlrType != 1 || nln.NumberOfVariableTerms() != 2)
+        if (nln.NlrType != (short)XLPNLRType.Product || nln.NumberOfVariableTerms() != 2)
         {
           invalidCandidateTable.Add(pEqn.Name,pEqn);
           continue;
@@ -1692,9 +1657,6 @@ namespace PimsGOalgorithm
     //
     protected void IdentifyAndApplySingletonRowEliminations()
     {
-      IXLPModelBuilder mdBuilder;
-      mdBuilder = this.transXNLPprob.GetModelBuilderIntf();
-      //
       IXLPMatrix iMat;
       iMat = this.transXNLPprob.IMatrix;
       //
@@ -1719,9 +1681,9 @@ namespace PimsGOalgorithm
             {
               switch (pEqn.EqnType)
               {
-                case 2:      // fix var
-                case 4:      // lower bound val
-                case 3:      // upper bound val
+                case (short)XLPEqnType.EqualTo:                 // fix var
+                case (short)XLPEqnType.GreaterThanOrEqualTo:    // lower bound val
+                case (short)XLPEqnType.LessThanOrEqualTo:       // upper bound val
                   //
                   break;
                 default:
@@ -1736,13 +1698,13 @@ namespace PimsGOalgorithm
               discardRowList.Add(pEqn);
               if (System.Math.Sign(coefficient) == -1)
               {
-                if (srERec.eqnType == 4)
+                if (srERec.eqnType == (short)XLPEqnType.GreaterThanOrEqualTo)
                 {
-                  srERec.eqnType = 3;
+                  srERec.eqnType = (short)XLPEqnType.LessThanOrEqualTo;
                 }
-                else if (srERec.eqnType == 3)
+                else if (srERec.eqnType == (short)XLPEqnType.LessThanOrEqualTo)
                 {
-                  srERec.eqnType = 4;
+                  srERec.eqnType = (short)XLPEqnType.GreaterThanOrEqualTo;
                 }
               }
             }
@@ -1751,8 +1713,8 @@ namespace PimsGOalgorithm
               // not fixing, but tighening bounds
               switch (pEqn.EqnType)
               {
-                case 4:
-                case 3:
+                case (short)XLPEqnType.GreaterThanOrEqualTo:
+                case (short)XLPEqnType.LessThanOrEqualTo:
                   discardRowList.Add(pEqn);
                   // A ranged row gives two bounds; with a negative coefficient RhsLo/coeff becomes
                   // the upper bound and RhsUp/coeff the lower.
@@ -1760,22 +1722,22 @@ namespace PimsGOalgorithm
                   {
                     SingletonRowElimRec srERec = new SingletonRowElimRec(pEqn,srVar);
                     this.singletonRowElimRecList.Add(srERec);
-                    srERec.eqnType = 4;
+                    srERec.eqnType = (short)XLPEqnType.GreaterThanOrEqualTo;
                     srERec.resolvedValue = (pEqn.RhsLo / coefficient);
                     srERec = new SingletonRowElimRec(pEqn,srVar);
                     this.singletonRowElimRecList.Add(srERec);
-                    srERec.eqnType = 3;
+                    srERec.eqnType = (short)XLPEqnType.LessThanOrEqualTo;
                     srERec.resolvedValue = (pEqn.RhsUp / coefficient);
                   }
                   else
                   {
                     SingletonRowElimRec srERec = new SingletonRowElimRec(pEqn,srVar);
                     this.singletonRowElimRecList.Add(srERec);
-                    srERec.eqnType = 3;
+                    srERec.eqnType = (short)XLPEqnType.LessThanOrEqualTo;
                     srERec.resolvedValue = (pEqn.RhsLo / coefficient);
                     srERec = new SingletonRowElimRec(pEqn,srVar);
                     this.singletonRowElimRecList.Add(srERec);
-                    srERec.eqnType = 4;
+                    srERec.eqnType = (short)XLPEqnType.GreaterThanOrEqualTo;
                     srERec.resolvedValue = (pEqn.RhsUp / coefficient);
                   }
                   break;
@@ -1793,14 +1755,14 @@ namespace PimsGOalgorithm
       {
         switch (srERec.eqnType)
         {
-          case 2:
+          case (short)XLPEqnType.EqualTo:
             srERec.singletonVar.BoundLower = srERec.resolvedValue;
             srERec.singletonVar.BoundUpper = srERec.resolvedValue;
             break;
-          case 4:
+          case (short)XLPEqnType.GreaterThanOrEqualTo:
             srERec.singletonVar.BoundLower = System.Math.Max(srERec.singletonVar.BoundLower,srERec.resolvedValue);
             break;
-          case 3:
+          case (short)XLPEqnType.LessThanOrEqualTo:
             srERec.singletonVar.BoundUpper = System.Math.Min(srERec.singletonVar.BoundUpper,srERec.resolvedValue);
             break;
           default:
@@ -1809,7 +1771,7 @@ namespace PimsGOalgorithm
         // test to see if the variable is fixable 
         if (srERec.singletonVar.BoundLower == srERec.singletonVar.BoundUpper)
         {
-          srERec.singletonVar.Status = 3;
+          srERec.singletonVar.Status = (int)eXmpsVariableStatus.Fixed;
           srERec.singletonVar.Value = srERec.singletonVar.BoundLower;
         }
       }
@@ -1844,13 +1806,13 @@ namespace PimsGOalgorithm
         this.LogStream.Write("Singleton Row: " + srER.singletonRow.Name + " Variable: " + srER.singletonVar.Name + " ... ");
         switch (srER.eqnType)
         {
-          case 2:
+          case (short)XLPEqnType.EqualTo:
             this.LogStream.WriteLine("Fixed at value = " + srER.resolvedValue );
             break;
-          case 4:
+          case (short)XLPEqnType.GreaterThanOrEqualTo:
             this.LogStream.WriteLine("Possible tighter lower bound at value = " + srER.resolvedValue );
             break;
-          case 3:
+          case (short)XLPEqnType.LessThanOrEqualTo:
             this.LogStream.WriteLine("Possible tighter upper bound at value = " + srER.resolvedValue );
             break;
         }
@@ -1878,7 +1840,7 @@ namespace PimsGOalgorithm
       fixedVarElimList = new ArrayList();
       //
       IXLPNonZero nzEntry;
-      double nlComponent;
+      double rhsShift;
       double nlChangeCoeff;
       //
       ArrayList discardVarList = new ArrayList();
@@ -1886,12 +1848,12 @@ namespace PimsGOalgorithm
       foreach (IXLPVariable fVar in this.transXNLPprob.IVariableCollection)
       {
         //
-        if (fVar.Status != 3)
+        if (fVar.Status != (int)eXmpsVariableStatus.Fixed)
         {
           // Catches variables whose bounds were collapsed by earlier passes without being marked
           // fixed.
           if (fVar.BoundLower != fVar.BoundUpper) continue;  // check for stragglers that ought to be fixed -- singleton and LIN2 prep eliminations here ...
-          fVar.Status = 3;
+          fVar.Status = (int)eXmpsVariableStatus.Fixed;
           fVar.Value = fVar.BoundLower;
         }
         //
@@ -1910,17 +1872,17 @@ namespace PimsGOalgorithm
           if (nzEntry.NumNonLinear==0)
           {
             // A linear entry a*x with x = v becomes the constant a*v moved to the right side.
-            nlComponent =  nzEntry.Coefficient * fVar.Value;
-            nzEntry.EquationPtr.Rhs -= nlComponent;
+            rhsShift =  nzEntry.Coefficient * fVar.Value;
+            nzEntry.EquationPtr.Rhs -= rhsShift;
           }
           else
           {
-            nlComponent = 0.0;
-            // This row's linear part, if any, is carried in nlComponent so it and any fully fixed
+            rhsShift = 0.0;
+            // This row's linear part, if any, is carried in rhsShift so it and any fully fixed
             // product are subtracted together below.
             if (nzEntry.Coefficient != 0.0 )
             {
-              nlComponent = nzEntry.Coefficient * fVar.Value;
+              rhsShift = nzEntry.Coefficient * fVar.Value;
             }
             nonLinTermsReduced.Clear();
             IXLPNonLinearity nln;
@@ -1928,7 +1890,7 @@ namespace PimsGOalgorithm
             nln = transXNLPprob.INonLinearModel.RowFrstNonLinearityObject(nzEntry.EquationPtr);
             while (nln!=null)
             {
-              if (nln.NlrType!=1)
+              if (nln.NlrType!=(short)XLPNLRType.Product)
               {
                 throw new Exception("Non-Product Nonlinearity Involving Fixed Variable");
               }
@@ -1938,7 +1900,7 @@ namespace PimsGOalgorithm
               nFixedOccur = 0;
               int nTotalOccur;
               nTotalOccur = 0;
-              IXLPVariable usedVar = null;
+              IXLPVariable freeVar = null;
               IXLPVariable varInNl = nln.FrstVar();
               while (varInNl!=null)
               {
@@ -1949,7 +1911,7 @@ namespace PimsGOalgorithm
                 }
                 else
                 {
-                  usedVar = varInNl;
+                  freeVar = varInNl;
                 }
                 varInNl = nln.NextVar();
               }
@@ -1985,11 +1947,11 @@ namespace PimsGOalgorithm
                 {
                     if (this.genControlParams.SummaryLevel > 3)
                     {
-                      this.LogStream.WriteLine("  term reduces to linear entry with var: " + usedVar.Name);
+                      this.LogStream.WriteLine("  term reduces to linear entry with var: " + freeVar.Name);
                       this.LogStream.WriteLine();
                     }
                     // just add a new nonzero entry
-                    mdBuilder.MakeAddLinearNonZeroNew(nzEntry.EquationPtr,usedVar,nlChangeCoeff);
+                    mdBuilder.MakeAddLinearNonZeroNew(nzEntry.EquationPtr,freeVar,nlChangeCoeff);
                     mdBuilder.TrashNonLinearity(nln);
                 }
                 else
@@ -1999,7 +1961,7 @@ namespace PimsGOalgorithm
                     IXLPNonLinearity nlnClone;
                     // Lower-order clones are held and added after the walk so the row's
                     // nonlinearity iterator is not disturbed.
-                    nlnClone = mdBuilder.MakeNonLinearityFast(1,nln.EquationPtr,nlChangeCoeff);
+                    nlnClone = mdBuilder.MakeNonLinearityFast((short)XLPNLRType.Product,nln.EquationPtr,nlChangeCoeff);
                     varInNl = nln.FrstVar();
                     while (varInNl != null)
                     {
@@ -2023,7 +1985,7 @@ namespace PimsGOalgorithm
               {
                 // Every factor is fixed: the term becomes a constant and joins the right-hand side
                 // shift.
-                nlComponent += nln.FrstNLConst().Value * System.Math.Pow(fVar.Value,nFixedOccur);
+                rhsShift += nln.FrstNLConst().Value * System.Math.Pow(fVar.Value,nFixedOccur);
                 mdBuilder.TrashNonLinearity(nln);        //  trashing the orig nln
               }
               //
@@ -2037,9 +1999,9 @@ namespace PimsGOalgorithm
               }
             }
             // ... and rectify the nlr terms right hand side
-            if (nlComponent != 0.0)
+            if (rhsShift != 0.0)
             {
-              nzEntry.EquationPtr.Rhs -= nlComponent;
+              nzEntry.EquationPtr.Rhs -= rhsShift;
             }
           }
           nzEntry = iMat.ColNextNonZeroObject();
@@ -2096,13 +2058,10 @@ namespace PimsGOalgorithm
       //
       this.invalidCandidateTable.Clear();
       //
-      MBTRowSubRecord mbtSubRec = null;
+      MBTRowSubRecord mbtSubRec;
       //
       IXLPModelBuilder mdBuilder;
       mdBuilder = this.transXNLPprob.GetModelBuilderIntf();
-      //
-      IXLPMatrix iMat;
-      iMat = this.transXNLPprob.IMatrix;
       //
       mbtSubRec = this.FindCandidateMultiBilinearTermRow();
       while(mbtSubRec!=null)
@@ -2148,10 +2107,9 @@ namespace PimsGOalgorithm
         {
           ctr++;
           // make changes to the mbt row with new variable
-          IXLPNonZero nzAdded;
           // The positions of UniqueBlrList, BLTList and TermCoefList correspond, so the counter
           // pairs each new variable with its term's coefficient.
-          nzAdded = mdBuilder.MakeAddLinearNonZeroNew(mbtSubRec.OrigMBTRow,(IXLPVariable)ublToSubVarTable[ubl], (double)mbtSubRec.TermCoefList[ctr]);
+          mdBuilder.MakeAddLinearNonZeroNew(mbtSubRec.OrigMBTRow,(IXLPVariable)ublToSubVarTable[ubl], (double)mbtSubRec.TermCoefList[ctr]);
           // deactive the blinear being removed
           this.transXNLPprob.INonLinearModel.TrashNonLinearity((IXLPNonLinearity)mbtSubRec.BLTList[ctr]);
         }
@@ -2174,10 +2132,10 @@ namespace PimsGOalgorithm
           IXLPEquation newRow;
           newRow = mdBuilder.MakeAddReturnEquationNew("E"+blVar.Name);
           genControlParams.NumAddedTransformationEqn++;
-          newRow.EqnType = 2;
+          newRow.EqnType = (short)XLPEqnType.EqualTo;
           mdBuilder.MakeAddLinearNonZeroNew(newRow,blVar,1.0);
           IXLPNonLinearity nlnEntry; 
-          nlnEntry = ((IXLPNonLinearityList)transXNLPprob.INonLinearModel).CreateNonLinearityObject(1);
+          nlnEntry = ((IXLPNonLinearityList)transXNLPprob.INonLinearModel).CreateNonLinearityObject((short)XLPNLRType.Product);
           nlnEntry.EquationPtr = newRow;
           // Defining row: blsVar - x*q = 0.
           nlnEntry.AddNLConstantObject(-1.0);
@@ -2205,9 +2163,6 @@ namespace PimsGOalgorithm
     // -------- -------------- --- ---------- --- ------------- -------------
     protected MBTRowSubRecord FindCandidateMultiBilinearTermRow()
     {
-      IXLPMatrix pMat;
-      pMat = this.transXNLPprob.IMatrix;
-      //
       foreach (IXLPEquation pEqn in this.transXNLPprob.IEquationCollection)
       {
         // -1 marks a row already taken this pass, so the repeated search moves on to the next row.
@@ -2222,7 +2177,7 @@ namespace PimsGOalgorithm
         nln = transXNLPprob.INonLinearModel.RowFrstNonLinearityObject(pEqn);
         while (nln!=null)
         {
-          if (nln.NlrType!=1 || nln.NumberOfUniqueVariableEntries()!=2 || nln.NumberOfVariableTerms()!=2)
+          if (nln.NlrType!=(short)XLPNLRType.Product || nln.NumberOfUniqueVariableEntries()!=2 || nln.NumberOfVariableTerms()!=2)
           {
             // disqualify candidate  row
             validityFail = true;
@@ -2244,9 +2199,7 @@ namespace PimsGOalgorithm
         while (nln!=null)
         {
           mbtSubRec.BLTList.Add(nln);
-          IXLPNLConstant nlnConstValue; // should have only one for this type of nonlinearity
-          nlnConstValue = nln.FrstNLConst();
-          mbtSubRec.TermCoefList.Add(nlnConstValue.Value);
+          mbtSubRec.TermCoefList.Add(nln.FrstNLConst().Value); // should have only one for this type of nonlinearity
           nln = transXNLPprob.INonLinearModel.RowNextNonLinearityObject(); 
         }
         //
@@ -2319,13 +2272,10 @@ namespace PimsGOalgorithm
       //
       this.invalidCandidateTable.Clear();
       //
-      TrilinearityRowSubRecord trlnrSubRec = null;
+      TrilinearityRowSubRecord trlnrSubRec;
       //
       IXLPModelBuilder mdBuilder;
       mdBuilder = this.transXNLPprob.GetModelBuilderIntf();
-      //
-      IXLPMatrix iMat;
-      iMat = this.transXNLPprob.IMatrix;
       //
       trlnrSubRec = this.FindCandidateTrilinearTermRow();
       while(trlnrSubRec!=null)
@@ -2367,9 +2317,7 @@ namespace PimsGOalgorithm
         {
           ctr++;
           // make changes to the trilinear row with new variable
-          IXLPNonZero nzAdded;
-          //
-          nzAdded = mdBuilder.MakeAddLinearNonZeroNew(trlnrSubRec.OrigTrlRow,(IXLPVariable)this.utlToSubVarTable[utlrEntry], (double)trlnrSubRec.TermCoefList[ctr]);
+          mdBuilder.MakeAddLinearNonZeroNew(trlnrSubRec.OrigTrlRow,(IXLPVariable)this.utlToSubVarTable[utlrEntry], (double)trlnrSubRec.TermCoefList[ctr]);
           // deactive the trilinear being removed
           this.transXNLPprob.INonLinearModel.TrashNonLinearity((IXLPNonLinearity)trlnrSubRec.TLTList[ctr]);
         }
@@ -2388,11 +2336,11 @@ namespace PimsGOalgorithm
         IXLPEquation newRow;
         newRow = mdBuilder.MakeAddReturnEquationNew("E" + utlVar.Name);
         genControlParams.NumAddedTransformationEqn++;
-        newRow.EqnType = 2;
+        newRow.EqnType = (short)XLPEqnType.EqualTo;
         // x = tsl * tlr
         mdBuilder.MakeAddLinearNonZeroNew(newRow,utlVar,1.0);
         IXLPNonLinearity nlnEntry; 
-        nlnEntry = ((IXLPNonLinearityList)transXNLPprob.INonLinearModel).CreateNonLinearityObject(1);
+        nlnEntry = ((IXLPNonLinearityList)transXNLPprob.INonLinearModel).CreateNonLinearityObject((short)XLPNLRType.Product);
         nlnEntry.EquationPtr = newRow;
         nlnEntry.AddNLConstantObject(-1.0);
         //
@@ -2419,9 +2367,6 @@ namespace PimsGOalgorithm
     // -------- -------------- --- ---------- --- -----------
     protected TrilinearityRowSubRecord FindCandidateTrilinearTermRow()
     {
-      IXLPMatrix pMat;
-      pMat = this.transXNLPprob.IMatrix;
-      //
       foreach (IXLPEquation pEqn in this.transXNLPprob.IEquationCollection)
       {
         if (pEqn.Active==-1) continue;    // already processed by this method
@@ -2433,7 +2378,7 @@ namespace PimsGOalgorithm
         nln = transXNLPprob.INonLinearModel.RowFrstNonLinearityObject(pEqn);
         while (nln!=null)
         {
-          if (nln.NlrType!=1 || nln.NumberOfUniqueVariableEntries()!=3 || nln.NumberOfVariableTerms()!=3)
+          if (nln.NlrType!=(short)XLPNLRType.Product || nln.NumberOfUniqueVariableEntries()!=3 || nln.NumberOfVariableTerms()!=3)
           {
             // disqualify candidate  row
             validityFail = true;
@@ -2455,9 +2400,7 @@ namespace PimsGOalgorithm
         while (nln!=null)
         {
           tlrSubRec.TLTList.Add(nln);
-          IXLPNLConstant nlnConstValue; // should have only one for this type of nonlinearity
-          nlnConstValue = nln.FrstNLConst();
-          tlrSubRec.TermCoefList.Add(nlnConstValue.Value);
+          tlrSubRec.TermCoefList.Add(nln.FrstNLConst().Value); // should have only one for this type of nonlinearity
           nln = transXNLPprob.INonLinearModel.RowNextNonLinearityObject(); 
         }
         //
@@ -2504,9 +2447,6 @@ namespace PimsGOalgorithm
       //
       IXLPModelBuilder mdBuilder;
       mdBuilder = this.transXNLPprob.GetModelBuilderIntf();
-      //
-      IXLPMatrix iMat;
-      iMat = this.transXNLPprob.IMatrix;
       //
       IXLPVariable xVar;
       IXLPVariable qVar1;
@@ -2556,7 +2496,7 @@ namespace PimsGOalgorithm
         }
         // we create a new nonlinearity with the new variable in it - no dereferencing lookup needed this time for the replacing variable
         IXLPNonLinearity binBlr;
-        binBlr = ((IXLPNonLinearityList)this.transXNLPprob.INonLinearModel).CreateNonLinearityObject(1);
+        binBlr = ((IXLPNonLinearityList)this.transXNLPprob.INonLinearModel).CreateNonLinearityObject((short)XLPNLRType.Product);
         binBlr.EquationPtr = srcTlr.EquationPtr;
         // The leading constant -1 matches the sign of the defining row being split.
         binBlr.AddNLConstantObject(-1.0);
@@ -2569,16 +2509,14 @@ namespace PimsGOalgorithm
         {
           if (blTerm.Activity ==0) continue;
           //
-          if (blTerm.NlrType!=1 || blTerm.NumberOfUniqueVariableEntries()!=2 || blTerm.NumberOfVariableTerms()!=2) continue;
+          if (blTerm.NlrType!=(short)XLPNLRType.Product || blTerm.NumberOfUniqueVariableEntries()!=2 || blTerm.NumberOfVariableTerms()!=2) continue;
           Bilinearity trialBLTerm;
           UniqueBilinearity ublEntry;
           trialBLTerm = new Bilinearity(blTerm);
           ublEntry = (UniqueBilinearity)uniqueBilinearityTable[trialBLTerm];
           if (ublEntry!=null)
           {
-            IXLPNonZero blSubNz;
-            //
-            blSubNz = mdBuilder.MakeAddLinearNonZeroNew(blTerm.EquationPtr,(IXLPVariable)this.ublToSubVarTable[ublEntry],blTerm.FrstNLConst().Value);
+            mdBuilder.MakeAddLinearNonZeroNew(blTerm.EquationPtr,(IXLPVariable)this.ublToSubVarTable[ublEntry],blTerm.FrstNLConst().Value);
             //
             this.transXNLPprob.INonLinearModel.TrashNonLinearity(blTerm);
             //
@@ -2597,10 +2535,10 @@ namespace PimsGOalgorithm
         IXLPEquation newRow;
         newRow = mdBuilder.MakeAddReturnEquationNew("E" + bls.Name);
         genControlParams.NumAddedTransformationEqn++;
-        newRow.EqnType = 2;
+        newRow.EqnType = (short)XLPEqnType.EqualTo;
         mdBuilder.MakeAddLinearNonZeroNew(newRow,bls,1.0);
         IXLPNonLinearity nlnEntry; 
-        nlnEntry = ((IXLPNonLinearityList)transXNLPprob.INonLinearModel).CreateNonLinearityObject(1);
+        nlnEntry = ((IXLPNonLinearityList)transXNLPprob.INonLinearModel).CreateNonLinearityObject((short)XLPNLRType.Product);
         nlnEntry.EquationPtr = newRow;
         nlnEntry.AddNLConstantObject(-1.0);
         nlnEntry.AddVariableObject(ublEntry.XVar);
@@ -2812,7 +2750,7 @@ namespace PimsGOalgorithm
           // already fixed qualities (status 3) are left out of the evaluation.
           if (pVar.Name.StartsWith("Q"))
           {
-            if (pVar.Status != 3)
+            if (pVar.Status != (int)eXmpsVariableStatus.Fixed)
             {
               qualVarList.Add(pVar);
             }
@@ -2898,7 +2836,7 @@ namespace PimsGOalgorithm
             double fixedValue;
             this.genControlParams.QBndEvaluator.GetFixedQualityValue(varIdx, out fixedValue);
             qVar.Value = fixedValue;
-            qVar.Status = 3;
+            qVar.Status = (int)eXmpsVariableStatus.Fixed;
             qVar.BoundLower = fixedValue;
             qVar.BoundUpper = fixedValue;
             if (this.genControlParams.SummaryLevel > 3)
@@ -3076,7 +3014,7 @@ namespace PimsGOalgorithm
       IXLPMatrix iMat = this.origXNLPprob.IMatrix;
       foreach (IXLPEquation pEqn in this.origXNLPprob.IEquationCollection)
       {
-        IXLPEquation tEqn = (IXLPEquation)((ICloneable)pEqn).Clone();
+        IXLPEquation tEqn = (IXLPEquation)pEqn.Clone();
         this.transXNLPprob.IEquationCollection.AddEquationObject(tEqn);
         this.origEqnIdx2TrfEqn[pEqn.Index] = tEqn;
         // every nonzero is copied, including the zero-coefficient ones of product-only participants
