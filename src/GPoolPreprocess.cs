@@ -105,7 +105,7 @@ namespace PimsGOalgorithm
             // Always ignore the Free row and the (non-special) objective row, also.
             if (pEqn.EqnType == (short) XLPEqnType.Free || pEqn.EqnType == (short) XLPEqnType.ManagedExternally)
             {
-                if (pEqn != ((IXLPMgrLP) XNLPSourceProblem).ObjectiveRow)
+                if (pEqn != XNLPSourceProblem.ObjectiveRow)
                 {
                     return true;
                 }
@@ -510,7 +510,7 @@ namespace PimsGOalgorithm
                     
                     // Add to Ai set.
                     IXLPVariable pXVar = null;
-                    ((IXLPMgrLP)XNLPSourceProblem).IVariableCollection.RetrieveVariableObject (pBLTerm.XVarIndex, ref pXVar);
+                    XNLPSourceProblem.IVariableCollection.RetrieveVariableObject (pBLTerm.XVarIndex, ref pXVar);
                     pAi.Add (pXVar);
                 }
                 else
@@ -568,7 +568,7 @@ namespace PimsGOalgorithm
                             nlpStructures.UBLtoListCollateralizingVars.Add (pBLTerm, pCollateralVarList);
 
                             IXLPVariable pXVar = null;
-                            ((IXLPMgrLP)XNLPSourceProblem).IVariableCollection.RetrieveVariableObject (pBLTerm.XVarIndex, ref pXVar);
+                            XNLPSourceProblem.IVariableCollection.RetrieveVariableObject (pBLTerm.XVarIndex, ref pXVar);
                             pCollateralVarList.Add (pXVar);
                         }
 
@@ -657,7 +657,7 @@ namespace PimsGOalgorithm
                         while (pNonZero != null) 
                         {
                             // Special management for objective row.
-                            if (!GenerationControlParameters.AllowObjectiveInRLTGen && pNonZero.EquationPtr == ((IXLPMgrLP)XNLPSourceProblem).ObjectiveRow) 
+                            if (!GenerationControlParameters.AllowObjectiveInRLTGen && pNonZero.EquationPtr == XNLPSourceProblem.ObjectiveRow) 
                             {
                                 pNonZero = pMatrix.ColNextNonZeroObject();
                                 continue;
@@ -702,7 +702,7 @@ namespace PimsGOalgorithm
                             while (pNonZero != null) 
                             {
                                 // Special management for objective row.
-                                if (!GenerationControlParameters.AllowObjectiveInRLTGen && pNonZero.EquationPtr == ((IXLPMgrLP)XNLPSourceProblem).ObjectiveRow) 
+                                if (!GenerationControlParameters.AllowObjectiveInRLTGen && pNonZero.EquationPtr == XNLPSourceProblem.ObjectiveRow) 
                                 {
                                     pNonZero = pMatrix.ColNextNonZeroObject();
                                     continue;
@@ -842,7 +842,7 @@ namespace PimsGOalgorithm
                     
                     // Add to Ai set.
                     IXLPVariable pXVar = null;
-                    ((IXLPMgrLP)XNLPSourceProblem).IVariableCollection.RetrieveVariableObject (pBLTerm.XVarIndex, ref pXVar);
+                    XNLPSourceProblem.IVariableCollection.RetrieveVariableObject (pBLTerm.XVarIndex, ref pXVar);
                     pAi.Add (pXVar);
                 }
                 else
@@ -893,7 +893,7 @@ namespace PimsGOalgorithm
                         while (pNonZero != null) 
                         {
                             // Special management for objective row.
-                            if (!GenerationControlParameters.AllowObjectiveInRLTGen && pNonZero.EquationPtr == ((IXLPMgrLP)XNLPSourceProblem).ObjectiveRow) 
+                            if (!GenerationControlParameters.AllowObjectiveInRLTGen && pNonZero.EquationPtr == XNLPSourceProblem.ObjectiveRow) 
                             {
                                 pNonZero = pMatrix.ColNextNonZeroObject();
                                 continue;
@@ -1135,7 +1135,7 @@ namespace PimsGOalgorithm
 
             LogStream.WriteLine (" ... " + Strings.TrilinearityCountWVars + " = " + count.ToString());
             // The variable count covers every column of the relaxation, not only the W variables.
-            LogStream.WriteLine (string.Format (Strings.NumberofXNLPVariables, ((IXLPMgrLP)ConvexRlxStructures.ConvexRelaxationXNLP).NumVariables.ToString()));
+            LogStream.WriteLine (string.Format (Strings.NumberofXNLPVariables, ConvexRlxStructures.ConvexRelaxationXNLP.NumVariables.ToString()));
 
             LogStream.WriteLine();
             LogStream.WriteLine ("*** " + Strings.UniqueBilinearityQVarsCollateralizedLinearEquations + " ***");
@@ -1166,8 +1166,8 @@ namespace PimsGOalgorithm
 
             IXLPModelBuilder builderCnvxRlx = mgrCnvxRlx.GetModelBuilderIntf();
 
-            IXLPMatrix matrixOrig = ((IXLPMgrLP) mgrOrig).IMatrix;
-            IXLPMatrix matrixCnvxRlx = ((IXLPMgrLP) mgrCnvxRlx).IMatrix;
+            IXLPMatrix matrixOrig = mgrOrig.IMatrix;
+            IXLPMatrix matrixCnvxRlx = mgrCnvxRlx.IMatrix;
 
             IXLPVariable bProjectedRlxVar;
 
@@ -1183,13 +1183,13 @@ namespace PimsGOalgorithm
                 // Each nonlinear source row is copied into the relaxation, its linear part is
                 // copied, and each of its product terms is then replaced by the W variable of that
                 // term.
-                IXLPEquation clonedEquation = (IXLPEquation) ((ICloneable) origEquation).Clone();
-                ((IXLPMgrLP) mgrCnvxRlx).IEquationCollection.AddEquationObject (clonedEquation);
+                IXLPEquation clonedEquation = (IXLPEquation) origEquation.Clone();
+                mgrCnvxRlx.IEquationCollection.AddEquationObject (clonedEquation);
                 // If the copied row is the source objective, the copy becomes the relaxation's
                 // objective.
-                if (origEquation == ((IXLPMgrLP) mgrOrig).ObjectiveRow)
+                if (origEquation == mgrOrig.ObjectiveRow)
                 {
-                    ((IXLPMgrLP) mgrCnvxRlx).ObjectiveRow = clonedEquation;
+                    mgrCnvxRlx.ObjectiveRow = clonedEquation;
                 }
 
                 // Add linear terms.
@@ -1288,8 +1288,8 @@ namespace PimsGOalgorithm
 
             // These counts are taken before generation so the log can report how many rows and
             // columns the RLT step added.
-            int originalEquationSize = ((IXLPMgrLP) mgrCnvxRlx).NumEquations;
-            int originalVariableSize = ((IXLPMgrLP) mgrCnvxRlx).NumVariables;
+            int originalEquationSize = mgrCnvxRlx.NumEquations;
+            int originalVariableSize = mgrCnvxRlx.NumVariables;
 
             logStream.WriteLine();
             logStream.WriteLine (Strings.RLTConstraintGeneration + " ...");
@@ -1337,8 +1337,8 @@ namespace PimsGOalgorithm
             }
 
             // Equation and variable counts after generation minus the counts taken before.
-            int neqs  = ((IXLPMgrLP) mgrCnvxRlx).NumEquations - originalEquationSize;
-            int nvars = ((IXLPMgrLP) mgrCnvxRlx).NumVariables - originalVariableSize;
+            int neqs  = mgrCnvxRlx.NumEquations - originalEquationSize;
+            int nvars = mgrCnvxRlx.NumVariables - originalVariableSize;
             logStream.WriteLine (string.Format (Strings.RLTConstraintGenerationCompleted, neqs.ToString(), nvars.ToString()));
         }
 
@@ -2212,10 +2212,10 @@ namespace PimsGOalgorithm
             logStream.WriteLine();
             logStream.WriteLine (Strings.ConvexEnvelopeConstraintGeneration + " ...");
 
-            int originalEquationSize = ((IXLPMgrLP) mgrCnvxRlx).NumEquations;
+            int originalEquationSize = mgrCnvxRlx.NumEquations;
             // Row indices here are one-based: the first envelope row is the next index after the
             // current equation count.
-            ConvexRlxStructures.FirstConvexEnvelopeRowIndex = ((IXLPMgrLP) mgrCnvxRlx).NumEquations + 1;
+            ConvexRlxStructures.FirstConvexEnvelopeRowIndex = mgrCnvxRlx.NumEquations + 1;
 
             // Generate the convex relaxation for the quadrilateral terms (XQQ) found in the convex relaxations.
             foreach (UniqueXQQTrilinearity uniqueTerm in (ConvexRlxStructures.UniqueXQQTrilinearities).Keys)
@@ -2298,7 +2298,7 @@ namespace PimsGOalgorithm
                     break;
             }
 
-            int neqs = ((IXLPMgrLP) mgrCnvxRlx).NumEquations - originalEquationSize;
+            int neqs = mgrCnvxRlx.NumEquations - originalEquationSize;
             logStream.WriteLine (string.Format (Strings.ConvexEnvConstraintGenerationCompleted, neqs.ToString()));
             logStream.WriteLine();
         }
@@ -2308,12 +2308,12 @@ namespace PimsGOalgorithm
         /// </summary>
         public void DumpConvexRelaxationProblem ()
         {
-            ((IXLPMgrLP) ConvexRlxStructures.ConvexRelaxationXNLP).ProcessFullCollection();
+            ConvexRlxStructures.ConvexRelaxationXNLP.ProcessFullCollection();
 
             if (GenerationControlParameters.SummaryLevel > 1) 
             {
-                ((IXLPMgrLP) ConvexRlxStructures.ConvexRelaxationXNLP).DisplayHeading (LogStream);
-                ((IXLPMgrLP) ConvexRlxStructures.ConvexRelaxationXNLP).AlgebraicDisplay (LogStream);
+                ConvexRlxStructures.ConvexRelaxationXNLP.DisplayHeading (LogStream);
+                ConvexRlxStructures.ConvexRelaxationXNLP.AlgebraicDisplay (LogStream);
             }
         }
         #endregion
@@ -2394,7 +2394,7 @@ namespace PimsGOalgorithm
             IXLPMgr mgrCnvxRlx = ConvexRlxStructures.ConvexRelaxationXNLP;
             IXLPModelBuilder modelBuilderCnvxRlx = mgrCnvxRlx.GetModelBuilderIntf();
 
-            ((IXLPMgrLP) mgrCnvxRlx).ModelTitle = "MinInf" + ((IXLPMgrLP) mgrCnvxRlx).ModelTitle;
+            mgrCnvxRlx.ModelTitle = "MinInf" + mgrCnvxRlx.ModelTitle;
 
             ////
             /// First process the collection of equations to fix the problem.
@@ -2406,7 +2406,7 @@ namespace PimsGOalgorithm
             ArrayList   eqsWithRange = new ArrayList();
             // Ranged rows are gathered first, because the loop below adds new equations and the
             // collection should not change while it is being enumerated.
-            foreach (IXLPEquation qeqn in ((IXLPMgrLP) mgrCnvxRlx).IEquationCollection) 
+            foreach (IXLPEquation qeqn in mgrCnvxRlx.IEquationCollection) 
             {
                 if (qeqn.Range != 0) 
                 {
@@ -2433,19 +2433,19 @@ namespace PimsGOalgorithm
                     rangeEqn.Rhs   = loBound;
 
                     // Copy the data of row for lower range
-                    IXLPNonZero pNonZero = ((IXLPMgrLP) mgrCnvxRlx).IMatrix.RowFrstNonZeroObject (rangeEqn);
+                    IXLPNonZero pNonZero = mgrCnvxRlx.IMatrix.RowFrstNonZeroObject (rangeEqn);
                     // The new <= row receives a copy of every nonzero of the ranged row, so the
                     // two halves have the same left-hand side.
                     while (pNonZero != null) 
                     {
                         modelBuilderCnvxRlx.MakeAddLinearNonZeroNew (upEqn, pNonZero.VariablePtr, pNonZero.Coefficient);
-                        pNonZero = ((IXLPMgrLP) mgrCnvxRlx).IMatrix.RowNextNonZeroObject();
+                        pNonZero = mgrCnvxRlx.IMatrix.RowNextNonZeroObject();
                     }
                 }
             }
 
             // Create dichotomized row
-            foreach (IXLPEquation qeqn in ((IXLPMgrLP) mgrCnvxRlx).IEquationCollection) 
+            foreach (IXLPEquation qeqn in mgrCnvxRlx.IEquationCollection) 
             {
                 // Only rows whose names start with "WXQ" get slack variables; every other row
                 // stays a hard constraint.
@@ -2504,7 +2504,7 @@ namespace PimsGOalgorithm
                 modelBuilderCnvxRlx.MakeAddLinearNonZeroNew (eqn, var, 1);
             }
 
-            ((IXLPMgrLP) mgrCnvxRlx).ObjectiveVar = objVar;
+            mgrCnvxRlx.ObjectiveVar = objVar;
         }
 
         public void IdentifyCollectorColumnRows ()
@@ -2514,9 +2514,9 @@ namespace PimsGOalgorithm
                 throw new Exception (Strings.NoSourceProbSpecified);
             }
 
-            IXLPMatrix pOrigMatrix = ((IXLPMgrLP) XNLPSourceProblem).IMatrix;
+            IXLPMatrix pOrigMatrix = XNLPSourceProblem.IMatrix;
 
-            foreach (IXLPEquation pOrigEqn in ((IXLPMgrLP) XNLPSourceProblem).IEquationCollection) 
+            foreach (IXLPEquation pOrigEqn in XNLPSourceProblem.IEquationCollection) 
             {
                 // Only linear rows of type =, >= or <= are checked for a collector column.
                 if (pOrigEqn.NumNonLinear == 0)
@@ -2629,8 +2629,8 @@ namespace PimsGOalgorithm
             IXLPModelBuilder builderCnvxRlx = mgrCnvxRlx.GetModelBuilderIntf();
 
             // Variables in source order, so that a relaxation variable has its source's Index.
-            IXLPVariable[] varMap = new IXLPVariable [((IXLPMgrLP) mgrOrig).NumVariables + 1];
-            foreach (IXLPVariable origVar in ((IXLPMgrLP) mgrOrig).IVariableCollection)
+            IXLPVariable[] varMap = new IXLPVariable [mgrOrig.NumVariables + 1];
+            foreach (IXLPVariable origVar in mgrOrig.IVariableCollection)
             {
                 varMap [origVar.Index] = CopyVariable (builderCnvxRlx, origVar);
             }
@@ -2638,27 +2638,27 @@ namespace PimsGOalgorithm
 
             // The objective's infinite bounds are made finite; GPoolAlgorithm recognises the upper
             // bound 100000 on its first call and installs its own bound.
-            if (((IXLPMgrLP) mgrOrig).ObjectiveVar != null)
+            if (mgrOrig.ObjectiveVar != null)
             {
-                IXLPVariable rlxObjVar = varMap [((IXLPMgrLP) mgrOrig).ObjectiveVar.Index];
+                IXLPVariable rlxObjVar = varMap [mgrOrig.ObjectiveVar.Index];
                 ApplyArtificialBoundReduction (rlxObjVar);
-                ((IXLPMgrLP) mgrCnvxRlx).ObjectiveVar = rlxObjVar;
+                mgrCnvxRlx.ObjectiveVar = rlxObjVar;
             }
 
             // Linear rows; the objective row is kept even when its type would be ignored.
-            IXLPMatrix matrixOrig = ((IXLPMgrLP) mgrOrig).IMatrix;
-            foreach (IXLPEquation origEquation in ((IXLPMgrLP) mgrOrig).IEquationCollection)
+            IXLPMatrix matrixOrig = mgrOrig.IMatrix;
+            foreach (IXLPEquation origEquation in mgrOrig.IEquationCollection)
             {
                 if (IgnoredEquation (origEquation) || OrigNLPStructures.NonlinearRowsToProductTerms.ContainsKey (origEquation))
                 {
                     continue;
                 }
 
-                IXLPEquation clonedEquation = (IXLPEquation) ((ICloneable) origEquation).Clone();
-                ((IXLPMgrLP) mgrCnvxRlx).IEquationCollection.AddEquationObject (clonedEquation);
-                if (origEquation == ((IXLPMgrLP) mgrOrig).ObjectiveRow)
+                IXLPEquation clonedEquation = (IXLPEquation) origEquation.Clone();
+                mgrCnvxRlx.IEquationCollection.AddEquationObject (clonedEquation);
+                if (origEquation == mgrOrig.ObjectiveRow)
                 {
-                    ((IXLPMgrLP) mgrCnvxRlx).ObjectiveRow = clonedEquation;
+                    mgrCnvxRlx.ObjectiveRow = clonedEquation;
                 }
 
                 IXLPNonZero pNonZero = matrixOrig.RowFrstNonZeroObject (origEquation);
