@@ -124,7 +124,6 @@ namespace PimsGOalgorithm
                 throw new Exception (Strings.GPoolPreprocessError);
             }
             
-            IXLPNonLinearModel       pNLModel = XNLPSourceProblem.INonLinearModel;            
             IXLPNonLinearityList     pNLNLCollection = XNLPSourceProblem.INonLinearityCollection;
 
             // Sorts each product term of a kept row as bilinear (two distinct variables, two
@@ -245,7 +244,6 @@ namespace PimsGOalgorithm
                 throw new Exception (Strings.GPoolPreprocessErrorNoSourceProblemSpecified);
             }
             
-            IXLPNonLinearModel       pNLModel = XNLPSourceProblem.INonLinearModel;            
             IXLPNonLinearityList     pNLNLCollection = XNLPSourceProblem.INonLinearityCollection;
 
             foreach (IXLPNonLinearity pNLNL in pNLNLCollection)
@@ -292,7 +290,6 @@ namespace PimsGOalgorithm
                 throw new Exception (Strings.GPoolPreprocessErrorNoSourceProblemSpecified);
             }
             
-            IXLPNonLinearModel       pNLModel = XNLPSourceProblem.INonLinearModel;
             IXLPNonLinearityList     pNLNLCollection = XNLPSourceProblem.INonLinearityCollection;
 
             foreach (IXLPNonLinearity pNLNL in pNLNLCollection)
@@ -1167,7 +1164,6 @@ namespace PimsGOalgorithm
             IXLPModelBuilder builderCnvxRlx = mgrCnvxRlx.GetModelBuilderIntf();
 
             IXLPMatrix matrixOrig = mgrOrig.IMatrix;
-            IXLPMatrix matrixCnvxRlx = mgrCnvxRlx.IMatrix;
 
             IXLPVariable bProjectedRlxVar;
 
@@ -1280,11 +1276,6 @@ namespace PimsGOalgorithm
 
             // Route the equations for the convex relaxation.
             IXLPMgr mgrCnvxRlx = ConvexRlxStructures.ConvexRelaxationXNLP;
-            IXLPModelBuilder builderCnvxRlx = mgrCnvxRlx.GetModelBuilderIntf();
-
-            // Route the equations for the source problem.
-            IXLPMgr mgrOrig = XNLPSourceProblem;
-            IXLPMatrix matrixOrig = mgrOrig.INonLinearModel.Matrix;
 
             // These counts are taken before generation so the log can report how many rows and
             // columns the RLT step added.
@@ -1526,11 +1517,6 @@ namespace PimsGOalgorithm
 
         protected void QMultiplyOriginalEqn (IXLPVariable QVar, IXLPEquation pOrigEqn)
         {
-            IXLPMgr mgrCnvxRlx                       = ConvexRlxStructures.ConvexRelaxationXNLP;
-            IXLPModelBuilder modelBuilderCnvxRlx     = mgrCnvxRlx.GetModelBuilderIntf();
-            
-            IXLPMatrix pOrigMatrix                   = XNLPSourceProblem.INonLinearModel.Matrix;
-
             // Equality rows, and free or externally managed rows, are multiplied only by the
             // upper-bound factor (Qup - Q). Inequality rows get both bound factors.
             short eqnType = pOrigEqn.EqnType;
