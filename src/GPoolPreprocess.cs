@@ -218,9 +218,7 @@ namespace PimsGOalgorithm
                     }
                     else 
                     {
-                        string  s = pNLNL.TermString;
-
-                        throw new Exception (Strings.GPoolPreprocessErrorHigherOrderProductTerm + " " + s);
+                        throw new Exception (Strings.GPoolPreprocessErrorHigherOrderProductTerm + " " + pNLNL.TermString);
                     }
 
                 }
@@ -1343,8 +1341,7 @@ namespace PimsGOalgorithm
             
             IXLPMatrix pOrigMatrix                   = XNLPSourceProblem.INonLinearModel.Matrix;
 
-            short eqnType = pOrigEqn.EqnType;
-            switch (eqnType) 
+            switch (pOrigEqn.EqnType) 
             {
                 case (short) XLPEqnType.EqualTo:
                 case (short) XLPEqnType.Free:
@@ -1519,8 +1516,7 @@ namespace PimsGOalgorithm
         {
             // Equality rows, and free or externally managed rows, are multiplied only by the
             // upper-bound factor (Qup - Q). Inequality rows get both bound factors.
-            short eqnType = pOrigEqn.EqnType;
-            switch (eqnType) 
+            switch (pOrigEqn.EqnType) 
             {
                 case (short) XLPEqnType.EqualTo:
                 case (short) XLPEqnType.Free:
