@@ -2060,21 +2060,20 @@ namespace PimsGOalgorithm
                     pRLTrowInfoLoRng.WVarDependencyList.Add (pTermWVar);
                     pRLTrowInfoUpRng.WVarDependencyList.Add (pTermWVar);
 
-                    double  combinedCoefficient = origCoefFactor * pNonZero.Coefficient;
                     // The -Qlo part of (Q - Qlo) becomes a linear coefficient on x. Example:
                     // coefficient 2, factor 1, Qlo 3 gives -6 on x; the update rewrites this
                     // coefficient if Qlo changes.
-                    double  val = combinedCoefficient * -QVar.BoundLower; 
+                    double  val = origTmpCoefCombo * -QVar.BoundLower; 
                     IXLPNonZero nz = modelBuilderCnvxRlx.MakeAddLinearNonZeroNew (pSpawnedEqnLo, instTermLo.XVar, val);
 
-                    IMatrixValueUpdate pMatrixUpdate = new LinNonZeroCoeffBoundUpdate (BoundUpdateType.BoundLower, QVar, -combinedCoefficient, nz);
+                    IMatrixValueUpdate pMatrixUpdate = new LinNonZeroCoeffBoundUpdate (BoundUpdateType.BoundLower, QVar, -origTmpCoefCombo, nz);
                     ConvexRlxStructures.AddMatrixUpdateObject (QVar, pMatrixUpdate);
 
                     // The Qup part of (Qup - Q) gives the x coefficient in the high row. Example:
                     // coefficient 2, Qup 10 gives 20.
-                    val = combinedCoefficient * QVar.BoundUpper; 
+                    val = origTmpCoefCombo * QVar.BoundUpper; 
                     nz = modelBuilderCnvxRlx.MakeAddLinearNonZeroNew (pSpawnedEqnUp, instTermUp.XVar, val);
-                    pMatrixUpdate = new LinNonZeroCoeffBoundUpdate (BoundUpdateType.BoundUpper, QVar, combinedCoefficient, nz);
+                    pMatrixUpdate = new LinNonZeroCoeffBoundUpdate (BoundUpdateType.BoundUpper, QVar, origTmpCoefCombo, nz);
                     ConvexRlxStructures.AddMatrixUpdateObject (QVar, pMatrixUpdate);					
                 }
 
@@ -2141,17 +2140,16 @@ namespace PimsGOalgorithm
                 pRLTrowInfoLoRng.WVarDependencyList.Add (pTermWVar);
                 pRLTrowInfoUpRng.WVarDependencyList.Add (pTermWVar);
 
-                double  combinedCoefficient = origCoefFactor * origBilinear.Coefficient;
                 // The bound parts of the bilinear product are put on the W variable of the
                 // projected bilinear term, not on x.
-                double  val = combinedCoefficient * -QVar.BoundLower; 
+                double  val = origTmpCoefCombo * -QVar.BoundLower; 
                 IXLPNonZero nz = modelBuilderCnvxRlx.MakeAddLinearNonZeroNew (pSpawnedEqnLo, pProjTermXNLPVar, val);
-                IMatrixValueUpdate pMatrixUpdate = new LinNonZeroCoeffBoundUpdate (BoundUpdateType.BoundLower, QVar, -combinedCoefficient, nz);
+                IMatrixValueUpdate pMatrixUpdate = new LinNonZeroCoeffBoundUpdate (BoundUpdateType.BoundLower, QVar, -origTmpCoefCombo, nz);
                 ConvexRlxStructures.AddMatrixUpdateObject (QVar, pMatrixUpdate);
 
-                val = origCoefFactor * origBilinear.Coefficient * QVar.BoundUpper; 
+                val = origTmpCoefCombo * QVar.BoundUpper; 
                 nz = modelBuilderCnvxRlx.MakeAddLinearNonZeroNew (pSpawnedEqnUp, pProjTermXNLPVar, val);
-                pMatrixUpdate = new LinNonZeroCoeffBoundUpdate (BoundUpdateType.BoundUpper, QVar, combinedCoefficient, nz);
+                pMatrixUpdate = new LinNonZeroCoeffBoundUpdate (BoundUpdateType.BoundUpper, QVar, origTmpCoefCombo, nz);
                 ConvexRlxStructures.AddMatrixUpdateObject (QVar, pMatrixUpdate);
             }    
         }
