@@ -548,7 +548,6 @@ namespace PimsGOalgorithm
                 {
                     pMBLRow = (IXLPEquation) itorBLTermRows.Key;
                     pBLindexList = (ArrayList) itorBLTermRows.Value;
-                    pCollateralVarList = null;
 
                     // process bilinear term in the row
                     foreach (UniqueBilinearity pBLTerm in pBLindexList) 
@@ -1477,7 +1476,7 @@ namespace PimsGOalgorithm
                 case (short) XLPEqnType.LessThanOrEqualTo:
                 {
                     // Generated from single-bilinear row, collateralization scheme.
-                    double origCoefFactor = pOrigEqn.EqnType == (short) XLPEqnType.GreaterThanOrEqualTo ? -1 : 1;
+                    double origCoefFactor;
                     double origRowRhs;
                     string origEqnName;
                     if (pOrigEqn.Range != 0) 
@@ -1535,7 +1534,7 @@ namespace PimsGOalgorithm
                 case (short) XLPEqnType.LessThanOrEqualTo:
                 {
                     // Generated from single-bilinear row, collateralization scheme.
-                    double origCoefFactor = pOrigEqn.EqnType == (short) XLPEqnType.GreaterThanOrEqualTo ? -1 : 1;
+                    double origCoefFactor;
                     double origRowRhs;
                     string origEqnName;
                     // A ranged inequality row is split into two one-sided rows. The _L row uses
@@ -1558,8 +1557,6 @@ namespace PimsGOalgorithm
                         break;
                     }
 
-                    // The factor is recomputed here because the ranged branch above breaks out of
-                    // the switch before reaching this point.
                     origCoefFactor = pOrigEqn.EqnType == (short) XLPEqnType.GreaterThanOrEqualTo ? -1 : 1;
                     origRowRhs = pOrigEqn.Rhs;
                     QMultiplyOrigInequalityEqn (QVar, origCoefFactor, origRowRhs, pOrigEqn, pOrigEqn.Name);
