@@ -261,19 +261,19 @@ namespace PimsGOalgorithm
                 // Cope with duplicate bilinear 
                 Bilinearity pProdBilinear = new Bilinearity (pNLNL);
 
-                ArrayList uniqueTerm = (ArrayList) (nlpStructures.UniqueBilinearities [pProdBilinear]);
+                ArrayList termInstanceList = (ArrayList) (nlpStructures.UniqueBilinearities [pProdBilinear]);
 
-                if (uniqueTerm == null)
+                if (termInstanceList == null)
                 {
                     // Add to list of unique bilinear terms
-                    UniqueBilinearity   temp = new UniqueBilinearity (pProdBilinear);
+                    UniqueBilinearity   newUniqueTerm = new UniqueBilinearity (pProdBilinear);
 
-                    nlpStructures.UniqueBilinearities.Add (temp, temp.TermInstanceList);
+                    nlpStructures.UniqueBilinearities.Add (newUniqueTerm, newUniqueTerm.TermInstanceList);
                 }
                 else
                 {
                     // Add this instance 
-                    uniqueTerm.Add (pProdBilinear);		// UniqueBilinear.AddInstance() has been subsumed. 
+                    termInstanceList.Add (pProdBilinear);		// UniqueBilinear.AddInstance() has been subsumed. 
                 }
             }
         }
@@ -309,9 +309,9 @@ namespace PimsGOalgorithm
                 {
                     Trilinearity	pProdTrilinear = new Trilinearity (pNLNL);
 
-                    ArrayList	uniqueTerm = (ArrayList) (nlpStructures.UniqueTrilinearities [pProdTrilinear]);
+                    ArrayList	termInstanceList = (ArrayList) (nlpStructures.UniqueTrilinearities [pProdTrilinear]);
 
-                    if (uniqueTerm == null)
+                    if (termInstanceList == null)
                     {
                         // Add to list of unique trilinear products
                         UniqueTrilinearity uniProd = new UniqueTrilinearity (pProdTrilinear);
@@ -319,7 +319,7 @@ namespace PimsGOalgorithm
                     }
                     else
                     {
-                        uniqueTerm.Add (pProdTrilinear);		// UniqueBilinear.AddInstance() has been subsumed. 
+                        termInstanceList.Add (pProdTrilinear);		// UniqueBilinear.AddInstance() has been subsumed. 
                     }
                 }
                 else 
@@ -535,7 +535,7 @@ namespace PimsGOalgorithm
             }
 
             IXLPEquation    pMBLRow;
-            ArrayList       pBLindexList, pCollateralVarList;
+            ArrayList       pUBLTermList, pCollateralVarList;
 
             // Initialize Ai to linear variable for row I, excluding X of the defining bilinear term (X,Q).
             if (GenerationControlParameters.MultiBilinearTermRowStrategy != GPoolGenerationControl.eMRLTStrategy.MrltNone) 
@@ -547,10 +547,10 @@ namespace PimsGOalgorithm
                 while (itorBLTermRows.MoveNext()) 
                 {
                     pMBLRow = (IXLPEquation) itorBLTermRows.Key;
-                    pBLindexList = (ArrayList) itorBLTermRows.Value;
+                    pUBLTermList = (ArrayList) itorBLTermRows.Value;
 
                     // process bilinear term in the row
-                    foreach (UniqueBilinearity pBLTerm in pBLindexList) 
+                    foreach (UniqueBilinearity pBLTerm in pUBLTermList) 
                     {
                         // associate the right hand side variable (X) of a bilinear term to the pCollateralVarList
                         pCollateralVarList = (ArrayList) nlpStructures.UBLtoListCollateralizingVars [pBLTerm];
@@ -1162,7 +1162,7 @@ namespace PimsGOalgorithm
 
             IXLPMatrix matrixOrig = mgrOrig.IMatrix;
 
-            IXLPVariable bProjectedRlxVar;
+            IXLPVariable pProjRlxVar;
 
             // Just for the equations; note that we do not need transform any of the nonlinear terms.  Everything is appended to the existing linear terms.
             IDictionaryEnumerator   iterator = (OrigNLPStructures.NonlinearRowsToProductTerms).GetEnumerator();
@@ -1193,17 +1193,17 @@ namespace PimsGOalgorithm
                     // when their coefficient is nonzero.
                     if (pNonZero.NumNonLinear == 0 || pNonZero.Coefficient != 0) 
                     {
-                        bProjectedRlxVar = ConvexRlxStructures.VarMapOrigToCnvxRlx [pNonZero.VariablePtr.Index];
+                        pProjRlxVar = ConvexRlxStructures.VarMapOrigToCnvxRlx [pNonZero.VariablePtr.Index];
 
                         // Every source variable in the row must already be mapped into the
                         // relaxation; otherwise the copied row would be incomplete, so an
                         // exception is thrown.
-                        if (bProjectedRlxVar == null)
+                        if (pProjRlxVar == null)
                         {
                             throw new Exception (Strings.TransformOriginalNonlinearRowsError);
                         }
 
-                        builderCnvxRlx.MakeAddLinearNonZeroNew (clonedEquation, bProjectedRlxVar, pNonZero.Coefficient);
+                        builderCnvxRlx.MakeAddLinearNonZeroNew (clonedEquation, pProjRlxVar, pNonZero.Coefficient);
                     }
                     pNonZero = matrixOrig.RowNextNonZeroObject();
                 }
@@ -1228,26 +1228,26 @@ namespace PimsGOalgorithm
                     else if (item is Trilinearity)
                     {
                         Trilinearity instTri = (Trilinearity) item;
-                        UniqueTrilinearity pEvalUTri = instTri.UniqueParent.RelatedUniqueTrilinearity;
+                        UniqueTrilinearity pProjRlxUnqTrilinear = instTri.UniqueParent.RelatedUniqueTrilinearity;
 
-                        builderCnvxRlx.MakeAddLinearNonZeroNew (clonedEquation, pEvalUTri.TermWVariable.XNLPVariable, instTri.Coefficient);
+                        builderCnvxRlx.MakeAddLinearNonZeroNew (clonedEquation, pProjRlxUnqTrilinear.TermWVariable.XNLPVariable, instTri.Coefficient);
 
-                        Trilinearity tri = new Trilinearity (pEvalUTri.XVar, pEvalUTri.QFreeVar, pEvalUTri.QPosVar, clonedEquation, instTri.Coefficient);
+                        Trilinearity tri = new Trilinearity (pProjRlxUnqTrilinear.XVar, pProjRlxUnqTrilinear.QFreeVar, pProjRlxUnqTrilinear.QPosVar, clonedEquation, instTri.Coefficient);
 
                         // Add instance.
-                        pEvalUTri.AddInstance (tri);
+                        pProjRlxUnqTrilinear.AddInstance (tri);
                     }
                     else if (item is XQQTrilinearity)
                     {
                         XQQTrilinearity instXQQ = (XQQTrilinearity) item;
-                        UniqueXQQTrilinearity pEvalUXQQ = instXQQ.UniqueParent.RelatedUniqueXQQTrilinearity;
+                        UniqueXQQTrilinearity pProjRlxUnqXQQ = instXQQ.UniqueParent.RelatedUniqueXQQTrilinearity;
 
-                        builderCnvxRlx.MakeAddLinearNonZeroNew (clonedEquation, pEvalUXQQ.TermWVariable.XNLPVariable, instXQQ.Coefficient);
+                        builderCnvxRlx.MakeAddLinearNonZeroNew (clonedEquation, pProjRlxUnqXQQ.TermWVariable.XNLPVariable, instXQQ.Coefficient);
 
-                        XQQTrilinearity xqq = new XQQTrilinearity (pEvalUXQQ.XVar, pEvalUXQQ.QVar, clonedEquation, instXQQ.Coefficient);
+                        XQQTrilinearity xqq = new XQQTrilinearity (pProjRlxUnqXQQ.XVar, pProjRlxUnqXQQ.QVar, clonedEquation, instXQQ.Coefficient);
 
                         // Add instance.
-                        pEvalUXQQ.AddInstance (xqq);
+                        pProjRlxUnqXQQ.AddInstance (xqq);
                     }
                     else
                     {
@@ -2181,7 +2181,7 @@ namespace PimsGOalgorithm
         /// <summary>
         /// ConstructConvexEnvelopes (pSelectedNonlinear (0=PreviouslyNonlinear, 1=Constructed, 2=All)).
         /// </summary>
-        protected void ConstructConvexEnvelopes (short genLevel)
+        protected void ConstructConvexEnvelopes (short pSelectedNonlinear)
         {
             // Route the equations for the convex relaxation.
             IXLPMgr mgrCnvxRlx = ConvexRlxStructures.ConvexRelaxationXNLP;
@@ -2221,7 +2221,7 @@ namespace PimsGOalgorithm
 
                         WVariable wvar = new BilinearityWVariable (projBilinear);
                         // The new bilinear W variable copies the origin flag of the trilinear
-                        // term, so genLevel 0 and 1 select the two of them together.
+                        // term, so pSelectedNonlinear 0 and 1 select the two of them together.
                         wvar.FromOriginalNLP = uniqueTerm.TermWVariable.FromOriginalNLP;		// If either is imported, both are.
 
                         projBilinear.TermWVariable = wvar;
@@ -2237,9 +2237,9 @@ namespace PimsGOalgorithm
                 }
             }
 
-            // genLevel 0 builds envelopes for terms from the source model, 1 for terms created by
+            // pSelectedNonlinear 0 builds envelopes for terms from the source model, 1 for terms created by
             // RLT, and 2 for all terms; any other value builds none.
-            switch (genLevel) 
+            switch (pSelectedNonlinear) 
             {
                 case 0:	// Use original NLP terms.
                     foreach (WVariable wvar in ConvexRlxStructures.WVariableList) 
@@ -2383,11 +2383,11 @@ namespace PimsGOalgorithm
             ArrayList   eqsWithRange = new ArrayList();
             // Ranged rows are gathered first, because the loop below adds new equations and the
             // collection should not change while it is being enumerated.
-            foreach (IXLPEquation qeqn in mgrCnvxRlx.IEquationCollection) 
+            foreach (IXLPEquation rlxEqn in mgrCnvxRlx.IEquationCollection) 
             {
-                if (qeqn.Range != 0) 
+                if (rlxEqn.Range != 0) 
                 {
-                    eqsWithRange.Add (qeqn);
+                    eqsWithRange.Add (rlxEqn);
                 }
             }
 
@@ -2422,44 +2422,44 @@ namespace PimsGOalgorithm
             }
 
             // Create dichotomized row
-            foreach (IXLPEquation qeqn in mgrCnvxRlx.IEquationCollection) 
+            foreach (IXLPEquation rlxEqn in mgrCnvxRlx.IEquationCollection) 
             {
                 // Only rows whose names start with "WXQ" get slack variables; every other row
                 // stays a hard constraint.
-                if (qeqn.Name.StartsWith ("WXQ"))
+                if (rlxEqn.Name.StartsWith ("WXQ"))
                 {
                     IXLPVariable slackVar;
 
-                    switch (qeqn.EqnType) 
+                    switch (rlxEqn.EqnType) 
                     {
                         // An equality row gets one slack in each direction, so it can be violated
                         // either way.
                         case (short) XLPEqnType.EqualTo:
-                            slackVar = modelBuilderCnvxRlx.MakeAddReturnVariableNew (qeqn.Name + "_Sneg");
+                            slackVar = modelBuilderCnvxRlx.MakeAddReturnVariableNew (rlxEqn.Name + "_Sneg");
                             unboundedSlackVarList.Add (slackVar);
-                            modelBuilderCnvxRlx.MakeAddLinearNonZeroNew (qeqn, slackVar, -1);
+                            modelBuilderCnvxRlx.MakeAddLinearNonZeroNew (rlxEqn, slackVar, -1);
 
-                            slackVar = modelBuilderCnvxRlx.MakeAddReturnVariableNew (qeqn.Name + "_Spos");
+                            slackVar = modelBuilderCnvxRlx.MakeAddReturnVariableNew (rlxEqn.Name + "_Spos");
                             unboundedSlackVarList.Add (slackVar);
-                            modelBuilderCnvxRlx.MakeAddLinearNonZeroNew (qeqn, slackVar, 1);
+                            modelBuilderCnvxRlx.MakeAddLinearNonZeroNew (rlxEqn, slackVar, 1);
                             break;
 
                         // A >= row gets a +1 slack, which can lift an activity that is too low; a
                         // <= row gets a -1 slack.
                         case (short) XLPEqnType.GreaterThanOrEqualTo:
-                            slackVar = modelBuilderCnvxRlx.MakeAddReturnVariableNew (qeqn.Name + "_Slk");
+                            slackVar = modelBuilderCnvxRlx.MakeAddReturnVariableNew (rlxEqn.Name + "_Slk");
                             unboundedSlackVarList.Add (slackVar);
-                            modelBuilderCnvxRlx.MakeAddLinearNonZeroNew (qeqn, slackVar, 1);
+                            modelBuilderCnvxRlx.MakeAddLinearNonZeroNew (rlxEqn, slackVar, 1);
                             break;
 
                         case (short) XLPEqnType.LessThanOrEqualTo:
-                            slackVar = modelBuilderCnvxRlx.MakeAddReturnVariableNew (qeqn.Name + "_Slk");
+                            slackVar = modelBuilderCnvxRlx.MakeAddReturnVariableNew (rlxEqn.Name + "_Slk");
                             unboundedSlackVarList.Add (slackVar);
-                            modelBuilderCnvxRlx.MakeAddLinearNonZeroNew (qeqn, slackVar, -1);
+                            modelBuilderCnvxRlx.MakeAddLinearNonZeroNew (rlxEqn, slackVar, -1);
                             break;
 
                         default:
-                            throw new Exception (string.Format (Strings.UnhandledEqnType, qeqn.Name));
+                            throw new Exception (string.Format (Strings.UnhandledEqnType, rlxEqn.Name));
                     }
                 }
             }
