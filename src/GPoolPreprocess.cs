@@ -7,7 +7,7 @@ using PimsGOxlp;
 namespace PimsGOalgorithm
 {
     /// <summary>
-    /// Summary description for GPool_Preprocess.
+    /// Summary description for GPoolPreprocess.
     /// </summary>
     public class GPoolPreprocess : IGPoolPreprocess
     {
@@ -273,7 +273,7 @@ namespace PimsGOalgorithm
                 else
                 {
                     // Add this instance 
-                    termInstanceList.Add (pProdBilinear);		// UniqueBilinear.AddInstance() has been subsumed. 
+                    termInstanceList.Add (pProdBilinear);		// UniqueBilinearity.AddInstance() has been subsumed. 
                 }
             }
         }
@@ -319,7 +319,7 @@ namespace PimsGOalgorithm
                     }
                     else
                     {
-                        termInstanceList.Add (pProdTrilinear);		// UniqueBilinear.AddInstance() has been subsumed. 
+                        termInstanceList.Add (pProdTrilinear);		// UniqueTrilinearity.AddInstance() has been subsumed. 
                     }
                 }
                 else 
@@ -1568,7 +1568,7 @@ namespace PimsGOalgorithm
             }
         }
         /// <summary>
-        /// QMultiplyOriginalEqn function.
+        /// QMultiplyOrigEqualityEqnQQlo function.
         /// </summary>
         protected void QMultiplyOrigEqualityEqnQQlo (IXLPVariable QVar, IXLPEquation pOrigEqn)
         {
@@ -1737,7 +1737,7 @@ namespace PimsGOalgorithm
         }
 
         /// <summary>
-        /// QMultiplyOriginalEqn function.
+        /// QMultiplyOrigEqualityEqnQupQ function.
         /// </summary>
         protected void QMultiplyOrigEqualityEqnQupQ (IXLPVariable QVar, IXLPEquation pOrigEqn)
         {
@@ -1909,7 +1909,7 @@ namespace PimsGOalgorithm
         }
 
         /// <summary>
-        /// Collect QMultiplyOriginalEqn function.
+        /// QMultiplyOrigInequalityEqn function.
         /// </summary>
         protected void QMultiplyOrigInequalityEqn (IXLPVariable QVar, double origCoefFactor, double origRowRhs, IXLPEquation pOrigEqn, string origEqnName)
         {

@@ -175,7 +175,7 @@ namespace PimsGOalgorithm
 		/// <summary>
 		/// Table of nonlinear rows that are associated with an list of related product
 		/// terms that appear in the row.  Each product term contains a reference to an
-		/// ILabeledNonLinearity object that defines the product term and its label.
+		/// IXLPNonLinearity object that defines the product term.
 		/// </summary>
 		public System.Collections.Hashtable NonlinearRowsToProductTerms
 		{
