@@ -460,7 +460,7 @@ namespace PimsGOalgorithm
         }
 
         /// <summary>
-        /// CollectBuildCollateralizationMaps function: B _ I.
+        /// CollectBuildCollateralizationMaps function.
         /// </summary>
         public void CollectBuildCollateralizationMaps ()
         {
