@@ -7,7 +7,7 @@ using PimsGOxlp;
 namespace PimsGOalgorithm
 {
     /// <summary>
-    /// Summary description for GPool_Preprocess.
+    /// Summary description for GPoolPreprocess.
     /// </summary>
     public class GPoolPreprocess : IGPoolPreprocess
     {
@@ -105,7 +105,7 @@ namespace PimsGOalgorithm
             // Always ignore the Free row and the (non-special) objective row, also.
             if (pEqn.EqnType == (short) XLPEqnType.Free || pEqn.EqnType == (short) XLPEqnType.ManagedExternally)
             {
-                if (pEqn != ((IXLPMgrLP) XNLPSourceProblem).ObjectiveRow)
+                if (pEqn != XNLPSourceProblem.ObjectiveRow)
                 {
                     return true;
                 }
@@ -124,7 +124,6 @@ namespace PimsGOalgorithm
                 throw new Exception (Strings.GPoolPreprocessError);
             }
             
-            IXLPNonLinearModel       pNLModel = XNLPSourceProblem.INonLinearModel;            
             IXLPNonLinearityList     pNLNLCollection = XNLPSourceProblem.INonLinearityCollection;
 
             // Sorts each product term of a kept row as bilinear (two distinct variables, two
@@ -219,9 +218,7 @@ namespace PimsGOalgorithm
                     }
                     else 
                     {
-                        string  s = pNLNL.TermString;
-
-                        throw new Exception (Strings.GPoolPreprocessErrorHigherOrderProductTerm + " " + s);
+                        throw new Exception (Strings.GPoolPreprocessErrorHigherOrderProductTerm + " " + pNLNL.TermString);
                     }
 
                 }
@@ -245,7 +242,6 @@ namespace PimsGOalgorithm
                 throw new Exception (Strings.GPoolPreprocessErrorNoSourceProblemSpecified);
             }
             
-            IXLPNonLinearModel       pNLModel = XNLPSourceProblem.INonLinearModel;            
             IXLPNonLinearityList     pNLNLCollection = XNLPSourceProblem.INonLinearityCollection;
 
             foreach (IXLPNonLinearity pNLNL in pNLNLCollection)
@@ -265,19 +261,19 @@ namespace PimsGOalgorithm
                 // Cope with duplicate bilinear 
                 Bilinearity pProdBilinear = new Bilinearity (pNLNL);
 
-                ArrayList uniqueTerm = (ArrayList) (nlpStructures.UniqueBilinearities [pProdBilinear]);
+                ArrayList termInstanceList = (ArrayList) (nlpStructures.UniqueBilinearities [pProdBilinear]);
 
-                if (uniqueTerm == null)
+                if (termInstanceList == null)
                 {
                     // Add to list of unique bilinear terms
-                    UniqueBilinearity   temp = new UniqueBilinearity (pProdBilinear);
+                    UniqueBilinearity   newUniqueTerm = new UniqueBilinearity (pProdBilinear);
 
-                    nlpStructures.UniqueBilinearities.Add (temp, temp.TermInstanceList);
+                    nlpStructures.UniqueBilinearities.Add (newUniqueTerm, newUniqueTerm.TermInstanceList);
                 }
                 else
                 {
                     // Add this instance 
-                    uniqueTerm.Add (pProdBilinear);		// UniqueBilinear.AddInstance() has been subsumed. 
+                    termInstanceList.Add (pProdBilinear);		// UniqueBilinearity.AddInstance() has been subsumed. 
                 }
             }
         }
@@ -292,7 +288,6 @@ namespace PimsGOalgorithm
                 throw new Exception (Strings.GPoolPreprocessErrorNoSourceProblemSpecified);
             }
             
-            IXLPNonLinearModel       pNLModel = XNLPSourceProblem.INonLinearModel;
             IXLPNonLinearityList     pNLNLCollection = XNLPSourceProblem.INonLinearityCollection;
 
             foreach (IXLPNonLinearity pNLNL in pNLNLCollection)
@@ -314,9 +309,9 @@ namespace PimsGOalgorithm
                 {
                     Trilinearity	pProdTrilinear = new Trilinearity (pNLNL);
 
-                    ArrayList	uniqueTerm = (ArrayList) (nlpStructures.UniqueTrilinearities [pProdTrilinear]);
+                    ArrayList	termInstanceList = (ArrayList) (nlpStructures.UniqueTrilinearities [pProdTrilinear]);
 
-                    if (uniqueTerm == null)
+                    if (termInstanceList == null)
                     {
                         // Add to list of unique trilinear products
                         UniqueTrilinearity uniProd = new UniqueTrilinearity (pProdTrilinear);
@@ -324,7 +319,7 @@ namespace PimsGOalgorithm
                     }
                     else
                     {
-                        uniqueTerm.Add (pProdTrilinear);		// UniqueBilinear.AddInstance() has been subsumed. 
+                        termInstanceList.Add (pProdTrilinear);		// UniqueTrilinearity.AddInstance() has been subsumed. 
                     }
                 }
                 else 
@@ -465,7 +460,7 @@ namespace PimsGOalgorithm
         }
 
         /// <summary>
-        /// CollectBuildCollateralizationMaps function: B _ I.
+        /// CollectBuildCollateralizationMaps function.
         /// </summary>
         public void CollectBuildCollateralizationMaps ()
         {
@@ -510,7 +505,7 @@ namespace PimsGOalgorithm
                     
                     // Add to Ai set.
                     IXLPVariable pXVar = null;
-                    ((IXLPMgrLP)XNLPSourceProblem).IVariableCollection.RetrieveVariableObject (pBLTerm.XVarIndex, ref pXVar);
+                    XNLPSourceProblem.IVariableCollection.RetrieveVariableObject (pBLTerm.XVarIndex, ref pXVar);
                     pAi.Add (pXVar);
                 }
                 else
@@ -540,7 +535,7 @@ namespace PimsGOalgorithm
             }
 
             IXLPEquation    pMBLRow;
-            ArrayList       pBLindexList, pCollateralVarList;
+            ArrayList       pUBLTermList, pCollateralVarList;
 
             // Initialize Ai to linear variable for row I, excluding X of the defining bilinear term (X,Q).
             if (GenerationControlParameters.MultiBilinearTermRowStrategy != GPoolGenerationControl.eMRLTStrategy.MrltNone) 
@@ -552,11 +547,10 @@ namespace PimsGOalgorithm
                 while (itorBLTermRows.MoveNext()) 
                 {
                     pMBLRow = (IXLPEquation) itorBLTermRows.Key;
-                    pBLindexList = (ArrayList) itorBLTermRows.Value;
-                    pCollateralVarList = null;
+                    pUBLTermList = (ArrayList) itorBLTermRows.Value;
 
                     // process bilinear term in the row
-                    foreach (UniqueBilinearity pBLTerm in pBLindexList) 
+                    foreach (UniqueBilinearity pBLTerm in pUBLTermList) 
                     {
                         // associate the right hand side variable (X) of a bilinear term to the pCollateralVarList
                         pCollateralVarList = (ArrayList) nlpStructures.UBLtoListCollateralizingVars [pBLTerm];
@@ -568,7 +562,7 @@ namespace PimsGOalgorithm
                             nlpStructures.UBLtoListCollateralizingVars.Add (pBLTerm, pCollateralVarList);
 
                             IXLPVariable pXVar = null;
-                            ((IXLPMgrLP)XNLPSourceProblem).IVariableCollection.RetrieveVariableObject (pBLTerm.XVarIndex, ref pXVar);
+                            XNLPSourceProblem.IVariableCollection.RetrieveVariableObject (pBLTerm.XVarIndex, ref pXVar);
                             pCollateralVarList.Add (pXVar);
                         }
 
@@ -657,7 +651,7 @@ namespace PimsGOalgorithm
                         while (pNonZero != null) 
                         {
                             // Special management for objective row.
-                            if (!GenerationControlParameters.AllowObjectiveInRLTGen && pNonZero.EquationPtr == ((IXLPMgrLP)XNLPSourceProblem).ObjectiveRow) 
+                            if (!GenerationControlParameters.AllowObjectiveInRLTGen && pNonZero.EquationPtr == XNLPSourceProblem.ObjectiveRow) 
                             {
                                 pNonZero = pMatrix.ColNextNonZeroObject();
                                 continue;
@@ -702,7 +696,7 @@ namespace PimsGOalgorithm
                             while (pNonZero != null) 
                             {
                                 // Special management for objective row.
-                                if (!GenerationControlParameters.AllowObjectiveInRLTGen && pNonZero.EquationPtr == ((IXLPMgrLP)XNLPSourceProblem).ObjectiveRow) 
+                                if (!GenerationControlParameters.AllowObjectiveInRLTGen && pNonZero.EquationPtr == XNLPSourceProblem.ObjectiveRow) 
                                 {
                                     pNonZero = pMatrix.ColNextNonZeroObject();
                                     continue;
@@ -842,7 +836,7 @@ namespace PimsGOalgorithm
                     
                     // Add to Ai set.
                     IXLPVariable pXVar = null;
-                    ((IXLPMgrLP)XNLPSourceProblem).IVariableCollection.RetrieveVariableObject (pBLTerm.XVarIndex, ref pXVar);
+                    XNLPSourceProblem.IVariableCollection.RetrieveVariableObject (pBLTerm.XVarIndex, ref pXVar);
                     pAi.Add (pXVar);
                 }
                 else
@@ -893,7 +887,7 @@ namespace PimsGOalgorithm
                         while (pNonZero != null) 
                         {
                             // Special management for objective row.
-                            if (!GenerationControlParameters.AllowObjectiveInRLTGen && pNonZero.EquationPtr == ((IXLPMgrLP)XNLPSourceProblem).ObjectiveRow) 
+                            if (!GenerationControlParameters.AllowObjectiveInRLTGen && pNonZero.EquationPtr == XNLPSourceProblem.ObjectiveRow) 
                             {
                                 pNonZero = pMatrix.ColNextNonZeroObject();
                                 continue;
@@ -1135,7 +1129,7 @@ namespace PimsGOalgorithm
 
             LogStream.WriteLine (" ... " + Strings.TrilinearityCountWVars + " = " + count.ToString());
             // The variable count covers every column of the relaxation, not only the W variables.
-            LogStream.WriteLine (string.Format (Strings.NumberofXNLPVariables, ((IXLPMgrLP)ConvexRlxStructures.ConvexRelaxationXNLP).NumVariables.ToString()));
+            LogStream.WriteLine (string.Format (Strings.NumberofXNLPVariables, ConvexRlxStructures.ConvexRelaxationXNLP.NumVariables.ToString()));
 
             LogStream.WriteLine();
             LogStream.WriteLine ("*** " + Strings.UniqueBilinearityQVarsCollateralizedLinearEquations + " ***");
@@ -1166,10 +1160,9 @@ namespace PimsGOalgorithm
 
             IXLPModelBuilder builderCnvxRlx = mgrCnvxRlx.GetModelBuilderIntf();
 
-            IXLPMatrix matrixOrig = ((IXLPMgrLP) mgrOrig).IMatrix;
-            IXLPMatrix matrixCnvxRlx = ((IXLPMgrLP) mgrCnvxRlx).IMatrix;
+            IXLPMatrix matrixOrig = mgrOrig.IMatrix;
 
-            IXLPVariable bProjectedRlxVar;
+            IXLPVariable pProjRlxVar;
 
             // Just for the equations; note that we do not need transform any of the nonlinear terms.  Everything is appended to the existing linear terms.
             IDictionaryEnumerator   iterator = (OrigNLPStructures.NonlinearRowsToProductTerms).GetEnumerator();
@@ -1183,13 +1176,13 @@ namespace PimsGOalgorithm
                 // Each nonlinear source row is copied into the relaxation, its linear part is
                 // copied, and each of its product terms is then replaced by the W variable of that
                 // term.
-                IXLPEquation clonedEquation = (IXLPEquation) ((ICloneable) origEquation).Clone();
-                ((IXLPMgrLP) mgrCnvxRlx).IEquationCollection.AddEquationObject (clonedEquation);
+                IXLPEquation clonedEquation = (IXLPEquation) origEquation.Clone();
+                mgrCnvxRlx.IEquationCollection.AddEquationObject (clonedEquation);
                 // If the copied row is the source objective, the copy becomes the relaxation's
                 // objective.
-                if (origEquation == ((IXLPMgrLP) mgrOrig).ObjectiveRow)
+                if (origEquation == mgrOrig.ObjectiveRow)
                 {
-                    ((IXLPMgrLP) mgrCnvxRlx).ObjectiveRow = clonedEquation;
+                    mgrCnvxRlx.ObjectiveRow = clonedEquation;
                 }
 
                 // Add linear terms.
@@ -1200,17 +1193,17 @@ namespace PimsGOalgorithm
                     // when their coefficient is nonzero.
                     if (pNonZero.NumNonLinear == 0 || pNonZero.Coefficient != 0) 
                     {
-                        bProjectedRlxVar = ConvexRlxStructures.VarMapOrigToCnvxRlx [pNonZero.VariablePtr.Index];
+                        pProjRlxVar = ConvexRlxStructures.VarMapOrigToCnvxRlx [pNonZero.VariablePtr.Index];
 
                         // Every source variable in the row must already be mapped into the
                         // relaxation; otherwise the copied row would be incomplete, so an
                         // exception is thrown.
-                        if (bProjectedRlxVar == null)
+                        if (pProjRlxVar == null)
                         {
                             throw new Exception (Strings.TransformOriginalNonlinearRowsError);
                         }
 
-                        builderCnvxRlx.MakeAddLinearNonZeroNew (clonedEquation, bProjectedRlxVar, pNonZero.Coefficient);
+                        builderCnvxRlx.MakeAddLinearNonZeroNew (clonedEquation, pProjRlxVar, pNonZero.Coefficient);
                     }
                     pNonZero = matrixOrig.RowNextNonZeroObject();
                 }
@@ -1235,26 +1228,26 @@ namespace PimsGOalgorithm
                     else if (item is Trilinearity)
                     {
                         Trilinearity instTri = (Trilinearity) item;
-                        UniqueTrilinearity pEvalUTri = instTri.UniqueParent.RelatedUniqueTrilinearity;
+                        UniqueTrilinearity pProjRlxUnqTrilinear = instTri.UniqueParent.RelatedUniqueTrilinearity;
 
-                        builderCnvxRlx.MakeAddLinearNonZeroNew (clonedEquation, pEvalUTri.TermWVariable.XNLPVariable, instTri.Coefficient);
+                        builderCnvxRlx.MakeAddLinearNonZeroNew (clonedEquation, pProjRlxUnqTrilinear.TermWVariable.XNLPVariable, instTri.Coefficient);
 
-                        Trilinearity tri = new Trilinearity (pEvalUTri.XVar, pEvalUTri.QFreeVar, pEvalUTri.QPosVar, clonedEquation, instTri.Coefficient);
+                        Trilinearity tri = new Trilinearity (pProjRlxUnqTrilinear.XVar, pProjRlxUnqTrilinear.QFreeVar, pProjRlxUnqTrilinear.QPosVar, clonedEquation, instTri.Coefficient);
 
                         // Add instance.
-                        pEvalUTri.AddInstance (tri);
+                        pProjRlxUnqTrilinear.AddInstance (tri);
                     }
                     else if (item is XQQTrilinearity)
                     {
                         XQQTrilinearity instXQQ = (XQQTrilinearity) item;
-                        UniqueXQQTrilinearity pEvalUXQQ = instXQQ.UniqueParent.RelatedUniqueXQQTrilinearity;
+                        UniqueXQQTrilinearity pProjRlxUnqXQQ = instXQQ.UniqueParent.RelatedUniqueXQQTrilinearity;
 
-                        builderCnvxRlx.MakeAddLinearNonZeroNew (clonedEquation, pEvalUXQQ.TermWVariable.XNLPVariable, instXQQ.Coefficient);
+                        builderCnvxRlx.MakeAddLinearNonZeroNew (clonedEquation, pProjRlxUnqXQQ.TermWVariable.XNLPVariable, instXQQ.Coefficient);
 
-                        XQQTrilinearity xqq = new XQQTrilinearity (pEvalUXQQ.XVar, pEvalUXQQ.QVar, clonedEquation, instXQQ.Coefficient);
+                        XQQTrilinearity xqq = new XQQTrilinearity (pProjRlxUnqXQQ.XVar, pProjRlxUnqXQQ.QVar, clonedEquation, instXQQ.Coefficient);
 
                         // Add instance.
-                        pEvalUXQQ.AddInstance (xqq);
+                        pProjRlxUnqXQQ.AddInstance (xqq);
                     }
                     else
                     {
@@ -1280,16 +1273,11 @@ namespace PimsGOalgorithm
 
             // Route the equations for the convex relaxation.
             IXLPMgr mgrCnvxRlx = ConvexRlxStructures.ConvexRelaxationXNLP;
-            IXLPModelBuilder builderCnvxRlx = mgrCnvxRlx.GetModelBuilderIntf();
-
-            // Route the equations for the source problem.
-            IXLPMgr mgrOrig = XNLPSourceProblem;
-            IXLPMatrix matrixOrig = mgrOrig.INonLinearModel.Matrix;
 
             // These counts are taken before generation so the log can report how many rows and
             // columns the RLT step added.
-            int originalEquationSize = ((IXLPMgrLP) mgrCnvxRlx).NumEquations;
-            int originalVariableSize = ((IXLPMgrLP) mgrCnvxRlx).NumVariables;
+            int originalEquationSize = mgrCnvxRlx.NumEquations;
+            int originalVariableSize = mgrCnvxRlx.NumVariables;
 
             logStream.WriteLine();
             logStream.WriteLine (Strings.RLTConstraintGeneration + " ...");
@@ -1337,8 +1325,8 @@ namespace PimsGOalgorithm
             }
 
             // Equation and variable counts after generation minus the counts taken before.
-            int neqs  = ((IXLPMgrLP) mgrCnvxRlx).NumEquations - originalEquationSize;
-            int nvars = ((IXLPMgrLP) mgrCnvxRlx).NumVariables - originalVariableSize;
+            int neqs  = mgrCnvxRlx.NumEquations - originalEquationSize;
+            int nvars = mgrCnvxRlx.NumVariables - originalVariableSize;
             logStream.WriteLine (string.Format (Strings.RLTConstraintGenerationCompleted, neqs.ToString(), nvars.ToString()));
         }
 
@@ -1352,8 +1340,7 @@ namespace PimsGOalgorithm
             
             IXLPMatrix pOrigMatrix                   = XNLPSourceProblem.INonLinearModel.Matrix;
 
-            short eqnType = pOrigEqn.EqnType;
-            switch (eqnType) 
+            switch (pOrigEqn.EqnType) 
             {
                 case (short) XLPEqnType.EqualTo:
                 case (short) XLPEqnType.Free:
@@ -1489,7 +1476,7 @@ namespace PimsGOalgorithm
                 case (short) XLPEqnType.LessThanOrEqualTo:
                 {
                     // Generated from single-bilinear row, collateralization scheme.
-                    double origCoefFactor = pOrigEqn.EqnType == (short) XLPEqnType.GreaterThanOrEqualTo ? -1 : 1;
+                    double origCoefFactor;
                     double origRowRhs;
                     string origEqnName;
                     if (pOrigEqn.Range != 0) 
@@ -1526,15 +1513,9 @@ namespace PimsGOalgorithm
 
         protected void QMultiplyOriginalEqn (IXLPVariable QVar, IXLPEquation pOrigEqn)
         {
-            IXLPMgr mgrCnvxRlx                       = ConvexRlxStructures.ConvexRelaxationXNLP;
-            IXLPModelBuilder modelBuilderCnvxRlx     = mgrCnvxRlx.GetModelBuilderIntf();
-            
-            IXLPMatrix pOrigMatrix                   = XNLPSourceProblem.INonLinearModel.Matrix;
-
             // Equality rows, and free or externally managed rows, are multiplied only by the
             // upper-bound factor (Qup - Q). Inequality rows get both bound factors.
-            short eqnType = pOrigEqn.EqnType;
-            switch (eqnType) 
+            switch (pOrigEqn.EqnType) 
             {
                 case (short) XLPEqnType.EqualTo:
                 case (short) XLPEqnType.Free:
@@ -1553,7 +1534,7 @@ namespace PimsGOalgorithm
                 case (short) XLPEqnType.LessThanOrEqualTo:
                 {
                     // Generated from single-bilinear row, collateralization scheme.
-                    double origCoefFactor = pOrigEqn.EqnType == (short) XLPEqnType.GreaterThanOrEqualTo ? -1 : 1;
+                    double origCoefFactor;
                     double origRowRhs;
                     string origEqnName;
                     // A ranged inequality row is split into two one-sided rows. The _L row uses
@@ -1576,8 +1557,6 @@ namespace PimsGOalgorithm
                         break;
                     }
 
-                    // The factor is recomputed here because the ranged branch above breaks out of
-                    // the switch before reaching this point.
                     origCoefFactor = pOrigEqn.EqnType == (short) XLPEqnType.GreaterThanOrEqualTo ? -1 : 1;
                     origRowRhs = pOrigEqn.Rhs;
                     QMultiplyOrigInequalityEqn (QVar, origCoefFactor, origRowRhs, pOrigEqn, pOrigEqn.Name);
@@ -1589,7 +1568,7 @@ namespace PimsGOalgorithm
             }
         }
         /// <summary>
-        /// QMultiplyOriginalEqn function.
+        /// QMultiplyOrigEqualityEqnQQlo function.
         /// </summary>
         protected void QMultiplyOrigEqualityEqnQQlo (IXLPVariable QVar, IXLPEquation pOrigEqn)
         {
@@ -1758,7 +1737,7 @@ namespace PimsGOalgorithm
         }
 
         /// <summary>
-        /// QMultiplyOriginalEqn function.
+        /// QMultiplyOrigEqualityEqnQupQ function.
         /// </summary>
         protected void QMultiplyOrigEqualityEqnQupQ (IXLPVariable QVar, IXLPEquation pOrigEqn)
         {
@@ -1930,7 +1909,7 @@ namespace PimsGOalgorithm
         }
 
         /// <summary>
-        /// Collect QMultiplyOriginalEqn function.
+        /// QMultiplyOrigInequalityEqn function.
         /// </summary>
         protected void QMultiplyOrigInequalityEqn (IXLPVariable QVar, double origCoefFactor, double origRowRhs, IXLPEquation pOrigEqn, string origEqnName)
         {
@@ -2078,21 +2057,20 @@ namespace PimsGOalgorithm
                     pRLTrowInfoLoRng.WVarDependencyList.Add (pTermWVar);
                     pRLTrowInfoUpRng.WVarDependencyList.Add (pTermWVar);
 
-                    double  combinedCoefficient = origCoefFactor * pNonZero.Coefficient;
                     // The -Qlo part of (Q - Qlo) becomes a linear coefficient on x. Example:
                     // coefficient 2, factor 1, Qlo 3 gives -6 on x; the update rewrites this
                     // coefficient if Qlo changes.
-                    double  val = combinedCoefficient * -QVar.BoundLower; 
+                    double  val = origTmpCoefCombo * -QVar.BoundLower; 
                     IXLPNonZero nz = modelBuilderCnvxRlx.MakeAddLinearNonZeroNew (pSpawnedEqnLo, instTermLo.XVar, val);
 
-                    IMatrixValueUpdate pMatrixUpdate = new LinNonZeroCoeffBoundUpdate (BoundUpdateType.BoundLower, QVar, -combinedCoefficient, nz);
+                    IMatrixValueUpdate pMatrixUpdate = new LinNonZeroCoeffBoundUpdate (BoundUpdateType.BoundLower, QVar, -origTmpCoefCombo, nz);
                     ConvexRlxStructures.AddMatrixUpdateObject (QVar, pMatrixUpdate);
 
                     // The Qup part of (Qup - Q) gives the x coefficient in the high row. Example:
                     // coefficient 2, Qup 10 gives 20.
-                    val = combinedCoefficient * QVar.BoundUpper; 
+                    val = origTmpCoefCombo * QVar.BoundUpper; 
                     nz = modelBuilderCnvxRlx.MakeAddLinearNonZeroNew (pSpawnedEqnUp, instTermUp.XVar, val);
-                    pMatrixUpdate = new LinNonZeroCoeffBoundUpdate (BoundUpdateType.BoundUpper, QVar, combinedCoefficient, nz);
+                    pMatrixUpdate = new LinNonZeroCoeffBoundUpdate (BoundUpdateType.BoundUpper, QVar, origTmpCoefCombo, nz);
                     ConvexRlxStructures.AddMatrixUpdateObject (QVar, pMatrixUpdate);					
                 }
 
@@ -2159,17 +2137,16 @@ namespace PimsGOalgorithm
                 pRLTrowInfoLoRng.WVarDependencyList.Add (pTermWVar);
                 pRLTrowInfoUpRng.WVarDependencyList.Add (pTermWVar);
 
-                double  combinedCoefficient = origCoefFactor * origBilinear.Coefficient;
                 // The bound parts of the bilinear product are put on the W variable of the
                 // projected bilinear term, not on x.
-                double  val = combinedCoefficient * -QVar.BoundLower; 
+                double  val = origTmpCoefCombo * -QVar.BoundLower; 
                 IXLPNonZero nz = modelBuilderCnvxRlx.MakeAddLinearNonZeroNew (pSpawnedEqnLo, pProjTermXNLPVar, val);
-                IMatrixValueUpdate pMatrixUpdate = new LinNonZeroCoeffBoundUpdate (BoundUpdateType.BoundLower, QVar, -combinedCoefficient, nz);
+                IMatrixValueUpdate pMatrixUpdate = new LinNonZeroCoeffBoundUpdate (BoundUpdateType.BoundLower, QVar, -origTmpCoefCombo, nz);
                 ConvexRlxStructures.AddMatrixUpdateObject (QVar, pMatrixUpdate);
 
-                val = origCoefFactor * origBilinear.Coefficient * QVar.BoundUpper; 
+                val = origTmpCoefCombo * QVar.BoundUpper; 
                 nz = modelBuilderCnvxRlx.MakeAddLinearNonZeroNew (pSpawnedEqnUp, pProjTermXNLPVar, val);
-                pMatrixUpdate = new LinNonZeroCoeffBoundUpdate (BoundUpdateType.BoundUpper, QVar, combinedCoefficient, nz);
+                pMatrixUpdate = new LinNonZeroCoeffBoundUpdate (BoundUpdateType.BoundUpper, QVar, origTmpCoefCombo, nz);
                 ConvexRlxStructures.AddMatrixUpdateObject (QVar, pMatrixUpdate);
             }    
         }
@@ -2204,7 +2181,7 @@ namespace PimsGOalgorithm
         /// <summary>
         /// ConstructConvexEnvelopes (pSelectedNonlinear (0=PreviouslyNonlinear, 1=Constructed, 2=All)).
         /// </summary>
-        protected void ConstructConvexEnvelopes (short genLevel)
+        protected void ConstructConvexEnvelopes (short pSelectedNonlinear)
         {
             // Route the equations for the convex relaxation.
             IXLPMgr mgrCnvxRlx = ConvexRlxStructures.ConvexRelaxationXNLP;
@@ -2212,10 +2189,10 @@ namespace PimsGOalgorithm
             logStream.WriteLine();
             logStream.WriteLine (Strings.ConvexEnvelopeConstraintGeneration + " ...");
 
-            int originalEquationSize = ((IXLPMgrLP) mgrCnvxRlx).NumEquations;
+            int originalEquationSize = mgrCnvxRlx.NumEquations;
             // Row indices here are one-based: the first envelope row is the next index after the
             // current equation count.
-            ConvexRlxStructures.FirstConvexEnvelopeRowIndex = ((IXLPMgrLP) mgrCnvxRlx).NumEquations + 1;
+            ConvexRlxStructures.FirstConvexEnvelopeRowIndex = mgrCnvxRlx.NumEquations + 1;
 
             // Generate the convex relaxation for the quadrilateral terms (XQQ) found in the convex relaxations.
             foreach (UniqueXQQTrilinearity uniqueTerm in (ConvexRlxStructures.UniqueXQQTrilinearities).Keys)
@@ -2244,7 +2221,7 @@ namespace PimsGOalgorithm
 
                         WVariable wvar = new BilinearityWVariable (projBilinear);
                         // The new bilinear W variable copies the origin flag of the trilinear
-                        // term, so genLevel 0 and 1 select the two of them together.
+                        // term, so pSelectedNonlinear 0 and 1 select the two of them together.
                         wvar.FromOriginalNLP = uniqueTerm.TermWVariable.FromOriginalNLP;		// If either is imported, both are.
 
                         projBilinear.TermWVariable = wvar;
@@ -2260,9 +2237,9 @@ namespace PimsGOalgorithm
                 }
             }
 
-            // genLevel 0 builds envelopes for terms from the source model, 1 for terms created by
+            // pSelectedNonlinear 0 builds envelopes for terms from the source model, 1 for terms created by
             // RLT, and 2 for all terms; any other value builds none.
-            switch (genLevel) 
+            switch (pSelectedNonlinear) 
             {
                 case 0:	// Use original NLP terms.
                     foreach (WVariable wvar in ConvexRlxStructures.WVariableList) 
@@ -2298,7 +2275,7 @@ namespace PimsGOalgorithm
                     break;
             }
 
-            int neqs = ((IXLPMgrLP) mgrCnvxRlx).NumEquations - originalEquationSize;
+            int neqs = mgrCnvxRlx.NumEquations - originalEquationSize;
             logStream.WriteLine (string.Format (Strings.ConvexEnvConstraintGenerationCompleted, neqs.ToString()));
             logStream.WriteLine();
         }
@@ -2308,12 +2285,12 @@ namespace PimsGOalgorithm
         /// </summary>
         public void DumpConvexRelaxationProblem ()
         {
-            ((IXLPMgrLP) ConvexRlxStructures.ConvexRelaxationXNLP).ProcessFullCollection();
+            ConvexRlxStructures.ConvexRelaxationXNLP.ProcessFullCollection();
 
             if (GenerationControlParameters.SummaryLevel > 1) 
             {
-                ((IXLPMgrLP) ConvexRlxStructures.ConvexRelaxationXNLP).DisplayHeading (LogStream);
-                ((IXLPMgrLP) ConvexRlxStructures.ConvexRelaxationXNLP).AlgebraicDisplay (LogStream);
+                ConvexRlxStructures.ConvexRelaxationXNLP.DisplayHeading (LogStream);
+                ConvexRlxStructures.ConvexRelaxationXNLP.AlgebraicDisplay (LogStream);
             }
         }
         #endregion
@@ -2394,7 +2371,7 @@ namespace PimsGOalgorithm
             IXLPMgr mgrCnvxRlx = ConvexRlxStructures.ConvexRelaxationXNLP;
             IXLPModelBuilder modelBuilderCnvxRlx = mgrCnvxRlx.GetModelBuilderIntf();
 
-            ((IXLPMgrLP) mgrCnvxRlx).ModelTitle = "MinInf" + ((IXLPMgrLP) mgrCnvxRlx).ModelTitle;
+            mgrCnvxRlx.ModelTitle = "MinInf" + mgrCnvxRlx.ModelTitle;
 
             ////
             /// First process the collection of equations to fix the problem.
@@ -2406,11 +2383,11 @@ namespace PimsGOalgorithm
             ArrayList   eqsWithRange = new ArrayList();
             // Ranged rows are gathered first, because the loop below adds new equations and the
             // collection should not change while it is being enumerated.
-            foreach (IXLPEquation qeqn in ((IXLPMgrLP) mgrCnvxRlx).IEquationCollection) 
+            foreach (IXLPEquation rlxEqn in mgrCnvxRlx.IEquationCollection) 
             {
-                if (qeqn.Range != 0) 
+                if (rlxEqn.Range != 0) 
                 {
-                    eqsWithRange.Add (qeqn);
+                    eqsWithRange.Add (rlxEqn);
                 }
             }
 
@@ -2433,56 +2410,56 @@ namespace PimsGOalgorithm
                     rangeEqn.Rhs   = loBound;
 
                     // Copy the data of row for lower range
-                    IXLPNonZero pNonZero = ((IXLPMgrLP) mgrCnvxRlx).IMatrix.RowFrstNonZeroObject (rangeEqn);
+                    IXLPNonZero pNonZero = mgrCnvxRlx.IMatrix.RowFrstNonZeroObject (rangeEqn);
                     // The new <= row receives a copy of every nonzero of the ranged row, so the
                     // two halves have the same left-hand side.
                     while (pNonZero != null) 
                     {
                         modelBuilderCnvxRlx.MakeAddLinearNonZeroNew (upEqn, pNonZero.VariablePtr, pNonZero.Coefficient);
-                        pNonZero = ((IXLPMgrLP) mgrCnvxRlx).IMatrix.RowNextNonZeroObject();
+                        pNonZero = mgrCnvxRlx.IMatrix.RowNextNonZeroObject();
                     }
                 }
             }
 
             // Create dichotomized row
-            foreach (IXLPEquation qeqn in ((IXLPMgrLP) mgrCnvxRlx).IEquationCollection) 
+            foreach (IXLPEquation rlxEqn in mgrCnvxRlx.IEquationCollection) 
             {
                 // Only rows whose names start with "WXQ" get slack variables; every other row
                 // stays a hard constraint.
-                if (qeqn.Name.StartsWith ("WXQ"))
+                if (rlxEqn.Name.StartsWith ("WXQ"))
                 {
                     IXLPVariable slackVar;
 
-                    switch (qeqn.EqnType) 
+                    switch (rlxEqn.EqnType) 
                     {
                         // An equality row gets one slack in each direction, so it can be violated
                         // either way.
                         case (short) XLPEqnType.EqualTo:
-                            slackVar = modelBuilderCnvxRlx.MakeAddReturnVariableNew (qeqn.Name + "_Sneg");
+                            slackVar = modelBuilderCnvxRlx.MakeAddReturnVariableNew (rlxEqn.Name + "_Sneg");
                             unboundedSlackVarList.Add (slackVar);
-                            modelBuilderCnvxRlx.MakeAddLinearNonZeroNew (qeqn, slackVar, -1);
+                            modelBuilderCnvxRlx.MakeAddLinearNonZeroNew (rlxEqn, slackVar, -1);
 
-                            slackVar = modelBuilderCnvxRlx.MakeAddReturnVariableNew (qeqn.Name + "_Spos");
+                            slackVar = modelBuilderCnvxRlx.MakeAddReturnVariableNew (rlxEqn.Name + "_Spos");
                             unboundedSlackVarList.Add (slackVar);
-                            modelBuilderCnvxRlx.MakeAddLinearNonZeroNew (qeqn, slackVar, 1);
+                            modelBuilderCnvxRlx.MakeAddLinearNonZeroNew (rlxEqn, slackVar, 1);
                             break;
 
                         // A >= row gets a +1 slack, which can lift an activity that is too low; a
                         // <= row gets a -1 slack.
                         case (short) XLPEqnType.GreaterThanOrEqualTo:
-                            slackVar = modelBuilderCnvxRlx.MakeAddReturnVariableNew (qeqn.Name + "_Slk");
+                            slackVar = modelBuilderCnvxRlx.MakeAddReturnVariableNew (rlxEqn.Name + "_Slk");
                             unboundedSlackVarList.Add (slackVar);
-                            modelBuilderCnvxRlx.MakeAddLinearNonZeroNew (qeqn, slackVar, 1);
+                            modelBuilderCnvxRlx.MakeAddLinearNonZeroNew (rlxEqn, slackVar, 1);
                             break;
 
                         case (short) XLPEqnType.LessThanOrEqualTo:
-                            slackVar = modelBuilderCnvxRlx.MakeAddReturnVariableNew (qeqn.Name + "_Slk");
+                            slackVar = modelBuilderCnvxRlx.MakeAddReturnVariableNew (rlxEqn.Name + "_Slk");
                             unboundedSlackVarList.Add (slackVar);
-                            modelBuilderCnvxRlx.MakeAddLinearNonZeroNew (qeqn, slackVar, -1);
+                            modelBuilderCnvxRlx.MakeAddLinearNonZeroNew (rlxEqn, slackVar, -1);
                             break;
 
                         default:
-                            throw new Exception (string.Format (Strings.UnhandledEqnType, qeqn.Name));
+                            throw new Exception (string.Format (Strings.UnhandledEqnType, rlxEqn.Name));
                     }
                 }
             }
@@ -2504,7 +2481,7 @@ namespace PimsGOalgorithm
                 modelBuilderCnvxRlx.MakeAddLinearNonZeroNew (eqn, var, 1);
             }
 
-            ((IXLPMgrLP) mgrCnvxRlx).ObjectiveVar = objVar;
+            mgrCnvxRlx.ObjectiveVar = objVar;
         }
 
         public void IdentifyCollectorColumnRows ()
@@ -2514,9 +2491,9 @@ namespace PimsGOalgorithm
                 throw new Exception (Strings.NoSourceProbSpecified);
             }
 
-            IXLPMatrix pOrigMatrix = ((IXLPMgrLP) XNLPSourceProblem).IMatrix;
+            IXLPMatrix pOrigMatrix = XNLPSourceProblem.IMatrix;
 
-            foreach (IXLPEquation pOrigEqn in ((IXLPMgrLP) XNLPSourceProblem).IEquationCollection) 
+            foreach (IXLPEquation pOrigEqn in XNLPSourceProblem.IEquationCollection) 
             {
                 // Only linear rows of type =, >= or <= are checked for a collector column.
                 if (pOrigEqn.NumNonLinear == 0)
@@ -2629,8 +2606,8 @@ namespace PimsGOalgorithm
             IXLPModelBuilder builderCnvxRlx = mgrCnvxRlx.GetModelBuilderIntf();
 
             // Variables in source order, so that a relaxation variable has its source's Index.
-            IXLPVariable[] varMap = new IXLPVariable [((IXLPMgrLP) mgrOrig).NumVariables + 1];
-            foreach (IXLPVariable origVar in ((IXLPMgrLP) mgrOrig).IVariableCollection)
+            IXLPVariable[] varMap = new IXLPVariable [mgrOrig.NumVariables + 1];
+            foreach (IXLPVariable origVar in mgrOrig.IVariableCollection)
             {
                 varMap [origVar.Index] = CopyVariable (builderCnvxRlx, origVar);
             }
@@ -2638,27 +2615,27 @@ namespace PimsGOalgorithm
 
             // The objective's infinite bounds are made finite; GPoolAlgorithm recognises the upper
             // bound 100000 on its first call and installs its own bound.
-            if (((IXLPMgrLP) mgrOrig).ObjectiveVar != null)
+            if (mgrOrig.ObjectiveVar != null)
             {
-                IXLPVariable rlxObjVar = varMap [((IXLPMgrLP) mgrOrig).ObjectiveVar.Index];
+                IXLPVariable rlxObjVar = varMap [mgrOrig.ObjectiveVar.Index];
                 ApplyArtificialBoundReduction (rlxObjVar);
-                ((IXLPMgrLP) mgrCnvxRlx).ObjectiveVar = rlxObjVar;
+                mgrCnvxRlx.ObjectiveVar = rlxObjVar;
             }
 
             // Linear rows; the objective row is kept even when its type would be ignored.
-            IXLPMatrix matrixOrig = ((IXLPMgrLP) mgrOrig).IMatrix;
-            foreach (IXLPEquation origEquation in ((IXLPMgrLP) mgrOrig).IEquationCollection)
+            IXLPMatrix matrixOrig = mgrOrig.IMatrix;
+            foreach (IXLPEquation origEquation in mgrOrig.IEquationCollection)
             {
                 if (IgnoredEquation (origEquation) || OrigNLPStructures.NonlinearRowsToProductTerms.ContainsKey (origEquation))
                 {
                     continue;
                 }
 
-                IXLPEquation clonedEquation = (IXLPEquation) ((ICloneable) origEquation).Clone();
-                ((IXLPMgrLP) mgrCnvxRlx).IEquationCollection.AddEquationObject (clonedEquation);
-                if (origEquation == ((IXLPMgrLP) mgrOrig).ObjectiveRow)
+                IXLPEquation clonedEquation = (IXLPEquation) origEquation.Clone();
+                mgrCnvxRlx.IEquationCollection.AddEquationObject (clonedEquation);
+                if (origEquation == mgrOrig.ObjectiveRow)
                 {
-                    ((IXLPMgrLP) mgrCnvxRlx).ObjectiveRow = clonedEquation;
+                    mgrCnvxRlx.ObjectiveRow = clonedEquation;
                 }
 
                 IXLPNonZero pNonZero = matrixOrig.RowFrstNonZeroObject (origEquation);
