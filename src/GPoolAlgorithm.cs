@@ -990,7 +990,6 @@ namespace PimsGOalgorithm
         /// </summary>
         protected void PostNonlinearProblemResults()
         {
-            IXLPVariable crVar; // convex relaxation LP variable object
             switch (nlpSolverService.GetSolutionStatus()) {
                 // Only a locally optimal solve is handled and it is recorded as success with
                 // status 0; any other status leaves the state unchanged.
