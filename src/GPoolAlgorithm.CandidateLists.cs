@@ -63,7 +63,7 @@ namespace PimsGOalgorithm {
 			}  // End foreach @varIt
 
 			// Now bring in the others
-			foreach (IXLPVariable varIt in ((IXLPMgrLP)WorkingNLPProblem).IVariableCollection) {
+			foreach (IXLPVariable varIt in WorkingNLPProblem.IVariableCollection) {
 				if (AlgBoundUpdData.MasterBoundUpdCandidateList.Count != 0 && AlgorithmControl.AlgBoundUpdateControls.MaxCandidateVarListSize >= 0 && AlgBoundUpdData.MasterBoundUpdCandidateList.Count == AlgorithmControl.AlgBoundUpdateControls.MaxCandidateVarListSize)
 					break;
 				// This loop indexes the collector tables directly and treats a null result as
@@ -76,7 +76,7 @@ namespace PimsGOalgorithm {
 					continue;
 				}
 				// The objective variable never becomes a bound update candidate.
-				if ((varIt as IXLPVariable) == (WorkingNLPProblem as IXLPMgrLP).ObjectiveVar) {
+				if (varIt == WorkingNLPProblem.ObjectiveVar) {
 					logStream.WriteLine(Strings.ObjVarDropped, varIt.Name);
 					continue;
 				} 

@@ -389,7 +389,7 @@ namespace PimsGOalgorithm
                 // Initialization did not complete normally
                 return;
             }
-            AlgorithmState.CurrentActiveCRRowCount = ((IXLPMgrLP)ConvexRlxStructures.ConvexRelaxationXNLP).NumEquations;
+            AlgorithmState.CurrentActiveCRRowCount = ConvexRlxStructures.ConvexRelaxationXNLP.NumEquations;
             // Must be set before SolveCurrentNonlinearProblem, which throws when the state is not
             // initialized.
             AlgorithmState.AlgorithmInitialized = true;
@@ -419,7 +419,7 @@ namespace PimsGOalgorithm
             // lower bound to that of the current initial NLP bound or better (the minimum
             // starts at 0.0) and using the upper bound as the current dummy very large
             // bound to allow for "bound updates".
-            if (((IXLPMgrLP)ConvexRlxStructures.ConvexRelaxationXNLP).ObjectiveVar.BoundUpper == 100000.0) // Only 1st time
+            if (ConvexRlxStructures.ConvexRelaxationXNLP.ObjectiveVar.BoundUpper == 100000.0) // Only 1st time
                 ApplyUpdatedObjectiveVarUpBound(AlgorithmControl.DefaultCRObjUpperBnd, false);
 
             if (AlgorithmControl.TimingsLevel > 0) itdurStrTime = System.DateTime.Now;
@@ -524,7 +524,7 @@ namespace PimsGOalgorithm
             IXLPVariable crVariable;
             // NOTE : Here we rely on Q for quality and S or B for flow variables
             // ... BY DESIGN
-            foreach (IXLPVariable xVar in ((IXLPMgrLP)WorkingNLPProblem).IVariableCollection) {
+            foreach (IXLPVariable xVar in WorkingNLPProblem.IVariableCollection) {
                 // We only want to find quality variables and commodity flow variables
                 // that are not fixed.
                 // Value 3 represents fixed variables.
@@ -907,7 +907,7 @@ namespace PimsGOalgorithm
             IXLPVariable crVar, nlpVar;
             IXLPMgr origXNLP = AlgNLPData.XLPOriginalNLP;
 
-            IXLPVariableList nlpVarList = ((IXLPMgrLP)origXNLP).IVariableCollection;
+            IXLPVariableList nlpVarList = origXNLP.IVariableCollection;
             bool itemFound = false;
             string nlpMPSFilename, bakWriteFilename;
             bool deletedPreviousBackup;
