@@ -46,7 +46,7 @@ namespace PimsGOalgorithm
         protected ILPUpdate lpUpdater;
 
         protected int singleBndUpdLPmaxTime = 1000;// maximum duration allowable for LP in bound update sequence
-        protected const long TICKS_PER_SEC = (long)10000000;
+        protected const long TICKS_PER_SEC = TimeSpan.TicksPerSecond;
         protected int singleBndUpdLPcounter;// total number of single LP updates performed for all the variables
 
         protected ArrayList singleBndUpdDuration = new ArrayList(LP_SAMPLE_SIZE);
