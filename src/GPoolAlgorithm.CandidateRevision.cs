@@ -93,7 +93,7 @@ namespace PimsGOalgorithm
                 GPoolAlgBoundUpdControl.UpdateSelectionFilterType.eObjContribution &&
                 (AlgorithmControl.AlgBoundUpdateControls.CombineUpdateSelectionCriteria == false))
             {
-                logStream.WriteLine(string.Format(Strings.RowBasedObjectiveContributionSummary));
+                logStream.WriteLine(Strings.RowBasedObjectiveContributionSummary);
                 AlgBoundUpdData.MasterRevisionWorkingList.Clear();
                 // The sort basis has to be set before the Sort call below. Sort orders entries by
                 // whichever criterion was last chosen here, so leaving it out would sort by a
