@@ -450,7 +450,7 @@ namespace PimsGOalgorithm
 
         private bool LastBaseSolveOptimal()
         {
-            return AlgorithmState.LastLPSolverStatus == 0 && AlgorithmState.LastLPSolutionStatus == 1;
+            return AlgorithmState.LastLPSolverStatus == 0 && AlgorithmState.LastLPSolutionStatus == XPRDLL.XPRS_LP_OPTIMAL;
         }
 
         /// <summary>

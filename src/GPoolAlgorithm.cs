@@ -45,7 +45,7 @@ namespace PimsGOalgorithm
         protected StringBuilder typeChArrayBldr;
         protected ILPUpdate lpUpdater;
 
-        protected int singleBndUpdLPmaxTime = 1000;// maximum duration allowable for LP in bound update sequence
+        protected int singleBndUpdLPmaxTime = MAX_BNDUPD_LPTIME;// maximum duration allowable for LP in bound update sequence
         protected const long TICKS_PER_SEC = TimeSpan.TicksPerSecond;
         protected int singleBndUpdLPcounter;// total number of single LP updates performed for all the variables
 
