@@ -348,12 +348,12 @@ namespace PimsGOalgorithm {
 		}  // CreateInitialCandidateBoundUpdateList
 		
 		// ==================================================================
-		protected bool BoundRangeThresholdExclude(BoundUpdateCandidateVarEntry candVar) {
+		protected bool BoundRangeThresholdExclude(BoundUpdateCandidateVarEntry candVarEntry) {
 			// Returns true if candidate is to be excluded from the boundupdate list because range limiting
-			if (candVar.CurrentBoundRangeRelativePct < AlgorithmControl.AlgBoundUpdateControls.MinBoundRangeCriterionThreshold) {
+			if (candVarEntry.CurrentBoundRangeRelativePct < AlgorithmControl.AlgBoundUpdateControls.MinBoundRangeCriterionThreshold) {
 				// The log records the variable, its relative range pct and the threshold. An entry
 				// exactly at the threshold is kept.
-				logStream.WriteLine(string.Format(Strings.ExcludeFromBoundUpdateList, candVar.XNLPVar.Name, candVar.CurrentBoundRangeRelativePct, AlgorithmControl.AlgBoundUpdateControls.MinBoundRangeCriterionThreshold));
+				logStream.WriteLine(string.Format(Strings.ExcludeFromBoundUpdateList, candVarEntry.XNLPVar.Name, candVarEntry.CurrentBoundRangeRelativePct, AlgorithmControl.AlgBoundUpdateControls.MinBoundRangeCriterionThreshold));
 				return true;
 			}
 			return false;

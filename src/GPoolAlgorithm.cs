@@ -414,7 +414,7 @@ namespace PimsGOalgorithm
                     logStream.WriteLine();
                 }
             }
-            double itdur2;
+            double totalInitDur;
             // Set the objective variable bounds for the convex relaxation by setting the 
             // lower bound to that of the current initial NLP bound or better (the minimum
             // starts at 0.0) and using the upper bound as the current dummy very large
@@ -483,10 +483,10 @@ namespace PimsGOalgorithm
             CreateMasterCandidateBoundUpdateList();
             if (AlgorithmControl.TimingsLevel > 0) {
                 DateTime itdurEndTime = System.DateTime.Now;
-                itdur2 = (itdurEndTime.Ticks - totalInitStrTime.Ticks) / (double)TICKS_PER_SEC;
-                totalAlgorithmDuration += itdur2;
+                totalInitDur = (itdurEndTime.Ticks - totalInitStrTime.Ticks) / (double)TICKS_PER_SEC;
+                totalAlgorithmDuration += totalInitDur;
                 logStream.WriteLine();
-                logStream.WriteLine("-- " + string.Format(Strings.TotalTimeAlgInitialization, itdur2));
+                logStream.WriteLine("-- " + string.Format(Strings.TotalTimeAlgInitialization, totalInitDur));
                 logStream.WriteLine("-- " + string.Format(Strings.TotalCumulativeAlgTime, totalAlgorithmDuration));
                 logStream.WriteLine();
             }
@@ -554,20 +554,20 @@ namespace PimsGOalgorithm
                 AlgBoundUpdData.QualityVarNameArray[i] = xVar.Name;
                 AlgBoundUpdData.QualBndWillUpdateArray[i++] = 0;
             }
-            int eval;
+            int evalRc;
             // Order the flow variables to match the order in in the "_pooltemp.dat" file.
             if (AlgBoundUpdData.QualBoundUpdateEvaluator == null) {
                 AlgBoundUpdData.QualBoundUpdateEvaluator = new QualityBoundEvaluator();
                 AlgBoundUpdData.QualBoundUpdateEvaluator.LogStream = LogStream;
-                eval = AlgBoundUpdData.QualBoundUpdateEvaluator.InitializeQualityBoundEvaluator(AlgorithmControl.WorkingDir, AlgorithmControl.ModelXMPSname);
-                if (eval != 0) throw new Exception(Strings.FailureInitializingQualityBoundUpdateEvaluator);
+                evalRc = AlgBoundUpdData.QualBoundUpdateEvaluator.InitializeQualityBoundEvaluator(AlgorithmControl.WorkingDir, AlgorithmControl.ModelXMPSname);
+                if (evalRc != 0) throw new Exception(Strings.FailureInitializingQualityBoundUpdateEvaluator);
             }
             // The evaluator fills QualBndWillUpdateArray and ActiveIncidentFlowVarArray in file
             // order: a positive value marks an updatable entry, -1 a fixed quality.
-            eval = AlgBoundUpdData.QualBoundUpdateEvaluator.SetVariableOrder(AlgBoundUpdData.FlowVarNameArray,
+            evalRc = AlgBoundUpdData.QualBoundUpdateEvaluator.SetVariableOrder(AlgBoundUpdData.FlowVarNameArray,
                 AlgBoundUpdData.QualityVarNameArray, AlgBoundUpdData.QualBndWillUpdateArray,
                 AlgBoundUpdData.ActiveIncidentFlowVarArray);
-            if (eval != 0) throw new Exception(Strings.FailureSettingVariableOrdering);
+            if (evalRc != 0) throw new Exception(Strings.FailureSettingVariableOrdering);
             logStream.WriteLine();
             logStream.WriteLine(Strings.QualityVariableBoundsUpdate);
             logStream.WriteLine();
@@ -587,8 +587,8 @@ namespace PimsGOalgorithm
                     logStream.WriteLine(" ... " + xVar.Name);
                 } else if (AlgBoundUpdData.QualBndWillUpdateArray[i] == -1) {
                     double fixedValue;
-                    eval = AlgBoundUpdData.QualBoundUpdateEvaluator.GetFixedQualityValue(i, out fixedValue);
-                    if (eval != 0) {
+                    evalRc = AlgBoundUpdData.QualBoundUpdateEvaluator.GetFixedQualityValue(i, out fixedValue);
+                    if (evalRc != 0) {
                         logStream.WriteLine(string.Format(Strings.FailedToFindFixedQualValue, xVar.Name));
                     } else {
                         logStream.WriteLine(string.Format(Strings.QualityVarFixed, xVar.Name, fixedValue));
@@ -827,17 +827,17 @@ namespace PimsGOalgorithm
             // Get the values of the core NLP variables. This is sensitive to the ordering of the core variable
             // names when the Convex relaxation structures are first created.
             IXLPVariable varCR;
-            bool itemFound = false;
+            bool objVarSkipped = false;
             int j = -1;
             // The "_ObjVal" entry is skipped only once; j must produce the same ordering as the
             // arrays built at initialization, which requires the same skips.
             for (int i = 1; i < ConvexRlxStructures.VarMapOrigToCnvxRlx.Length; i++) {
                 varCR = ConvexRlxStructures.VarMapOrigToCnvxRlx[i];
                 // Get the variable names
-                if (!itemFound && varCR.Name.StartsWith("_ObjVal")) {
+                if (!objVarSkipped && varCR.Name.StartsWith("_ObjVal")) {
                     // Caught the objective function variable which should be imbedded
                     // in the main variable list.
-                    itemFound = true;
+                    objVarSkipped = true;
                 } else {
                     if (ConvexRlxStructures.GenerationControls.PerformMultiBlTermRowsReduction && (varCR.Name.StartsWith("_BLS") || varCR.Name.StartsWith("_TLS")))
                         continue; // Not in the original model
@@ -908,15 +908,15 @@ namespace PimsGOalgorithm
             IXLPMgr origXNLP = AlgNLPData.XLPOriginalNLP;
 
             IXLPVariableList nlpVarList = origXNLP.IVariableCollection;
-            bool itemFound = false;
+            bool objVarSkipped = false;
             string nlpMPSFilename, bakWriteFilename;
             bool deletedPreviousBackup;
             for (int i = 1; i < ConvexRlxStructures.VarMapOrigToCnvxRlx.Length; i++) {
                 crVar = ConvexRlxStructures.VarMapOrigToCnvxRlx[i];
-                if (!itemFound && crVar.Name.StartsWith("_ObjVal")) {
+                if (!objVarSkipped && crVar.Name.StartsWith("_ObjVal")) {
                     // Caught the objective function variable which should be imbedded
                     // in the main variable list.
-                    itemFound = true;
+                    objVarSkipped = true;
                 } else {
                     if (ConvexRlxStructures.GenerationControls.PerformMultiBlTermRowsReduction && (crVar.Name.StartsWith("_BLS") || crVar.Name.StartsWith("_TLS")))
                         continue; // Not in the original model
