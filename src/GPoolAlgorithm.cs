@@ -177,7 +177,7 @@ namespace PimsGOalgorithm
         }//public IAlgProgressStatus AlgorithmProgressMonitor
 
         /// <summary>
-        /// Property Getter/Setter for XIQPMgr working NLP containing nonlinear problem
+        /// Property Getter/Setter for IXLPMgr working NLP containing nonlinear problem
         /// currently being solved with algorithm.  A a given iteration and convex relaxation
         /// iteration's variable bound updates, this problem could be infeasible due to linearzations
         /// of the objective function and constraints.  In order to solve the subproblems,
