@@ -63,7 +63,7 @@ namespace PimsGOalgorithm {
 			}  // End foreach @varIt
 
 			// Now bring in the others
-			foreach (IXLPVariable varIt in ((IXLPMgrLP)WorkingNLPProblem).IVariableCollection) {
+			foreach (IXLPVariable varIt in WorkingNLPProblem.IVariableCollection) {
 				if (AlgBoundUpdData.MasterBoundUpdCandidateList.Count != 0 && AlgorithmControl.AlgBoundUpdateControls.MaxCandidateVarListSize >= 0 && AlgBoundUpdData.MasterBoundUpdCandidateList.Count == AlgorithmControl.AlgBoundUpdateControls.MaxCandidateVarListSize)
 					break;
 				// This loop indexes the collector tables directly and treats a null result as
@@ -76,7 +76,7 @@ namespace PimsGOalgorithm {
 					continue;
 				}
 				// The objective variable never becomes a bound update candidate.
-				if ((varIt as IXLPVariable) == (WorkingNLPProblem as IXLPMgrLP).ObjectiveVar) {
+				if (varIt == WorkingNLPProblem.ObjectiveVar) {
 					logStream.WriteLine(Strings.ObjVarDropped, varIt.Name);
 					continue;
 				} 
@@ -348,12 +348,12 @@ namespace PimsGOalgorithm {
 		}  // CreateInitialCandidateBoundUpdateList
 		
 		// ==================================================================
-		protected bool BoundRangeThresholdExclude(BoundUpdateCandidateVarEntry candVar) {
+		protected bool BoundRangeThresholdExclude(BoundUpdateCandidateVarEntry candVarEntry) {
 			// Returns true if candidate is to be excluded from the boundupdate list because range limiting
-			if (candVar.CurrentBoundRangeRelativePct < AlgorithmControl.AlgBoundUpdateControls.MinBoundRangeCriterionThreshold) {
+			if (candVarEntry.CurrentBoundRangeRelativePct < AlgorithmControl.AlgBoundUpdateControls.MinBoundRangeCriterionThreshold) {
 				// The log records the variable, its relative range pct and the threshold. An entry
 				// exactly at the threshold is kept.
-				logStream.WriteLine(string.Format(Strings.ExcludeFromBoundUpdateList, candVar.XNLPVar.Name, candVar.CurrentBoundRangeRelativePct, AlgorithmControl.AlgBoundUpdateControls.MinBoundRangeCriterionThreshold));
+				logStream.WriteLine(string.Format(Strings.ExcludeFromBoundUpdateList, candVarEntry.XNLPVar.Name, candVarEntry.CurrentBoundRangeRelativePct, AlgorithmControl.AlgBoundUpdateControls.MinBoundRangeCriterionThreshold));
 				return true;
 			}
 			return false;
