@@ -494,9 +494,9 @@ namespace PimsGOalgorithm
                 wCompareList.Clear();
             }
 
-            foreach (WVariable data in this.ConvexRlxStructures.WVariableList)
+            foreach (WVariable wVar in this.ConvexRlxStructures.WVariableList)
             {
-                wCompareList.Add(data);
+                wCompareList.Add(wVar);
             }
 
             // Sort followed by Reverse gives the reverse of WVariable's own ordering. The break
@@ -508,8 +508,8 @@ namespace PimsGOalgorithm
 
             for (int i = 0; i < limit; i++)
             {
-                WVariable data = (WVariable)wCompareList[i];
-                double deviation = data.RelativeAbsDeviation;
+                WVariable wVar = (WVariable)wCompareList[i];
+                double deviation = wVar.RelativeAbsDeviation;
                 // Printing stops at the first exact zero deviation, so w variables whose relaxed
                 // value matches their defining term are never listed.
                 if (deviation == 0.0)
@@ -520,9 +520,9 @@ namespace PimsGOalgorithm
                 logStream.WriteLine(
                     string.Format(
                         "{0}    {1:E10}    {2:E10}    {3:E10}",
-                        data.XNLPVariable.Name.PadRight(30),
-                        data.XNLPVariable.Value, // Convex relaxation solution
-                        data.EvaluateTerm(), // True value based upon defining term.
+                        wVar.XNLPVariable.Name.PadRight(30),
+                        wVar.XNLPVariable.Value, // Convex relaxation solution
+                        wVar.EvaluateTerm(), // True value based upon defining term.
                         deviation));
             }
 

@@ -60,10 +60,10 @@ namespace PimsGOalgorithm
                         // next candidate's LPs.
                         ObjCoefEdit objCoefEdit = new ObjCoefEdit(v.XNLPVar, 1);
                         lpUpdater.UpdateObjCoef(objCoefEdit);
-                        int gOptimalStatus = 0;
+                        int xpStatus = 0;
                         DateTime startTime;
                         DateTime stopTime;
-                        Double elapseTime;
+                        Double elapsedTime;
                         string method;
                         string errorString;
                         string solverStatusString;
@@ -83,15 +83,15 @@ namespace PimsGOalgorithm
                                 method = "b";
                             AlgorithmState.BndUpdLPCurrent++;
                             startTime = DateTime.Now;
-                            gOptimalStatus = XpressLibWrapper.XPRSminim(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, method);
+                            xpStatus = XpressLibWrapper.XPRSminim(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, method);
                             stopTime = DateTime.Now;
                             // DateTime ticks are 100 ns, so there are 1e7 per second. For example,
                             // 25,000,000 ticks gives 2.5 s.
-                            elapseTime = ((stopTime.Ticks - startTime.Ticks) / 1e7);
-                            if (gOptimalStatus != 0)
+                            elapsedTime = ((stopTime.Ticks - startTime.Ticks) / 1e7);
+                            if (xpStatus != 0)
                             {
                                 errorString = XpressLibWrapper.csXPRSgetlasterror(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr);
-                                AlgorithmState.LastLPSolverStatus = gOptimalStatus;   // BoundUpdate_AlgorithmState_LastLPSolverMessage
+                                AlgorithmState.LastLPSolverStatus = xpStatus;   // BoundUpdate_AlgorithmState_LastLPSolverMessage
                                 AlgorithmState.LastLPSolverMessage = errorString;      // BoundUpdate_LPSubproblemError
                                 logStream.WriteLine();
                                 logStream.WriteLine(string.Format(Strings.MinBoundUpdateError, errorString));// BoundUpdate_MinBoundUpdateError
@@ -147,7 +147,7 @@ namespace PimsGOalgorithm
                                     // growing at LP_SAMPLE_SIZE entries.
                                     if (singleBndUpdLPcounter < LP_SAMPLE_SIZE)
                                     {       // 20080419
-                                        singleBndUpdDuration.Add(elapseTime);
+                                        singleBndUpdDuration.Add(elapsedTime);
                                         singleBndUpdLPcounter++;
                                     }
                                     CnvxRlxLPDataMgr.XpressToXnlpAdapter.PutSolution();
@@ -229,16 +229,16 @@ namespace PimsGOalgorithm
                                 method = "b";
                             AlgorithmState.BndUpdLPCurrent++;
                             startTime = DateTime.Now;
-                            gOptimalStatus = XpressLibWrapper.XPRSmaxim(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, method);
+                            xpStatus = XpressLibWrapper.XPRSmaxim(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, method);
                             stopTime = DateTime.Now;
-                            elapseTime = ((stopTime.Ticks - startTime.Ticks) / 1e7);
+                            elapsedTime = ((stopTime.Ticks - startTime.Ticks) / 1e7);
                             // This mirrors the minimizing side. On an error here, any lower bound
                             // already tightened above stays in the entry, but the entry is not
                             // marked for update and is not applied to the relaxation.
-                            if (gOptimalStatus != 0)
+                            if (xpStatus != 0)
                             {
                                 errorString = XpressLibWrapper.csXPRSgetlasterror(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr);
-                                AlgorithmState.LastLPSolverStatus = gOptimalStatus;   // BoundUpdate_AlgorithmState_LastLPSolverMessage
+                                AlgorithmState.LastLPSolverStatus = xpStatus;   // BoundUpdate_AlgorithmState_LastLPSolverMessage
                                 AlgorithmState.LastLPSolverMessage = errorString;      // BoundUpdate_LPSubproblemError
                                 logStream.WriteLine();
                                 logStream.WriteLine(string.Format(Strings.MaxBoundUpdateLPSolveError, errorString));  // BoundUpdate_MaxBoundUpdateLPSolveError
@@ -286,7 +286,7 @@ namespace PimsGOalgorithm
                                     currObjValue = CnvxRlxLPDataMgr.XpressWrapper.CurrentObjValue;           // Optimal objective value of the LP
                                     if (singleBndUpdLPcounter < LP_SAMPLE_SIZE)
                                     {       // 20080419
-                                        singleBndUpdDuration.Add(elapseTime);
+                                        singleBndUpdDuration.Add(elapsedTime);
                                         singleBndUpdLPcounter++;
                                     }
                                     CnvxRlxLPDataMgr.XpressToXnlpAdapter.PutSolution();
@@ -444,23 +444,23 @@ namespace PimsGOalgorithm
 
                 // Load the appropriate candidate variables for lower bound min updates.  
                 // Note that this skips and leaves in auxiliary and non-candidate variables (e.g., reactions)
-                int listIdx = -1;
+                int minListIdx = -1;
                 bool minLPneeded = false;
                 foreach (BoundUpdateCandidateVarEntry v in ObjTermList)
                 {
                     if (v.IncludeInPass && !v.CandidatePinched)
                     {
-                        // listIdx moves only for entries that passed the same filter as when the
+                        // minListIdx moves only for entries that passed the same filter as when the
                         // list was built. It therefore points at this entry's own edit.
-                        listIdx++;
+                        minListIdx++;
                         if (v.UpdateBoundLoCurrPass)
                         {     
-                            ((ObjCoefEdit)objCoefEditList[listIdx]).NewObjCoeff = 1; // Only load candidate variables for lower bound analysis
+                            ((ObjCoefEdit)objCoefEditList[minListIdx]).NewObjCoeff = 1; // Only load candidate variables for lower bound analysis
                             minLPneeded = true;
                         }
                         else
                         {
-                            ((ObjCoefEdit)objCoefEditList[listIdx]).NewObjCoeff = 0; // Clear candidate variable, from earlier analysis, since don't need lower bound analysis
+                            ((ObjCoefEdit)objCoefEditList[minListIdx]).NewObjCoeff = 0; // Clear candidate variable, from earlier analysis, since don't need lower bound analysis
                         }
                     }
                 }
@@ -475,7 +475,7 @@ namespace PimsGOalgorithm
                 // an earlier screening call is cleared here.
                 lpUpdater.BatchUpdateObjCoef(objCoefEditList);
 
-                int gOptimalStatus = 0;        // Global Optimization Solver optimal status
+                int xpStatus = 0;        // Return code of the Xpress solve call
                 string method;
 
                 /* Min Update */
@@ -503,12 +503,12 @@ namespace PimsGOalgorithm
 
                 // The count is raised before the solve, so a failed solve still counts as one LP.
                 AlgorithmState.BndUpdLPCurrent++;
-                gOptimalStatus = XpressLibWrapper.XPRSminim(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, method);      // MINalgorithm_MinScreeningSolveLP
+                xpStatus = XpressLibWrapper.XPRSminim(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, method);      // MINalgorithm_MinScreeningSolveLP
 
-                if (gOptimalStatus != 0)
+                if (xpStatus != 0)
                 {
                     string errorString = XpressLibWrapper.csXPRSgetlasterror(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr);  // MINalgorithm_MinScreeningErrorMessage
-                    AlgorithmState.LastLPSolverStatus = gOptimalStatus;
+                    AlgorithmState.LastLPSolverStatus = xpStatus;
                     AlgorithmState.LastLPSolverMessage = errorString;   // BoundUpdate_LPSubproblemError
                     logStream.WriteLine();
                     logStream.WriteLine(string.Format(Strings.MinSumVariableBoundUpdate, errorString));
@@ -589,15 +589,15 @@ namespace PimsGOalgorithm
 
                 /* Max Update */
 
-                int listIdx2 = -1;
+                int maxListIdx = -1;
 
-                // Reuses the same edit list, with the same filter and order, so listIdx2 matches
+                // Reuses the same edit list, with the same filter and order, so maxListIdx matches
                 // the edits built above.
                 foreach (BoundUpdateCandidateVarEntry v in ObjTermList)
                 {
                     if (v.IncludeInPass && !v.CandidatePinched)
                     {
-                        listIdx2++;
+                        maxListIdx++;
 
                         // 1e20 is treated as an infinite upper bound, tested by exact equality.
                         // Such a candidate gets coefficient 0, so it is left out of the maximizing
@@ -605,11 +605,11 @@ namespace PimsGOalgorithm
                         if (v.UpdateBoundUpCurrPass &&   // MINalgorithm_BndUpCurrPassed
                             v.XNLPVar.BoundUpper != 1e20) // MINalgorithm_CandVarUpBoundCheck
                         {     // First and Last aux vars have upper bound of INFINITY, and can't be updated when upp bnd = inf
-                            ((ObjCoefEdit)objCoefEditList[listIdx2]).NewObjCoeff = 1;     // MINalgorithm_BoundStrength2LPsNeeded
+                            ((ObjCoefEdit)objCoefEditList[maxListIdx]).NewObjCoeff = 1;     // MINalgorithm_BoundStrength2LPsNeeded
                         }
                         else
                         {
-                            ((ObjCoefEdit)objCoefEditList[listIdx2]).NewObjCoeff = 0; // Clear candidate variable, from earlier analysis, since don't need upper bound analysis
+                            ((ObjCoefEdit)objCoefEditList[maxListIdx]).NewObjCoeff = 0; // Clear candidate variable, from earlier analysis, since don't need upper bound analysis
                         }
                     }
                 }
@@ -641,12 +641,12 @@ namespace PimsGOalgorithm
 
                 // As with the minimizing LP, the count is raised before the solve.
                 AlgorithmState.BndUpdLPCurrent++;
-                gOptimalStatus = XpressLibWrapper.XPRSmaxim(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, method);           // MINalgorithm_MaxScreeningSolveLP
+                xpStatus = XpressLibWrapper.XPRSmaxim(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, method);           // MINalgorithm_MaxScreeningSolveLP
 
-                if (gOptimalStatus != 0)
+                if (xpStatus != 0)
                 {
                     string errorString = XpressLibWrapper.csXPRSgetlasterror(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr);  // MINalgorithm_MaxScreeningErrorMessage
-                    AlgorithmState.LastLPSolverStatus = gOptimalStatus;   // BoundUpdate_AlgorithmState_LastLPSolverMessage
+                    AlgorithmState.LastLPSolverStatus = xpStatus;   // BoundUpdate_AlgorithmState_LastLPSolverMessage
                     AlgorithmState.LastLPSolverMessage = errorString;      // BoundUpdate_LPSubproblemError
 
                     logStream.WriteLine();
@@ -708,8 +708,8 @@ namespace PimsGOalgorithm
                         {
                             // Example: upper bound 50, LP value 49.99995, tol 0.0001. The
                             // difference of 0.00005 is within tol, so the upper pass is dropped.
-                            double sumMaxLPviol2 = v.BoundUpCurr - v.XNLPVar.Value;
-                            if (sumMaxLPviol2 <= AlgorithmControl.LPBoundViolationTol)
+                            double sumMaxLPviol = v.BoundUpCurr - v.XNLPVar.Value;
+                            if (sumMaxLPviol <= AlgorithmControl.LPBoundViolationTol)
                             { /* MINalgorithm_CandidateDropMaxScreenFromAnalysis */
                                 v.UpdateBoundUpCurrPass = false;
                                 AlgorithmState.BndUpdLPsRevised--;

@@ -123,8 +123,8 @@ namespace PimsGOalgorithm
             {
                 // RLT rows with a zero dual add nothing, so they are skipped. That also avoids
                 // creating table entries for their multiplier variables.
-                double d = rltRowInfo.RLTRow.DualValue;
-                if (d != 0)
+                double dual = rltRowInfo.RLTRow.DualValue;
+                if (dual != 0)
                 {
                     entry = (BndGradEntry)varBndGradientTable[rltRowInfo.QVarMult];
                     if (entry == null)
@@ -140,12 +140,12 @@ namespace PimsGOalgorithm
                     // original-model variable is mapped to its relaxation counterpart by index.
                     // Example: coefficients 2 and 3 at values 1 and 4, with rhs 10, give 2*1 + 3*4
                     // - 10 = 4.
-                    double rhsVal = -rltRowInfo.OrigRowRhs;
+                    double rowSlack = -rltRowInfo.OrigRowRhs;
                     IXLPNonZero xnlpNonzero = mtx.RowFrstNonZeroObject(rltRowInfo.OrigRow);
                     while (xnlpNonzero != null)
                     {
                         IXLPVariable var = ConvexRlxStructures.VarMapOrigToCnvxRlx[xnlpNonzero.VariablePtr.Index];
-                        rhsVal += xnlpNonzero.Coefficient * var.Value;
+                        rowSlack += xnlpNonzero.Coefficient * var.Value;
 
                         // The matrix walk is stateful: RowNextNonZeroObject continues from the
                         // last RowFrstNonZeroObject call. No other row walk may run inside this
@@ -159,19 +159,19 @@ namespace PimsGOalgorithm
                     {
                         UniqueBilinearity ub = rltRowInfo.NLBilinearity.UniqueParent.RelatedUniqueBilinearity;
                         IXLPVariable wVar = ub.TermWVariable.XNLPVariable;
-                        rhsVal += rltRowInfo.NLBilinearity.Coefficient * wVar.Value;
+                        rowSlack += rltRowInfo.NLBilinearity.Coefficient * wVar.Value;
                     }
 
                     // Adjust for factor flipping sign on constraint
-                    rhsVal *= rltRowInfo.OrigCoefFact;
+                    rowSlack *= rltRowInfo.OrigCoefFact;
 
                     // An RLT row multiplied by Q's lower bound feeds the lower-bound gradient with
                     // the slack negated. A row multiplied by the upper bound feeds the upper-bound
                     // gradient.
                     if (rltRowInfo.MultByQBndLo)
-                        entry.gradLoBnd += (-rhsVal) * d;
+                        entry.gradLoBnd += (-rowSlack) * dual;
                     else
-                        entry.gradUpBnd += rhsVal * d;
+                        entry.gradUpBnd += rowSlack * dual;
                 }
             }
 
@@ -260,9 +260,9 @@ namespace PimsGOalgorithm
                 logStream.WriteLine(Strings.VariablesNonzeroGradientNoActiveBound);
                 logStream.WriteLine();
                 enu.Reset();
-                // bFound starts true and turns false on any hit. When it stays true it means
-                // nothing was printed, and the "none found" line is written.
-                bool bFound = true;
+                // noneFound starts true and turns false on any hit. When it stays true nothing
+                // was printed, and the "none found" line is written.
+                bool noneFound = true;
                 while (enu.MoveNext())
                 {
                     entry = (BndGradEntry)enu.Value;
@@ -272,16 +272,16 @@ namespace PimsGOalgorithm
                     {
                         logStream.WriteLine(" " + string.Format(Strings.UpperBndGrad, ((IXLPVariable)enu.Key).Name, entry.gradUpBnd,
                             v.Value, v.BoundUpper));
-                        bFound = false;
+                        noneFound = false;
                     }
                     if ((entry.gradLoBnd > 0) && (!CRVarLowerBoundActive(v)))
                     {
                         logStream.WriteLine(" " + string.Format(Strings.LowerBndGrad, ((IXLPVariable)enu.Key).Name, entry.gradLoBnd,
                             v.Value, v.BoundLower));
-                        bFound = false;
+                        noneFound = false;
                     }
                 }
-                if (bFound)
+                if (noneFound)
                     logStream.WriteLine("... " + Strings.NoneFound + " ...");
                 logStream.WriteLine();
             }
@@ -423,8 +423,8 @@ namespace PimsGOalgorithm
 
             logStream.WriteLine(Strings.RLTActivitySummary);
             logStream.WriteLine();
-            int xCount = 0;
-            int qCount = 0;
+            int collateralLinearCount = 0;
+            int origNonlinearCount = 0;
 
             foreach (ConvexRlxStructures.RLTrowInfo rltRowInfo in ConvexRlxStructures.RLTRowInfoList)
             {
@@ -434,21 +434,21 @@ namespace PimsGOalgorithm
                 }
                 else
                 {
-                    double d = rltRowInfo.RLTRow.DualValue;
+                    double dual = rltRowInfo.RLTRow.DualValue;
                     // Duals within 1e-9 of zero count as inactive here. This threshold applies
                     // only to this log.
-                    if (System.Math.Abs(d) < 1e-09)
-                        d = 0;
+                    if (System.Math.Abs(dual) < 1e-09)
+                        dual = 0;
 
                     logStream.Write("  " + rltRowInfo.RLTRow.Name + " ");
                     if (rltRowInfo.RLTType == ConvexRlxStructures.RLTRowType.rltOrigNonlinear)
                     {
                         logStream.Write(Strings.TypeOrigNonlinear);
-                        if (d != 0)
+                        if (dual != 0)
                         {
-                            // The unrounded dual is printed, not d.
+                            // The unrounded RLTRow.DualValue is printed, not dual.
                             logStream.WriteLine(string.Format(Strings.ActiveConstraint, rltRowInfo.RLTRow.DualValue));
-                            qCount++;
+                            origNonlinearCount++;
                         }
                         else
                             logStream.WriteLine(Strings.Inactive);
@@ -456,10 +456,10 @@ namespace PimsGOalgorithm
                     else
                     {
                         logStream.Write(Strings.TypeCollateralLinear);
-                        if (d != 0)
+                        if (dual != 0)
                         {
                             logStream.WriteLine(string.Format(Strings.ActiveConstraint, rltRowInfo.RLTRow.DualValue));
-                            xCount++;
+                            collateralLinearCount++;
                         }
                         else
                             logStream.WriteLine(Strings.Inactive);
@@ -468,12 +468,12 @@ namespace PimsGOalgorithm
             }
 
             logStream.WriteLine();
-            logStream.WriteLine("  " + string.Format(Strings.ActiveCount,qCount,xCount));
+            logStream.WriteLine("  " + string.Format(Strings.ActiveCount,origNonlinearCount,collateralLinearCount));
             logStream.WriteLine();
         }
         /// <summary>
-        /// Reports the ActiveCR flag, not the dual. qCount counts original rows and xCount counts
-        /// collateral linear rows, the same as in DumpRLTStatus.
+        /// Reports the ActiveCR flag, not the dual. origNonlinearCount counts original rows and
+        /// collateralLinearCount counts collateral linear rows, the same as in DumpRLTStatus.
         /// </summary>
         protected void DumpRLTStatus2()
         {
@@ -482,8 +482,8 @@ namespace PimsGOalgorithm
 
             logStream.WriteLine(Strings.RLTDeactivationReactivationSummary);
             logStream.WriteLine();
-            int xCount = 0;
-            int qCount = 0;
+            int collateralLinearCount = 0;
+            int origNonlinearCount = 0;
 
             foreach (ConvexRlxStructures.RLTrowInfo rltRowInfo in ConvexRlxStructures.RLTRowInfoList)
             {
@@ -494,7 +494,7 @@ namespace PimsGOalgorithm
                     if (rltRowInfo.ActiveCR == true)
                     {
                         logStream.WriteLine(Strings.ActiveConstraint);
-                        qCount++;
+                        origNonlinearCount++;
                     }
                     else
                         logStream.WriteLine(Strings.Inactive);
@@ -505,7 +505,7 @@ namespace PimsGOalgorithm
                     if (rltRowInfo.ActiveCR == true)
                     {
                         logStream.WriteLine(Strings.ActiveConstraint);
-                        xCount++;
+                        collateralLinearCount++;
                     }
                     else
                         logStream.WriteLine(Strings.Inactive);
@@ -513,7 +513,7 @@ namespace PimsGOalgorithm
             }
 
             logStream.WriteLine();
-            logStream.WriteLine("  " + string.Format(Strings.ActiveCount, qCount, xCount));
+            logStream.WriteLine("  " + string.Format(Strings.ActiveCount, origNonlinearCount, collateralLinearCount));
             logStream.WriteLine();
         }
 
@@ -593,30 +593,30 @@ namespace PimsGOalgorithm
                 }
 
                 // Facet Edits
-                ArrayList outerList = (ArrayList)ConvexRlxStructures.VariableToWVarListTable[tmpEntry.XNLPVar];
+                ArrayList wVarList = (ArrayList)ConvexRlxStructures.VariableToWVarListTable[tmpEntry.XNLPVar];
                 // Facet conditions of every W term using this variable are re-checked against the
                 // new bounds.
-                if (outerList != null)
-                    foreach (WVariable w in outerList)
+                if (wVarList != null)
+                    foreach (WVariable w in wVarList)
                         w.CheckFacetConditions(logStream);
 
                 // Matrix Edits
-                ArrayList innerList = (ArrayList)ConvexRlxStructures.VariableToMatrixUpdateTable[tmpEntry.XNLPVar];
+                ArrayList matrixUpdateList = (ArrayList)ConvexRlxStructures.VariableToMatrixUpdateTable[tmpEntry.XNLPVar];
                 // The inactive updates are refreshed first, then the active ones are refreshed and
                 // applied. Active updates call UpdateWithValue even if the first loop reached
                 // them.
-                if (innerList != null)
+                if (matrixUpdateList != null)
                 {
                     // Update internal values
-                    foreach (IMatrixValueUpdate obj in innerList)
-                        if (obj.Active == false)
-                            obj.UpdateWithValue(); // may already have been updated
+                    foreach (IMatrixValueUpdate valUpdate in matrixUpdateList)
+                        if (valUpdate.Active == false)
+                            valUpdate.UpdateWithValue(); // may already have been updated
                     // Force changes
-                    foreach (IMatrixValueUpdate obj in innerList)
-                        if (obj.Active == true)
+                    foreach (IMatrixValueUpdate valUpdate in matrixUpdateList)
+                        if (valUpdate.Active == true)
                         {
-                            obj.UpdateWithValue(); // may already have been updated
-                            IMatrixEdit med = obj.GetEditObject();
+                            valUpdate.UpdateWithValue(); // may already have been updated
+                            IMatrixEdit med = valUpdate.GetEditObject();
                             if (AlgorithmControl.LogBoundUpdateMatrixEdits)
                                 med.LogEdit(logStream);
                             med.ApplyEdit(lpUpdater);
@@ -626,7 +626,7 @@ namespace PimsGOalgorithm
 
             int countLoBndUpdate = 0;
             int countUpBndUpdate = 0;
-            int tmpTotal = AlgBoundUpdData.QualTableauBndUpdList.Count;
+            int qualEntryCount = AlgBoundUpdData.QualTableauBndUpdList.Count;
 
             logStream.WriteLine();
             logStream.WriteLine(" "+Strings.QualityBoundUpdateFromTablueaSummary);
@@ -655,12 +655,12 @@ namespace PimsGOalgorithm
             }
             // Integer percent, truncated and guarded against an empty list. For example, 2 of 3
             // gives 66.
-            int pctLB = tmpTotal > 0 ? countLoBndUpdate * 100 / tmpTotal : 0;
-            int pctUB = tmpTotal > 0 ? countUpBndUpdate * 100 / tmpTotal : 0;
+            int pctLB = qualEntryCount > 0 ? countLoBndUpdate * 100 / qualEntryCount : 0;
+            int pctUB = qualEntryCount > 0 ? countUpBndUpdate * 100 / qualEntryCount : 0;
 
             logStream.WriteLine(string.Format(Strings.UpdatedBoundStats,
-                countLoBndUpdate,tmpTotal,pctLB,
-                countUpBndUpdate,tmpTotal,pctUB));
+                countLoBndUpdate,qualEntryCount,pctLB,
+                countUpBndUpdate,qualEntryCount,pctUB));
             logStream.WriteLine();
         }
 
