@@ -395,7 +395,7 @@ namespace PimsGOalgorithm
             LoadInitializeConvexRelaxationLP();        // Reloads convex relaxation, then adds the previously updated variable bounds.
             ApplyActiveBoundUpdateRLTConstraintSetToCR();
 
-            IXLPVariable boundObjVar = ((IXLPMgrLP)cnvxRlxStructures.ConvexRelaxationXNLP).ObjectiveVar;
+            IXLPVariable boundObjVar = cnvxRlxStructures.ConvexRelaxationXNLP.ObjectiveVar;
             ObjCoefEdit objCoefEdit = new ObjCoefEdit(boundObjVar, 0);
             lpUpdater.UpdateObjCoef(objCoefEdit);
         }  // End of ReloadConvexRelaxtionBoundUpdateLP();

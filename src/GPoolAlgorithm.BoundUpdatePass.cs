@@ -133,8 +133,7 @@ namespace PimsGOalgorithm
                         varBndGradientTable.Add(rltRowInfo.QVarMult, entry);
                     }
 
-                    IXLPMatrix mtx = ((IXLPMgrLP)
-                        ConvexRlxStructures.OrigNLPStructures.XNLPSourceProblem).IMatrix;
+                    IXLPMatrix mtx = ConvexRlxStructures.OrigNLPStructures.XNLPSourceProblem.IMatrix;
                     // This recomputes the original row's slack at the current relaxation point:
                     // the sum of coefficient times value, minus the right-hand side. Each
                     // original-model variable is mapped to its relaxation counterpart by index.
@@ -270,13 +269,13 @@ namespace PimsGOalgorithm
                     IXLPVariable v = (IXLPVariable)enu.Key;
                     if ((entry.gradUpBnd > 0) && (!CRVarUpperBoundActive(v)))
                     {
-                        logStream.WriteLine(" " + string.Format(Strings.UpperBndGrad, ((IXLPVariable)enu.Key).Name, entry.gradUpBnd,
+                        logStream.WriteLine(" " + string.Format(Strings.UpperBndGrad, v.Name, entry.gradUpBnd,
                             v.Value, v.BoundUpper));
                         noneFound = false;
                     }
                     if ((entry.gradLoBnd > 0) && (!CRVarLowerBoundActive(v)))
                     {
-                        logStream.WriteLine(" " + string.Format(Strings.LowerBndGrad, ((IXLPVariable)enu.Key).Name, entry.gradLoBnd,
+                        logStream.WriteLine(" " + string.Format(Strings.LowerBndGrad, v.Name, entry.gradLoBnd,
                             v.Value, v.BoundLower));
                         noneFound = false;
                     }
@@ -326,8 +325,7 @@ namespace PimsGOalgorithm
                     // Assigning through the indexer adds or overwrites the entry. Add would throw
                     // on a variable that is already present.
                     candVarActiveRLTList[rltRowInfo.QVarMult] = rltRowInfo.QVarMult;
-                    IXLPMatrix mtx = ((IXLPMgrLP)
-                        ConvexRlxStructures.OrigNLPStructures.XNLPSourceProblem).IMatrix;
+                    IXLPMatrix mtx = ConvexRlxStructures.OrigNLPStructures.XNLPSourceProblem.IMatrix;
                     IXLPNonZero xnlpNonzero = mtx.RowFrstNonZeroObject(rltRowInfo.OrigRow);
                     while (xnlpNonzero != null)
                     {
