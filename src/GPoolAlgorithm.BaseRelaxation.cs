@@ -76,7 +76,6 @@ namespace PimsGOalgorithm
             }
 
             // Set the solution method for the LP optimization.
-            xpStatus = 0;
             // The limit grows with model size but never drops below 100. For example, 40 equations
             // gives Math.Max(100, 200) = 200 and 12 equations gives 100.
             maxIter = Math.Max(100, 5 * this.ConvexRlxStructures.ConvexRelaxationXNLP.NumEquations);
@@ -296,13 +295,12 @@ namespace PimsGOalgorithm
                             logStream.WriteLine();
 
                             // Update bound on Objective variable
-                            double objFcnVarDecr = AlgorithmControl.LPBoundUpdateObjRelaxFactor;
                             // The relaxation factor is subtracted before the minimum is compared,
                             // and Math.Max keeps the stored bound from ever decreasing. For
                             // example, with a stored value of 10, objValue 12 and factor 0.5, the
                             // result is 11.5 and the bound is raised. With objValue 10.3 the
                             // result is 9.8, Math.Max keeps 10, and nothing is applied.
-                            objValue = Math.Max(AlgorithmState.ConvexRlxMinObjectiveValue, objValue - objFcnVarDecr);
+                            objValue = Math.Max(AlgorithmState.ConvexRlxMinObjectiveValue, objValue - AlgorithmControl.LPBoundUpdateObjRelaxFactor);
                             // The lower bound is pushed to the LP only on a strict increase, which
                             // avoids a matrix update when nothing changed.
                             if (objValue > AlgorithmState.ConvexRlxMinObjectiveValue)
@@ -504,9 +502,7 @@ namespace PimsGOalgorithm
             wCompareList.Sort();
             wCompareList.Reverse();
 
-            int limit = wCompareList.Count;
-
-            for (int i = 0; i < limit; i++)
+            for (int i = 0; i < wCompareList.Count; i++)
             {
                 WVariable wVar = (WVariable)wCompareList[i];
                 double deviation = wVar.RelativeAbsDeviation;

@@ -60,7 +60,7 @@ namespace PimsGOalgorithm
                         // next candidate's LPs.
                         ObjCoefEdit objCoefEdit = new ObjCoefEdit(v.XNLPVar, 1);
                         lpUpdater.UpdateObjCoef(objCoefEdit);
-                        int xpStatus = 0;
+                        int xpStatus;
                         DateTime startTime;
                         DateTime stopTime;
                         Double elapsedTime;
@@ -69,7 +69,6 @@ namespace PimsGOalgorithm
                         string solverStatusString;
                         double currObjValue;
                         double deltaBound;
-                        double boundOptTol;
                         // Update LoCurr using minimization for all candidate variables except variables that have a lower bound of zero
                         if (v.UpdateBoundLoCurrPass && v.BoundLoCurr != 0)
                         {      // NOTE: LoBnds = 0 could exist and not be zero
@@ -179,13 +178,12 @@ namespace PimsGOalgorithm
                                         }
                                         currObjValue = v.BoundUpCurr;
                                     }
-                                    boundOptTol = AlgorithmControl.LPBoundUpdateObjRelaxFactor;
                                     // The optimum is relaxed down by LPBoundUpdateObjRelaxFactor,
                                     // and Max keeps the bound from ever moving down. Example:
                                     // bound 2, optimum 5, factor 0.01 gives a new bound of 4.99.
                                     // With an optimum of 2.005 the result 1.995 loses to 2, so the
                                     // bound stays 2.
-                                    v.BoundLoCurr = Math.Max(v.BoundLoCurr, (currObjValue - boundOptTol));
+                                    v.BoundLoCurr = Math.Max(v.BoundLoCurr, (currObjValue - AlgorithmControl.LPBoundUpdateObjRelaxFactor));
                                     logStream.WriteLine(v.XNLPVar.Name + " - Minimizing LP Optimal = " + currObjValue + " Delta BoundLo = " + v.BoundLoDelta);
 
                                     // Runs only after PutSolution has stored the LP solution, so
@@ -316,11 +314,10 @@ namespace PimsGOalgorithm
                                         }
                                         currObjValue = v.BoundLoCurr;
                                     }
-                                    boundOptTol = AlgorithmControl.LPBoundUpdateObjRelaxFactor;
                                     // The optimum is relaxed up by LPBoundUpdateObjRelaxFactor,
                                     // and Min keeps the bound from ever moving up. Example: bound
                                     // 100, optimum 80, factor 0.01 gives a new bound of 80.01.
-                                    v.BoundUpCurr = Math.Min(v.BoundUpCurr, (currObjValue + boundOptTol));
+                                    v.BoundUpCurr = Math.Min(v.BoundUpCurr, (currObjValue + AlgorithmControl.LPBoundUpdateObjRelaxFactor));
                                     logStream.WriteLine(string.Format(Strings.MaxLPOpt, v.XNLPVar.Name, currObjValue.ToString(), v.BoundUpDelta.ToString()));  // BoundUpdate_StepMaxLPOpt
 
                                     ExcludeCandidateVarsWithBndUpdLPActiveBounds();      // Part of BndUpdateMinLP update: xUpper + xLower = 0.0  
@@ -432,8 +429,7 @@ namespace PimsGOalgorithm
                     // each entry's edit.
                     if (v.IncludeInPass && !v.CandidatePinched)
                     {
-                        ObjCoefEdit tempObjCoefEdit = new ObjCoefEdit(v.XNLPVar, 1);
-                        objCoefEditList.Add(tempObjCoefEdit);
+                        objCoefEditList.Add(new ObjCoefEdit(v.XNLPVar, 1));
                     }
                 }
 
@@ -475,7 +471,7 @@ namespace PimsGOalgorithm
                 // an earlier screening call is cleared here.
                 lpUpdater.BatchUpdateObjCoef(objCoefEditList);
 
-                int xpStatus = 0;        // Return code of the Xpress solve call
+                int xpStatus;        // Return code of the Xpress solve call
                 string method;
 
                 /* Min Update */

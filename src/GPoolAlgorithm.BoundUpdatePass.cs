@@ -817,19 +817,16 @@ namespace PimsGOalgorithm
 
                     if (algProgress != null)
                     {
-                        string s = "Current Pass #" + algState.CurrentBoundMinMaxPass +
+                        algProgress.SetStatusMessage("Current Pass #" + algState.CurrentBoundMinMaxPass +
                             " ... Bound Candidate (" + AlgorithmState.CurrIdxVarInBoundUpdateList
                             + "/" + iCandCount + ") ... LP ("
                             + AlgorithmState.BndUpdLPCurrent + "/"
                             + AlgorithmState.BndUpdLPsRevised + "/"
-                            + AlgorithmState.BndUpdLPsInitial + ")";
-
-                        algProgress.SetStatusMessage(s);
+                            + AlgorithmState.BndUpdLPsInitial + ")");
                     }
 
-                    int lpStatus = 0;
                     // Perform update
-                    lpStatus = StepCandidateVariable();// trap is handled in function
+                    StepCandidateVariable();// trap is handled in function
 
                     if (algProgress != null) // updated with each update or screen call
                         algProgress.SetBndUpdProgressValue(AlgorithmState.BndUpdPctLPsCompleted);
