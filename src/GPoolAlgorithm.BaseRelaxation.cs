@@ -82,17 +82,17 @@ namespace PimsGOalgorithm
 
             // These three integer controls are set on every call, so the maximization and the
             // optional minimization below both run with the same limits.
-            XpressLibWrapper.XPRSsetintcontrol(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, 8020, 0);
-            XpressLibWrapper.XPRSsetintcontrol(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, 8007, maxIter);
+            XpressLibWrapper.XPRSsetintcontrol(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, XpressLibWrapper.XPRS_MAXTIME, 0);
+            XpressLibWrapper.XPRSsetintcontrol(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, XPRS_LPITERLIMIT, maxIter);
             XpressLibWrapper.XPRSsetintcontrol(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, 8044, 1);
 
             // Any value other than 1 or 2, including 0 or out-of-range settings, falls through to
             // the "b" method.
-            if (AlgorithmControl.LPAlgorithmBaseCR == 1)
+            if (AlgorithmControl.LPAlgorithmBaseCR == (int)PimsLpMatrix.eSltnAlg.Primal)
             {
                 solveMethod = "p";
             }
-            else if (AlgorithmControl.LPAlgorithmBaseCR == 2)
+            else if (AlgorithmControl.LPAlgorithmBaseCR == (int)PimsLpMatrix.eSltnAlg.Dual)
             {
                 solveMethod = "d";
             }
@@ -130,7 +130,7 @@ namespace PimsGOalgorithm
                 AlgorithmState.LastLPSolverMessage = "Normal Completion";
 
                 int solnStatus;
-                PimsGOSolvers.XpressLibWrapper.XPRSgetintattrib(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, 1010, out solnStatus);
+                PimsGOSolvers.XpressLibWrapper.XPRSgetintattrib(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, XpressLibWrapper.XPRS_LPSTATUS, out solnStatus);
                 AlgorithmState.LastLPSolutionStatus = solnStatus;
                 string messg;
 
@@ -139,13 +139,13 @@ namespace PimsGOalgorithm
                 // objective value from an earlier solve in place.
                 switch (solnStatus)
                 {
-                    case 2:
+                    case XPRDLL.XPRS_LP_INFEAS:
                         messg = "Infeasible";
                         // For infeasible and unbounded results the problem is written out so the
                         // failing model can be inspected. The solve itself is not retried.
                         PimsGOSolvers.XpressLibWrapper.XPRSwriteprob(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, "", "lp");
                         break;
-                    case 5:
+                    case XPRDLL.XPRS_LP_UNBOUNDED:
                         messg = "Unbounded";
                         PimsGOSolvers.XpressLibWrapper.XPRSwriteprob(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, "", "lp");
                         break;
@@ -153,18 +153,18 @@ namespace PimsGOalgorithm
                         // This case corresponds to IsIterationLimitReached in OsiClpSolverInterface
                         messg = "Iteration Limit";
                         break;
-                    case 4:
+                    case XPRDLL.XPRS_LP_UNFINISHED:
                         messg = "Unfinished";
                         // Unfinished is the only non-optimal status that gets a postsolve before
                         // the method continues.
                         PimsGOSolvers.XpressLibWrapper.XPRSpostsolve(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr);
                         break;
-                    case 3:
+                    case XPRDLL.XPRS_LP_CUTOFF:
                         // This case corresponds to IsAbandoned in OsiClpSolverInterface
                         messg = "Cutoff";
                         break;
 
-                    case 1:
+                    case XPRDLL.XPRS_LP_OPTIMAL:
                         messg = "LP Optimal";
                         // The optimal branch sets its own status string here, because the
                         // non-optimal block below is skipped when the status is 1.
@@ -219,7 +219,7 @@ namespace PimsGOalgorithm
                 // A non-optimal status string overwrites the one from any earlier solve, so
                 // LastLPSolutionStatusString always describes this maximization until the
                 // minimization runs.
-                if (solnStatus != 1)
+                if (solnStatus != XPRDLL.XPRS_LP_OPTIMAL)
                 {
                     AlgorithmState.LastLPSolutionStatusString = messg;
                     logStream.WriteLine();
@@ -256,17 +256,17 @@ namespace PimsGOalgorithm
                     AlgorithmState.LastLPSolverMessage = "Normal Completion";
 
                     int solnStatus;
-                    PimsGOSolvers.XpressLibWrapper.XPRSgetintattrib(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, 1010, out solnStatus);
+                    PimsGOSolvers.XpressLibWrapper.XPRSgetintattrib(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, XpressLibWrapper.XPRS_LPSTATUS, out solnStatus);
                     AlgorithmState.LastLPSolutionStatus = solnStatus;
                     string messg;
 
                     switch (solnStatus)
                     {
-                        case 2:
+                        case XPRDLL.XPRS_LP_INFEAS:
                             messg = "Infeasible";
                             PimsGOSolvers.XpressLibWrapper.XPRSwriteprob(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, "", "lp");
                             break;
-                        case 5:
+                        case XPRDLL.XPRS_LP_UNBOUNDED:
                             messg = "Unbounded";
                             PimsGOSolvers.XpressLibWrapper.XPRSwriteprob(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, "", "lp");
                             break;
@@ -274,15 +274,15 @@ namespace PimsGOalgorithm
                             // This case corresponds to IsIterationLimitReached in OsiClpSolverInterface
                             messg = "Iteration Limit";
                             break;
-                        case 4:
+                        case XPRDLL.XPRS_LP_UNFINISHED:
                             messg = "Unfinished";
                             PimsGOSolvers.XpressLibWrapper.XPRSpostsolve(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr);
                             break;
-                        case 3:
+                        case XPRDLL.XPRS_LP_CUTOFF:
                             // This case corresponds to IsAbandoned in OsiClpSolverInterface
                             messg = "Cutoff";
                             break;
-                        case 1:
+                        case XPRDLL.XPRS_LP_OPTIMAL:
                             messg = "LP Optimal";
                             AlgorithmState.LastLPSolutionStatusString = messg;
 
@@ -315,7 +315,7 @@ namespace PimsGOalgorithm
                             break;
                     }
 
-                    if (solnStatus != 1)
+                    if (solnStatus != XPRDLL.XPRS_LP_OPTIMAL)
                     {
                         AlgorithmState.LastLPSolutionStatusString = messg;
                         logStream.WriteLine();
@@ -750,7 +750,7 @@ namespace PimsGOalgorithm
                         endTimeCR = System.DateTime.Now;
                         // One DateTime tick is 100 ns, so dividing by 10,000,000 gives seconds.
                         // For example, 25,000,000 ticks is 2.5 s.
-                        this.lastCRSolveDuration = (endTimeCR.Ticks - startTime.Ticks) / 10000000.0;
+                        this.lastCRSolveDuration = (endTimeCR.Ticks - startTime.Ticks) / (double)TICKS_PER_SEC;
                     }
 
                     AlgorithmState.SolvingCnvxRlxAfterThisPass = false;
@@ -824,7 +824,7 @@ namespace PimsGOalgorithm
                     if (AlgorithmControl.TimingsLevel > 0)
                     {
                         endTimeCR = System.DateTime.Now;
-                        this.lastCRSolveDuration = (endTimeCR.Ticks - startTime.Ticks) / 10000000.0;
+                        this.lastCRSolveDuration = (endTimeCR.Ticks - startTime.Ticks) / (double)TICKS_PER_SEC;
                     }
 
                     // Compute the w deviations measures and update candidate var list.
@@ -872,7 +872,7 @@ namespace PimsGOalgorithm
                     if (AlgorithmControl.TimingsLevel > 0)
                     {
                         endTimeNLP = System.DateTime.Now;
-                        this.lastNLPSolveDuration = (endTimeNLP.Ticks - startTime.Ticks) / 10000000.0;
+                        this.lastNLPSolveDuration = (endTimeNLP.Ticks - startTime.Ticks) / (double)TICKS_PER_SEC;
                     }
 
                     if (algProgress != null)
@@ -964,7 +964,7 @@ namespace PimsGOalgorithm
 
                 // A row with a non-zero dual is switched on. This step never switches a row off,
                 // so apart from the first rule the activity set only grows.
-                if (!info.ActiveBndUpd && Math.Abs(info.RLTRow.DualValue) > 1e-9)
+                if (!info.ActiveBndUpd && Math.Abs(info.RLTRow.DualValue) > RLT_ZERO_DUAL_TOL)
                 {
                     info.ActiveBndUpd = true;
                 }

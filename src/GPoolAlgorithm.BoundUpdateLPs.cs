@@ -86,7 +86,7 @@ namespace PimsGOalgorithm
                             stopTime = DateTime.Now;
                             // DateTime ticks are 100 ns, so there are 1e7 per second. For example,
                             // 25,000,000 ticks gives 2.5 s.
-                            elapsedTime = ((stopTime.Ticks - startTime.Ticks) / 1e7);
+                            elapsedTime = ((stopTime.Ticks - startTime.Ticks) / (double)TICKS_PER_SEC);
                             if (xpStatus != 0)
                             {
                                 errorString = XpressLibWrapper.csXPRSgetlasterror(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr);
@@ -229,7 +229,7 @@ namespace PimsGOalgorithm
                             startTime = DateTime.Now;
                             xpStatus = XpressLibWrapper.XPRSmaxim(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, method);
                             stopTime = DateTime.Now;
-                            elapsedTime = ((stopTime.Ticks - startTime.Ticks) / 1e7);
+                            elapsedTime = ((stopTime.Ticks - startTime.Ticks) / (double)TICKS_PER_SEC);
                             // This mirrors the minimizing side. On an error here, any lower bound
                             // already tightened above stays in the entry, but the entry is not
                             // marked for update and is not applied to the relaxation.

@@ -848,7 +848,7 @@ namespace PimsGOalgorithm
                     dt1 = System.DateTime.Now;
                     // DateTime ticks are 100 ns, so dividing by 1e7 gives seconds. For example,
                     // 25,000,000 ticks is 2.5 s.
-                    duration = (dt1.Ticks - dt0.Ticks) / 1e7;
+                    duration = (dt1.Ticks - dt0.Ticks) / (double)TICKS_PER_SEC;
                     lastSingelBndUpdSolveDuration = duration;
                     // The cumulative totals only grow when timings are enabled.
                     totalAlgPassDuration += duration;
