@@ -20,7 +20,7 @@ namespace PimsGOalgorithm
         {
             // Updates the info (pinched, includeInPass, bound etc) that gets used for the candidate variable currently being worked on for 
             //  analysis to determine whether bounds can be updated (for screening or lb/ub)
-            BoundUpdateCandidateVarEntry v = (BoundUpdateCandidateVarEntry)AlgBoundUpdData.ActiveBoundUpdCandidateList[AlgorithmState.CurrIdxVarInBoundUpdateList - 1];   // BoundUpdate_LPSubproblem_Methods
+            BoundUpdateCandidateVarEntry v = (BoundUpdateCandidateVarEntry)AlgBoundUpdData.ActiveBoundUpdCandidateList[AlgorithmState.CurrIdxVarInBoundUpdateList - 1];
             AlgorithmState.LastLPSolverStatus = 0;      // Default value
 
             // Message that we can't tighten bounds on this variable because it has been pinched (UB = LB)
@@ -28,13 +28,13 @@ namespace PimsGOalgorithm
             {
                 v.BoundLoCurr = v.BoundLoCurr;
                 v.BoundUpCurr = v.BoundUpCurr;
-                logStream.WriteLine(String.Format(Strings.CandVarPinched, AlgorithmState.CurrIdxVarInBoundUpdateList.ToString(), v.XNLPVar.Name, v.BoundUpCurr));   // BoundUpdate_CandidatePinched_Message
+                logStream.WriteLine(String.Format(Strings.CandVarPinched, AlgorithmState.CurrIdxVarInBoundUpdateList.ToString(), v.XNLPVar.Name, v.BoundUpCurr));
             }
             else if (!v.IncludeInPass)        // 20080103
             {
                 v.BoundLoCurr = v.BoundLoCurr;
                 v.BoundUpCurr = v.BoundUpCurr;
-                logStream.WriteLine(String.Format(Strings.CandVarExcludedFromPass, AlgorithmState.CurrIdxVarInBoundUpdateList.ToString(), v.XNLPVar.Name));   // BoundUpdate_IncludeInPassError
+                logStream.WriteLine(String.Format(Strings.CandVarExcludedFromPass, AlgorithmState.CurrIdxVarInBoundUpdateList.ToString(), v.XNLPVar.Name));
             }
             else
             {
@@ -72,8 +72,8 @@ namespace PimsGOalgorithm
                         // Update LoCurr using minimization for all candidate variables except variables that have a lower bound of zero
                         if (v.UpdateBoundLoCurrPass && v.BoundLoCurr != 0)
                         {      // NOTE: LoBnds = 0 could exist and not be zero
-                            logStream.WriteLine(String.Format(Strings.MinCandVar, AlgorithmState.CurrIdxVarInBoundUpdateList.ToString(), v.XNLPVar.Name));   // BoundUpdate_SolveLPSubproblemMin
-                            CnvxRlxLPDataMgr.XpressWrapper.MessageToLogFile(String.Format(Strings.MinCandVar, AlgorithmState.CurrIdxVarInBoundUpdateList.ToString(), v.XNLPVar.Name));   // BoundUpdate_SolveLPSubproblemMin
+                            logStream.WriteLine(String.Format(Strings.MinCandVar, AlgorithmState.CurrIdxVarInBoundUpdateList.ToString(), v.XNLPVar.Name));
+                            CnvxRlxLPDataMgr.XpressWrapper.MessageToLogFile(String.Format(Strings.MinCandVar, AlgorithmState.CurrIdxVarInBoundUpdateList.ToString(), v.XNLPVar.Name));
                             if (AlgorithmControl.LPAlgorithmBoundUpdates == (int)GPoolAlgorithmControl.eLPAlgorithmBoundUpdates.Primal)
                                 method = "p";
                             else if (AlgorithmControl.LPAlgorithmBoundUpdates == (int)GPoolAlgorithmControl.eLPAlgorithmBoundUpdates.Dual)
@@ -90,19 +90,19 @@ namespace PimsGOalgorithm
                             if (xpStatus != 0)
                             {
                                 errorString = XpressLibWrapper.csXPRSgetlasterror(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr);
-                                AlgorithmState.LastLPSolverStatus = xpStatus;   // BoundUpdate_AlgorithmState_LastLPSolverMessage
-                                AlgorithmState.LastLPSolverMessage = errorString;      // BoundUpdate_LPSubproblemError
+                                AlgorithmState.LastLPSolverStatus = xpStatus;
+                                AlgorithmState.LastLPSolverMessage = errorString;
                                 logStream.WriteLine();
-                                logStream.WriteLine(string.Format(Strings.MinBoundUpdateError, errorString));// BoundUpdate_MinBoundUpdateError
+                                logStream.WriteLine(string.Format(Strings.MinBoundUpdateError, errorString));
                                 logStream.WriteLine();
                                 // SevereErrLPReloadCnt is set back to 0 after any solve that
                                 // returns status 0. Above 5, the step gives up with -1. Otherwise
                                 // the relaxation is reloaded and the caller gets 1. In both cases
                                 // this candidate's bounds are left unchanged.
-                                if (AlgorithmState.SevereErrLPReloadCnt > 5)       // BoundUpdates_SevereErrorInNaN
+                                if (AlgorithmState.SevereErrLPReloadCnt > 5)
                                 {
                                     logStream.WriteLine();
-                                    logStream.WriteLine(Strings.SevereLPError);    // BoundsUpdate_LPSolverErrorInBndUpd
+                                    logStream.WriteLine(Strings.SevereLPError);
                                     logStream.WriteLine();
                                     return -1;
                                 }
@@ -118,27 +118,27 @@ namespace PimsGOalgorithm
                             // itself reached an optimum. Only XPRS_LP_OPTIMAL leads to a bound
                             // change.
                             XpressLibWrapper.XPRSgetintattrib(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, XpressLibWrapper.XPRS_LPSTATUS, out minLPstatus);
-                            AlgorithmState.LastLPSolutionStatus = minLPstatus;   // BoundUpdate_AlgorithmState_LastLPSolutionStatus
+                            AlgorithmState.LastLPSolutionStatus = minLPstatus;
                             v.LPStatusBoundLo = minLPstatus;
                             switch (minLPstatus)
                             {
                                 case XPRDLL.XPRS_LP_INFEAS:
-                                    solverStatusString = "Infeasible"; // BoundUpdate_SolutionStatus_Infeasible
+                                    solverStatusString = "Infeasible";
                                     XpressLibWrapper.XPRSwriteprob(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, "", "lp");
                                     break;
                                 case XPRDLL.XPRS_LP_UNBOUNDED:
-                                    solverStatusString = "Unbounded";  // BoundUpdate_SolutionStatus_Unbounded
+                                    solverStatusString = "Unbounded";
                                     break;
                                 case 8161:
-                                    solverStatusString = "Iteration Limit";    // BoundUpdate_SolutionStatus_IterationLimit
+                                    solverStatusString = "Iteration Limit";
                                     break;
                                 case XPRDLL.XPRS_LP_UNFINISHED:
-                                    solverStatusString = "Unfinished";     // BoundUpdate_SolutionStatus_Unfinished
+                                    solverStatusString = "Unfinished";
                                     // Finish now before extracting solution to reduce wasted time
                                     XpressLibWrapper.XPRSpostsolve(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr);
                                     break;
                                 case XPRDLL.XPRS_LP_CUTOFF:
-                                    solverStatusString = "Cutoff";         // BoundUpdate_SolutionStatus_Cutoff
+                                    solverStatusString = "Cutoff";
                                     break;
                                 case XPRDLL.XPRS_LP_OPTIMAL:
                                     currObjValue = CnvxRlxLPDataMgr.XpressWrapper.CurrentObjValue;           // Optimal objective value of the LP
@@ -161,8 +161,8 @@ namespace PimsGOalgorithm
                                     {     // 20080101 - 
                                         if (deltaBound > AlgorithmControl.LPBoundViolationTol)
                                         {
-                                            logStream.WriteLine(string.Format(Strings.SevereErrorOptLowerBound, v.XNLPVar.Name));     // BoundUpdate_BoundDeltaOptLBExceedsTolerance
-                                            logStream.WriteLine("  ... " + string.Format(Strings.CurrLoBnd, v.BoundLoCurr.ToString(), currObjValue.ToString(), deltaBound.ToString()));    // BoundUpdate_StepNonOptCurrLoBnd
+                                            logStream.WriteLine(string.Format(Strings.SevereErrorOptLowerBound, v.XNLPVar.Name));
+                                            logStream.WriteLine("  ... " + string.Format(Strings.CurrLoBnd, v.BoundLoCurr.ToString(), currObjValue.ToString(), deltaBound.ToString()));
                                         }
                                         currObjValue = v.BoundLoCurr;
                                     }
@@ -173,8 +173,8 @@ namespace PimsGOalgorithm
                                     {     // 20080101 - 
                                         if (deltaBound > AlgorithmControl.LPBoundViolationTol)
                                         {
-                                            logStream.WriteLine(String.Format(Strings.SevereErrorOptLowerBoundGreaterCurrentUpperBound, v.XNLPVar.Name));     // BoundUpdate_BoundDeltaOptLBGreaterBndHiTolerance
-                                            logStream.WriteLine("  ... " + string.Format(Strings.CurrLoBnd, v.BoundUpCurr.ToString(), currObjValue.ToString(), deltaBound.ToString()));    // BoundUpdate_StepNonOptCurrLoBnd
+                                            logStream.WriteLine(String.Format(Strings.SevereErrorOptLowerBoundGreaterCurrentUpperBound, v.XNLPVar.Name));
+                                            logStream.WriteLine("  ... " + string.Format(Strings.CurrLoBnd, v.BoundUpCurr.ToString(), currObjValue.ToString(), deltaBound.ToString()));
                                         }
                                         currObjValue = v.BoundUpCurr;
                                     }
@@ -190,10 +190,10 @@ namespace PimsGOalgorithm
                                     // it sees this solve's values.
                                     ExcludeCandidateVarsWithBndUpdLPActiveBounds();      // Part of BndUpdateMinLP update: xUpper + xLower = 0.0  
 
-                                    solverStatusString = "Optimal";        // BoundUpdate_SolutionStatus_Optimal
+                                    solverStatusString = "Optimal";
                                     break;
                                 default:
-                                    solverStatusString = "Other non-optimal status: " + minLPstatus.ToString(); // BoundUpdate_SolutionStatus_OtherNonoptimal
+                                    solverStatusString = "Other non-optimal status: " + minLPstatus.ToString();
                                     break;
                             }
 
@@ -203,8 +203,8 @@ namespace PimsGOalgorithm
                             {   // Start of 'not' optimal branch
                                 AlgorithmState.LastLPSolutionStatusString = solverStatusString;
                                 v.BoundLoCurr = v.BoundLoCurr;
-                                logStream.WriteLine(String.Format(Strings.NonoptimalSolverCompletionStatus, solverStatusString));          // BoundUpdate_BoundsUpdateLPStatus
-                                logStream.WriteLine(String.Format(Strings.MinBoundUpdateLP, solverStatusString));        // BoundUpdate_BoundsUpdateLPStatus
+                                logStream.WriteLine(String.Format(Strings.NonoptimalSolverCompletionStatus, solverStatusString));
+                                logStream.WriteLine(String.Format(Strings.MinBoundUpdateLP, solverStatusString));
                                 logStream.WriteLine();
                             }
                         }
@@ -217,8 +217,8 @@ namespace PimsGOalgorithm
                         // are pinched, or are excluded from the pass
                         if (v.UpdateBoundUpCurrPass && !v.CandidatePinched)
                         {
-                            logStream.WriteLine(String.Format(Strings.MaxCandVar, AlgorithmState.CurrIdxVarInBoundUpdateList.ToString(), v.XNLPVar.Name));   // BoundUpdate_SolveLPSubproblemMax
-                            CnvxRlxLPDataMgr.XpressWrapper.MessageToLogFile(String.Format(Strings.MaxCandVar, AlgorithmState.CurrIdxVarInBoundUpdateList.ToString(), v.XNLPVar.Name));   // BoundUpdate_SolveLPSubproblemMax
+                            logStream.WriteLine(String.Format(Strings.MaxCandVar, AlgorithmState.CurrIdxVarInBoundUpdateList.ToString(), v.XNLPVar.Name));
+                            CnvxRlxLPDataMgr.XpressWrapper.MessageToLogFile(String.Format(Strings.MaxCandVar, AlgorithmState.CurrIdxVarInBoundUpdateList.ToString(), v.XNLPVar.Name));
                             if (AlgorithmControl.LPAlgorithmBoundUpdates == (int)GPoolAlgorithmControl.eLPAlgorithmBoundUpdates.Primal)
                                 method = "p";
                             else if (AlgorithmControl.LPAlgorithmBoundUpdates == (int)GPoolAlgorithmControl.eLPAlgorithmBoundUpdates.Dual)
@@ -236,16 +236,16 @@ namespace PimsGOalgorithm
                             if (xpStatus != 0)
                             {
                                 errorString = XpressLibWrapper.csXPRSgetlasterror(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr);
-                                AlgorithmState.LastLPSolverStatus = xpStatus;   // BoundUpdate_AlgorithmState_LastLPSolverMessage
-                                AlgorithmState.LastLPSolverMessage = errorString;      // BoundUpdate_LPSubproblemError
+                                AlgorithmState.LastLPSolverStatus = xpStatus;
+                                AlgorithmState.LastLPSolverMessage = errorString;
                                 logStream.WriteLine();
-                                logStream.WriteLine(string.Format(Strings.MaxBoundUpdateLPSolveError, errorString));  // BoundUpdate_MaxBoundUpdateLPSolveError
+                                logStream.WriteLine(string.Format(Strings.MaxBoundUpdateLPSolveError, errorString));
                                 logStream.WriteLine();
 
-                                if (AlgorithmState.SevereErrLPReloadCnt > 5)       // BoundUpdates_SevereErrorInNaN
+                                if (AlgorithmState.SevereErrLPReloadCnt > 5)
                                 {
                                     logStream.WriteLine();
-                                    logStream.WriteLine(Strings.MaxBoundUpdateError);  // BoundsUpdate_LPSolverErrorInBndUpd
+                                    logStream.WriteLine(Strings.MaxBoundUpdateError);
                                     logStream.WriteLine();
                                     return -1;
                                 }
@@ -258,27 +258,27 @@ namespace PimsGOalgorithm
                             AlgorithmState.SevereErrLPReloadCnt = 0;
                             int maxLPstatus;
                             XpressLibWrapper.XPRSgetintattrib(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, XpressLibWrapper.XPRS_LPSTATUS, out maxLPstatus);
-                            AlgorithmState.LastLPSolutionStatus = maxLPstatus;   // BoundUpdate_AlgorithmState_LastLPSolutionStatus
+                            AlgorithmState.LastLPSolutionStatus = maxLPstatus;
                             v.LPStatusBoundUp = maxLPstatus;
                             switch (maxLPstatus)
                             {
                                 case XPRDLL.XPRS_LP_INFEAS:
-                                    solverStatusString = "Infeasible";  // BoundUpdate_SolutionStatus_Infeasible;
-                                    XpressLibWrapper.XPRSwriteprob(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, "", "lp"); // Tester_WriteProblem
+                                    solverStatusString = "Infeasible";
+                                    XpressLibWrapper.XPRSwriteprob(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, "", "lp");
                                     break;
                                 case XPRDLL.XPRS_LP_UNBOUNDED:
-                                    solverStatusString = "Unbounded";  // BoundUpdate_SolutionStatus_Unbounded;
+                                    solverStatusString = "Unbounded";
                                     break;
                                 case 8161:
-                                    solverStatusString = "Iteration Limit";    // BoundUpdate_SolutionStatus_IterationLimit
+                                    solverStatusString = "Iteration Limit";
                                     break;
                                 case XPRDLL.XPRS_LP_UNFINISHED:
-                                    solverStatusString = "Unfinished";     // BoundUpdate_SolutionStatus_Unfinished
+                                    solverStatusString = "Unfinished";
                                     // Finish now before extracting solution to reduce wasted time
                                     XpressLibWrapper.XPRSpostsolve(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr);
                                     break;
                                 case XPRDLL.XPRS_LP_CUTOFF:
-                                    solverStatusString = "Cutoff";     // BoundUpdate_SolutionStatus_Cutoff;
+                                    solverStatusString = "Cutoff";
                                     break;
                                 case XPRDLL.XPRS_LP_OPTIMAL:
                                     currObjValue = CnvxRlxLPDataMgr.XpressWrapper.CurrentObjValue;           // Optimal objective value of the LP
@@ -296,8 +296,8 @@ namespace PimsGOalgorithm
                                     {     // 20080101 - 
                                         if (deltaBound > AlgorithmControl.LPBoundViolationTol)
                                         {
-                                            logStream.WriteLine(String.Format(Strings.SevereErrorOptUpperBound, v.XNLPVar.Name));    // BoundUpdate_BoundDeltaOptBndUpperExceedsTolerance
-                                            logStream.WriteLine("  ... " + string.Format(Strings.CurrUpBnd, v.BoundUpCurr.ToString(), currObjValue.ToString(), deltaBound.ToString())); // BoundUpdate_StepNonOptCurrUpBnd
+                                            logStream.WriteLine(String.Format(Strings.SevereErrorOptUpperBound, v.XNLPVar.Name));
+                                            logStream.WriteLine("  ... " + string.Format(Strings.CurrUpBnd, v.BoundUpCurr.ToString(), currObjValue.ToString(), deltaBound.ToString()));
                                         }
                                         currObjValue = v.BoundUpCurr;
                                     }
@@ -309,8 +309,8 @@ namespace PimsGOalgorithm
                                     {     // 20080101 - 
                                         if (deltaBound > AlgorithmControl.LPBoundViolationTol)
                                         {
-                                            logStream.WriteLine(String.Format(Strings.SevereErrorOptUpperBoundVar, v.XNLPVar.Name));      // BoundUpdate_BoundDeltaOptBndUpperGreaterBndLoTol
-                                            logStream.WriteLine("  ... " + string.Format(Strings.CurrLoBnd, v.BoundLoCurr.ToString(), currObjValue.ToString(), deltaBound.ToString()));   // BoundUpdate_StepNonOptCurrUpBnd
+                                            logStream.WriteLine(String.Format(Strings.SevereErrorOptUpperBoundVar, v.XNLPVar.Name));
+                                            logStream.WriteLine("  ... " + string.Format(Strings.CurrLoBnd, v.BoundLoCurr.ToString(), currObjValue.ToString(), deltaBound.ToString()));
                                         }
                                         currObjValue = v.BoundLoCurr;
                                     }
@@ -318,14 +318,14 @@ namespace PimsGOalgorithm
                                     // and Min keeps the bound from ever moving up. Example: bound
                                     // 100, optimum 80, factor 0.01 gives a new bound of 80.01.
                                     v.BoundUpCurr = Math.Min(v.BoundUpCurr, (currObjValue + AlgorithmControl.LPBoundUpdateObjRelaxFactor));
-                                    logStream.WriteLine(string.Format(Strings.MaxLPOpt, v.XNLPVar.Name, currObjValue.ToString(), v.BoundUpDelta.ToString()));  // BoundUpdate_StepMaxLPOpt
+                                    logStream.WriteLine(string.Format(Strings.MaxLPOpt, v.XNLPVar.Name, currObjValue.ToString(), v.BoundUpDelta.ToString()));
 
                                     ExcludeCandidateVarsWithBndUpdLPActiveBounds();      // Part of BndUpdateMinLP update: xUpper + xLower = 0.0  
 
-                                    solverStatusString = "Optimal";            // BoundUpdate_SolutionStatus_Optimal
+                                    solverStatusString = "Optimal";
                                     break;
                                 default:
-                                    solverStatusString = "Other non-optimal status: " + maxLPstatus.ToString();   // BoundUpdate_SolutionStatus_OtherNonoptimal
+                                    solverStatusString = "Other non-optimal status: " + maxLPstatus.ToString();
                                     break;
                             }
 
@@ -333,8 +333,8 @@ namespace PimsGOalgorithm
                             {   // Start of 'not' optimal branch
                                 AlgorithmState.LastLPSolutionStatusString = solverStatusString;
                                 v.BoundUpCurr = v.BoundUpCurr;
-                                logStream.WriteLine(String.Format(Strings.NonoptimalSolverCompletionStatus, solverStatusString));          // BoundUpdate_BoundsUpdateLPStatus
-                                logStream.WriteLine(String.Format(Strings.MaxBoundUpdateLPStatus, solverStatusString));        // BoundUpdate_BoundsUpdateLPStatus
+                                logStream.WriteLine(String.Format(Strings.NonoptimalSolverCompletionStatus, solverStatusString));
+                                logStream.WriteLine(String.Format(Strings.MaxBoundUpdateLPStatus, solverStatusString));
                                 logStream.WriteLine();
                             }
                         }
@@ -355,7 +355,7 @@ namespace PimsGOalgorithm
                         }
 
                         // Restore the base LP objective coefficents
-                        lpUpdater.ClearObjectiveCoefficients();   // ObjectiveFunction_BoundUpdate_CR_LP
+                        lpUpdater.ClearObjectiveCoefficients();
 
                         // Incorporate this candidate variable's bounds into the Convex Relaxation at the appropriate level of detail
                         if (AlgorithmControl.CRMatrixUpdateMode == GPoolAlgorithmControl.eCRMatrixUpdateMode.Incremental)
@@ -384,7 +384,7 @@ namespace PimsGOalgorithm
             return 0;
         }  // End of StepCandidateVariable()
 
-        protected void ReloadConvexRelaxtionBoundUpdateLP()  // MINideasLBUB_ReloadCR
+        protected void ReloadConvexRelaxtionBoundUpdateLP()
         {
             // The order matters: reload the relaxation, reapply the RLT constraints, then zero the
             // coefficient of the relaxation's objective variable. This leaves the bound LPs
@@ -403,10 +403,10 @@ namespace PimsGOalgorithm
         /// candidate whose LP value lands within LPBoundViolationTol of its current bound has that
         /// side's pass flag cleared. This removes it from single-candidate analysis.
         /// </summary>
-        protected void UpdateScreeningMinMax(ArrayList ObjTermList) // MINalgorithm_MinMaxScreeningMethods
+        protected void UpdateScreeningMinMax(ArrayList ObjTermList)
         {
             if (ObjTermList.Count == 0)
-            {  // - MINalgorithm_NoCandVarAnalysisRequired
+            {
                 // An empty list still adds 2 to BndUpdLPCurrent. This keeps the LP count the same
                 // as when both screening LPs run.
                 AlgorithmState.BndUpdLPCurrent += 2;
@@ -416,7 +416,7 @@ namespace PimsGOalgorithm
             AlgorithmState.LastLPSolverStatus = 0;      // Default value
 
             try
-            {       // - MINalgorithm_MinMaxScreening
+            {
 
                 // Create instance of the objCoefEdit class specifically for subproblem modification
                 ArrayList objCoefEditList = new ArrayList(ObjTermList.Count);
@@ -435,7 +435,7 @@ namespace PimsGOalgorithm
 
                 if (objCoefEditList.Count == 0)
                 {
-                    return;                        // MINalgorithm_BoundStrengthMinMaxCompleted
+                    return;
                 }
 
                 // Load the appropriate candidate variables for lower bound min updates.  
@@ -464,7 +464,7 @@ namespace PimsGOalgorithm
                 // Return if don't have lower bound candidates to check
                 if (!minLPneeded)
                 {
-                    return;                        // MINalgorithm_BoundStrengthMinCompleted
+                    return;
                 }
 
                 // The batch carries the 0 coefficients as well as the 1s. A coefficient left from
@@ -484,7 +484,7 @@ namespace PimsGOalgorithm
                     {
                         if (objEdit.NewObjCoeff == 1)
                         {
-                            logStream.WriteLine("    " + objEdit.XNLPVariable.Name);    // MINalgorithm_ObjectiveCandidateVar
+                            logStream.WriteLine("    " + objEdit.XNLPVariable.Name);
                         }
                     }
                     logStream.WriteLine();
@@ -499,13 +499,13 @@ namespace PimsGOalgorithm
 
                 // The count is raised before the solve, so a failed solve still counts as one LP.
                 AlgorithmState.BndUpdLPCurrent++;
-                xpStatus = XpressLibWrapper.XPRSminim(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, method);      // MINalgorithm_MinScreeningSolveLP
+                xpStatus = XpressLibWrapper.XPRSminim(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, method);
 
                 if (xpStatus != 0)
                 {
-                    string errorString = XpressLibWrapper.csXPRSgetlasterror(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr);  // MINalgorithm_MinScreeningErrorMessage
+                    string errorString = XpressLibWrapper.csXPRSgetlasterror(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr);
                     AlgorithmState.LastLPSolverStatus = xpStatus;
-                    AlgorithmState.LastLPSolverMessage = errorString;   // BoundUpdate_LPSubproblemError
+                    AlgorithmState.LastLPSolverMessage = errorString;
                     logStream.WriteLine();
                     logStream.WriteLine(string.Format(Strings.MinSumVariableBoundUpdate, errorString));
                     logStream.WriteLine();
@@ -515,47 +515,46 @@ namespace PimsGOalgorithm
                     return;
                 }
                 else
-                {           // BoundUpdate_MinLPSubproblemOptInfeasural
+                {
                     int minLPstatus;
                     XpressLibWrapper.XPRSgetintattrib(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, XpressLibWrapper.XPRS_LPSTATUS, out minLPstatus);
-                    AlgorithmState.LastLPSolutionStatus = minLPstatus;   // MINalgorithm_MinLPSubproblemOptInfeasural
+                    AlgorithmState.LastLPSolutionStatus = minLPstatus;
 
-                    if (minLPstatus != XPRDLL.XPRS_LP_OPTIMAL)   // MINalgorithm_MinScreeningTestOptimalStatus
+                    if (minLPstatus != XPRDLL.XPRS_LP_OPTIMAL)
                     {
-                        string solverStatusString;       // MINalgorithm_MinScreeningStatusString
+                        string solverStatusString;
                         switch (minLPstatus)
                         {
                             case XPRDLL.XPRS_LP_INFEAS:
-                                solverStatusString = "Infeasible";    // BoundUpdate_SolutionStatus_Infeasible;
-                                XpressLibWrapper.XPRSwriteprob(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, "", "lp");   // Tester_WriteProblem
+                                solverStatusString = "Infeasible";
+                                XpressLibWrapper.XPRSwriteprob(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, "", "lp");
                                 break;
                             case XPRDLL.XPRS_LP_UNBOUNDED:
-                                solverStatusString = "Unbounded";     // BoundUpdate_SolutionStatus_Unbounded;
+                                solverStatusString = "Unbounded";
                                 break;
                             case 8161:
-                                solverStatusString = "Iteration Limit";      // BoundUpdate_SolutionStatus_IterationLimit
+                                solverStatusString = "Iteration Limit";
                                 break;
                             case XPRDLL.XPRS_LP_UNFINISHED:
-                                solverStatusString = "Unfinished";       // BoundUpdate_SolutionStatus_Unfinished
+                                solverStatusString = "Unfinished";
                                                                          // Finish now before extracting solution to reduce wasted time
                                 XpressLibWrapper.XPRSpostsolve(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr);
                                 break;
                             case XPRDLL.XPRS_LP_CUTOFF:
-                                solverStatusString = "Cutoff";        // BoundUpdate_SolutionStatus_Cutoff;
+                                solverStatusString = "Cutoff";
                                 break;
                             default:
-                                solverStatusString = "Other non-optimal status: " + minLPstatus.ToString();    // BoundUpdate_SolutionStatus_OtherNonoptimal
+                                solverStatusString = "Other non-optimal status: " + minLPstatus.ToString();
                                 break;
-                        }  // End of non-Optimal switch - - MINalgorithm_MinScreeningNonOptimalStatus
+                        }  // End of non-Optimal switch
 
                         AlgorithmState.LastLPSolutionStatusString = solverStatusString;
-                        logStream.WriteLine(String.Format(Strings.NonoptimalSolverCompletionStatus, solverStatusString));          // BoundUpdate_BoundsUpdateLPStatus
-                        logStream.WriteLine(String.Format(Strings.MinSumBoundUpdate, solverStatusString));        // BoundUpdate_BoundsUpdateLPStatus
+                        logStream.WriteLine(String.Format(Strings.NonoptimalSolverCompletionStatus, solverStatusString));
+                        logStream.WriteLine(String.Format(Strings.MinSumBoundUpdate, solverStatusString));
                         logStream.WriteLine();
                     }
                     else
                     {
-                        // MINalgorithm_MinScreeningSolvedOptimally
                         CnvxRlxLPDataMgr.XpressToXnlpAdapter.PutSolutionValuesOnly();
                         int dropCount = 0;
                         foreach (BoundUpdateCandidateVarEntry v in ObjTermList)
@@ -570,7 +569,7 @@ namespace PimsGOalgorithm
                                 // dropped and BndUpdLPsRevised falls by one.
                                 double sumMinLPviol = v.XNLPVar.Value - v.BoundLoCurr;
                                 if (sumMinLPviol <= AlgorithmControl.LPBoundViolationTol)
-                                { /* MINalgorithm_CandidateDropMinScreenFromAnalysis */
+                                {
                                     v.UpdateBoundLoCurrPass = false;
                                     AlgorithmState.BndUpdLPsRevised--;
                                     dropCount++;
@@ -598,10 +597,10 @@ namespace PimsGOalgorithm
                         // 1e20 is treated as an infinite upper bound, tested by exact equality.
                         // Such a candidate gets coefficient 0, so it is left out of the maximizing
                         // sum.
-                        if (v.UpdateBoundUpCurrPass &&   // MINalgorithm_BndUpCurrPassed
-                            v.XNLPVar.BoundUpper != 1e20) // MINalgorithm_CandVarUpBoundCheck
+                        if (v.UpdateBoundUpCurrPass &&
+                            v.XNLPVar.BoundUpper != 1e20)
                         {     // First and Last aux vars have upper bound of INFINITY, and can't be updated when upp bnd = inf
-                            ((ObjCoefEdit)objCoefEditList[maxListIdx]).NewObjCoeff = 1;     // MINalgorithm_BoundStrength2LPsNeeded
+                            ((ObjCoefEdit)objCoefEditList[maxListIdx]).NewObjCoeff = 1;
                         }
                         else
                         {
@@ -617,12 +616,12 @@ namespace PimsGOalgorithm
                 if (ConvexRlxStructures.GenerationControls.SummaryLevel >= (int)LogMgr.LoggingSummaryLevel.SummarizeFull)
                 {
                     logStream.WriteLine();
-                    logStream.WriteLine(Strings.UpdateScreeningMaxSUMVars); // MINalgorithm_MaximizingSUMCandVars
+                    logStream.WriteLine(Strings.UpdateScreeningMaxSUMVars);
                     foreach (ObjCoefEdit objEdit in objCoefEditList)
                     {
                         if (objEdit.NewObjCoeff == 1)
                         {
-                            logStream.WriteLine("    " + objEdit.XNLPVariable.Name);      // MINalgorithm_ObjectiveCandidateVar
+                            logStream.WriteLine("    " + objEdit.XNLPVariable.Name);
                         }
                     }
                     logStream.WriteLine();
@@ -637,16 +636,16 @@ namespace PimsGOalgorithm
 
                 // As with the minimizing LP, the count is raised before the solve.
                 AlgorithmState.BndUpdLPCurrent++;
-                xpStatus = XpressLibWrapper.XPRSmaxim(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, method);           // MINalgorithm_MaxScreeningSolveLP
+                xpStatus = XpressLibWrapper.XPRSmaxim(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, method);
 
                 if (xpStatus != 0)
                 {
-                    string errorString = XpressLibWrapper.csXPRSgetlasterror(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr);  // MINalgorithm_MaxScreeningErrorMessage
-                    AlgorithmState.LastLPSolverStatus = xpStatus;   // BoundUpdate_AlgorithmState_LastLPSolverMessage
-                    AlgorithmState.LastLPSolverMessage = errorString;      // BoundUpdate_LPSubproblemError
+                    string errorString = XpressLibWrapper.csXPRSgetlasterror(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr);
+                    AlgorithmState.LastLPSolverStatus = xpStatus;
+                    AlgorithmState.LastLPSolverMessage = errorString;
 
                     logStream.WriteLine();
-                    logStream.WriteLine(string.Format(Strings.MaxBoundUpdateLPSolveError, errorString));    // BoundUpdate_MaxBoundUpdateLPSolveError
+                    logStream.WriteLine(string.Format(Strings.MaxBoundUpdateLPSolveError, errorString));
                     logStream.WriteLine();
                     foreach (ObjCoefEdit mod in objCoefEditList)
                         mod.NewObjCoeff = 0;
@@ -654,45 +653,45 @@ namespace PimsGOalgorithm
                     return;
                 }
 
-                int maxLPstatus;   // MINalgorithm_MinLPSubproblemOptInfeasural
+                int maxLPstatus;
                 XpressLibWrapper.XPRSgetintattrib(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, XpressLibWrapper.XPRS_LPSTATUS, out maxLPstatus);
                 AlgorithmState.LastLPSolutionStatus = maxLPstatus;
 
-                if (maxLPstatus != XPRDLL.XPRS_LP_OPTIMAL)   // MINalgorithm_MaxScreeningTestOptimalStatus
-                {     // Start of 'not' optimal branch - MINalgorithm_MaxScreeningNonOptimalStatus
-                    string solverStatusString;         // MINalgorithm_MaxScreeningStatusString
+                if (maxLPstatus != XPRDLL.XPRS_LP_OPTIMAL)
+                {     // Start of 'not' optimal branch
+                    string solverStatusString;
                     switch (maxLPstatus)
                     {
                         case XPRDLL.XPRS_LP_INFEAS:
-                            solverStatusString = "Infeasible";    // BoundUpdate_SolutionStatus_Infeasible;
-                            XpressLibWrapper.XPRSwriteprob(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, "", "lp");  // Tester_WriteProblem
+                            solverStatusString = "Infeasible";
+                            XpressLibWrapper.XPRSwriteprob(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, "", "lp");
                             break;
                         case XPRDLL.XPRS_LP_UNBOUNDED:
-                            solverStatusString = "Unbounded";     // BoundUpdate_SolutionStatus_Unbounded;
+                            solverStatusString = "Unbounded";
                             break;
                         case 8161:
-                            solverStatusString = "Iteration Limit";      // BoundUpdate_SolutionStatus_IterationLimit
+                            solverStatusString = "Iteration Limit";
                             break;
                         case XPRDLL.XPRS_LP_UNFINISHED:
-                            solverStatusString = "Unfinished";      // BoundUpdate_SolutionStatus_Unfinished
+                            solverStatusString = "Unfinished";
                                                                     // Finish now before extracting solution to reduce wasted time
                             XpressLibWrapper.XPRSpostsolve(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr);
                             break;
                         case XPRDLL.XPRS_LP_CUTOFF:
-                            solverStatusString = "Cutoff";        // BoundUpdate_SolutionStatus_Cutoff;
+                            solverStatusString = "Cutoff";
                             break;
                         default:
-                            solverStatusString = "Other non-optimal status: " + maxLPstatus.ToString();   // BoundUpdate_SolutionStatus_OtherNonoptimal
+                            solverStatusString = "Other non-optimal status: " + maxLPstatus.ToString();
                             break;
                     }
 
                     AlgorithmState.LastLPSolutionStatusString = solverStatusString;
-                    logStream.WriteLine(String.Format(Strings.NonoptimalSolverCompletionStatus, solverStatusString));          // BoundUpdate_BoundsUpdateLPStatus
-                    logStream.WriteLine(String.Format(Strings.MaxBoundUpdateLPStatus, solverStatusString));        // BoundUpdate_BoundsUpdateLPStatus
+                    logStream.WriteLine(String.Format(Strings.NonoptimalSolverCompletionStatus, solverStatusString));
+                    logStream.WriteLine(String.Format(Strings.MaxBoundUpdateLPStatus, solverStatusString));
                     logStream.WriteLine();
-                }     // End of non-Optimal branch - MINalgorithm_MaxScreeningNonOptimalStatus
+                }     // End of non-Optimal branch
                 else
-                {     // MINalgorithm_MaxScreeningSolvedOptimally
+                {
                     CnvxRlxLPDataMgr.XpressToXnlpAdapter.PutSolutionValuesOnly();
                     int dropCount = 0;
                     // Unlike the edit loop, this test does not check for an upper bound of 1e20.
@@ -706,7 +705,7 @@ namespace PimsGOalgorithm
                             // difference of 0.00005 is within tol, so the upper pass is dropped.
                             double sumMaxLPviol = v.BoundUpCurr - v.XNLPVar.Value;
                             if (sumMaxLPviol <= AlgorithmControl.LPBoundViolationTol)
-                            { /* MINalgorithm_CandidateDropMaxScreenFromAnalysis */
+                            {
                                 v.UpdateBoundUpCurrPass = false;
                                 AlgorithmState.BndUpdLPsRevised--;
                                 dropCount++;
@@ -723,15 +722,15 @@ namespace PimsGOalgorithm
                 // or the next group run.
                 foreach (ObjCoefEdit mod in objCoefEditList)
                 {
-                    mod.NewObjCoeff = 0;     // MINalgorithm_MaxMinLPClearObjCoefs
+                    mod.NewObjCoeff = 0;
                 }
-                lpUpdater.BatchUpdateObjCoef(objCoefEditList);     // MINideasLBUB_BatchUpdateMaxMinLPObjs
+                lpUpdater.BatchUpdateObjCoef(objCoefEditList);
             }
             catch (Exception e)
             {
                 // An exception is only logged. The caller gets no signal, and coefficients set
                 // before the failure are not cleared here.
-                logStream.WriteLine(String.Format(Strings.UpdateScreeningMinMaxFailed, e.Message)); // BoundUpdate_MinMaxScreeningFailed 
+                logStream.WriteLine(String.Format(Strings.UpdateScreeningMinMaxFailed, e.Message));
             }
         } // End of UpdateScreeningMinMax()
     } // End class
