@@ -238,7 +238,7 @@ namespace PimsGOalgorithm
                 logStream.WriteLine();
 
                 // Reset before MoveNext puts the enumerator before the first entry. It is reset
-                // again at 220 so the table can be read a second time.
+                // again below so the table can be read a second time.
                 IDictionaryEnumerator enu = varBndGradientTable.GetEnumerator();
                 enu.Reset();
                 while (enu.MoveNext())
