@@ -76,24 +76,23 @@ namespace PimsGOalgorithm
             }
 
             // Set the solution method for the LP optimization.
-            xpStatus = 0;
             // The limit grows with model size but never drops below 100. For example, 40 equations
             // gives Math.Max(100, 200) = 200 and 12 equations gives 100.
             maxIter = Math.Max(100, 5 * this.ConvexRlxStructures.ConvexRelaxationXNLP.NumEquations);
 
             // These three integer controls are set on every call, so the maximization and the
             // optional minimization below both run with the same limits.
-            XpressLibWrapper.XPRSsetintcontrol(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, 8020, 0);
-            XpressLibWrapper.XPRSsetintcontrol(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, 8007, maxIter);
+            XpressLibWrapper.XPRSsetintcontrol(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, XpressLibWrapper.XPRS_MAXTIME, 0);
+            XpressLibWrapper.XPRSsetintcontrol(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, XPRS_LPITERLIMIT, maxIter);
             XpressLibWrapper.XPRSsetintcontrol(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, 8044, 1);
 
             // Any value other than 1 or 2, including 0 or out-of-range settings, falls through to
             // the "b" method.
-            if (AlgorithmControl.LPAlgorithmBaseCR == 1)
+            if (AlgorithmControl.LPAlgorithmBaseCR == (int)PimsLpMatrix.eSltnAlg.Primal)
             {
                 solveMethod = "p";
             }
-            else if (AlgorithmControl.LPAlgorithmBaseCR == 2)
+            else if (AlgorithmControl.LPAlgorithmBaseCR == (int)PimsLpMatrix.eSltnAlg.Dual)
             {
                 solveMethod = "d";
             }
@@ -131,7 +130,7 @@ namespace PimsGOalgorithm
                 AlgorithmState.LastLPSolverMessage = "Normal Completion";
 
                 int solnStatus;
-                PimsGOSolvers.XpressLibWrapper.XPRSgetintattrib(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, 1010, out solnStatus);
+                PimsGOSolvers.XpressLibWrapper.XPRSgetintattrib(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, XpressLibWrapper.XPRS_LPSTATUS, out solnStatus);
                 AlgorithmState.LastLPSolutionStatus = solnStatus;
                 string messg;
 
@@ -140,13 +139,13 @@ namespace PimsGOalgorithm
                 // objective value from an earlier solve in place.
                 switch (solnStatus)
                 {
-                    case 2:
+                    case XPRDLL.XPRS_LP_INFEAS:
                         messg = "Infeasible";
                         // For infeasible and unbounded results the problem is written out so the
                         // failing model can be inspected. The solve itself is not retried.
                         PimsGOSolvers.XpressLibWrapper.XPRSwriteprob(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, "", "lp");
                         break;
-                    case 5:
+                    case XPRDLL.XPRS_LP_UNBOUNDED:
                         messg = "Unbounded";
                         PimsGOSolvers.XpressLibWrapper.XPRSwriteprob(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, "", "lp");
                         break;
@@ -154,18 +153,18 @@ namespace PimsGOalgorithm
                         // This case corresponds to IsIterationLimitReached in OsiClpSolverInterface
                         messg = "Iteration Limit";
                         break;
-                    case 4:
+                    case XPRDLL.XPRS_LP_UNFINISHED:
                         messg = "Unfinished";
                         // Unfinished is the only non-optimal status that gets a postsolve before
                         // the method continues.
                         PimsGOSolvers.XpressLibWrapper.XPRSpostsolve(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr);
                         break;
-                    case 3:
+                    case XPRDLL.XPRS_LP_CUTOFF:
                         // This case corresponds to IsAbandoned in OsiClpSolverInterface
                         messg = "Cutoff";
                         break;
 
-                    case 1:
+                    case XPRDLL.XPRS_LP_OPTIMAL:
                         messg = "LP Optimal";
                         // The optimal branch sets its own status string here, because the
                         // non-optimal block below is skipped when the status is 1.
@@ -220,7 +219,7 @@ namespace PimsGOalgorithm
                 // A non-optimal status string overwrites the one from any earlier solve, so
                 // LastLPSolutionStatusString always describes this maximization until the
                 // minimization runs.
-                if (solnStatus != 1)
+                if (solnStatus != XPRDLL.XPRS_LP_OPTIMAL)
                 {
                     AlgorithmState.LastLPSolutionStatusString = messg;
                     logStream.WriteLine();
@@ -257,17 +256,17 @@ namespace PimsGOalgorithm
                     AlgorithmState.LastLPSolverMessage = "Normal Completion";
 
                     int solnStatus;
-                    PimsGOSolvers.XpressLibWrapper.XPRSgetintattrib(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, 1010, out solnStatus);
+                    PimsGOSolvers.XpressLibWrapper.XPRSgetintattrib(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, XpressLibWrapper.XPRS_LPSTATUS, out solnStatus);
                     AlgorithmState.LastLPSolutionStatus = solnStatus;
                     string messg;
 
                     switch (solnStatus)
                     {
-                        case 2:
+                        case XPRDLL.XPRS_LP_INFEAS:
                             messg = "Infeasible";
                             PimsGOSolvers.XpressLibWrapper.XPRSwriteprob(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, "", "lp");
                             break;
-                        case 5:
+                        case XPRDLL.XPRS_LP_UNBOUNDED:
                             messg = "Unbounded";
                             PimsGOSolvers.XpressLibWrapper.XPRSwriteprob(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, "", "lp");
                             break;
@@ -275,15 +274,15 @@ namespace PimsGOalgorithm
                             // This case corresponds to IsIterationLimitReached in OsiClpSolverInterface
                             messg = "Iteration Limit";
                             break;
-                        case 4:
+                        case XPRDLL.XPRS_LP_UNFINISHED:
                             messg = "Unfinished";
                             PimsGOSolvers.XpressLibWrapper.XPRSpostsolve(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr);
                             break;
-                        case 3:
+                        case XPRDLL.XPRS_LP_CUTOFF:
                             // This case corresponds to IsAbandoned in OsiClpSolverInterface
                             messg = "Cutoff";
                             break;
-                        case 1:
+                        case XPRDLL.XPRS_LP_OPTIMAL:
                             messg = "LP Optimal";
                             AlgorithmState.LastLPSolutionStatusString = messg;
 
@@ -296,13 +295,12 @@ namespace PimsGOalgorithm
                             logStream.WriteLine();
 
                             // Update bound on Objective variable
-                            double objFcnVarDecr = AlgorithmControl.LPBoundUpdateObjRelaxFactor;
                             // The relaxation factor is subtracted before the minimum is compared,
                             // and Math.Max keeps the stored bound from ever decreasing. For
                             // example, with a stored value of 10, objValue 12 and factor 0.5, the
                             // result is 11.5 and the bound is raised. With objValue 10.3 the
                             // result is 9.8, Math.Max keeps 10, and nothing is applied.
-                            objValue = Math.Max(AlgorithmState.ConvexRlxMinObjectiveValue, objValue - objFcnVarDecr);
+                            objValue = Math.Max(AlgorithmState.ConvexRlxMinObjectiveValue, objValue - AlgorithmControl.LPBoundUpdateObjRelaxFactor);
                             // The lower bound is pushed to the LP only on a strict increase, which
                             // avoids a matrix update when nothing changed.
                             if (objValue > AlgorithmState.ConvexRlxMinObjectiveValue)
@@ -317,7 +315,7 @@ namespace PimsGOalgorithm
                             break;
                     }
 
-                    if (solnStatus != 1)
+                    if (solnStatus != XPRDLL.XPRS_LP_OPTIMAL)
                     {
                         AlgorithmState.LastLPSolutionStatusString = messg;
                         logStream.WriteLine();
@@ -494,9 +492,9 @@ namespace PimsGOalgorithm
                 wCompareList.Clear();
             }
 
-            foreach (WVariable data in this.ConvexRlxStructures.WVariableList)
+            foreach (WVariable wVar in this.ConvexRlxStructures.WVariableList)
             {
-                wCompareList.Add(data);
+                wCompareList.Add(wVar);
             }
 
             // Sort followed by Reverse gives the reverse of WVariable's own ordering. The break
@@ -504,12 +502,10 @@ namespace PimsGOalgorithm
             wCompareList.Sort();
             wCompareList.Reverse();
 
-            int limit = wCompareList.Count;
-
-            for (int i = 0; i < limit; i++)
+            for (int i = 0; i < wCompareList.Count; i++)
             {
-                WVariable data = (WVariable)wCompareList[i];
-                double deviation = data.RelativeAbsDeviation;
+                WVariable wVar = (WVariable)wCompareList[i];
+                double deviation = wVar.RelativeAbsDeviation;
                 // Printing stops at the first exact zero deviation, so w variables whose relaxed
                 // value matches their defining term are never listed.
                 if (deviation == 0.0)
@@ -520,9 +516,9 @@ namespace PimsGOalgorithm
                 logStream.WriteLine(
                     string.Format(
                         "{0}    {1:E10}    {2:E10}    {3:E10}",
-                        data.XNLPVariable.Name.PadRight(30),
-                        data.XNLPVariable.Value, // Convex relaxation solution
-                        data.EvaluateTerm(), // True value based upon defining term.
+                        wVar.XNLPVariable.Name.PadRight(30),
+                        wVar.XNLPVariable.Value, // Convex relaxation solution
+                        wVar.EvaluateTerm(), // True value based upon defining term.
                         deviation));
             }
 
@@ -754,7 +750,7 @@ namespace PimsGOalgorithm
                         endTimeCR = System.DateTime.Now;
                         // One DateTime tick is 100 ns, so dividing by 10,000,000 gives seconds.
                         // For example, 25,000,000 ticks is 2.5 s.
-                        this.lastCRSolveDuration = (endTimeCR.Ticks - startTime.Ticks) / 10000000.0;
+                        this.lastCRSolveDuration = (endTimeCR.Ticks - startTime.Ticks) / (double)TICKS_PER_SEC;
                     }
 
                     AlgorithmState.SolvingCnvxRlxAfterThisPass = false;
@@ -828,7 +824,7 @@ namespace PimsGOalgorithm
                     if (AlgorithmControl.TimingsLevel > 0)
                     {
                         endTimeCR = System.DateTime.Now;
-                        this.lastCRSolveDuration = (endTimeCR.Ticks - startTime.Ticks) / 10000000.0;
+                        this.lastCRSolveDuration = (endTimeCR.Ticks - startTime.Ticks) / (double)TICKS_PER_SEC;
                     }
 
                     // Compute the w deviations measures and update candidate var list.
@@ -876,7 +872,7 @@ namespace PimsGOalgorithm
                     if (AlgorithmControl.TimingsLevel > 0)
                     {
                         endTimeNLP = System.DateTime.Now;
-                        this.lastNLPSolveDuration = (endTimeNLP.Ticks - startTime.Ticks) / 10000000.0;
+                        this.lastNLPSolveDuration = (endTimeNLP.Ticks - startTime.Ticks) / (double)TICKS_PER_SEC;
                     }
 
                     if (algProgress != null)
@@ -968,7 +964,7 @@ namespace PimsGOalgorithm
 
                 // A row with a non-zero dual is switched on. This step never switches a row off,
                 // so apart from the first rule the activity set only grows.
-                if (!info.ActiveBndUpd && Math.Abs(info.RLTRow.DualValue) > 1e-9)
+                if (!info.ActiveBndUpd && Math.Abs(info.RLTRow.DualValue) > RLT_ZERO_DUAL_TOL)
                 {
                     info.ActiveBndUpd = true;
                 }

@@ -20,7 +20,7 @@ namespace PimsGOalgorithm
         {
             // Updates the info (pinched, includeInPass, bound etc) that gets used for the candidate variable currently being worked on for 
             //  analysis to determine whether bounds can be updated (for screening or lb/ub)
-            BoundUpdateCandidateVarEntry v = (BoundUpdateCandidateVarEntry)AlgBoundUpdData.ActiveBoundUpdCandidateList[AlgorithmState.CurrIdxVarInBoundUpdateList - 1];   // BoundUpdate_LPSubproblem_Methods
+            BoundUpdateCandidateVarEntry v = (BoundUpdateCandidateVarEntry)AlgBoundUpdData.ActiveBoundUpdCandidateList[AlgorithmState.CurrIdxVarInBoundUpdateList - 1];
             AlgorithmState.LastLPSolverStatus = 0;      // Default value
 
             // Message that we can't tighten bounds on this variable because it has been pinched (UB = LB)
@@ -28,13 +28,13 @@ namespace PimsGOalgorithm
             {
                 v.BoundLoCurr = v.BoundLoCurr;
                 v.BoundUpCurr = v.BoundUpCurr;
-                logStream.WriteLine(String.Format(Strings.CandVarPinched, AlgorithmState.CurrIdxVarInBoundUpdateList.ToString(), v.XNLPVar.Name, v.BoundUpCurr));   // BoundUpdate_CandidatePinched_Message
+                logStream.WriteLine(String.Format(Strings.CandVarPinched, AlgorithmState.CurrIdxVarInBoundUpdateList.ToString(), v.XNLPVar.Name, v.BoundUpCurr));
             }
             else if (!v.IncludeInPass)        // 20080103
             {
                 v.BoundLoCurr = v.BoundLoCurr;
                 v.BoundUpCurr = v.BoundUpCurr;
-                logStream.WriteLine(String.Format(Strings.CandVarExcludedFromPass, AlgorithmState.CurrIdxVarInBoundUpdateList.ToString(), v.XNLPVar.Name));   // BoundUpdate_IncludeInPassError
+                logStream.WriteLine(String.Format(Strings.CandVarExcludedFromPass, AlgorithmState.CurrIdxVarInBoundUpdateList.ToString(), v.XNLPVar.Name));
             }
             else
             {
@@ -60,21 +60,20 @@ namespace PimsGOalgorithm
                         // next candidate's LPs.
                         ObjCoefEdit objCoefEdit = new ObjCoefEdit(v.XNLPVar, 1);
                         lpUpdater.UpdateObjCoef(objCoefEdit);
-                        int gOptimalStatus = 0;
+                        int xpStatus;
                         DateTime startTime;
                         DateTime stopTime;
-                        Double elapseTime;
+                        Double elapsedTime;
                         string method;
                         string errorString;
                         string solverStatusString;
                         double currObjValue;
                         double deltaBound;
-                        double boundOptTol;
                         // Update LoCurr using minimization for all candidate variables except variables that have a lower bound of zero
                         if (v.UpdateBoundLoCurrPass && v.BoundLoCurr != 0)
                         {      // NOTE: LoBnds = 0 could exist and not be zero
-                            logStream.WriteLine(String.Format(Strings.MinCandVar, AlgorithmState.CurrIdxVarInBoundUpdateList.ToString(), v.XNLPVar.Name));   // BoundUpdate_SolveLPSubproblemMin
-                            CnvxRlxLPDataMgr.XpressWrapper.MessageToLogFile(String.Format(Strings.MinCandVar, AlgorithmState.CurrIdxVarInBoundUpdateList.ToString(), v.XNLPVar.Name));   // BoundUpdate_SolveLPSubproblemMin
+                            logStream.WriteLine(String.Format(Strings.MinCandVar, AlgorithmState.CurrIdxVarInBoundUpdateList.ToString(), v.XNLPVar.Name));
+                            CnvxRlxLPDataMgr.XpressWrapper.MessageToLogFile(String.Format(Strings.MinCandVar, AlgorithmState.CurrIdxVarInBoundUpdateList.ToString(), v.XNLPVar.Name));
                             if (AlgorithmControl.LPAlgorithmBoundUpdates == (int)GPoolAlgorithmControl.eLPAlgorithmBoundUpdates.Primal)
                                 method = "p";
                             else if (AlgorithmControl.LPAlgorithmBoundUpdates == (int)GPoolAlgorithmControl.eLPAlgorithmBoundUpdates.Dual)
@@ -83,27 +82,27 @@ namespace PimsGOalgorithm
                                 method = "b";
                             AlgorithmState.BndUpdLPCurrent++;
                             startTime = DateTime.Now;
-                            gOptimalStatus = XpressLibWrapper.XPRSminim(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, method);
+                            xpStatus = XpressLibWrapper.XPRSminim(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, method);
                             stopTime = DateTime.Now;
                             // DateTime ticks are 100 ns, so there are 1e7 per second. For example,
                             // 25,000,000 ticks gives 2.5 s.
-                            elapseTime = ((stopTime.Ticks - startTime.Ticks) / 1e7);
-                            if (gOptimalStatus != 0)
+                            elapsedTime = ((stopTime.Ticks - startTime.Ticks) / (double)TICKS_PER_SEC);
+                            if (xpStatus != 0)
                             {
                                 errorString = XpressLibWrapper.csXPRSgetlasterror(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr);
-                                AlgorithmState.LastLPSolverStatus = gOptimalStatus;   // BoundUpdate_AlgorithmState_LastLPSolverMessage
-                                AlgorithmState.LastLPSolverMessage = errorString;      // BoundUpdate_LPSubproblemError
+                                AlgorithmState.LastLPSolverStatus = xpStatus;
+                                AlgorithmState.LastLPSolverMessage = errorString;
                                 logStream.WriteLine();
-                                logStream.WriteLine(string.Format(Strings.MinBoundUpdateError, errorString));// BoundUpdate_MinBoundUpdateError
+                                logStream.WriteLine(string.Format(Strings.MinBoundUpdateError, errorString));
                                 logStream.WriteLine();
                                 // SevereErrLPReloadCnt is set back to 0 after any solve that
                                 // returns status 0. Above 5, the step gives up with -1. Otherwise
                                 // the relaxation is reloaded and the caller gets 1. In both cases
                                 // this candidate's bounds are left unchanged.
-                                if (AlgorithmState.SevereErrLPReloadCnt > 5)       // BoundUpdates_SevereErrorInNaN
+                                if (AlgorithmState.SevereErrLPReloadCnt > 5)
                                 {
                                     logStream.WriteLine();
-                                    logStream.WriteLine(Strings.SevereLPError);    // BoundsUpdate_LPSolverErrorInBndUpd
+                                    logStream.WriteLine(Strings.SevereLPError);
                                     logStream.WriteLine();
                                     return -1;
                                 }
@@ -119,27 +118,27 @@ namespace PimsGOalgorithm
                             // itself reached an optimum. Only XPRS_LP_OPTIMAL leads to a bound
                             // change.
                             XpressLibWrapper.XPRSgetintattrib(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, XpressLibWrapper.XPRS_LPSTATUS, out minLPstatus);
-                            AlgorithmState.LastLPSolutionStatus = minLPstatus;   // BoundUpdate_AlgorithmState_LastLPSolutionStatus
+                            AlgorithmState.LastLPSolutionStatus = minLPstatus;
                             v.LPStatusBoundLo = minLPstatus;
                             switch (minLPstatus)
                             {
                                 case XPRDLL.XPRS_LP_INFEAS:
-                                    solverStatusString = "Infeasible"; // BoundUpdate_SolutionStatus_Infeasible
+                                    solverStatusString = "Infeasible";
                                     XpressLibWrapper.XPRSwriteprob(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, "", "lp");
                                     break;
                                 case XPRDLL.XPRS_LP_UNBOUNDED:
-                                    solverStatusString = "Unbounded";  // BoundUpdate_SolutionStatus_Unbounded
+                                    solverStatusString = "Unbounded";
                                     break;
                                 case 8161:
-                                    solverStatusString = "Iteration Limit";    // BoundUpdate_SolutionStatus_IterationLimit
+                                    solverStatusString = "Iteration Limit";
                                     break;
                                 case XPRDLL.XPRS_LP_UNFINISHED:
-                                    solverStatusString = "Unfinished";     // BoundUpdate_SolutionStatus_Unfinished
+                                    solverStatusString = "Unfinished";
                                     // Finish now before extracting solution to reduce wasted time
                                     XpressLibWrapper.XPRSpostsolve(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr);
                                     break;
                                 case XPRDLL.XPRS_LP_CUTOFF:
-                                    solverStatusString = "Cutoff";         // BoundUpdate_SolutionStatus_Cutoff
+                                    solverStatusString = "Cutoff";
                                     break;
                                 case XPRDLL.XPRS_LP_OPTIMAL:
                                     currObjValue = CnvxRlxLPDataMgr.XpressWrapper.CurrentObjValue;           // Optimal objective value of the LP
@@ -147,7 +146,7 @@ namespace PimsGOalgorithm
                                     // growing at LP_SAMPLE_SIZE entries.
                                     if (singleBndUpdLPcounter < LP_SAMPLE_SIZE)
                                     {       // 20080419
-                                        singleBndUpdDuration.Add(elapseTime);
+                                        singleBndUpdDuration.Add(elapsedTime);
                                         singleBndUpdLPcounter++;
                                     }
                                     CnvxRlxLPDataMgr.XpressToXnlpAdapter.PutSolution();
@@ -162,8 +161,8 @@ namespace PimsGOalgorithm
                                     {     // 20080101 - 
                                         if (deltaBound > AlgorithmControl.LPBoundViolationTol)
                                         {
-                                            logStream.WriteLine(string.Format(Strings.SevereErrorOptLowerBound, v.XNLPVar.Name));     // BoundUpdate_BoundDeltaOptLBExceedsTolerance
-                                            logStream.WriteLine("  ... " + string.Format(Strings.CurrLoBnd, v.BoundLoCurr.ToString(), currObjValue.ToString(), deltaBound.ToString()));    // BoundUpdate_StepNonOptCurrLoBnd
+                                            logStream.WriteLine(string.Format(Strings.SevereErrorOptLowerBound, v.XNLPVar.Name));
+                                            logStream.WriteLine("  ... " + string.Format(Strings.CurrLoBnd, v.BoundLoCurr.ToString(), currObjValue.ToString(), deltaBound.ToString()));
                                         }
                                         currObjValue = v.BoundLoCurr;
                                     }
@@ -174,28 +173,27 @@ namespace PimsGOalgorithm
                                     {     // 20080101 - 
                                         if (deltaBound > AlgorithmControl.LPBoundViolationTol)
                                         {
-                                            logStream.WriteLine(String.Format(Strings.SevereErrorOptLowerBoundGreaterCurrentUpperBound, v.XNLPVar.Name));     // BoundUpdate_BoundDeltaOptLBGreaterBndHiTolerance
-                                            logStream.WriteLine("  ... " + string.Format(Strings.CurrLoBnd, v.BoundUpCurr.ToString(), currObjValue.ToString(), deltaBound.ToString()));    // BoundUpdate_StepNonOptCurrLoBnd
+                                            logStream.WriteLine(String.Format(Strings.SevereErrorOptLowerBoundGreaterCurrentUpperBound, v.XNLPVar.Name));
+                                            logStream.WriteLine("  ... " + string.Format(Strings.CurrLoBnd, v.BoundUpCurr.ToString(), currObjValue.ToString(), deltaBound.ToString()));
                                         }
                                         currObjValue = v.BoundUpCurr;
                                     }
-                                    boundOptTol = AlgorithmControl.LPBoundUpdateObjRelaxFactor;
                                     // The optimum is relaxed down by LPBoundUpdateObjRelaxFactor,
                                     // and Max keeps the bound from ever moving down. Example:
                                     // bound 2, optimum 5, factor 0.01 gives a new bound of 4.99.
                                     // With an optimum of 2.005 the result 1.995 loses to 2, so the
                                     // bound stays 2.
-                                    v.BoundLoCurr = Math.Max(v.BoundLoCurr, (currObjValue - boundOptTol));
+                                    v.BoundLoCurr = Math.Max(v.BoundLoCurr, (currObjValue - AlgorithmControl.LPBoundUpdateObjRelaxFactor));
                                     logStream.WriteLine(v.XNLPVar.Name + " - Minimizing LP Optimal = " + currObjValue + " Delta BoundLo = " + v.BoundLoDelta);
 
                                     // Runs only after PutSolution has stored the LP solution, so
                                     // it sees this solve's values.
                                     ExcludeCandidateVarsWithBndUpdLPActiveBounds();      // Part of BndUpdateMinLP update: xUpper + xLower = 0.0  
 
-                                    solverStatusString = "Optimal";        // BoundUpdate_SolutionStatus_Optimal
+                                    solverStatusString = "Optimal";
                                     break;
                                 default:
-                                    solverStatusString = "Other non-optimal status: " + minLPstatus.ToString(); // BoundUpdate_SolutionStatus_OtherNonoptimal
+                                    solverStatusString = "Other non-optimal status: " + minLPstatus.ToString();
                                     break;
                             }
 
@@ -205,8 +203,8 @@ namespace PimsGOalgorithm
                             {   // Start of 'not' optimal branch
                                 AlgorithmState.LastLPSolutionStatusString = solverStatusString;
                                 v.BoundLoCurr = v.BoundLoCurr;
-                                logStream.WriteLine(String.Format(Strings.NonoptimalSolverCompletionStatus, solverStatusString));          // BoundUpdate_BoundsUpdateLPStatus
-                                logStream.WriteLine(String.Format(Strings.MinBoundUpdateLP, solverStatusString));        // BoundUpdate_BoundsUpdateLPStatus
+                                logStream.WriteLine(String.Format(Strings.NonoptimalSolverCompletionStatus, solverStatusString));
+                                logStream.WriteLine(String.Format(Strings.MinBoundUpdateLP, solverStatusString));
                                 logStream.WriteLine();
                             }
                         }
@@ -219,8 +217,8 @@ namespace PimsGOalgorithm
                         // are pinched, or are excluded from the pass
                         if (v.UpdateBoundUpCurrPass && !v.CandidatePinched)
                         {
-                            logStream.WriteLine(String.Format(Strings.MaxCandVar, AlgorithmState.CurrIdxVarInBoundUpdateList.ToString(), v.XNLPVar.Name));   // BoundUpdate_SolveLPSubproblemMax
-                            CnvxRlxLPDataMgr.XpressWrapper.MessageToLogFile(String.Format(Strings.MaxCandVar, AlgorithmState.CurrIdxVarInBoundUpdateList.ToString(), v.XNLPVar.Name));   // BoundUpdate_SolveLPSubproblemMax
+                            logStream.WriteLine(String.Format(Strings.MaxCandVar, AlgorithmState.CurrIdxVarInBoundUpdateList.ToString(), v.XNLPVar.Name));
+                            CnvxRlxLPDataMgr.XpressWrapper.MessageToLogFile(String.Format(Strings.MaxCandVar, AlgorithmState.CurrIdxVarInBoundUpdateList.ToString(), v.XNLPVar.Name));
                             if (AlgorithmControl.LPAlgorithmBoundUpdates == (int)GPoolAlgorithmControl.eLPAlgorithmBoundUpdates.Primal)
                                 method = "p";
                             else if (AlgorithmControl.LPAlgorithmBoundUpdates == (int)GPoolAlgorithmControl.eLPAlgorithmBoundUpdates.Dual)
@@ -229,25 +227,25 @@ namespace PimsGOalgorithm
                                 method = "b";
                             AlgorithmState.BndUpdLPCurrent++;
                             startTime = DateTime.Now;
-                            gOptimalStatus = XpressLibWrapper.XPRSmaxim(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, method);
+                            xpStatus = XpressLibWrapper.XPRSmaxim(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, method);
                             stopTime = DateTime.Now;
-                            elapseTime = ((stopTime.Ticks - startTime.Ticks) / 1e7);
+                            elapsedTime = ((stopTime.Ticks - startTime.Ticks) / (double)TICKS_PER_SEC);
                             // This mirrors the minimizing side. On an error here, any lower bound
                             // already tightened above stays in the entry, but the entry is not
                             // marked for update and is not applied to the relaxation.
-                            if (gOptimalStatus != 0)
+                            if (xpStatus != 0)
                             {
                                 errorString = XpressLibWrapper.csXPRSgetlasterror(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr);
-                                AlgorithmState.LastLPSolverStatus = gOptimalStatus;   // BoundUpdate_AlgorithmState_LastLPSolverMessage
-                                AlgorithmState.LastLPSolverMessage = errorString;      // BoundUpdate_LPSubproblemError
+                                AlgorithmState.LastLPSolverStatus = xpStatus;
+                                AlgorithmState.LastLPSolverMessage = errorString;
                                 logStream.WriteLine();
-                                logStream.WriteLine(string.Format(Strings.MaxBoundUpdateLPSolveError, errorString));  // BoundUpdate_MaxBoundUpdateLPSolveError
+                                logStream.WriteLine(string.Format(Strings.MaxBoundUpdateLPSolveError, errorString));
                                 logStream.WriteLine();
 
-                                if (AlgorithmState.SevereErrLPReloadCnt > 5)       // BoundUpdates_SevereErrorInNaN
+                                if (AlgorithmState.SevereErrLPReloadCnt > 5)
                                 {
                                     logStream.WriteLine();
-                                    logStream.WriteLine(Strings.MaxBoundUpdateError);  // BoundsUpdate_LPSolverErrorInBndUpd
+                                    logStream.WriteLine(Strings.MaxBoundUpdateError);
                                     logStream.WriteLine();
                                     return -1;
                                 }
@@ -260,33 +258,33 @@ namespace PimsGOalgorithm
                             AlgorithmState.SevereErrLPReloadCnt = 0;
                             int maxLPstatus;
                             XpressLibWrapper.XPRSgetintattrib(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, XpressLibWrapper.XPRS_LPSTATUS, out maxLPstatus);
-                            AlgorithmState.LastLPSolutionStatus = maxLPstatus;   // BoundUpdate_AlgorithmState_LastLPSolutionStatus
+                            AlgorithmState.LastLPSolutionStatus = maxLPstatus;
                             v.LPStatusBoundUp = maxLPstatus;
                             switch (maxLPstatus)
                             {
                                 case XPRDLL.XPRS_LP_INFEAS:
-                                    solverStatusString = "Infeasible";  // BoundUpdate_SolutionStatus_Infeasible;
-                                    XpressLibWrapper.XPRSwriteprob(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, "", "lp"); // Tester_WriteProblem
+                                    solverStatusString = "Infeasible";
+                                    XpressLibWrapper.XPRSwriteprob(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, "", "lp");
                                     break;
                                 case XPRDLL.XPRS_LP_UNBOUNDED:
-                                    solverStatusString = "Unbounded";  // BoundUpdate_SolutionStatus_Unbounded;
+                                    solverStatusString = "Unbounded";
                                     break;
                                 case 8161:
-                                    solverStatusString = "Iteration Limit";    // BoundUpdate_SolutionStatus_IterationLimit
+                                    solverStatusString = "Iteration Limit";
                                     break;
                                 case XPRDLL.XPRS_LP_UNFINISHED:
-                                    solverStatusString = "Unfinished";     // BoundUpdate_SolutionStatus_Unfinished
+                                    solverStatusString = "Unfinished";
                                     // Finish now before extracting solution to reduce wasted time
                                     XpressLibWrapper.XPRSpostsolve(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr);
                                     break;
                                 case XPRDLL.XPRS_LP_CUTOFF:
-                                    solverStatusString = "Cutoff";     // BoundUpdate_SolutionStatus_Cutoff;
+                                    solverStatusString = "Cutoff";
                                     break;
                                 case XPRDLL.XPRS_LP_OPTIMAL:
                                     currObjValue = CnvxRlxLPDataMgr.XpressWrapper.CurrentObjValue;           // Optimal objective value of the LP
                                     if (singleBndUpdLPcounter < LP_SAMPLE_SIZE)
                                     {       // 20080419
-                                        singleBndUpdDuration.Add(elapseTime);
+                                        singleBndUpdDuration.Add(elapsedTime);
                                         singleBndUpdLPcounter++;
                                     }
                                     CnvxRlxLPDataMgr.XpressToXnlpAdapter.PutSolution();
@@ -298,8 +296,8 @@ namespace PimsGOalgorithm
                                     {     // 20080101 - 
                                         if (deltaBound > AlgorithmControl.LPBoundViolationTol)
                                         {
-                                            logStream.WriteLine(String.Format(Strings.SevereErrorOptUpperBound, v.XNLPVar.Name));    // BoundUpdate_BoundDeltaOptBndUpperExceedsTolerance
-                                            logStream.WriteLine("  ... " + string.Format(Strings.CurrUpBnd, v.BoundUpCurr.ToString(), currObjValue.ToString(), deltaBound.ToString())); // BoundUpdate_StepNonOptCurrUpBnd
+                                            logStream.WriteLine(String.Format(Strings.SevereErrorOptUpperBound, v.XNLPVar.Name));
+                                            logStream.WriteLine("  ... " + string.Format(Strings.CurrUpBnd, v.BoundUpCurr.ToString(), currObjValue.ToString(), deltaBound.ToString()));
                                         }
                                         currObjValue = v.BoundUpCurr;
                                     }
@@ -311,24 +309,23 @@ namespace PimsGOalgorithm
                                     {     // 20080101 - 
                                         if (deltaBound > AlgorithmControl.LPBoundViolationTol)
                                         {
-                                            logStream.WriteLine(String.Format(Strings.SevereErrorOptUpperBoundVar, v.XNLPVar.Name));      // BoundUpdate_BoundDeltaOptBndUpperGreaterBndLoTol
-                                            logStream.WriteLine("  ... " + string.Format(Strings.CurrLoBnd, v.BoundLoCurr.ToString(), currObjValue.ToString(), deltaBound.ToString()));   // BoundUpdate_StepNonOptCurrUpBnd
+                                            logStream.WriteLine(String.Format(Strings.SevereErrorOptUpperBoundVar, v.XNLPVar.Name));
+                                            logStream.WriteLine("  ... " + string.Format(Strings.CurrLoBnd, v.BoundLoCurr.ToString(), currObjValue.ToString(), deltaBound.ToString()));
                                         }
                                         currObjValue = v.BoundLoCurr;
                                     }
-                                    boundOptTol = AlgorithmControl.LPBoundUpdateObjRelaxFactor;
                                     // The optimum is relaxed up by LPBoundUpdateObjRelaxFactor,
                                     // and Min keeps the bound from ever moving up. Example: bound
                                     // 100, optimum 80, factor 0.01 gives a new bound of 80.01.
-                                    v.BoundUpCurr = Math.Min(v.BoundUpCurr, (currObjValue + boundOptTol));
-                                    logStream.WriteLine(string.Format(Strings.MaxLPOpt, v.XNLPVar.Name, currObjValue.ToString(), v.BoundUpDelta.ToString()));  // BoundUpdate_StepMaxLPOpt
+                                    v.BoundUpCurr = Math.Min(v.BoundUpCurr, (currObjValue + AlgorithmControl.LPBoundUpdateObjRelaxFactor));
+                                    logStream.WriteLine(string.Format(Strings.MaxLPOpt, v.XNLPVar.Name, currObjValue.ToString(), v.BoundUpDelta.ToString()));
 
                                     ExcludeCandidateVarsWithBndUpdLPActiveBounds();      // Part of BndUpdateMinLP update: xUpper + xLower = 0.0  
 
-                                    solverStatusString = "Optimal";            // BoundUpdate_SolutionStatus_Optimal
+                                    solverStatusString = "Optimal";
                                     break;
                                 default:
-                                    solverStatusString = "Other non-optimal status: " + maxLPstatus.ToString();   // BoundUpdate_SolutionStatus_OtherNonoptimal
+                                    solverStatusString = "Other non-optimal status: " + maxLPstatus.ToString();
                                     break;
                             }
 
@@ -336,8 +333,8 @@ namespace PimsGOalgorithm
                             {   // Start of 'not' optimal branch
                                 AlgorithmState.LastLPSolutionStatusString = solverStatusString;
                                 v.BoundUpCurr = v.BoundUpCurr;
-                                logStream.WriteLine(String.Format(Strings.NonoptimalSolverCompletionStatus, solverStatusString));          // BoundUpdate_BoundsUpdateLPStatus
-                                logStream.WriteLine(String.Format(Strings.MaxBoundUpdateLPStatus, solverStatusString));        // BoundUpdate_BoundsUpdateLPStatus
+                                logStream.WriteLine(String.Format(Strings.NonoptimalSolverCompletionStatus, solverStatusString));
+                                logStream.WriteLine(String.Format(Strings.MaxBoundUpdateLPStatus, solverStatusString));
                                 logStream.WriteLine();
                             }
                         }
@@ -358,7 +355,7 @@ namespace PimsGOalgorithm
                         }
 
                         // Restore the base LP objective coefficents
-                        lpUpdater.ClearObjectiveCoefficients();   // ObjectiveFunction_BoundUpdate_CR_LP
+                        lpUpdater.ClearObjectiveCoefficients();
 
                         // Incorporate this candidate variable's bounds into the Convex Relaxation at the appropriate level of detail
                         if (AlgorithmControl.CRMatrixUpdateMode == GPoolAlgorithmControl.eCRMatrixUpdateMode.Incremental)
@@ -387,7 +384,7 @@ namespace PimsGOalgorithm
             return 0;
         }  // End of StepCandidateVariable()
 
-        protected void ReloadConvexRelaxtionBoundUpdateLP()  // MINideasLBUB_ReloadCR
+        protected void ReloadConvexRelaxtionBoundUpdateLP()
         {
             // The order matters: reload the relaxation, reapply the RLT constraints, then zero the
             // coefficient of the relaxation's objective variable. This leaves the bound LPs
@@ -395,7 +392,7 @@ namespace PimsGOalgorithm
             LoadInitializeConvexRelaxationLP();        // Reloads convex relaxation, then adds the previously updated variable bounds.
             ApplyActiveBoundUpdateRLTConstraintSetToCR();
 
-            IXLPVariable boundObjVar = ((IXLPMgrLP)cnvxRlxStructures.ConvexRelaxationXNLP).ObjectiveVar;
+            IXLPVariable boundObjVar = cnvxRlxStructures.ConvexRelaxationXNLP.ObjectiveVar;
             ObjCoefEdit objCoefEdit = new ObjCoefEdit(boundObjVar, 0);
             lpUpdater.UpdateObjCoef(objCoefEdit);
         }  // End of ReloadConvexRelaxtionBoundUpdateLP();
@@ -406,10 +403,10 @@ namespace PimsGOalgorithm
         /// candidate whose LP value lands within LPBoundViolationTol of its current bound has that
         /// side's pass flag cleared. This removes it from single-candidate analysis.
         /// </summary>
-        protected void UpdateScreeningMinMax(ArrayList ObjTermList) // MINalgorithm_MinMaxScreeningMethods
+        protected void UpdateScreeningMinMax(ArrayList ObjTermList)
         {
             if (ObjTermList.Count == 0)
-            {  // - MINalgorithm_NoCandVarAnalysisRequired
+            {
                 // An empty list still adds 2 to BndUpdLPCurrent. This keeps the LP count the same
                 // as when both screening LPs run.
                 AlgorithmState.BndUpdLPCurrent += 2;
@@ -419,7 +416,7 @@ namespace PimsGOalgorithm
             AlgorithmState.LastLPSolverStatus = 0;      // Default value
 
             try
-            {       // - MINalgorithm_MinMaxScreening
+            {
 
                 // Create instance of the objCoefEdit class specifically for subproblem modification
                 ArrayList objCoefEditList = new ArrayList(ObjTermList.Count);
@@ -432,35 +429,34 @@ namespace PimsGOalgorithm
                     // each entry's edit.
                     if (v.IncludeInPass && !v.CandidatePinched)
                     {
-                        ObjCoefEdit tempObjCoefEdit = new ObjCoefEdit(v.XNLPVar, 1);
-                        objCoefEditList.Add(tempObjCoefEdit);
+                        objCoefEditList.Add(new ObjCoefEdit(v.XNLPVar, 1));
                     }
                 }
 
                 if (objCoefEditList.Count == 0)
                 {
-                    return;                        // MINalgorithm_BoundStrengthMinMaxCompleted
+                    return;
                 }
 
                 // Load the appropriate candidate variables for lower bound min updates.  
                 // Note that this skips and leaves in auxiliary and non-candidate variables (e.g., reactions)
-                int listIdx = -1;
+                int minListIdx = -1;
                 bool minLPneeded = false;
                 foreach (BoundUpdateCandidateVarEntry v in ObjTermList)
                 {
                     if (v.IncludeInPass && !v.CandidatePinched)
                     {
-                        // listIdx moves only for entries that passed the same filter as when the
+                        // minListIdx moves only for entries that passed the same filter as when the
                         // list was built. It therefore points at this entry's own edit.
-                        listIdx++;
+                        minListIdx++;
                         if (v.UpdateBoundLoCurrPass)
                         {     
-                            ((ObjCoefEdit)objCoefEditList[listIdx]).NewObjCoeff = 1; // Only load candidate variables for lower bound analysis
+                            ((ObjCoefEdit)objCoefEditList[minListIdx]).NewObjCoeff = 1; // Only load candidate variables for lower bound analysis
                             minLPneeded = true;
                         }
                         else
                         {
-                            ((ObjCoefEdit)objCoefEditList[listIdx]).NewObjCoeff = 0; // Clear candidate variable, from earlier analysis, since don't need lower bound analysis
+                            ((ObjCoefEdit)objCoefEditList[minListIdx]).NewObjCoeff = 0; // Clear candidate variable, from earlier analysis, since don't need lower bound analysis
                         }
                     }
                 }
@@ -468,14 +464,14 @@ namespace PimsGOalgorithm
                 // Return if don't have lower bound candidates to check
                 if (!minLPneeded)
                 {
-                    return;                        // MINalgorithm_BoundStrengthMinCompleted
+                    return;
                 }
 
                 // The batch carries the 0 coefficients as well as the 1s. A coefficient left from
                 // an earlier screening call is cleared here.
                 lpUpdater.BatchUpdateObjCoef(objCoefEditList);
 
-                int gOptimalStatus = 0;        // Global Optimization Solver optimal status
+                int xpStatus;        // Return code of the Xpress solve call
                 string method;
 
                 /* Min Update */
@@ -488,7 +484,7 @@ namespace PimsGOalgorithm
                     {
                         if (objEdit.NewObjCoeff == 1)
                         {
-                            logStream.WriteLine("    " + objEdit.XNLPVariable.Name);    // MINalgorithm_ObjectiveCandidateVar
+                            logStream.WriteLine("    " + objEdit.XNLPVariable.Name);
                         }
                     }
                     logStream.WriteLine();
@@ -503,13 +499,13 @@ namespace PimsGOalgorithm
 
                 // The count is raised before the solve, so a failed solve still counts as one LP.
                 AlgorithmState.BndUpdLPCurrent++;
-                gOptimalStatus = XpressLibWrapper.XPRSminim(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, method);      // MINalgorithm_MinScreeningSolveLP
+                xpStatus = XpressLibWrapper.XPRSminim(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, method);
 
-                if (gOptimalStatus != 0)
+                if (xpStatus != 0)
                 {
-                    string errorString = XpressLibWrapper.csXPRSgetlasterror(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr);  // MINalgorithm_MinScreeningErrorMessage
-                    AlgorithmState.LastLPSolverStatus = gOptimalStatus;
-                    AlgorithmState.LastLPSolverMessage = errorString;   // BoundUpdate_LPSubproblemError
+                    string errorString = XpressLibWrapper.csXPRSgetlasterror(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr);
+                    AlgorithmState.LastLPSolverStatus = xpStatus;
+                    AlgorithmState.LastLPSolverMessage = errorString;
                     logStream.WriteLine();
                     logStream.WriteLine(string.Format(Strings.MinSumVariableBoundUpdate, errorString));
                     logStream.WriteLine();
@@ -519,47 +515,46 @@ namespace PimsGOalgorithm
                     return;
                 }
                 else
-                {           // BoundUpdate_MinLPSubproblemOptInfeasural
+                {
                     int minLPstatus;
                     XpressLibWrapper.XPRSgetintattrib(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, XpressLibWrapper.XPRS_LPSTATUS, out minLPstatus);
-                    AlgorithmState.LastLPSolutionStatus = minLPstatus;   // MINalgorithm_MinLPSubproblemOptInfeasural
+                    AlgorithmState.LastLPSolutionStatus = minLPstatus;
 
-                    if (minLPstatus != XPRDLL.XPRS_LP_OPTIMAL)   // MINalgorithm_MinScreeningTestOptimalStatus
+                    if (minLPstatus != XPRDLL.XPRS_LP_OPTIMAL)
                     {
-                        string solverStatusString;       // MINalgorithm_MinScreeningStatusString
+                        string solverStatusString;
                         switch (minLPstatus)
                         {
                             case XPRDLL.XPRS_LP_INFEAS:
-                                solverStatusString = "Infeasible";    // BoundUpdate_SolutionStatus_Infeasible;
-                                XpressLibWrapper.XPRSwriteprob(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, "", "lp");   // Tester_WriteProblem
+                                solverStatusString = "Infeasible";
+                                XpressLibWrapper.XPRSwriteprob(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, "", "lp");
                                 break;
                             case XPRDLL.XPRS_LP_UNBOUNDED:
-                                solverStatusString = "Unbounded";     // BoundUpdate_SolutionStatus_Unbounded;
+                                solverStatusString = "Unbounded";
                                 break;
                             case 8161:
-                                solverStatusString = "Iteration Limit";      // BoundUpdate_SolutionStatus_IterationLimit
+                                solverStatusString = "Iteration Limit";
                                 break;
                             case XPRDLL.XPRS_LP_UNFINISHED:
-                                solverStatusString = "Unfinished";       // BoundUpdate_SolutionStatus_Unfinished
+                                solverStatusString = "Unfinished";
                                                                          // Finish now before extracting solution to reduce wasted time
                                 XpressLibWrapper.XPRSpostsolve(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr);
                                 break;
                             case XPRDLL.XPRS_LP_CUTOFF:
-                                solverStatusString = "Cutoff";        // BoundUpdate_SolutionStatus_Cutoff;
+                                solverStatusString = "Cutoff";
                                 break;
                             default:
-                                solverStatusString = "Other non-optimal status: " + minLPstatus.ToString();    // BoundUpdate_SolutionStatus_OtherNonoptimal
+                                solverStatusString = "Other non-optimal status: " + minLPstatus.ToString();
                                 break;
-                        }  // End of non-Optimal switch - - MINalgorithm_MinScreeningNonOptimalStatus
+                        }  // End of non-Optimal switch
 
                         AlgorithmState.LastLPSolutionStatusString = solverStatusString;
-                        logStream.WriteLine(String.Format(Strings.NonoptimalSolverCompletionStatus, solverStatusString));          // BoundUpdate_BoundsUpdateLPStatus
-                        logStream.WriteLine(String.Format(Strings.MinSumBoundUpdate, solverStatusString));        // BoundUpdate_BoundsUpdateLPStatus
+                        logStream.WriteLine(String.Format(Strings.NonoptimalSolverCompletionStatus, solverStatusString));
+                        logStream.WriteLine(String.Format(Strings.MinSumBoundUpdate, solverStatusString));
                         logStream.WriteLine();
                     }
                     else
                     {
-                        // MINalgorithm_MinScreeningSolvedOptimally
                         CnvxRlxLPDataMgr.XpressToXnlpAdapter.PutSolutionValuesOnly();
                         int dropCount = 0;
                         foreach (BoundUpdateCandidateVarEntry v in ObjTermList)
@@ -574,7 +569,7 @@ namespace PimsGOalgorithm
                                 // dropped and BndUpdLPsRevised falls by one.
                                 double sumMinLPviol = v.XNLPVar.Value - v.BoundLoCurr;
                                 if (sumMinLPviol <= AlgorithmControl.LPBoundViolationTol)
-                                { /* MINalgorithm_CandidateDropMinScreenFromAnalysis */
+                                {
                                     v.UpdateBoundLoCurrPass = false;
                                     AlgorithmState.BndUpdLPsRevised--;
                                     dropCount++;
@@ -589,27 +584,27 @@ namespace PimsGOalgorithm
 
                 /* Max Update */
 
-                int listIdx2 = -1;
+                int maxListIdx = -1;
 
-                // Reuses the same edit list, with the same filter and order, so listIdx2 matches
+                // Reuses the same edit list, with the same filter and order, so maxListIdx matches
                 // the edits built above.
                 foreach (BoundUpdateCandidateVarEntry v in ObjTermList)
                 {
                     if (v.IncludeInPass && !v.CandidatePinched)
                     {
-                        listIdx2++;
+                        maxListIdx++;
 
                         // 1e20 is treated as an infinite upper bound, tested by exact equality.
                         // Such a candidate gets coefficient 0, so it is left out of the maximizing
                         // sum.
-                        if (v.UpdateBoundUpCurrPass &&   // MINalgorithm_BndUpCurrPassed
-                            v.XNLPVar.BoundUpper != 1e20) // MINalgorithm_CandVarUpBoundCheck
+                        if (v.UpdateBoundUpCurrPass &&
+                            v.XNLPVar.BoundUpper != 1e20)
                         {     // First and Last aux vars have upper bound of INFINITY, and can't be updated when upp bnd = inf
-                            ((ObjCoefEdit)objCoefEditList[listIdx2]).NewObjCoeff = 1;     // MINalgorithm_BoundStrength2LPsNeeded
+                            ((ObjCoefEdit)objCoefEditList[maxListIdx]).NewObjCoeff = 1;
                         }
                         else
                         {
-                            ((ObjCoefEdit)objCoefEditList[listIdx2]).NewObjCoeff = 0; // Clear candidate variable, from earlier analysis, since don't need upper bound analysis
+                            ((ObjCoefEdit)objCoefEditList[maxListIdx]).NewObjCoeff = 0; // Clear candidate variable, from earlier analysis, since don't need upper bound analysis
                         }
                     }
                 }
@@ -621,12 +616,12 @@ namespace PimsGOalgorithm
                 if (ConvexRlxStructures.GenerationControls.SummaryLevel >= (int)LogMgr.LoggingSummaryLevel.SummarizeFull)
                 {
                     logStream.WriteLine();
-                    logStream.WriteLine(Strings.UpdateScreeningMaxSUMVars); // MINalgorithm_MaximizingSUMCandVars
+                    logStream.WriteLine(Strings.UpdateScreeningMaxSUMVars);
                     foreach (ObjCoefEdit objEdit in objCoefEditList)
                     {
                         if (objEdit.NewObjCoeff == 1)
                         {
-                            logStream.WriteLine("    " + objEdit.XNLPVariable.Name);      // MINalgorithm_ObjectiveCandidateVar
+                            logStream.WriteLine("    " + objEdit.XNLPVariable.Name);
                         }
                     }
                     logStream.WriteLine();
@@ -641,16 +636,16 @@ namespace PimsGOalgorithm
 
                 // As with the minimizing LP, the count is raised before the solve.
                 AlgorithmState.BndUpdLPCurrent++;
-                gOptimalStatus = XpressLibWrapper.XPRSmaxim(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, method);           // MINalgorithm_MaxScreeningSolveLP
+                xpStatus = XpressLibWrapper.XPRSmaxim(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, method);
 
-                if (gOptimalStatus != 0)
+                if (xpStatus != 0)
                 {
-                    string errorString = XpressLibWrapper.csXPRSgetlasterror(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr);  // MINalgorithm_MaxScreeningErrorMessage
-                    AlgorithmState.LastLPSolverStatus = gOptimalStatus;   // BoundUpdate_AlgorithmState_LastLPSolverMessage
-                    AlgorithmState.LastLPSolverMessage = errorString;      // BoundUpdate_LPSubproblemError
+                    string errorString = XpressLibWrapper.csXPRSgetlasterror(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr);
+                    AlgorithmState.LastLPSolverStatus = xpStatus;
+                    AlgorithmState.LastLPSolverMessage = errorString;
 
                     logStream.WriteLine();
-                    logStream.WriteLine(string.Format(Strings.MaxBoundUpdateLPSolveError, errorString));    // BoundUpdate_MaxBoundUpdateLPSolveError
+                    logStream.WriteLine(string.Format(Strings.MaxBoundUpdateLPSolveError, errorString));
                     logStream.WriteLine();
                     foreach (ObjCoefEdit mod in objCoefEditList)
                         mod.NewObjCoeff = 0;
@@ -658,45 +653,45 @@ namespace PimsGOalgorithm
                     return;
                 }
 
-                int maxLPstatus;   // MINalgorithm_MinLPSubproblemOptInfeasural
+                int maxLPstatus;
                 XpressLibWrapper.XPRSgetintattrib(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, XpressLibWrapper.XPRS_LPSTATUS, out maxLPstatus);
                 AlgorithmState.LastLPSolutionStatus = maxLPstatus;
 
-                if (maxLPstatus != XPRDLL.XPRS_LP_OPTIMAL)   // MINalgorithm_MaxScreeningTestOptimalStatus
-                {     // Start of 'not' optimal branch - MINalgorithm_MaxScreeningNonOptimalStatus
-                    string solverStatusString;         // MINalgorithm_MaxScreeningStatusString
+                if (maxLPstatus != XPRDLL.XPRS_LP_OPTIMAL)
+                {     // Start of 'not' optimal branch
+                    string solverStatusString;
                     switch (maxLPstatus)
                     {
                         case XPRDLL.XPRS_LP_INFEAS:
-                            solverStatusString = "Infeasible";    // BoundUpdate_SolutionStatus_Infeasible;
-                            XpressLibWrapper.XPRSwriteprob(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, "", "lp");  // Tester_WriteProblem
+                            solverStatusString = "Infeasible";
+                            XpressLibWrapper.XPRSwriteprob(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, "", "lp");
                             break;
                         case XPRDLL.XPRS_LP_UNBOUNDED:
-                            solverStatusString = "Unbounded";     // BoundUpdate_SolutionStatus_Unbounded;
+                            solverStatusString = "Unbounded";
                             break;
                         case 8161:
-                            solverStatusString = "Iteration Limit";      // BoundUpdate_SolutionStatus_IterationLimit
+                            solverStatusString = "Iteration Limit";
                             break;
                         case XPRDLL.XPRS_LP_UNFINISHED:
-                            solverStatusString = "Unfinished";      // BoundUpdate_SolutionStatus_Unfinished
+                            solverStatusString = "Unfinished";
                                                                     // Finish now before extracting solution to reduce wasted time
                             XpressLibWrapper.XPRSpostsolve(CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr);
                             break;
                         case XPRDLL.XPRS_LP_CUTOFF:
-                            solverStatusString = "Cutoff";        // BoundUpdate_SolutionStatus_Cutoff;
+                            solverStatusString = "Cutoff";
                             break;
                         default:
-                            solverStatusString = "Other non-optimal status: " + maxLPstatus.ToString();   // BoundUpdate_SolutionStatus_OtherNonoptimal
+                            solverStatusString = "Other non-optimal status: " + maxLPstatus.ToString();
                             break;
                     }
 
                     AlgorithmState.LastLPSolutionStatusString = solverStatusString;
-                    logStream.WriteLine(String.Format(Strings.NonoptimalSolverCompletionStatus, solverStatusString));          // BoundUpdate_BoundsUpdateLPStatus
-                    logStream.WriteLine(String.Format(Strings.MaxBoundUpdateLPStatus, solverStatusString));        // BoundUpdate_BoundsUpdateLPStatus
+                    logStream.WriteLine(String.Format(Strings.NonoptimalSolverCompletionStatus, solverStatusString));
+                    logStream.WriteLine(String.Format(Strings.MaxBoundUpdateLPStatus, solverStatusString));
                     logStream.WriteLine();
-                }     // End of non-Optimal branch - MINalgorithm_MaxScreeningNonOptimalStatus
+                }     // End of non-Optimal branch
                 else
-                {     // MINalgorithm_MaxScreeningSolvedOptimally
+                {
                     CnvxRlxLPDataMgr.XpressToXnlpAdapter.PutSolutionValuesOnly();
                     int dropCount = 0;
                     // Unlike the edit loop, this test does not check for an upper bound of 1e20.
@@ -708,9 +703,9 @@ namespace PimsGOalgorithm
                         {
                             // Example: upper bound 50, LP value 49.99995, tol 0.0001. The
                             // difference of 0.00005 is within tol, so the upper pass is dropped.
-                            double sumMaxLPviol2 = v.BoundUpCurr - v.XNLPVar.Value;
-                            if (sumMaxLPviol2 <= AlgorithmControl.LPBoundViolationTol)
-                            { /* MINalgorithm_CandidateDropMaxScreenFromAnalysis */
+                            double sumMaxLPviol = v.BoundUpCurr - v.XNLPVar.Value;
+                            if (sumMaxLPviol <= AlgorithmControl.LPBoundViolationTol)
+                            {
                                 v.UpdateBoundUpCurrPass = false;
                                 AlgorithmState.BndUpdLPsRevised--;
                                 dropCount++;
@@ -727,15 +722,15 @@ namespace PimsGOalgorithm
                 // or the next group run.
                 foreach (ObjCoefEdit mod in objCoefEditList)
                 {
-                    mod.NewObjCoeff = 0;     // MINalgorithm_MaxMinLPClearObjCoefs
+                    mod.NewObjCoeff = 0;
                 }
-                lpUpdater.BatchUpdateObjCoef(objCoefEditList);     // MINideasLBUB_BatchUpdateMaxMinLPObjs
+                lpUpdater.BatchUpdateObjCoef(objCoefEditList);
             }
             catch (Exception e)
             {
                 // An exception is only logged. The caller gets no signal, and coefficients set
                 // before the failure are not cleared here.
-                logStream.WriteLine(String.Format(Strings.UpdateScreeningMinMaxFailed, e.Message)); // BoundUpdate_MinMaxScreeningFailed 
+                logStream.WriteLine(String.Format(Strings.UpdateScreeningMinMaxFailed, e.Message));
             }
         } // End of UpdateScreeningMinMax()
     } // End class
