@@ -306,7 +306,7 @@ namespace PimsGOalgorithm
 			// because we possibly updated bounds in gPoolAlgNLPDat.OrigNLP
 
 			i=0;
-			foreach(IXLPVariable wVar in qualVarList)
+			foreach(IXLPVariable qualVar in qualVarList)
 			{
 				// Only entries with a positive flag are written back; zero or negative leaves the
 				// variable untouched.
@@ -319,19 +319,19 @@ namespace PimsGOalgorithm
 					{
 						// Max and Min mean bounds can only tighten, never loosen, relative to the
 						// variable's existing bounds.
-						wVar.BoundLower =
-							Math.Max(wVar.BoundLower, qualVarLoBnds[i]-0.001);
+						qualVar.BoundLower =
+							Math.Max(qualVar.BoundLower, qualVarLoBnds[i]-0.001);
 
-					wVar.BoundUpper =
-							Math.Min(wVar.BoundUpper, qualVarUpBnds[i]+0.001);
+					qualVar.BoundUpper =
+							Math.Min(qualVar.BoundUpper, qualVarUpBnds[i]+0.001);
 					}
 					else
 					{
-						wVar.BoundLower =
-							Math.Max(wVar.BoundLower, qualVarLoBnds[i]);
+						qualVar.BoundLower =
+							Math.Max(qualVar.BoundLower, qualVarLoBnds[i]);
 							
-						wVar.BoundUpper =
-							Math.Min(wVar.BoundUpper, qualVarUpBnds[i]);
+						qualVar.BoundUpper =
+							Math.Min(qualVar.BoundUpper, qualVarUpBnds[i]);
 					}
 				}
 

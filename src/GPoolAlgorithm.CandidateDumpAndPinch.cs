@@ -21,7 +21,7 @@ namespace PimsGOalgorithm {
 
             var loBndUpds = 0;
             var upBndUpds = 0;
-            var totlCands = AlgBoundUpdData.ActiveBoundUpdCandidateList.Count;
+            var totalCands = AlgBoundUpdData.ActiveBoundUpdCandidateList.Count;
             var printedCands = false;
 
             //Dump of candidates with nonzero bound updates
@@ -55,12 +55,12 @@ namespace PimsGOalgorithm {
                 logStream.WriteLine(" " + Strings.NoBoundsUpdated);
             }
             else {
-                // Integer percentages truncate. For example, 2 of 3 gives 66. totlCands is nonzero
+                // Integer percentages truncate. For example, 2 of 3 gives 66. totalCands is nonzero
                 // here because at least one candidate was printed.
-                int loPercent = loBndUpds * 100 / totlCands;
-                int upPercent = upBndUpds * 100 / totlCands;
-                logStream.WriteLine(string.Format(Strings.UpdatedBoundStats, loBndUpds.ToString(), totlCands.ToString(),
-                    loPercent.ToString(), upBndUpds.ToString(), totlCands.ToString(), upPercent.ToString()));
+                int loPercent = loBndUpds * 100 / totalCands;
+                int upPercent = upBndUpds * 100 / totalCands;
+                logStream.WriteLine(string.Format(Strings.UpdatedBoundStats, loBndUpds.ToString(), totalCands.ToString(),
+                    loPercent.ToString(), upBndUpds.ToString(), totalCands.ToString(), upPercent.ToString()));
             }
 
             //Entire candidate list (for debugging only)?
@@ -107,47 +107,47 @@ namespace PimsGOalgorithm {
 
                 logStream.WriteLine(Strings.BOUNDS);
 
-                var builderUpBnd = new System.Text.StringBuilder();
+                var lineBuilder = new System.Text.StringBuilder();
 
                 foreach (BoundUpdateCandidateVarEntry bucvEntry in AlgBoundUpdData.ActiveBoundUpdCandidateList) {
                     // A pinched candidate is written as a single FX line at its upper bound. Other
                     // candidates get separate UP and LO lines.
                     if (bucvEntry.CandidatePinched) {
-                        builderUpBnd.Remove(0, builderUpBnd.Length);
+                        lineBuilder.Remove(0, lineBuilder.Length);
 
                         // Negative values use one fewer mantissa digit. With the minus sign
                         // included, the field width then matches that of positive values.
                         if (bucvEntry.BoundUpCurr < 0)
-                            builderUpBnd.AppendFormat("{0}{1}  {2:E5}", " FX BND1".PadRight(22),
+                            lineBuilder.AppendFormat("{0}{1}  {2:E5}", " FX BND1".PadRight(22),
                                 bucvEntry.XNLPVar.Name.PadRight(16), bucvEntry.BoundUpCurr);
                         else
-                            builderUpBnd.AppendFormat("{0}{1}  {2:E6}", " FX BND1".PadRight(22),
+                            lineBuilder.AppendFormat("{0}{1}  {2:E6}", " FX BND1".PadRight(22),
                                 bucvEntry.XNLPVar.Name.PadRight(16), bucvEntry.BoundUpCurr);
 
-                        logStream.WriteLine(builderUpBnd);
+                        logStream.WriteLine(lineBuilder);
                     }
                     else {
-                        builderUpBnd.Remove(0, builderUpBnd.Length);
+                        lineBuilder.Remove(0, lineBuilder.Length);
 
                         if (bucvEntry.BoundUpCurr < 0)
-                            builderUpBnd.AppendFormat("{0}{1}  {2:E5}", " UP BND1".PadRight(22),
+                            lineBuilder.AppendFormat("{0}{1}  {2:E5}", " UP BND1".PadRight(22),
                                 bucvEntry.XNLPVar.Name.PadRight(16), bucvEntry.BoundUpCurr);
                         else
-                            builderUpBnd.AppendFormat("{0}{1}  {2:E6}", " UP BND1".PadRight(22),
+                            lineBuilder.AppendFormat("{0}{1}  {2:E6}", " UP BND1".PadRight(22),
                                 bucvEntry.XNLPVar.Name.PadRight(16), bucvEntry.BoundUpCurr);
 
-                        logStream.WriteLine(builderUpBnd);
+                        logStream.WriteLine(lineBuilder);
 
-                        builderUpBnd.Remove(0, builderUpBnd.Length);
+                        lineBuilder.Remove(0, lineBuilder.Length);
 
                         if (bucvEntry.BoundLoCurr < 0)
-                            builderUpBnd.AppendFormat("{0}{1}  {2:E5}", " LO BND1".PadRight(22),
+                            lineBuilder.AppendFormat("{0}{1}  {2:E5}", " LO BND1".PadRight(22),
                                 bucvEntry.XNLPVar.Name.PadRight(16), bucvEntry.BoundLoCurr);
                         else
-                            builderUpBnd.AppendFormat("{0}{1}  {2:E6}", " LO BND1".PadRight(22),
+                            lineBuilder.AppendFormat("{0}{1}  {2:E6}", " LO BND1".PadRight(22),
                                 bucvEntry.XNLPVar.Name.PadRight(16), bucvEntry.BoundLoCurr);
 
-                        logStream.WriteLine(builderUpBnd);
+                        logStream.WriteLine(lineBuilder);
                     }
                 }
 
@@ -160,20 +160,20 @@ namespace PimsGOalgorithm {
                 logStream.WriteLine(Strings.INITIAL);
 
                 foreach (IXLPVariable xVar in WorkingNLPProblem.IVariableCollection) {
-                    builderUpBnd.Remove(0, builderUpBnd.Length);
+                    lineBuilder.Remove(0, lineBuilder.Length);
                     // Initial values come from the relaxation variable mapped to each original
                     // variable index.
-                    var nVar = ConvexRlxStructures.VarMapOrigToCnvxRlx[xVar.Index];
+                    var crVar = ConvexRlxStructures.VarMapOrigToCnvxRlx[xVar.Index];
 
 
-                    if (nVar.Value < 0)
-                        builderUpBnd.AppendFormat("{0}{1}  {2:E5}", " ".PadRight(22), nVar.Name.PadRight(16),
-                            nVar.Value);
+                    if (crVar.Value < 0)
+                        lineBuilder.AppendFormat("{0}{1}  {2:E5}", " ".PadRight(22), crVar.Name.PadRight(16),
+                            crVar.Value);
                     else
-                        builderUpBnd.AppendFormat("{0}{1}  {2:E6}", " ".PadRight(22), nVar.Name.PadRight(16),
-                            nVar.Value);
+                        lineBuilder.AppendFormat("{0}{1}  {2:E6}", " ".PadRight(22), crVar.Name.PadRight(16),
+                            crVar.Value);
 
-                    logStream.WriteLine(builderUpBnd);
+                    logStream.WriteLine(lineBuilder);
                 }
 
                 logStream.WriteLine();
@@ -229,22 +229,22 @@ namespace PimsGOalgorithm {
 
                 //Generate VarBoundEdit object for update in CR of CR
 
-                var curEntry = new VarBoundEdit(crlpVar, 0);
+                var boundEdit = new VarBoundEdit(crlpVar, 0);
                 // Each edit is kept so that the original bounds can be put back after the solve.
-                varBoundInfoList.Add(curEntry);
+                varBoundInfoList.Add(boundEdit);
 
                 //Update local bounds in CR instance
 
-                curEntry.NewBoundLower = Math.Max(AlgNLPData.BestLowerBoundsArray[colIndx],
+                boundEdit.NewBoundLower = Math.Max(AlgNLPData.BestLowerBoundsArray[colIndx],
                     crlpVar.Value - (Math.Abs(crlpVar.Value) + 0.01) * 0.001);
-                curEntry.NewBoundUpper = Math.Min(AlgNLPData.BestUpperBoundsArray[colIndx],
+                boundEdit.NewBoundUpper = Math.Min(AlgNLPData.BestUpperBoundsArray[colIndx],
                     crlpVar.Value + (Math.Abs(crlpVar.Value) + 0.01) * 0.001);
 
                 logStream.WriteLine(crlpVar.Name + "(" + crlpVar.Value + ") [" + crlpVar.BoundLower + ", " +
                                     crlpVar.BoundUpper + "]");
                 // The bound is pushed to the LP before facets and coefficients are rechecked,
                 // because both depend on the new bounds.
-                lpUpdater.UpdateBound(curEntry);
+                lpUpdater.UpdateBound(boundEdit);
 
                 var wVarList = (ArrayList) ConvexRlxStructures.VariableToWVarListTable[crlpVar];
                 if (wVarList != null) {
@@ -340,7 +340,7 @@ namespace PimsGOalgorithm {
             int listSize;
             // The limit starts at 1000 and the mean and deviation at 0. These stay as they are
             // when the list holds 10 or fewer times, so the result is then 1000.
-            double sumQ, meanQ = 0.0, stdQ = 0.0, limit = 1000.0;
+            double sum, mean = 0.0, stdDev = 0.0, limit = 1000.0;
             // Sorting ascending puts the largest times at the end, where the loop trims them. The
             // list passed in is reordered in place.
             tList.Sort();
@@ -353,16 +353,16 @@ namespace PimsGOalgorithm {
             // and at most 10 entries are kept.
             while (listSize > 10) {
                 listSize--;
-                sumQ = 0.0;
-                for (var i = 0; i < listSize; i++) sumQ += (double) tList[i];
-                meanQ = sumQ / listSize;
-                sumQ = 0.0;
-                for (var i = 0; i < listSize; i++) sumQ += ((double) tList[i] - meanQ) * ((double) tList[i] - meanQ);
-                stdQ = Math.Sqrt(sumQ / (listSize - 1));
+                sum = 0.0;
+                for (var i = 0; i < listSize; i++) sum += (double) tList[i];
+                mean = sum / listSize;
+                sum = 0.0;
+                for (var i = 0; i < listSize; i++) sum += ((double) tList[i] - mean) * ((double) tList[i] - mean);
+                stdDev = Math.Sqrt(sum / (listSize - 1));
 
                 // The limit is the larger of mean plus four deviations and four times the mean.
                 // For example, with mean 2.0 and deviation 0.5 it is max(4.0, 8.0) = 8.0.
-                limit = Math.Max(meanQ + 4.0 * stdQ, 4.0 * meanQ);
+                limit = Math.Max(mean + 4.0 * stdDev, 4.0 * mean);
 
                 // After the decrement, tList[listSize] is the smallest value left out of the
                 // statistics. If the limit already exceeds it, that value is not treated as an
@@ -378,8 +378,8 @@ namespace PimsGOalgorithm {
             // Entries after tList[listSize] are the outliers trimmed above; with 10 or fewer times
             // nothing is trimmed.
             logStream.WriteLine("    " + Strings.Outliers + ": " + Math.Max(0, tList.Count - 1 - listSize));
-            logStream.WriteLine("    " + Strings.Mean + "    : " + meanQ);
-            logStream.WriteLine("    " + Strings.StdDev + " : " + stdQ);
+            logStream.WriteLine("    " + Strings.Mean + "    : " + mean);
+            logStream.WriteLine("    " + Strings.StdDev + " : " + stdDev);
             logStream.WriteLine("    " + Strings.Limit + "   : " + limit);
 
             // The returned limit is rounded up to whole seconds with a floor of 10. For example, a

@@ -37,7 +37,7 @@ namespace PimsGOalgorithm
 
                 // Holds the return code of each solver call; zero means the call itself succeeded,
                 // whatever the solution status turns out to be.
-                int idxCnvxRlxIntegerError = 0;
+                int xpStatus = 0;
 
                 // One edit per candidate term, so every listed variable gets objective coefficient
                 // 1 and the relaxation objective becomes the plain sum of those variables.
@@ -59,7 +59,7 @@ namespace PimsGOalgorithm
                 // summed objective.
                 lpUpdater.BatchUpdateObjCoef( coefUpdateList );
 
-                idxCnvxRlxIntegerError = 0;
+                xpStatus = 0;
 
                 // Log the variables with coefficient 1.
                 if ( ConvexRlxStructures.GenerationControls.SummaryLevel >= 3 )
@@ -90,7 +90,7 @@ namespace PimsGOalgorithm
                 AlgorithmState.BndUpdLPCurrent++;
                 // Minimizing the sum pushes each term toward its lower bound, so a term that stays
                 // at its lower bound even here has a lower bound already active.
-                idxCnvxRlxIntegerError = XpressLibWrapper.XPRSminim(
+                xpStatus = XpressLibWrapper.XPRSminim(
                 CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr,
                 flags
                 );
@@ -98,10 +98,10 @@ namespace PimsGOalgorithm
                 // A nonzero return is a solver failure, not a solution status; the error text is
                 // saved, the coefficients are reset to 0.0 and the method returns without running
                 // the maximize solve.
-                if ( idxCnvxRlxIntegerError != 0 )
+                if ( xpStatus != 0 )
                 {
                     string error = XpressLibWrapper.csXPRSgetlasterror( CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr );
-                    AlgorithmState.LastLPSolverStatus = idxCnvxRlxIntegerError;
+                    AlgorithmState.LastLPSolverStatus = xpStatus;
                     AlgorithmState.LastLPSolverMessage = error;
                     logStream.WriteLine();
                     logStream.WriteLine( string.Format(
@@ -257,16 +257,16 @@ namespace PimsGOalgorithm
                 // point.
                 AlgorithmState.BndUpdLPCurrent++;
                 // Unlike the minimize branch, a solver error here does not return early.
-                idxCnvxRlxIntegerError = XpressLibWrapper.XPRSmaxim(
+                xpStatus = XpressLibWrapper.XPRSmaxim(
                 CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr,
                 flags
                 );
 
                 // Process LP solution status from XPRSmaxim.
-                if ( idxCnvxRlxIntegerError != 0 )
+                if ( xpStatus != 0 )
                 {
                     string error = XpressLibWrapper.csXPRSgetlasterror( CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr );
-                    AlgorithmState.LastLPSolverStatus = idxCnvxRlxIntegerError;
+                    AlgorithmState.LastLPSolverStatus = xpStatus;
                     AlgorithmState.LastLPSolverMessage = error;
 
                     logStream.WriteLine();
@@ -471,18 +471,18 @@ namespace PimsGOalgorithm
         /// Same test as the candidate check, but against the variable's own BoundLower rather than
         /// the candidate's current bound.
         /// </summary>
-        protected bool CRVarLowerBoundActive( IXLPVariable cVar )
+        protected bool CRVarLowerBoundActive( IXLPVariable crVar )
         {
-            double delta = cVar.Value - cVar.BoundLower;
+            double delta = crVar.Value - crVar.BoundLower;
             if ( delta <= AlgorithmControl.LPBoundViolationTol )
                 return true;
 
             return false;
         }
 
-        protected bool CRVarUpperBoundActive( IXLPVariable cVar )
+        protected bool CRVarUpperBoundActive( IXLPVariable crVar )
         {
-            double delta = cVar.BoundUpper - cVar.Value;
+            double delta = crVar.BoundUpper - crVar.Value;
             if ( delta <= AlgorithmControl.LPBoundViolationTol )
                 return true;
 
@@ -501,8 +501,8 @@ namespace PimsGOalgorithm
             BoundUpdateCandidateVarEntry cVar;
             // The count is taken once, before either loop, so both loops cover the same index
             // range.
-            int lastUsedIdx = AlgBoundUpdData.ActiveBoundUpdCandidateList.Count;
-            for ( int idx = algState.CurrIdxVarInBoundUpdateList; idx < lastUsedIdx; idx++ )
+            int candCount = AlgBoundUpdData.ActiveBoundUpdCandidateList.Count;
+            for ( int idx = algState.CurrIdxVarInBoundUpdateList; idx < candCount; idx++ )
             {
                 cVar = (BoundUpdateCandidateVarEntry)(AlgBoundUpdData.ActiveBoundUpdCandidateList[idx]);
                 if ( cVar.UpdateBoundLoCurrPass && CandidateLowerBoundActive( cVar ) )
@@ -519,7 +519,7 @@ namespace PimsGOalgorithm
 
             // Exclude Bound Update LP solution active bound cases from current pass
             // update computations.
-            for ( int idx = algState.CurrIdxVarInBoundUpdateList; idx < lastUsedIdx; idx++ )
+            for ( int idx = algState.CurrIdxVarInBoundUpdateList; idx < candCount; idx++ )
             {
                 cVar = (BoundUpdateCandidateVarEntry)(AlgBoundUpdData.ActiveBoundUpdCandidateList[idx]);
                 if ( cVar.UpdateBoundUpCurrPass && CandidateUpperBoundActive( cVar ) )
@@ -740,7 +740,7 @@ namespace PimsGOalgorithm
         //   and    BatchApplyUpdatedBoundsToCnvxRlx
         protected void ApplyUpdatedObjectiveVarLoBound( double objLoBndNew )
         {
-            IXLPVariable cVar = ((IXLPMgrLP)ConvexRlxStructures.ConvexRelaxationXNLP).ObjectiveVar;
+            IXLPVariable objVar = ((IXLPMgrLP)ConvexRlxStructures.ConvexRelaxationXNLP).ObjectiveVar;
 
             double bound;
 
@@ -749,16 +749,16 @@ namespace PimsGOalgorithm
 
             // Example: with a current bound of 10, a new value of 12 and a factor of 0.5, the
             // bound becomes max(10, 11.5) = 11.5.
-            cVar.BoundLower = Math.Max( cVar.BoundLower, bound );
+            objVar.BoundLower = Math.Max( objVar.BoundLower, bound );
 
             // The edit tag -1 marks a lower bound change, 1 an upper bound change and 0 both; the
             // same tags are used in every bound edit in this file.
-            VarBoundEdit boundEdit = new VarBoundEdit( cVar, -1 );
+            VarBoundEdit boundEdit = new VarBoundEdit( objVar, -1 );
             lpUpdater.UpdateBound( boundEdit );
 
             // Apply matrix edits corresponding to this variable.
             ArrayList aUpdates = (ArrayList)
-            ConvexRlxStructures.VariableToMatrixUpdateTable[cVar];
+            ConvexRlxStructures.VariableToMatrixUpdateTable[objVar];
 
             if ( aUpdates != null )
             {
@@ -792,7 +792,7 @@ namespace PimsGOalgorithm
         protected void ApplyUpdatedObjectiveVarUpBound( double objUpBndNew,
         bool checkMin )
         {
-            IXLPVariable cVar = ((IXLPMgrLP)ConvexRlxStructures.ConvexRelaxationXNLP).ObjectiveVar;
+            IXLPVariable objVar = ((IXLPMgrLP)ConvexRlxStructures.ConvexRelaxationXNLP).ObjectiveVar;
 
             double bound;
 
@@ -800,16 +800,16 @@ namespace PimsGOalgorithm
             bound = objUpBndNew + AlgorithmControl.LPBoundUpdateObjRelaxFactor;
 
             if ( checkMin )
-                cVar.BoundUpper = Math.Min( cVar.BoundUpper, bound );
+                objVar.BoundUpper = Math.Min( objVar.BoundUpper, bound );
             else
-                cVar.BoundUpper = bound;
+                objVar.BoundUpper = bound;
 
-            VarBoundEdit boundEdit = new VarBoundEdit( cVar, 1 );
+            VarBoundEdit boundEdit = new VarBoundEdit( objVar, 1 );
             lpUpdater.UpdateBound( boundEdit );
 
             // Apply matrix edits corresponding to this variable.
             ArrayList aUpdates = (ArrayList)
-            ConvexRlxStructures.VariableToMatrixUpdateTable[cVar];
+            ConvexRlxStructures.VariableToMatrixUpdateTable[objVar];
 
             if ( aUpdates != null )
             {

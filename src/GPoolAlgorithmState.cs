@@ -53,7 +53,7 @@ namespace PimsGOalgorithm
         private int algorithmHaltStatus = 0; //set to 1 when the algorithm shoud stop rearching
         private bool solveCRafterpass = false; //true if CR is to be solved after pass completion
         private bool solveNLPafterpass = false; //true if NLP is to be solved after pass completion
-        private int cntsolveCR = 0; //how many time CR has been solved
+        private int cntResolveCR = 0; //passes since CR was last re-solved; reset to 0 when a re-solve is scheduled
         private int cntResolveNLP = 0; //how many time NLP has been re-solved
         private int cntsolveNLP = 0; //how many time NLP has been solved
         private bool algInitialized = false;
@@ -246,8 +246,8 @@ namespace PimsGOalgorithm
 
         public int CnvxRlxReSolveCounter
         {
-            get { return cntsolveCR; }
-            set { cntsolveCR = value; }
+            get { return cntResolveCR; }
+            set { cntResolveCR = value; }
         }
 
         public int NLPReSolveCounter
