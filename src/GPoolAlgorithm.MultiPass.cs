@@ -740,7 +740,7 @@ namespace PimsGOalgorithm
         //   and    BatchApplyUpdatedBoundsToCnvxRlx
         protected void ApplyUpdatedObjectiveVarLoBound( double objLoBndNew )
         {
-            IXLPVariable objVar = ((IXLPMgrLP)ConvexRlxStructures.ConvexRelaxationXNLP).ObjectiveVar;
+            IXLPVariable objVar = ConvexRlxStructures.ConvexRelaxationXNLP.ObjectiveVar;
 
             double bound;
 
@@ -792,7 +792,7 @@ namespace PimsGOalgorithm
         protected void ApplyUpdatedObjectiveVarUpBound( double objUpBndNew,
         bool checkMin )
         {
-            IXLPVariable objVar = ((IXLPMgrLP)ConvexRlxStructures.ConvexRelaxationXNLP).ObjectiveVar;
+            IXLPVariable objVar = ConvexRlxStructures.ConvexRelaxationXNLP.ObjectiveVar;
 
             double bound;
 
