@@ -50,16 +50,9 @@ namespace PimsGOalgorithm
                     coefUpdateList.Add( objCoefUpdate );
                 }
 
-                // The coefficient is set to 1.0 again here, just before the batch update, which is
-                // the value this batch applies.
-                foreach ( ObjCoefEdit objCoefUpdate in coefUpdateList )
-                    objCoefUpdate.NewObjCoeff = 1.0;
-
                 // All coefficients go to the LP in one batch, so both solves below use the same
                 // summed objective.
                 lpUpdater.BatchUpdateObjCoef( coefUpdateList );
-
-                xpStatus = 0;
 
                 // Log the variables with coefficient 1.
                 if ( ConvexRlxStructures.GenerationControls.SummaryLevel >= 3 )
