@@ -337,7 +337,6 @@ namespace PimsGOalgorithm {
         }
 
         public int EvalBndUpdMaxLPTime(ArrayList tList) {
-            int listSize;
             // The limit starts at 1000 and the mean and deviation at 0. These stay as they are
             // when the list holds 10 or fewer times, so the result is then 1000.
             double sum, mean = 0.0, stdDev = 0.0, limit = 1000.0;
@@ -345,7 +344,7 @@ namespace PimsGOalgorithm {
             // list passed in is reordered in place.
             tList.Sort();
 
-            listSize = tList.Count;
+            int listSize = tList.Count;
 
             // Drops the largest remaining time each pass and rebuilds the mean and sample
             // deviation from the rest, stopping once the limit is above the first excluded time.
@@ -398,8 +397,7 @@ namespace PimsGOalgorithm {
                 // Every relaxation variable whose name starts with "B", except the BVBL/BWBL ones,
                 // gets objective coefficient 1.0.
                 if (crVar.Name.StartsWith("B") && !crVar.Name.StartsWith("BVBL") && !crVar.Name.StartsWith("BWBL")) {
-                    ObjCoefEdit objCoeffEdit;
-                    objCoeffEdit = new ObjCoefEdit(crVar, 1.0);
+                    ObjCoefEdit objCoeffEdit = new ObjCoefEdit(crVar, 1.0);
                     lpUpdater.UpdateObjCoef(objCoeffEdit);
                     objVariableFound = true;
                 }

@@ -735,10 +735,8 @@ namespace PimsGOalgorithm
         {
             IXLPVariable objVar = ConvexRlxStructures.ConvexRelaxationXNLP.ObjectiveVar;
 
-            double bound;
-
             // relax bound to include all achievable objVar values
-            bound = objLoBndNew - AlgorithmControl.LPBoundUpdateObjRelaxFactor;
+            double bound = objLoBndNew - AlgorithmControl.LPBoundUpdateObjRelaxFactor;
 
             // Example: with a current bound of 10, a new value of 12 and a factor of 0.5, the
             // bound becomes max(10, 11.5) = 11.5.
@@ -787,10 +785,8 @@ namespace PimsGOalgorithm
         {
             IXLPVariable objVar = ConvexRlxStructures.ConvexRelaxationXNLP.ObjectiveVar;
 
-            double bound;
-
             // Relax bound to include all achievable objVar values
-            bound = objUpBndNew + AlgorithmControl.LPBoundUpdateObjRelaxFactor;
+            double bound = objUpBndNew + AlgorithmControl.LPBoundUpdateObjRelaxFactor;
 
             if ( checkMin )
                 objVar.BoundUpper = Math.Min( objVar.BoundUpper, bound );
