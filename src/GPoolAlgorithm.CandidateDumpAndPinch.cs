@@ -337,9 +337,9 @@ namespace PimsGOalgorithm {
         }
 
         public int EvalBndUpdMaxLPTime(ArrayList tList) {
-            // The limit starts at 1000 and the mean and deviation at 0. These stay as they are
-            // when the list holds 10 or fewer times, so the result is then 1000.
-            double sum, mean = 0.0, stdDev = 0.0, limit = 1000.0;
+            // The limit starts at MAX_BNDUPD_LPTIME and the mean and deviation at 0. These stay as
+            // they are when the list holds 10 or fewer times, so the result is then MAX_BNDUPD_LPTIME.
+            double sum, mean = 0.0, stdDev = 0.0, limit = MAX_BNDUPD_LPTIME;
             // Sorting ascending puts the largest times at the end, where the loop trims them. The
             // list passed in is reordered in place.
             tList.Sort();
@@ -370,9 +370,9 @@ namespace PimsGOalgorithm {
             }
 
             logStream.WriteLine("*** " + string.Format(Strings.CPUAlgInvoked, algState.BoundMinMaxPassesCompleted));
-            // Logs the first 20 sorted entries, or all of them when the list is shorter.
+            // Logs the first LP_SAMPLE_SIZE sorted entries, or all of them when the list is shorter.
             logStream.WriteLine("    " + Strings.SortedCandList
-                                + ": " + string.Join(",", tList.GetRange(0, Math.Min(20, tList.Count)).ToArray()));
+                                + ": " + string.Join(",", tList.GetRange(0, Math.Min(LP_SAMPLE_SIZE, tList.Count)).ToArray()));
 
             // Entries after tList[listSize] are the outliers trimmed above; with 10 or fewer times
             // nothing is trimmed.

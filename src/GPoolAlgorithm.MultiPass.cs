@@ -71,10 +71,10 @@ namespace PimsGOalgorithm
                 string flags;
                 // The setting picks the simplex method: 1 gives "p", 2 gives "d", and any other
                 // value gives "b".
-                if ( AlgorithmControl.LPAlgorithmBoundUpdates == 1 )
+                if ( AlgorithmControl.LPAlgorithmBoundUpdates == (int)GPoolAlgorithmControl.eLPAlgorithmBoundUpdates.Primal )
                     flags = "p";
                 else
-                    if ( AlgorithmControl.LPAlgorithmBoundUpdates == 2 )
+                    if ( AlgorithmControl.LPAlgorithmBoundUpdates == (int)GPoolAlgorithmControl.eLPAlgorithmBoundUpdates.Dual )
                         flags = "d";
                 else
                     flags = "b";
@@ -113,17 +113,17 @@ namespace PimsGOalgorithm
                     // Reads the LP solution status with the attribute id used throughout this
                     // file; only the value 1 is taken as a usable solution below.
                     XpressLibWrapper.XPRSgetintattrib(
-                    CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, 1010, out statusSolution );
+                    CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, XpressLibWrapper.XPRS_LPSTATUS, out statusSolution );
                     AlgorithmState.LastLPSolutionStatus = statusSolution;
 
                     // Any status other than 1 is logged and the screening step is skipped, so no
                     // candidate is dropped on the basis of a non-optimal point.
-                    if ( statusSolution != 1 )
+                    if ( statusSolution != XPRDLL.XPRS_LP_OPTIMAL )
                     {
                         string status;
                         switch ( statusSolution )
                         {
-                        case 2:
+                        case XPRDLL.XPRS_LP_INFEAS:
                             status = "Infeasible";
                             // On an infeasible status the problem is written out in LP format for
                             // inspection.
@@ -131,7 +131,7 @@ namespace PimsGOalgorithm
                             "", "lp" );
                             break;
 
-                        case 5:
+                        case XPRDLL.XPRS_LP_UNBOUNDED:
                             status = "Unbounded";
                             break;
 
@@ -139,13 +139,13 @@ namespace PimsGOalgorithm
                             status = "Iteration Limit";
                             break;
 
-                        case 4:
+                        case XPRDLL.XPRS_LP_UNFINISHED:
                             status = "Unfinished";
                             // On an unfinished status the problem is postsolved.
                             XpressLibWrapper.XPRSpostsolve( CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr );
                             break;
 
-                        case 3:
+                        case XPRDLL.XPRS_LP_CUTOFF:
                             status = "Cutoff";
                             break;
 
@@ -237,10 +237,10 @@ namespace PimsGOalgorithm
 
                 // Solve LP XPRSmaxim
 
-                if ( AlgorithmControl.LPAlgorithmBoundUpdates == 1 )
+                if ( AlgorithmControl.LPAlgorithmBoundUpdates == (int)GPoolAlgorithmControl.eLPAlgorithmBoundUpdates.Primal )
                     flags = "p";
                 else
-                    if ( AlgorithmControl.LPAlgorithmBoundUpdates == 2 )
+                    if ( AlgorithmControl.LPAlgorithmBoundUpdates == (int)GPoolAlgorithmControl.eLPAlgorithmBoundUpdates.Dual )
                         flags = "d";
                 else
                     flags = "b";
@@ -274,22 +274,22 @@ namespace PimsGOalgorithm
                     // No Error; check completion status.
                     int statusSolution = 0;
                     XpressLibWrapper.XPRSgetintattrib(
-                    CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, 1010, out statusSolution );
+                    CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, XpressLibWrapper.XPRS_LPSTATUS, out statusSolution );
                     AlgorithmState.LastLPSolutionStatus = statusSolution;
 
                     // As with the minimize solve, only status 1 leads to screening.
-                    if ( statusSolution != 1 )
+                    if ( statusSolution != XPRDLL.XPRS_LP_OPTIMAL )
                     {
                         string status;
                         switch ( statusSolution )
                         {
-                        case 2:
+                        case XPRDLL.XPRS_LP_INFEAS:
                             status = "Infeasible";
                             XpressLibWrapper.XPRSwriteprob( CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr,
                             "", "lp" );
                             break;
 
-                        case 5:
+                        case XPRDLL.XPRS_LP_UNBOUNDED:
                             status = "Unbounded";
                             break;
 
@@ -297,12 +297,12 @@ namespace PimsGOalgorithm
                             status = "Iteration Limit";
                             break;
 
-                        case 4:
+                        case XPRDLL.XPRS_LP_UNFINISHED:
                             status = "Unfinished";
                             XpressLibWrapper.XPRSpostsolve( CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr );
                             break;
 
-                        case 3:
+                        case XPRDLL.XPRS_LP_CUTOFF:
                             status = "Cutoff";
                             break;
 

@@ -50,7 +50,7 @@ namespace PimsGOalgorithm
         /// <summary>
         /// Only 0 and 1 are written here; any nonzero value is left to the caller to interpret.
         /// </summary>
-        private int algorithmHaltStatus = 0; //set to 1 when the algorithm shoud stop rearching
+        private int algorithmHaltStatus = (int)eGPoolAlgHalt.Run; //set to 1 when the algorithm shoud stop rearching
         private bool solveCRafterpass = false; //true if CR is to be solved after pass completion
         private bool solveNLPafterpass = false; //true if NLP is to be solved after pass completion
         private int cntResolveCR = 0; //passes since CR was last re-solved; reset to 0 when a re-solve is scheduled
