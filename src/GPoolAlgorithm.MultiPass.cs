@@ -37,7 +37,7 @@ namespace PimsGOalgorithm
 
                 // Holds the return code of each solver call; zero means the call itself succeeded,
                 // whatever the solution status turns out to be.
-                int idxCnvxRlxIntegerError = 0;
+                int xpStatus = 0;
 
                 // One edit per candidate term, so every listed variable gets objective coefficient
                 // 1 and the relaxation objective becomes the plain sum of those variables.
@@ -50,16 +50,9 @@ namespace PimsGOalgorithm
                     coefUpdateList.Add( objCoefUpdate );
                 }
 
-                // The coefficient is set to 1.0 again here, just before the batch update, which is
-                // the value this batch applies.
-                foreach ( ObjCoefEdit objCoefUpdate in coefUpdateList )
-                    objCoefUpdate.NewObjCoeff = 1.0;
-
                 // All coefficients go to the LP in one batch, so both solves below use the same
                 // summed objective.
                 lpUpdater.BatchUpdateObjCoef( coefUpdateList );
-
-                idxCnvxRlxIntegerError = 0;
 
                 // Log the variables with coefficient 1.
                 if ( ConvexRlxStructures.GenerationControls.SummaryLevel >= 3 )
@@ -78,10 +71,10 @@ namespace PimsGOalgorithm
                 string flags;
                 // The setting picks the simplex method: 1 gives "p", 2 gives "d", and any other
                 // value gives "b".
-                if ( AlgorithmControl.LPAlgorithmBoundUpdates == 1 )
+                if ( AlgorithmControl.LPAlgorithmBoundUpdates == (int)GPoolAlgorithmControl.eLPAlgorithmBoundUpdates.Primal )
                     flags = "p";
                 else
-                    if ( AlgorithmControl.LPAlgorithmBoundUpdates == 2 )
+                    if ( AlgorithmControl.LPAlgorithmBoundUpdates == (int)GPoolAlgorithmControl.eLPAlgorithmBoundUpdates.Dual )
                         flags = "d";
                 else
                     flags = "b";
@@ -90,7 +83,7 @@ namespace PimsGOalgorithm
                 AlgorithmState.BndUpdLPCurrent++;
                 // Minimizing the sum pushes each term toward its lower bound, so a term that stays
                 // at its lower bound even here has a lower bound already active.
-                idxCnvxRlxIntegerError = XpressLibWrapper.XPRSminim(
+                xpStatus = XpressLibWrapper.XPRSminim(
                 CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr,
                 flags
                 );
@@ -98,10 +91,10 @@ namespace PimsGOalgorithm
                 // A nonzero return is a solver failure, not a solution status; the error text is
                 // saved, the coefficients are reset to 0.0 and the method returns without running
                 // the maximize solve.
-                if ( idxCnvxRlxIntegerError != 0 )
+                if ( xpStatus != 0 )
                 {
                     string error = XpressLibWrapper.csXPRSgetlasterror( CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr );
-                    AlgorithmState.LastLPSolverStatus = idxCnvxRlxIntegerError;
+                    AlgorithmState.LastLPSolverStatus = xpStatus;
                     AlgorithmState.LastLPSolverMessage = error;
                     logStream.WriteLine();
                     logStream.WriteLine( string.Format(
@@ -120,17 +113,17 @@ namespace PimsGOalgorithm
                     // Reads the LP solution status with the attribute id used throughout this
                     // file; only the value 1 is taken as a usable solution below.
                     XpressLibWrapper.XPRSgetintattrib(
-                    CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, 1010, out statusSolution );
+                    CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, XpressLibWrapper.XPRS_LPSTATUS, out statusSolution );
                     AlgorithmState.LastLPSolutionStatus = statusSolution;
 
                     // Any status other than 1 is logged and the screening step is skipped, so no
                     // candidate is dropped on the basis of a non-optimal point.
-                    if ( statusSolution != 1 )
+                    if ( statusSolution != XPRDLL.XPRS_LP_OPTIMAL )
                     {
                         string status;
                         switch ( statusSolution )
                         {
-                        case 2:
+                        case XPRDLL.XPRS_LP_INFEAS:
                             status = "Infeasible";
                             // On an infeasible status the problem is written out in LP format for
                             // inspection.
@@ -138,7 +131,7 @@ namespace PimsGOalgorithm
                             "", "lp" );
                             break;
 
-                        case 5:
+                        case XPRDLL.XPRS_LP_UNBOUNDED:
                             status = "Unbounded";
                             break;
 
@@ -146,13 +139,13 @@ namespace PimsGOalgorithm
                             status = "Iteration Limit";
                             break;
 
-                        case 4:
+                        case XPRDLL.XPRS_LP_UNFINISHED:
                             status = "Unfinished";
                             // On an unfinished status the problem is postsolved.
                             XpressLibWrapper.XPRSpostsolve( CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr );
                             break;
 
-                        case 3:
+                        case XPRDLL.XPRS_LP_CUTOFF:
                             status = "Cutoff";
                             break;
 
@@ -244,10 +237,10 @@ namespace PimsGOalgorithm
 
                 // Solve LP XPRSmaxim
 
-                if ( AlgorithmControl.LPAlgorithmBoundUpdates == 1 )
+                if ( AlgorithmControl.LPAlgorithmBoundUpdates == (int)GPoolAlgorithmControl.eLPAlgorithmBoundUpdates.Primal )
                     flags = "p";
                 else
-                    if ( AlgorithmControl.LPAlgorithmBoundUpdates == 2 )
+                    if ( AlgorithmControl.LPAlgorithmBoundUpdates == (int)GPoolAlgorithmControl.eLPAlgorithmBoundUpdates.Dual )
                         flags = "d";
                 else
                     flags = "b";
@@ -257,16 +250,16 @@ namespace PimsGOalgorithm
                 // point.
                 AlgorithmState.BndUpdLPCurrent++;
                 // Unlike the minimize branch, a solver error here does not return early.
-                idxCnvxRlxIntegerError = XpressLibWrapper.XPRSmaxim(
+                xpStatus = XpressLibWrapper.XPRSmaxim(
                 CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr,
                 flags
                 );
 
                 // Process LP solution status from XPRSmaxim.
-                if ( idxCnvxRlxIntegerError != 0 )
+                if ( xpStatus != 0 )
                 {
                     string error = XpressLibWrapper.csXPRSgetlasterror( CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr );
-                    AlgorithmState.LastLPSolverStatus = idxCnvxRlxIntegerError;
+                    AlgorithmState.LastLPSolverStatus = xpStatus;
                     AlgorithmState.LastLPSolverMessage = error;
 
                     logStream.WriteLine();
@@ -281,22 +274,22 @@ namespace PimsGOalgorithm
                     // No Error; check completion status.
                     int statusSolution = 0;
                     XpressLibWrapper.XPRSgetintattrib(
-                    CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, 1010, out statusSolution );
+                    CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr, XpressLibWrapper.XPRS_LPSTATUS, out statusSolution );
                     AlgorithmState.LastLPSolutionStatus = statusSolution;
 
                     // As with the minimize solve, only status 1 leads to screening.
-                    if ( statusSolution != 1 )
+                    if ( statusSolution != XPRDLL.XPRS_LP_OPTIMAL )
                     {
                         string status;
                         switch ( statusSolution )
                         {
-                        case 2:
+                        case XPRDLL.XPRS_LP_INFEAS:
                             status = "Infeasible";
                             XpressLibWrapper.XPRSwriteprob( CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr,
                             "", "lp" );
                             break;
 
-                        case 5:
+                        case XPRDLL.XPRS_LP_UNBOUNDED:
                             status = "Unbounded";
                             break;
 
@@ -304,12 +297,12 @@ namespace PimsGOalgorithm
                             status = "Iteration Limit";
                             break;
 
-                        case 4:
+                        case XPRDLL.XPRS_LP_UNFINISHED:
                             status = "Unfinished";
                             XpressLibWrapper.XPRSpostsolve( CnvxRlxLPDataMgr.XpressWrapper.ProblemPtr );
                             break;
 
-                        case 3:
+                        case XPRDLL.XPRS_LP_CUTOFF:
                             status = "Cutoff";
                             break;
 
@@ -471,18 +464,18 @@ namespace PimsGOalgorithm
         /// Same test as the candidate check, but against the variable's own BoundLower rather than
         /// the candidate's current bound.
         /// </summary>
-        protected bool CRVarLowerBoundActive( IXLPVariable cVar )
+        protected bool CRVarLowerBoundActive( IXLPVariable crVar )
         {
-            double delta = cVar.Value - cVar.BoundLower;
+            double delta = crVar.Value - crVar.BoundLower;
             if ( delta <= AlgorithmControl.LPBoundViolationTol )
                 return true;
 
             return false;
         }
 
-        protected bool CRVarUpperBoundActive( IXLPVariable cVar )
+        protected bool CRVarUpperBoundActive( IXLPVariable crVar )
         {
-            double delta = cVar.BoundUpper - cVar.Value;
+            double delta = crVar.BoundUpper - crVar.Value;
             if ( delta <= AlgorithmControl.LPBoundViolationTol )
                 return true;
 
@@ -501,8 +494,8 @@ namespace PimsGOalgorithm
             BoundUpdateCandidateVarEntry cVar;
             // The count is taken once, before either loop, so both loops cover the same index
             // range.
-            int lastUsedIdx = AlgBoundUpdData.ActiveBoundUpdCandidateList.Count;
-            for ( int idx = algState.CurrIdxVarInBoundUpdateList; idx < lastUsedIdx; idx++ )
+            int candCount = AlgBoundUpdData.ActiveBoundUpdCandidateList.Count;
+            for ( int idx = algState.CurrIdxVarInBoundUpdateList; idx < candCount; idx++ )
             {
                 cVar = (BoundUpdateCandidateVarEntry)(AlgBoundUpdData.ActiveBoundUpdCandidateList[idx]);
                 if ( cVar.UpdateBoundLoCurrPass && CandidateLowerBoundActive( cVar ) )
@@ -519,7 +512,7 @@ namespace PimsGOalgorithm
 
             // Exclude Bound Update LP solution active bound cases from current pass
             // update computations.
-            for ( int idx = algState.CurrIdxVarInBoundUpdateList; idx < lastUsedIdx; idx++ )
+            for ( int idx = algState.CurrIdxVarInBoundUpdateList; idx < candCount; idx++ )
             {
                 cVar = (BoundUpdateCandidateVarEntry)(AlgBoundUpdData.ActiveBoundUpdCandidateList[idx]);
                 if ( cVar.UpdateBoundUpCurrPass && CandidateUpperBoundActive( cVar ) )
@@ -740,25 +733,23 @@ namespace PimsGOalgorithm
         //   and    BatchApplyUpdatedBoundsToCnvxRlx
         protected void ApplyUpdatedObjectiveVarLoBound( double objLoBndNew )
         {
-            IXLPVariable cVar = ((IXLPMgrLP)ConvexRlxStructures.ConvexRelaxationXNLP).ObjectiveVar;
-
-            double bound;
+            IXLPVariable objVar = ConvexRlxStructures.ConvexRelaxationXNLP.ObjectiveVar;
 
             // relax bound to include all achievable objVar values
-            bound = objLoBndNew - AlgorithmControl.LPBoundUpdateObjRelaxFactor;
+            double bound = objLoBndNew - AlgorithmControl.LPBoundUpdateObjRelaxFactor;
 
             // Example: with a current bound of 10, a new value of 12 and a factor of 0.5, the
             // bound becomes max(10, 11.5) = 11.5.
-            cVar.BoundLower = Math.Max( cVar.BoundLower, bound );
+            objVar.BoundLower = Math.Max( objVar.BoundLower, bound );
 
             // The edit tag -1 marks a lower bound change, 1 an upper bound change and 0 both; the
             // same tags are used in every bound edit in this file.
-            VarBoundEdit boundEdit = new VarBoundEdit( cVar, -1 );
+            VarBoundEdit boundEdit = new VarBoundEdit( objVar, -1 );
             lpUpdater.UpdateBound( boundEdit );
 
             // Apply matrix edits corresponding to this variable.
             ArrayList aUpdates = (ArrayList)
-            ConvexRlxStructures.VariableToMatrixUpdateTable[cVar];
+            ConvexRlxStructures.VariableToMatrixUpdateTable[objVar];
 
             if ( aUpdates != null )
             {
@@ -792,24 +783,22 @@ namespace PimsGOalgorithm
         protected void ApplyUpdatedObjectiveVarUpBound( double objUpBndNew,
         bool checkMin )
         {
-            IXLPVariable cVar = ((IXLPMgrLP)ConvexRlxStructures.ConvexRelaxationXNLP).ObjectiveVar;
-
-            double bound;
+            IXLPVariable objVar = ConvexRlxStructures.ConvexRelaxationXNLP.ObjectiveVar;
 
             // Relax bound to include all achievable objVar values
-            bound = objUpBndNew + AlgorithmControl.LPBoundUpdateObjRelaxFactor;
+            double bound = objUpBndNew + AlgorithmControl.LPBoundUpdateObjRelaxFactor;
 
             if ( checkMin )
-                cVar.BoundUpper = Math.Min( cVar.BoundUpper, bound );
+                objVar.BoundUpper = Math.Min( objVar.BoundUpper, bound );
             else
-                cVar.BoundUpper = bound;
+                objVar.BoundUpper = bound;
 
-            VarBoundEdit boundEdit = new VarBoundEdit( cVar, 1 );
+            VarBoundEdit boundEdit = new VarBoundEdit( objVar, 1 );
             lpUpdater.UpdateBound( boundEdit );
 
             // Apply matrix edits corresponding to this variable.
             ArrayList aUpdates = (ArrayList)
-            ConvexRlxStructures.VariableToMatrixUpdateTable[cVar];
+            ConvexRlxStructures.VariableToMatrixUpdateTable[objVar];
 
             if ( aUpdates != null )
             {
