@@ -17,7 +17,7 @@ namespace PimsGOalgorithm
         public Bilinearity(IXLPNonLinearity biLinearTerm)
         {
             Thread.CurrentThread.CurrentUICulture = Thread.CurrentThread.CurrentCulture;
-            IXLPVariable xnlpVar = (IXLPVariable)biLinearTerm.FrstUniqueVar();
+            IXLPVariable xnlpVar = biLinearTerm.FrstUniqueVar();
             while (xnlpVar != null)
             {
                 // The name is indexed up to its fourth character before any length check, so a
@@ -89,7 +89,7 @@ namespace PimsGOalgorithm
                     }
                 }
 
-                xnlpVar = (IXLPVariable)biLinearTerm.NextUniqueVar();
+                xnlpVar = biLinearTerm.NextUniqueVar();
             }
 
             // Both roles must be filled or the term is rejected, so a term with only one distinct

@@ -18,7 +18,7 @@ namespace PimsGOalgorithm
         /// </summary>
         public override void ConstructConvexEnvelope(IXLPMgr xnlpProb, ConvexRlxStructures cnvxRlxStructures)
         {
-            IXLPModelBuilder pModelBuilder = (IXLPModelBuilder)xnlpProb.GetModelBuilderIntf();
+            IXLPModelBuilder pModelBuilder = xnlpProb.GetModelBuilderIntf();
 
             IXLPVariable qVar = ((UniqueBilinearity)sourceTerm).QVar;
             IXLPVariable xVar = ((UniqueBilinearity)sourceTerm).XVar;

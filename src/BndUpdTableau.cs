@@ -76,7 +76,7 @@ namespace PimsGOalgorithm
             tableauRowList.Add(tRowEntry);
             // Rows are keyed by property ID followed by stream ID, so a repeated key throws from
             // Hashtable.Add.
-            string hashedKey = (tRowEntry.RowPropertyID + (tRowEntry as TableauRow).RowStreamID);
+            string hashedKey = (tRowEntry.RowPropertyID + tRowEntry.RowStreamID);
             hashedRowTable.Add(hashedKey, tRowEntry);
             if (tRowEntry.IsRbalRow)
             {
