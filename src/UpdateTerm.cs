@@ -87,7 +87,7 @@ namespace PimsGOalgorithm
 		public override double Evaluate()
 		{
 			// For example, a coefficient of 2 with bounds 3 and 4 gives 24.
-			double ret = 1.0 * termCoeff;
+			double ret = termCoeff;
 			foreach( VarBndTypePair vp in termVarList )
 				ret *= vp.currBoundVal;
 			foreach( IUpdateTerm ut in childTermList )
@@ -126,7 +126,7 @@ namespace PimsGOalgorithm
 		/// </summary>
 		public override double Evaluate()
 		{
-			double ret = 1.0*termCoeff;
+			double ret = termCoeff;
 			foreach( VarBndTypePair vp in termVarList )
 				ret *= vp.currBoundVal;
 			return ret;
