@@ -214,8 +214,7 @@ namespace PimsGOalgorithm
         {
             // XOR makes the hash symmetric, so X*Q and Q*X hash alike even though Equals treats
             // them as different.
-            int tr = XName.GetHashCode() ^ QName.GetHashCode();
-            return (tr);
+            return XName.GetHashCode() ^ QName.GetHashCode();
         }
 
 

@@ -91,8 +91,7 @@ namespace PimsGOalgorithm
 		{
 			// The edit holds the nonzero itself and not a copy of its value, so it reports the
 			// coefficient as it stands when the edit is applied or logged.
-			MatrixCoefEdit cpEdit = new MatrixCoefEdit(targetXLPNonZero);
-			return cpEdit;
+			return new MatrixCoefEdit(targetXLPNonZero);
 		}
 	}
 }

@@ -60,8 +60,7 @@ namespace PimsGOalgorithm
 		{
 			// The edit is built from the latest log text, which is null if UpdateWithValue has not
 			// yet been called.
-			LogMarkerEdit logEdit = new LogMarkerEdit(logString);
-			return logEdit;
+			return new LogMarkerEdit(logString);
 		}
 	}
 }

@@ -69,11 +69,10 @@ namespace PimsGOalgorithm
 
 		public override string ToString()
 		{
-			string retStr = string.Format(Strings.MatrixCoefEditEqnData, 
+			return string.Format(Strings.MatrixCoefEditEqnData, 
                                            xlpNZ.EquationPtr.Name,
                                            xlpNZ.VariablePtr.Name,
                                            NewNZCoefficient.ToString());
-			return retStr;
 		}
 
 		#region IMatrixEdit implementation

@@ -46,8 +46,7 @@ namespace PimsGOalgorithm
 
         public override IMatrixEdit GetEditObject()
 		{
-			MatrixCoefEdit cpEdit = new MatrixCoefEdit(targetXLPNonZero);
-			return cpEdit;
+			return new MatrixCoefEdit(targetXLPNonZero);
 		}
 	}
 }

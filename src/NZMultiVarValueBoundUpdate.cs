@@ -63,8 +63,7 @@ namespace PimsGOalgorithm
 
         public override IMatrixEdit GetEditObject()
 		{
-			MatrixCoefEdit cpEdit = new MatrixCoefEdit(targetXLPNonZero);
-			return cpEdit;
+			return new MatrixCoefEdit(targetXLPNonZero);
 		}
 	}
 }

@@ -66,11 +66,10 @@ namespace PimsGOalgorithm
 		{
 			// The coefficient is formatted with the current culture, so the decimal separator
 			// depends on the thread.
-			string retStr = string.Format(
+			return string.Format(
                 Strings.ObjCoefEditVarData, 
                 xlpVar.Name, 
                 newObjCoef.ToString());
-			return retStr;
 		}
 
 		#region IMatrixEdit implementation

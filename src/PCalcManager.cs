@@ -46,8 +46,7 @@ namespace PimsGOalgorithm
 			// The key must be built in the same target-then-property order used in AddPCalcEntry,
 			// and a missing entry returns null.
 			string keyStr = targetID + propertyID;
-			PCalcEntry pCalcEntry = (PCalcEntry) pcalcTable[keyStr];
-			return pCalcEntry;
+			return (PCalcEntry) pcalcTable[keyStr];
 		}
 	}
 }

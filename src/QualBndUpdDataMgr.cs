@@ -81,10 +81,9 @@ namespace PimsGOalgorithm
 
         public void PreprocessData()
         {
-            BndUpdTableau bupTabl = BoundUpdateTableau;
             // Initial row and column processing must run before the lookups below, since they rely
             // on the row tables it prepares.
-            bupTabl.InitialProcessRowColEntries();
+            BoundUpdateTableau.InitialProcessRowColEntries();
             foreach (TableauRow currRow in BoundUpdateTableau.RowList )
             {
                 // Rows flagged by IsRbalRow are skipped, and their entries are not resolved.

@@ -189,9 +189,8 @@ namespace PimsGOalgorithm
 			DccUpdtr.AddChildTerm (wUpdtr);
 
 			// D1cc = Dcc/(b-a)
-			IUpdateTerm D1ccUpdtr = DccUpdtr;
 			IUpdateTerm qsqDccUpdtr = new UpdateTermProd (1d);
-			qsqDccUpdtr.AddChildTerm (D1ccUpdtr);
+			qsqDccUpdtr.AddChildTerm (DccUpdtr);
 			qsqDccUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundLower));
 			IUpdateTerm xpluscDiffUpdtr = new UpdateTermRatio (1d);
 			xpluscDiffUpdtr.AddChildTerm (qsqDccUpdtr);
@@ -253,7 +252,7 @@ namespace PimsGOalgorithm
 			xSumUpdtr.AddChildTerm (wUpdtr);
 
 			// D1cc = D/(b-a)
-			D1ccUpdtr = xSumUpdtr;
+			IUpdateTerm D1ccUpdtr = xSumUpdtr;
 			qsqDccUpdtr = new UpdateTermProd (1d);
 			qsqDccUpdtr.AddChildTerm (D1ccUpdtr);
 			qsqDccUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundUpper));
@@ -713,10 +712,9 @@ namespace PimsGOalgorithm
 			mtxUpdtr = new NZExpressionUpdate (qbilinUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, QVar);
 
-			IUpdateTerm uterm = D1ccUpdtr;
 			xSumUpdtr = new UpdateTermSum (1d);
 			xpluscCrossUpdtr = new UpdateTermRatio (1d);
-			xpluscCrossUpdtr.AddChildTerm (uterm);
+			xpluscCrossUpdtr.AddChildTerm (D1ccUpdtr);
 			xpluscCrossUpdtr.AddChildTerm (qDiffUpdtr);
 			xSumUpdtr.AddChildTerm (xpluscCrossUpdtr);
 

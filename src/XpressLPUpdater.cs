@@ -54,8 +54,7 @@ namespace PimsGOalgorithm
 			twoIdxArray[0] = eTypeEdit.LPRowIndex;
 			// The row type is sent as a one-character string whose position matches the single
 			// index.
-			string s = eTypeEdit.EqnTypeChar.ToString();
-			int ret =  XpressLibWrapper.XPRSchgrowtype(xpressWrap.ProblemPtr, 1, twoIdxArray, s );
+			int ret =  XpressLibWrapper.XPRSchgrowtype(xpressWrap.ProblemPtr, 1, twoIdxArray, eTypeEdit.EqnTypeChar.ToString() );
 			if(ret != 0) throw new System.Exception(Strings.UpdateEquationTypeEditCallFailed);
 		}
 
