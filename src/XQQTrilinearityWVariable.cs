@@ -105,7 +105,7 @@ namespace PimsGOalgorithm
 			mtxUpdtr = new NZExpressionUpdate (wplusUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
+			cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
 
 			// Right Sum Terms
 			// (-qminussq] * xplus)
@@ -131,7 +131,7 @@ namespace PimsGOalgorithm
 			mtxUpdtr = new NZExpressionUpdate (wminusUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
+			cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
 
 			// + (2*xplus*xminus*qplus*qminus)
 			cnvxEpigraphEquation = GetNewEnvelopeEquation (cnvxRlxModelBldr, Name + "_XQQCE_3");
@@ -169,7 +169,7 @@ namespace PimsGOalgorithm
 			mtxUpdtr = new NZExpressionUpdate (xSumUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
+			cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
 
 			// Dcc = (qsq - (qplussq))
 			cnvxEpigraphEquation = GetNewEnvelopeEquation (cnvxRlxModelBldr, Name + "_XQQCE_4");
@@ -232,7 +232,7 @@ namespace PimsGOalgorithm
 			mtxUpdtr = new NZExpressionUpdate (qxCrossUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
+			cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
 
 			// D = (qsq - (qplussq))
 			cnvxEpigraphEquation = GetNewEnvelopeEquation (cnvxRlxModelBldr, Name + "_XQQCE_5");
@@ -292,7 +292,7 @@ namespace PimsGOalgorithm
 			mtxUpdtr = new NZExpressionUpdate (qxCrossUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
+			cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
 		}
 
 		/// <summary>
@@ -361,7 +361,7 @@ namespace PimsGOalgorithm
 			mtxUpdtr = new NZExpressionUpdate (qxUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
+			cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
 
 			// + (2*xplus*xminus*qplus*qminus)
 			cnvxEpigraphEquation = GetNewEnvelopeEquation (cnvxRlxModelBldr, Name + "_XQQCH_2");
@@ -398,7 +398,7 @@ namespace PimsGOalgorithm
 			mtxUpdtr = new NZExpressionUpdate (xSumUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
+			cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
 
 			// Dcc = (qsq - (qplussq)) * xplus
 			cnvxEpigraphEquation = GetNewEnvelopeEquation (cnvxRlxModelBldr, Name + "_XQQCH_3");
@@ -438,7 +438,7 @@ namespace PimsGOalgorithm
 			mtxUpdtr = new NZExpressionUpdate (xSumUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
+			cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
 		}
 
 		/// <summary>
@@ -499,7 +499,7 @@ namespace PimsGOalgorithm
 			mtxUpdtr = new NZExpressionUpdate (wplusUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
+			cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
 
 			// Right Sum Terms
 			// [- qminussq*xplus)
@@ -524,7 +524,7 @@ namespace PimsGOalgorithm
 			mtxUpdtr = new NZExpressionUpdate (wminusUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
+			cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
 
 			// 3.)
 
@@ -561,7 +561,7 @@ namespace PimsGOalgorithm
 			mtxUpdtr = new NZExpressionUpdate (xSumUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
+			cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
 
 			// 4.)
 
@@ -597,7 +597,7 @@ namespace PimsGOalgorithm
 			mtxUpdtr = new NZExpressionUpdate (xSumUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
+			cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
 
 			// 5.)
 			// D = (qsq - (qplussq))
@@ -662,7 +662,7 @@ namespace PimsGOalgorithm
 			mtxUpdtr = new NZExpressionUpdate (xSumUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
+			cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
 
 			// 6.)
 			// Dcc = (qsq - (qplussq))
@@ -726,7 +726,7 @@ namespace PimsGOalgorithm
 			mtxUpdtr = new NZExpressionUpdate (xSumUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
+			cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
 		}
 
 		/// <summary>
@@ -786,7 +786,7 @@ namespace PimsGOalgorithm
 			mtxUpdtr = new NZExpressionUpdate (qxUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
+			cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
 
 			// 3.)
 
@@ -827,7 +827,7 @@ namespace PimsGOalgorithm
 			mtxUpdtr = new NZExpressionUpdate (xSumUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
+			cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
 
 			// 6.)
 			// Dcc = (qsq - (qplussq))*xplus
@@ -909,7 +909,7 @@ namespace PimsGOalgorithm
 			mtxUpdtr = new NZExpressionUpdate (xSumUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
+			cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
 		}
 
 		/// <summary>
@@ -970,7 +970,7 @@ namespace PimsGOalgorithm
 			mtxUpdtr = new NZExpressionUpdate (qxUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
+			cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
 
 			// 3.)
 
@@ -1011,7 +1011,7 @@ namespace PimsGOalgorithm
 			mtxUpdtr = new NZExpressionUpdate (xSumUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
+			cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
 
 			// 6.)
 			// Dcc = (qsq - (qplussq))*xplus
@@ -1096,7 +1096,7 @@ namespace PimsGOalgorithm
 			mtxUpdtr = new NZExpressionUpdate (xSumUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
+			cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
 		}
 
 		#endregion // end trig
@@ -1183,7 +1183,7 @@ namespace PimsGOalgorithm
 			// whenever it moves.
 			mtxUpdtr = new LinNonZeroCoeffBoundUpdate (BoundUpdateType.BoundLower, QVar, 2d, linNZ);
 			cnvxRlxStructures.AddMatrixUpdateObject (QVar, mtxUpdtr);
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1);
+			cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1);
 
 			// V2 (w :=  ((QVar.BoundLower + QVar.BoundUpper) / 2) * (2 * QVar.Value - 0.5 * LB - 0.5 * UB);
 			cnvxEpigraphEquation = GetNewEnvelopeEquation (cnvxRlxModelBldr, Name + "_CE2");
@@ -1219,7 +1219,7 @@ namespace PimsGOalgorithm
 			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, WVar, termUpdtrN.Evaluate ());
 			mtxUpdtr = new NZExpressionUpdate (termUpdtrN, linNZ);
 			cnvxRlxStructures.AddMatrixUpdateObject (QVar, mtxUpdtr);
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1);
+			cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1);
 
 			// V3 (w = 2 * XVar.BoundUpper * QVar.Value - XVar.BoundUpper * QVar.BoundUpper^2);
 			cnvxEpigraphEquation = GetNewEnvelopeEquation (cnvxRlxModelBldr, Name + "_CE3");
@@ -1241,14 +1241,14 @@ namespace PimsGOalgorithm
 			// as it changes.
 			mtxUpdtr = new LinNonZeroCoeffBoundUpdate (BoundUpdateType.BoundUpper, QVar, 2d, linNZ);
 			cnvxRlxStructures.AddMatrixUpdateObject (QVar, mtxUpdtr);
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1);
+			cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1);
 
 			// V6 (w = XVar.Value * QVar.Value^2 + (QVar.BoundLower^2 - QVar.BoundUpper^2) * (XVar.Value - XVar.BoundLower) / (XVar.BoundUpper - XVar.BoundLower) + 2 * XVar.BoundLower * (QVar.Value * (QVar.BoundUpper - QVar.BoundLower));
 			cnvxEpigraphEquation = GetNewEnvelopeEquation (cnvxRlxModelBldr, Name + "_CE4");
 			cnvxEpigraphEquation.EqnType = (short)LinearEquationType.GreaterThanEquation;
 			// This cut puts the substitute variable on the positive side, unlike the other three
 			// cuts. Its right-hand side is left at whatever GetNewEnvelopeEquation sets.
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, 1d);
+			cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, 1d);
 			// UpdateVarSum is built with -1, so the coefficient on the inner bilinear variable is
 			// minus the sum of Q's bounds.
 			IUpdateTerm qdiffSqTerm = new UpdateVarSum (-1d);

@@ -220,7 +220,7 @@ namespace PimsGOalgorithm
 			int idxarr;
 			// The integer attribute 1018 gives the number of entries to zero. Its return code is
 			// not checked.
-			int ret = XpressLibWrapper.XPRSgetintattrib( xpressWrap.ProblemPtr, 1018, out idxarr );
+			XpressLibWrapper.XPRSgetintattrib( xpressWrap.ProblemPtr, 1018, out idxarr );
 			bool remake = false;
 			// The buffers are only reallocated when they are too short, so a larger earlier size
 			// is reused.
@@ -239,7 +239,7 @@ namespace PimsGOalgorithm
 				longValArray[l] = 0;
 			}
 			// Unlike the other updates, a failed return code here is ignored.
-			ret = XpressLibWrapper.XPRSchgobj(xpressWrap.ProblemPtr, idxarr, longIdxArray, longValArray );
+			XpressLibWrapper.XPRSchgobj(xpressWrap.ProblemPtr, idxarr, longIdxArray, longValArray );
 		}
 
 		public XpressLibWrapper XpressWrap
