@@ -308,7 +308,7 @@ namespace PimsGOalgorithm
 			IXLPVariable XVar = (sourceTerm as UniqueXQQTrilinearity).XVar;
 
 			IMatrixValueUpdate mtxUpdtr;
-			IUpdateTerm qxUpdtr, qsqUpdtr, wUpdtr;
+			IUpdateTerm qxUpdtr, qsqUpdtr;
 			IUpdateTerm qupSqUpdtr = new UpdateVarSq (1d);
 			qupSqUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundLower));
 			IUpdateTerm qloSqUpdtr = new UpdateVarSq (1d);
@@ -745,7 +745,7 @@ namespace PimsGOalgorithm
 			}
 
 			IMatrixValueUpdate mtxUpdtr;
-			IUpdateTerm qxUpdtr, qsqUpdtr, wUpdtr, wplusUpdtr, wminusUpdtr, wmiddleUpdtr;
+			IUpdateTerm qxUpdtr, qsqUpdtr;
 			IUpdateTerm qupSqUpdtr = new UpdateVarSq (1d);
 			qupSqUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundLower));
 			IUpdateTerm qloSqUpdtr = new UpdateVarSq (1d);
@@ -929,7 +929,7 @@ namespace PimsGOalgorithm
 			}
 
 			IMatrixValueUpdate mtxUpdtr;
-			IUpdateTerm qxUpdtr, qsqUpdtr, wUpdtr, wplusUpdtr, wminusUpdtr, wmiddleUpdtr;
+			IUpdateTerm qxUpdtr, qsqUpdtr;
 			IUpdateTerm qupSqUpdtr = new UpdateVarSq (1d);
 			qupSqUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundLower));
 			IUpdateTerm qloSqUpdtr = new UpdateVarSq (1d);
