@@ -33,7 +33,7 @@ namespace PimsGOalgorithm
             // Each constraint is a greater-than-or-equal row: x*qL + q*xL - W >= xL*qL. With x in
             // [1,3] and q in [2,5], this is 2x + q - W >= 2.
             IXLPEquation pEqnEnvCE = GetNewEnvelopeEquation(pModelBuilder, Name + "_CE1");
-            pEqnEnvCE.EqnType = (short)3; /*Inequality Constraint - GTE*/
+            pEqnEnvCE.EqnType = (short)LinearEquationType.GreaterThanEquation; /*Inequality Constraint - GTE*/
 
             IUpdateTerm TUpd = new UpdateVarProd(1.0);
             TUpd.AddTermVar(new VarBndTypePair(xVar, BoundUpdateType.BoundLower));
@@ -72,7 +72,7 @@ namespace PimsGOalgorithm
 
             // The second constraint uses the upper bounds: x*qU + q*xU - W >= xU*qU.
             pEqnEnvCE = GetNewEnvelopeEquation(pModelBuilder, Name + "_CE2");
-            pEqnEnvCE.EqnType = (short)3; /*Inequality Constraint - GTE*/
+            pEqnEnvCE.EqnType = (short)LinearEquationType.GreaterThanEquation; /*Inequality Constraint - GTE*/
 
             TUpd = new UpdateVarProd(1.0);
             TUpd.AddTermVar(new VarBndTypePair(xVar, BoundUpdateType.BoundUpper));
@@ -105,7 +105,7 @@ namespace PimsGOalgorithm
             // The third constraint is negated, W - x*qU - q*xL >= -xL*qU, so that it also fits the
             // greater-than-or-equal form.
             pEqnEnvCE = GetNewEnvelopeEquation(pModelBuilder, Name + "_CE3");
-            pEqnEnvCE.EqnType = (short)3; /*Inequality Constraint - GTE*/
+            pEqnEnvCE.EqnType = (short)LinearEquationType.GreaterThanEquation; /*Inequality Constraint - GTE*/
 
             TUpd = new UpdateVarProd(-1.0);
             TUpd.AddTermVar(new VarBndTypePair(xVar, BoundUpdateType.BoundLower));
@@ -139,7 +139,7 @@ namespace PimsGOalgorithm
 
             // The fourth constraint is W - x*qL - q*xU >= -xU*qL.
             pEqnEnvCE = GetNewEnvelopeEquation(pModelBuilder, Name + "_CE4");
-            pEqnEnvCE.EqnType = (short)3; /*Inequality Constraint - GTE*/
+            pEqnEnvCE.EqnType = (short)LinearEquationType.GreaterThanEquation; /*Inequality Constraint - GTE*/
 
             TUpd = new UpdateVarProd(-1.0);
             TUpd.AddTermVar(new VarBndTypePair(xVar, BoundUpdateType.BoundUpper));

@@ -122,7 +122,7 @@ namespace PimsGOalgorithm
                     // coefficients. This pairs entries by position, so both rows must have the
                     // same number of entries in the same column order.
                     tRow.RbalRow = (TableauRow)hashedRowTable[rBalRowKey];
-                    if (tRow.RowTypeCode != -1)
+                    if (tRow.RowTypeCode != (Int32)eRowType.eRHSFix)
                     {
                         SortedList tRowEnts = (SortedList)tableauRowTable[tRow.RowIndex];
                         SortedList RBalRowEnts = (SortedList)tableauRowTable[tRow.RbalRow.RowIndex];

@@ -134,7 +134,7 @@ namespace PimsGOalgorithm
 
 				// First read row-wide min, max, and instance count values
 				double entryVal;
-				int rowTypeCode=0;
+				int rowTypeCode=(Int32)eRowType.eNone;
 				// The first single per row is the RHS value and is read only to advance the
 				// stream.
 				float rawVal = inStream.ReadSingle();
@@ -181,26 +181,26 @@ namespace PimsGOalgorithm
 						{
 							// Codes combine as flags: 1 = minimizing R-row, 2 = maximizing R-row,
 							// 3 = both; 999 then 998 gives 1 then 3.
-							if (rowTypeCode == 0)
+							if (rowTypeCode == (Int32)eRowType.eNone)
 							{
-								rowTypeCode = 1;
+								rowTypeCode = (Int32)eRowType.eRMin;
 							}
-							if (rowTypeCode == 2)
+							if (rowTypeCode == (Int32)eRowType.eRMax)
 							{
-								rowTypeCode = 3;
+								rowTypeCode = (Int32)eRowType.eRMinMax;
 							}
 						}
 						else
 						{
 							if (entryVal == 998.0)
 							{
-								if (rowTypeCode == 0)
+								if (rowTypeCode == (Int32)eRowType.eNone)
 								{
-									rowTypeCode = 2;
+									rowTypeCode = (Int32)eRowType.eRMax;
 								}
-								if (rowTypeCode == 1)
+								if (rowTypeCode == (Int32)eRowType.eRMin)
 								{
-									rowTypeCode = 3;
+									rowTypeCode = (Int32)eRowType.eRMinMax;
 								}
 							}
 							else
@@ -211,7 +211,7 @@ namespace PimsGOalgorithm
 								{
 									// -1 is assigned outright and a later 999 or 998 leaves it
 									// unchanged, because those branches only test 0, 1 and 2.
-									rowTypeCode = -1;
+									rowTypeCode = (Int32)eRowType.eRHSFix;
 								}
 							}
 						}
@@ -443,7 +443,7 @@ namespace PimsGOalgorithm
 			// OR
 			// * This row is an RHS-fixing row, which means incidence
 			// elements shouldn't directly come into play at all
-			if ((tRow.RowElemCount == 0) || (tRow.RowTypeCode == -1))
+			if ((tRow.RowElemCount == 0) || (tRow.RowTypeCode == (Int32)eRowType.eRHSFix))
 			{
 				return;
 			}
@@ -565,7 +565,7 @@ namespace PimsGOalgorithm
 					TableauRow tRow = (TableauRow)(qBndUpdDataMgr.BoundUpdateTableau.RowList[tableauIdx]);
 					// If RHS-fixed row or row has no incidence elements,
 					// lock in values now and do not do updates
-					if ((tRow.RowTypeCode == -1) || (tRow.RowElemCount == 0))
+					if ((tRow.RowTypeCode == (Int32)eRowType.eRHSFix) || (tRow.RowElemCount == 0))
 					{
 						tRow.QMin = qualLoBnd[i];
 						tRow.QMax = qualUpBnd[i];
@@ -598,7 +598,7 @@ namespace PimsGOalgorithm
 				// Also, all rows with zero incidence or RHS-fixed rows are protected
 				// and should not be adjusted; presumably if one of these rows is the
 				// MOST downstream within its hierarchy, will be zero recursion anyway
-				if (!tRow.IsRbalRow && (tRow.RowTypeCode != -1) && (tRow.RowElemCount != 0))
+				if (!tRow.IsRbalRow && (tRow.RowTypeCode != (Int32)eRowType.eRHSFix) && (tRow.RowElemCount != 0))
 				{
 					// The forward pass must run before the reverse pass; the reverse pass tightens
 					// rows the forward pass did not reach.
@@ -629,7 +629,7 @@ namespace PimsGOalgorithm
 				{
 					outStream.WriteLine(" - " + Strings.RBALRow);
 				}
-				else if ((tRow.RowTypeCode == -1) || (tRow.RowElemCount == 0))
+				else if ((tRow.RowTypeCode == (Int32)eRowType.eRHSFix) || (tRow.RowElemCount == 0))
 				{
 					outStream.WriteLine(" - " + string.Format(Strings.IgnoredRow, tRow.QMin, tRow.QMax));
 				}
@@ -660,7 +660,7 @@ namespace PimsGOalgorithm
 					// Motivation: Bounds updates computed for RHSFIX rows contain (NaN) coefficients
 					TableauRow tRow = (TableauRow)(qBndUpdDataMgr.BoundUpdateTableau.RowList[tableauIdx]);
 					// RHS-fixed rows leave the caller's bounds unchanged.
-					if (tRow.RowTypeCode != -1)
+					if (tRow.RowTypeCode != (Int32)eRowType.eRHSFix)
 					{
 						qualLoBnd[i] = tRow.QMin;
 						qualUpBnd[i] = tRow.QMax;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using PimsGOSolvers;
 
 #pragma warning disable CS1591 // Missing XML comment for publicly visible type or member
 
@@ -312,7 +313,7 @@ namespace PimsGOalgorithm
 		{
 			double numer = 0.0;
 			double denom = 0.0;
-			if (RbalRow.RowTypeCode == 4)
+			if (RbalRow.RowTypeCode == (Int32)eRowType.eRbnd)
 			{
 				foreach(ITableauEntry rc in WorkingEntryList)
 				{
@@ -341,7 +342,7 @@ namespace PimsGOalgorithm
 		public bool QualityValueFixedByRRow()
 		{
 			// With no elements or a type code of -1 the quality is never reported as fixed.
-			if ((RowElemCount == 0) || (this.RowTypeCode == -1))
+			if ((RowElemCount == 0) || (this.RowTypeCode == (Int32)eRowType.eRHSFix))
 				return false;
 			
 			// Identical smallest and largest entries mean every blend gives that value.

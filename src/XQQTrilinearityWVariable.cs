@@ -1277,7 +1277,7 @@ namespace PimsGOalgorithm
 		{
 			// When the generation control turns W bounds off, the substitute variable keeps
 			// whatever bounds it already has.
-			if (genControl.IncludeWVarBounds == 0) return;
+			if (genControl.IncludeWVarBounds == (int)nptype.FALSE) return;
 			UniqueXQQTrilinearity wxq = (UniqueXQQTrilinearity)this.sourceTerm;
 			// The range of X*Q*Q is taken from its values at the four corners of the bound box.
 			// value2 tracks the running minimum and value3 the running maximum, and both start at
