@@ -63,12 +63,10 @@ namespace PimsGOalgorithm
 
 			IMatrixValueUpdate mtxUpdtr;
 			IUpdateTerm qxUpdtr, qsqUpdtr, wUpdtr, wplusUpdtr, wminusUpdtr;
-			// UpdateVarSq squares the single bound it is given. Despite the names, qupSqUpdtr
-			// squares Q's lower bound and qloSqUpdtr squares Q's upper bound.
-			IUpdateTerm qupSqUpdtr = new UpdateVarSq (1d);
-			qupSqUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundLower));
-			IUpdateTerm qloSqUpdtr = new UpdateVarSq (1d);
-			qloSqUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundUpper));
+			IUpdateTerm qLoSqUpdtr = new UpdateVarSq (1d);
+			qLoSqUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundLower));
+			IUpdateTerm qUpSqUpdtr = new UpdateVarSq (1d);
+			qUpSqUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundUpper));
 			IUpdateTerm qbilinUpdtr = new UpdateVarProd (1d);
 			qbilinUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundUpper));
 			qbilinUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundLower));
@@ -85,7 +83,7 @@ namespace PimsGOalgorithm
 			// (xminus*qsq)
 			qsqUpdtr = new UpdateTermProd (2d);
 			qsqUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundLower));
-			qsqUpdtr.AddChildTerm (qupSqUpdtr);
+			qsqUpdtr.AddChildTerm (qLoSqUpdtr);
 
 			mtxUpdtr = new RHSExpressionUpdate (qsqUpdtr, cnvxEpigraphEquation);
 			mtxUpdtr.UpdateWithValue ();
@@ -93,8 +91,8 @@ namespace PimsGOalgorithm
 			// registered under X and under Q.
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XVar, (qupSqUpdtr.Evaluate ()));
-			mtxUpdtr = new NZExpressionUpdate (qupSqUpdtr, linNZ);
+			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XVar, (qLoSqUpdtr.Evaluate ()));
+			mtxUpdtr = new NZExpressionUpdate (qLoSqUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, QVar);
 
 			// (xplus*qplussq)
@@ -113,13 +111,13 @@ namespace PimsGOalgorithm
 			cnvxEpigraphEquation.EqnType = (short)LinearEquationType.GreaterThanEquation;
 			qxUpdtr = new UpdateTermProd (2d);
 			qxUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundUpper));
-			qxUpdtr.AddChildTerm (qloSqUpdtr);
+			qxUpdtr.AddChildTerm (qUpSqUpdtr);
 			mtxUpdtr = new RHSExpressionUpdate (qxUpdtr, cnvxEpigraphEquation);
 			mtxUpdtr.UpdateWithValue ();
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XVar, (qloSqUpdtr.Evaluate ()));
-			mtxUpdtr = new NZExpressionUpdate (qloSqUpdtr, linNZ);
+			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XVar, (qUpSqUpdtr.Evaluate ()));
+			mtxUpdtr = new NZExpressionUpdate (qUpSqUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, QVar);
 
 			// (-qplussq]*xminus)
@@ -181,11 +179,11 @@ namespace PimsGOalgorithm
 			DccUpdtr.AddChildTerm (wUpdtr);
 			wUpdtr = new UpdateTermProd (-1d);
 			wUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundLower));
-			wUpdtr.AddChildTerm (qloSqUpdtr);
+			wUpdtr.AddChildTerm (qUpSqUpdtr);
 			DccUpdtr.AddChildTerm (wUpdtr);
 			wUpdtr = new UpdateTermProd (-1d);
 			wUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundUpper));
-			wUpdtr.AddChildTerm (qupSqUpdtr);
+			wUpdtr.AddChildTerm (qLoSqUpdtr);
 			DccUpdtr.AddChildTerm (wUpdtr);
 
 			// D1cc = Dcc/(b-a)
@@ -210,7 +208,7 @@ namespace PimsGOalgorithm
 			xSumUpdtr.AddChildTerm (wUpdtr);
 			wUpdtr = new UpdateTermProd (-1d);
 			wUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundLower));
-			wUpdtr.AddChildTerm (qloSqUpdtr);
+			wUpdtr.AddChildTerm (qUpSqUpdtr);
 			xSumUpdtr.AddChildTerm (wUpdtr);
 
 			mtxUpdtr = new RHSExpressionUpdate (xSumUpdtr, cnvxEpigraphEquation);
@@ -244,11 +242,11 @@ namespace PimsGOalgorithm
 			xSumUpdtr.AddChildTerm (wUpdtr);
 			wUpdtr = new UpdateTermProd (-1d);
 			wUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundUpper));
-			wUpdtr.AddChildTerm (qupSqUpdtr);
+			wUpdtr.AddChildTerm (qLoSqUpdtr);
 			xSumUpdtr.AddChildTerm (wUpdtr);
 			wUpdtr = new UpdateTermProd (-1d);
 			wUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundLower));
-			wUpdtr.AddChildTerm (qloSqUpdtr);
+			wUpdtr.AddChildTerm (qUpSqUpdtr);
 			xSumUpdtr.AddChildTerm (wUpdtr);
 
 			// D1cc = D/(b-a)
@@ -272,7 +270,7 @@ namespace PimsGOalgorithm
 			xSumUpdtr.AddChildTerm (wUpdtr);
 			wUpdtr = new UpdateTermProd (-1d);
 			wUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundUpper));
-			wUpdtr.AddChildTerm (qupSqUpdtr);
+			wUpdtr.AddChildTerm (qLoSqUpdtr);
 			xSumUpdtr.AddChildTerm (wUpdtr);
 			mtxUpdtr = new RHSExpressionUpdate (xSumUpdtr, cnvxEpigraphEquation);
 			mtxUpdtr.UpdateWithValue ();
@@ -309,10 +307,10 @@ namespace PimsGOalgorithm
 
 			IMatrixValueUpdate mtxUpdtr;
 			IUpdateTerm qxUpdtr, qsqUpdtr;
-			IUpdateTerm qupSqUpdtr = new UpdateVarSq (1d);
-			qupSqUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundLower));
-			IUpdateTerm qloSqUpdtr = new UpdateVarSq (1d);
-			qloSqUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundUpper));
+			IUpdateTerm qLoSqUpdtr = new UpdateVarSq (1d);
+			qLoSqUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundLower));
+			IUpdateTerm qUpSqUpdtr = new UpdateVarSq (1d);
+			qUpSqUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundUpper));
 			IUpdateTerm qbilinUpdtr = new UpdateVarProd (1d);
 			qbilinUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundUpper));
 			qbilinUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundLower));
@@ -336,7 +334,7 @@ namespace PimsGOalgorithm
 
 			qxUpdtr = new UpdateTermProd (1d);
 			qxUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundUpper));
-			qxUpdtr.AddChildTerm (qupSqUpdtr);
+			qxUpdtr.AddChildTerm (qLoSqUpdtr);
 
 			qsqUpdtr.AddChildTerm (qxUpdtr);
 
@@ -345,8 +343,8 @@ namespace PimsGOalgorithm
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
 			// + (-qminussq*xplus)
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XVar, (qupSqUpdtr.Evaluate ()));
-			mtxUpdtr = new NZExpressionUpdate (qupSqUpdtr, linNZ);
+			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XVar, (qLoSqUpdtr.Evaluate ()));
+			mtxUpdtr = new NZExpressionUpdate (qLoSqUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, QVar);
 
 			// + (-qplussq*xminus)
@@ -407,7 +405,7 @@ namespace PimsGOalgorithm
 
 			qsqUpdtr = new UpdateTermProd (1d);
 			qsqUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundLower));
-			qsqUpdtr.AddChildTerm (qloSqUpdtr);
+			qsqUpdtr.AddChildTerm (qUpSqUpdtr);
 			DccUpdtr.AddChildTerm (qsqUpdtr);
 
 			qsqUpdtr = new UpdateTermProd (1d);
@@ -419,8 +417,8 @@ namespace PimsGOalgorithm
 			mtxUpdtr.UpdateWithValue ();
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XVar, (qloSqUpdtr.Evaluate ()));
-			mtxUpdtr = new NZExpressionUpdate (qloSqUpdtr, linNZ);
+			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XVar, (qUpSqUpdtr.Evaluate ()));
+			mtxUpdtr = new NZExpressionUpdate (qUpSqUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, QVar);
 
 			xSumUpdtr = new UpdateTermSum (1d);
@@ -460,10 +458,10 @@ namespace PimsGOalgorithm
 
 			IMatrixValueUpdate mtxUpdtr;
 			IUpdateTerm qxUpdtr, qsqUpdtr, wUpdtr, wplusUpdtr, wminusUpdtr, wmiddleUpdtr;
-			IUpdateTerm qupSqUpdtr = new UpdateVarSq (1d);
-			qupSqUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundLower));
-			IUpdateTerm qloSqUpdtr = new UpdateVarSq (1d);
-			qloSqUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundUpper));
+			IUpdateTerm qLoSqUpdtr = new UpdateVarSq (1d);
+			qLoSqUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundLower));
+			IUpdateTerm qUpSqUpdtr = new UpdateVarSq (1d);
+			qUpSqUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundUpper));
 			IUpdateTerm qbilinUpdtr = new UpdateVarProd (1d);
 			qbilinUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundUpper));
 			qbilinUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundLower));
@@ -481,14 +479,14 @@ namespace PimsGOalgorithm
 			cnvxEpigraphEquation.EqnType = (short)LinearEquationType.GreaterThanEquation;
 			qsqUpdtr = new UpdateTermProd (2d);
 			qsqUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundUpper));
-			qsqUpdtr.AddChildTerm (qloSqUpdtr);
+			qsqUpdtr.AddChildTerm (qUpSqUpdtr);
 
 			mtxUpdtr = new RHSExpressionUpdate (qsqUpdtr, cnvxEpigraphEquation);
 			mtxUpdtr.UpdateWithValue ();
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XVar, (qloSqUpdtr.Evaluate ()));
-			mtxUpdtr = new NZExpressionUpdate (qloSqUpdtr, linNZ);
+			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XVar, (qUpSqUpdtr.Evaluate ()));
+			mtxUpdtr = new NZExpressionUpdate (qUpSqUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, QVar);
 
 			// (xminus*qplussq)
@@ -507,13 +505,13 @@ namespace PimsGOalgorithm
 			cnvxEpigraphEquation.EqnType = (short)LinearEquationType.GreaterThanEquation;
 			qxUpdtr = new UpdateTermProd (2d);
 			qxUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundUpper));
-			qxUpdtr.AddChildTerm (qupSqUpdtr);
+			qxUpdtr.AddChildTerm (qLoSqUpdtr);
 			mtxUpdtr = new RHSExpressionUpdate (qxUpdtr, cnvxEpigraphEquation);
 			mtxUpdtr.UpdateWithValue ();
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XVar, (qupSqUpdtr.Evaluate ()));
-			mtxUpdtr = new NZExpressionUpdate (qupSqUpdtr, linNZ);
+			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XVar, (qLoSqUpdtr.Evaluate ()));
+			mtxUpdtr = new NZExpressionUpdate (qLoSqUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, QVar);
 
 			wminusUpdtr = new UpdateVarProd (2d);
@@ -541,7 +539,7 @@ namespace PimsGOalgorithm
 
 			wUpdtr = new UpdateTermProd (1d);
 			wUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundLower));
-			wUpdtr.AddChildTerm (qloSqUpdtr);
+			wUpdtr.AddChildTerm (qUpSqUpdtr);
 			wmiddleUpdtr.AddChildTerm (wUpdtr);
 
 			mtxUpdtr = new RHSExpressionUpdate (wmiddleUpdtr, cnvxEpigraphEquation);
@@ -577,7 +575,7 @@ namespace PimsGOalgorithm
 
 			wUpdtr = new UpdateTermProd (1d);
 			wUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundLower));
-			wUpdtr.AddChildTerm (qloSqUpdtr);
+			wUpdtr.AddChildTerm (qUpSqUpdtr);
 			wmiddleUpdtr.AddChildTerm (wUpdtr);
 
 			mtxUpdtr = new RHSExpressionUpdate (wmiddleUpdtr, cnvxEpigraphEquation);
@@ -606,7 +604,7 @@ namespace PimsGOalgorithm
 			IUpdateTerm qplusqDccUpdtr = new UpdateTermSum (1d);
 			wUpdtr = new UpdateTermProd (1d);
 			wUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundLower));
-			wUpdtr.AddChildTerm (qupSqUpdtr);
+			wUpdtr.AddChildTerm (qLoSqUpdtr);
 			qplusqDccUpdtr.AddChildTerm (wUpdtr);
 
 			wUpdtr = new UpdateTermProd (-1d);
@@ -634,7 +632,7 @@ namespace PimsGOalgorithm
 			qplusqDccUpdtr.AddChildTerm (qcDiffUpdtr);
 			wUpdtr = new UpdateTermProd (1d);
 			wUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundLower));
-			wUpdtr.AddChildTerm (qupSqUpdtr);
+			wUpdtr.AddChildTerm (qLoSqUpdtr);
 			qplusqDccUpdtr.AddChildTerm (wUpdtr);
 
 			//RHS
@@ -671,7 +669,7 @@ namespace PimsGOalgorithm
 			qplusqDccUpdtr = new UpdateTermSum (1d);
 			wUpdtr = new UpdateTermProd (1d);
 			wUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundLower));
-			wUpdtr.AddChildTerm (qloSqUpdtr);
+			wUpdtr.AddChildTerm (qUpSqUpdtr);
 			qplusqDccUpdtr.AddChildTerm (wUpdtr);
 
 			wUpdtr = new UpdateTermProd (-1d);
@@ -699,7 +697,7 @@ namespace PimsGOalgorithm
 			qplusqDccUpdtr.AddChildTerm (qcDiffUpdtr);
 			wUpdtr = new UpdateTermProd (1d);
 			wUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundLower));
-			wUpdtr.AddChildTerm (qloSqUpdtr);
+			wUpdtr.AddChildTerm (qUpSqUpdtr);
 			qplusqDccUpdtr.AddChildTerm (wUpdtr);
 
 			//RHS
@@ -746,10 +744,10 @@ namespace PimsGOalgorithm
 
 			IMatrixValueUpdate mtxUpdtr;
 			IUpdateTerm qxUpdtr, qsqUpdtr;
-			IUpdateTerm qupSqUpdtr = new UpdateVarSq (1d);
-			qupSqUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundLower));
-			IUpdateTerm qloSqUpdtr = new UpdateVarSq (1d);
-			qloSqUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundUpper));
+			IUpdateTerm qLoSqUpdtr = new UpdateVarSq (1d);
+			qLoSqUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundLower));
+			IUpdateTerm qUpSqUpdtr = new UpdateVarSq (1d);
+			qUpSqUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundUpper));
 			IUpdateTerm qbilinUpdtr = new UpdateVarProd (1d);
 			qbilinUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundUpper));
 			qbilinUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundLower));
@@ -796,7 +794,7 @@ namespace PimsGOalgorithm
 			qsqUpdtr = new UpdateTermSum (1d);
 			qxUpdtr = new UpdateTermProd (1d);
 			qxUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundLower));
-			qxUpdtr.AddChildTerm (qloSqUpdtr);
+			qxUpdtr.AddChildTerm (qUpSqUpdtr);
 			qsqUpdtr.AddChildTerm (qxUpdtr);
 
 			qxUpdtr = new UpdateTermProd (1d);
@@ -809,8 +807,8 @@ namespace PimsGOalgorithm
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
 			//LHS
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XVar, (qloSqUpdtr.Evaluate ()));
-			mtxUpdtr = new NZExpressionUpdate (qloSqUpdtr, linNZ);
+			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XVar, (qUpSqUpdtr.Evaluate ()));
+			mtxUpdtr = new NZExpressionUpdate (qUpSqUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, QVar);
 
 			xSumUpdtr = new UpdateTermSum (1d);
@@ -837,17 +835,17 @@ namespace PimsGOalgorithm
 			xSumUpdtr = new UpdateTermSum (1d);
 			qxUpdtr = new UpdateTermProd (1d);
 			qxUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundUpper));
-			qxUpdtr.AddChildTerm (qupSqUpdtr);
+			qxUpdtr.AddChildTerm (qLoSqUpdtr);
 			xSumUpdtr.AddChildTerm (qxUpdtr);
 
 			qxUpdtr = new UpdateTermProd (-1d);
 			qxUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundUpper));
-			qxUpdtr.AddChildTerm (qloSqUpdtr);
+			qxUpdtr.AddChildTerm (qUpSqUpdtr);
 			xSumUpdtr.AddChildTerm (qxUpdtr);
 
 			qxUpdtr = new UpdateTermProd (-1d);
 			qxUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundLower));
-			qxUpdtr.AddChildTerm (qupSqUpdtr);
+			qxUpdtr.AddChildTerm (qLoSqUpdtr);
 			xSumUpdtr.AddChildTerm (qxUpdtr);
 
 			qxUpdtr = new UpdateTermProd (1d);
@@ -874,7 +872,7 @@ namespace PimsGOalgorithm
 			qplusqXpluscUpdtr.AddChildTerm (qplusqcDiffUpdtr);
 			qxUpdtr = new UpdateTermProd (1d);
 			qxUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundUpper));
-			qxUpdtr.AddChildTerm (qupSqUpdtr);
+			qxUpdtr.AddChildTerm (qLoSqUpdtr);
 			qplusqXpluscUpdtr.AddChildTerm (qxUpdtr);
 			qxUpdtr = new UpdateTermProd (1d);
 			qxUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundLower));
@@ -882,7 +880,7 @@ namespace PimsGOalgorithm
 			qplusqXpluscUpdtr.AddChildTerm (qxUpdtr);
 			qxUpdtr = new UpdateTermProd (-1d);
 			qxUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundUpper));
-			qxUpdtr.AddChildTerm (qloSqUpdtr);
+			qxUpdtr.AddChildTerm (qUpSqUpdtr);
 			qplusqXpluscUpdtr.AddChildTerm (qxUpdtr);
 
 			//RHS
@@ -891,8 +889,8 @@ namespace PimsGOalgorithm
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
 			// LHS
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XVar, (qupSqUpdtr.Evaluate ()));
-			mtxUpdtr = new NZExpressionUpdate (qupSqUpdtr, linNZ);
+			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XVar, (qLoSqUpdtr.Evaluate ()));
+			mtxUpdtr = new NZExpressionUpdate (qLoSqUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, QVar);
 
 			IUpdateTerm xpluscCrossUpdtr = new UpdateTermRatio (1d);
@@ -930,10 +928,10 @@ namespace PimsGOalgorithm
 
 			IMatrixValueUpdate mtxUpdtr;
 			IUpdateTerm qxUpdtr, qsqUpdtr;
-			IUpdateTerm qupSqUpdtr = new UpdateVarSq (1d);
-			qupSqUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundLower));
-			IUpdateTerm qloSqUpdtr = new UpdateVarSq (1d);
-			qloSqUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundUpper));
+			IUpdateTerm qLoSqUpdtr = new UpdateVarSq (1d);
+			qLoSqUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundLower));
+			IUpdateTerm qUpSqUpdtr = new UpdateVarSq (1d);
+			qUpSqUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundUpper));
 			IUpdateTerm qbilinUpdtr = new UpdateVarProd (1d);
 			qbilinUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundUpper));
 			qbilinUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundLower));
@@ -980,7 +978,7 @@ namespace PimsGOalgorithm
 			qsqUpdtr = new UpdateTermSum (1d);
 			qxUpdtr = new UpdateTermProd (1d);
 			qxUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundLower));
-			qxUpdtr.AddChildTerm (qupSqUpdtr);
+			qxUpdtr.AddChildTerm (qLoSqUpdtr);
 			qsqUpdtr.AddChildTerm (qxUpdtr);
 
 			qxUpdtr = new UpdateTermProd (1d);
@@ -993,8 +991,8 @@ namespace PimsGOalgorithm
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
 			//LHS
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XVar, (qupSqUpdtr.Evaluate ()));
-			mtxUpdtr = new NZExpressionUpdate (qupSqUpdtr, linNZ);
+			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XVar, (qLoSqUpdtr.Evaluate ()));
+			mtxUpdtr = new NZExpressionUpdate (qLoSqUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, QVar);
 
 			xSumUpdtr = new UpdateTermSum (1d);
@@ -1021,17 +1019,17 @@ namespace PimsGOalgorithm
 			xSumUpdtr = new UpdateTermSum (1d);
 			qxUpdtr = new UpdateTermProd (1d);
 			qxUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundUpper));
-			qxUpdtr.AddChildTerm (qloSqUpdtr);
+			qxUpdtr.AddChildTerm (qUpSqUpdtr);
 			xSumUpdtr.AddChildTerm (qxUpdtr);
 
 			qxUpdtr = new UpdateTermProd (-1d);
 			qxUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundUpper));
-			qxUpdtr.AddChildTerm (qupSqUpdtr);
+			qxUpdtr.AddChildTerm (qLoSqUpdtr);
 			xSumUpdtr.AddChildTerm (qxUpdtr);
 
 			qxUpdtr = new UpdateTermProd (-1d);
 			qxUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundLower));
-			qxUpdtr.AddChildTerm (qloSqUpdtr);
+			qxUpdtr.AddChildTerm (qUpSqUpdtr);
 			xSumUpdtr.AddChildTerm (qxUpdtr);
 
 			qxUpdtr = new UpdateTermProd (1d);
@@ -1059,15 +1057,15 @@ namespace PimsGOalgorithm
 			qplusqXpluscUpdtr.AddChildTerm (qplusqcDiffUpdtr);
 			qxUpdtr = new UpdateTermProd (1d);
 			qxUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundUpper));
-			qxUpdtr.AddChildTerm (qloSqUpdtr);
+			qxUpdtr.AddChildTerm (qUpSqUpdtr);
 			qplusqXpluscUpdtr.AddChildTerm (qxUpdtr);
 			qxUpdtr = new UpdateTermProd (1d);
 			qxUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundLower));
-			qxUpdtr.AddChildTerm (qloSqUpdtr);
+			qxUpdtr.AddChildTerm (qUpSqUpdtr);
 			qplusqXpluscUpdtr.AddChildTerm (qxUpdtr);
 			qxUpdtr = new UpdateTermProd (-1d);
 			qxUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundUpper));
-			qxUpdtr.AddChildTerm (qupSqUpdtr);
+			qxUpdtr.AddChildTerm (qLoSqUpdtr);
 			qplusqXpluscUpdtr.AddChildTerm (qxUpdtr);
 
 			//RHS
@@ -1076,8 +1074,8 @@ namespace PimsGOalgorithm
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
 			// LHS
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XVar, (qloSqUpdtr.Evaluate ()));
-			mtxUpdtr = new NZExpressionUpdate (qloSqUpdtr, linNZ);
+			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XVar, (qUpSqUpdtr.Evaluate ()));
+			mtxUpdtr = new NZExpressionUpdate (qUpSqUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, QVar);
 
 			xSumUpdtr = new UpdateTermSum (1d);
