@@ -35,16 +35,16 @@ namespace PimsGOalgorithm
             IXLPEquation pEqnEnvCE = GetNewEnvelopeEquation(pModelBuilder, Name + "_CE1");
             pEqnEnvCE.EqnType = (short)LinearEquationType.GreaterThanEquation; /*Inequality Constraint - GTE*/
 
-            IUpdateTerm TUpd = new UpdateVarProd(1.0);
-            TUpd.AddTermVar(new VarBndTypePair(xVar, BoundUpdateType.BoundLower));
-            TUpd.AddTermVar(new VarBndTypePair(qVar, BoundUpdateType.BoundLower));
+            IUpdateTerm rhsTerm = new UpdateVarProd(1.0);
+            rhsTerm.AddTermVar(new VarBndTypePair(xVar, BoundUpdateType.BoundLower));
+            rhsTerm.AddTermVar(new VarBndTypePair(qVar, BoundUpdateType.BoundLower));
 
             // The right-hand side depends on both variables' bounds, so the same update is
             // registered under each variable.
-            IMatrixValueUpdate LUpd = new RHSExpressionUpdate(TUpd, pEqnEnvCE);
-            LUpd.UpdateWithValue();
-            cnvxRlxStructures.AddMatrixUpdateObject(qVar, LUpd);
-            cnvxRlxStructures.AddMatrixUpdateObject(xVar, LUpd);
+            IMatrixValueUpdate mtxUpdtr = new RHSExpressionUpdate(rhsTerm, pEqnEnvCE);
+            mtxUpdtr.UpdateWithValue();
+            cnvxRlxStructures.AddMatrixUpdateObject(qVar, mtxUpdtr);
+            cnvxRlxStructures.AddMatrixUpdateObject(xVar, mtxUpdtr);
 
             double epsilon;
             double termValue;
@@ -60,13 +60,13 @@ namespace PimsGOalgorithm
             }
 
             IXLPNonZero envNonZElem = pModelBuilder.MakeAddLinearNonZeroNew(pEqnEnvCE, xVar, qVar.BoundLower);
-            LUpd = new LinNonZeroCoeffBoundUpdate(BoundUpdateType.BoundLower, qVar, 1.0, envNonZElem);
-            cnvxRlxStructures.AddMatrixUpdateObject(qVar, LUpd);
+            mtxUpdtr = new LinNonZeroCoeffBoundUpdate(BoundUpdateType.BoundLower, qVar, 1.0, envNonZElem);
+            cnvxRlxStructures.AddMatrixUpdateObject(qVar, mtxUpdtr);
 
 
             envNonZElem = pModelBuilder.MakeAddLinearNonZeroNew(pEqnEnvCE, qVar, xVar.BoundLower);
-            LUpd = new LinNonZeroCoeffBoundUpdate(BoundUpdateType.BoundLower, xVar, 1.0, envNonZElem);
-            cnvxRlxStructures.AddMatrixUpdateObject(xVar, LUpd);
+            mtxUpdtr = new LinNonZeroCoeffBoundUpdate(BoundUpdateType.BoundLower, xVar, 1.0, envNonZElem);
+            cnvxRlxStructures.AddMatrixUpdateObject(xVar, mtxUpdtr);
 
             pModelBuilder.MakeAddLinearNonZeroNew(pEqnEnvCE, XNLPVariable, -1);
 
@@ -74,14 +74,14 @@ namespace PimsGOalgorithm
             pEqnEnvCE = GetNewEnvelopeEquation(pModelBuilder, Name + "_CE2");
             pEqnEnvCE.EqnType = (short)LinearEquationType.GreaterThanEquation; /*Inequality Constraint - GTE*/
 
-            TUpd = new UpdateVarProd(1.0);
-            TUpd.AddTermVar(new VarBndTypePair(xVar, BoundUpdateType.BoundUpper));
-            TUpd.AddTermVar(new VarBndTypePair(qVar, BoundUpdateType.BoundUpper));
+            rhsTerm = new UpdateVarProd(1.0);
+            rhsTerm.AddTermVar(new VarBndTypePair(xVar, BoundUpdateType.BoundUpper));
+            rhsTerm.AddTermVar(new VarBndTypePair(qVar, BoundUpdateType.BoundUpper));
 
-            LUpd = new RHSExpressionUpdate(TUpd, pEqnEnvCE);
-            LUpd.UpdateWithValue();
-            cnvxRlxStructures.AddMatrixUpdateObject(qVar, LUpd);
-            cnvxRlxStructures.AddMatrixUpdateObject(xVar, LUpd);
+            mtxUpdtr = new RHSExpressionUpdate(rhsTerm, pEqnEnvCE);
+            mtxUpdtr.UpdateWithValue();
+            cnvxRlxStructures.AddMatrixUpdateObject(qVar, mtxUpdtr);
+            cnvxRlxStructures.AddMatrixUpdateObject(xVar, mtxUpdtr);
 
             if (cnvxRlxStructures.GenerationControls.RelaxConvexEnvelopeRhs)
             {
@@ -92,13 +92,13 @@ namespace PimsGOalgorithm
             }
 
             envNonZElem = pModelBuilder.MakeAddLinearNonZeroNew(pEqnEnvCE, xVar, qVar.BoundUpper);
-            LUpd = new LinNonZeroCoeffBoundUpdate(BoundUpdateType.BoundUpper, qVar, 1.0, envNonZElem);
-            cnvxRlxStructures.AddMatrixUpdateObject(qVar, LUpd);
+            mtxUpdtr = new LinNonZeroCoeffBoundUpdate(BoundUpdateType.BoundUpper, qVar, 1.0, envNonZElem);
+            cnvxRlxStructures.AddMatrixUpdateObject(qVar, mtxUpdtr);
 
 
             envNonZElem = pModelBuilder.MakeAddLinearNonZeroNew(pEqnEnvCE, qVar, xVar.BoundUpper);
-            LUpd = new LinNonZeroCoeffBoundUpdate(BoundUpdateType.BoundUpper, xVar, 1.0, envNonZElem);
-            cnvxRlxStructures.AddMatrixUpdateObject(xVar, LUpd);
+            mtxUpdtr = new LinNonZeroCoeffBoundUpdate(BoundUpdateType.BoundUpper, xVar, 1.0, envNonZElem);
+            cnvxRlxStructures.AddMatrixUpdateObject(xVar, mtxUpdtr);
 
             pModelBuilder.MakeAddLinearNonZeroNew(pEqnEnvCE, XNLPVariable, -1);
 
@@ -107,14 +107,14 @@ namespace PimsGOalgorithm
             pEqnEnvCE = GetNewEnvelopeEquation(pModelBuilder, Name + "_CE3");
             pEqnEnvCE.EqnType = (short)LinearEquationType.GreaterThanEquation; /*Inequality Constraint - GTE*/
 
-            TUpd = new UpdateVarProd(-1.0);
-            TUpd.AddTermVar(new VarBndTypePair(xVar, BoundUpdateType.BoundLower));
-            TUpd.AddTermVar(new VarBndTypePair(qVar, BoundUpdateType.BoundUpper));
+            rhsTerm = new UpdateVarProd(-1.0);
+            rhsTerm.AddTermVar(new VarBndTypePair(xVar, BoundUpdateType.BoundLower));
+            rhsTerm.AddTermVar(new VarBndTypePair(qVar, BoundUpdateType.BoundUpper));
 
-            LUpd = new RHSExpressionUpdate(TUpd, pEqnEnvCE);
-            LUpd.UpdateWithValue();
-            cnvxRlxStructures.AddMatrixUpdateObject(qVar, LUpd);
-            cnvxRlxStructures.AddMatrixUpdateObject(xVar, LUpd);
+            mtxUpdtr = new RHSExpressionUpdate(rhsTerm, pEqnEnvCE);
+            mtxUpdtr.UpdateWithValue();
+            cnvxRlxStructures.AddMatrixUpdateObject(qVar, mtxUpdtr);
+            cnvxRlxStructures.AddMatrixUpdateObject(xVar, mtxUpdtr);
 
             if (cnvxRlxStructures.GenerationControls.RelaxConvexEnvelopeRhs)
             {
@@ -129,26 +129,26 @@ namespace PimsGOalgorithm
             envNonZElem = pModelBuilder.MakeAddLinearNonZeroNew(pEqnEnvCE, xVar, -qVar.BoundUpper);
             // The negative scale factor keeps the updated coefficient matched to the negated sign
             // used when the row was built.
-            LUpd = new LinNonZeroCoeffBoundUpdate(BoundUpdateType.BoundUpper, qVar, -1.0, envNonZElem);
-            cnvxRlxStructures.AddMatrixUpdateObject(qVar, LUpd);
+            mtxUpdtr = new LinNonZeroCoeffBoundUpdate(BoundUpdateType.BoundUpper, qVar, -1.0, envNonZElem);
+            cnvxRlxStructures.AddMatrixUpdateObject(qVar, mtxUpdtr);
 
 
             envNonZElem = pModelBuilder.MakeAddLinearNonZeroNew(pEqnEnvCE, qVar, -xVar.BoundLower);
-            LUpd = new LinNonZeroCoeffBoundUpdate(BoundUpdateType.BoundLower, xVar, -1.0, envNonZElem);
-            cnvxRlxStructures.AddMatrixUpdateObject(xVar, LUpd);
+            mtxUpdtr = new LinNonZeroCoeffBoundUpdate(BoundUpdateType.BoundLower, xVar, -1.0, envNonZElem);
+            cnvxRlxStructures.AddMatrixUpdateObject(xVar, mtxUpdtr);
 
             // The fourth constraint is W - x*qL - q*xU >= -xU*qL.
             pEqnEnvCE = GetNewEnvelopeEquation(pModelBuilder, Name + "_CE4");
             pEqnEnvCE.EqnType = (short)LinearEquationType.GreaterThanEquation; /*Inequality Constraint - GTE*/
 
-            TUpd = new UpdateVarProd(-1.0);
-            TUpd.AddTermVar(new VarBndTypePair(xVar, BoundUpdateType.BoundUpper));
-            TUpd.AddTermVar(new VarBndTypePair(qVar, BoundUpdateType.BoundLower));
+            rhsTerm = new UpdateVarProd(-1.0);
+            rhsTerm.AddTermVar(new VarBndTypePair(xVar, BoundUpdateType.BoundUpper));
+            rhsTerm.AddTermVar(new VarBndTypePair(qVar, BoundUpdateType.BoundLower));
 
-            LUpd = new RHSExpressionUpdate(TUpd, pEqnEnvCE);
-            LUpd.UpdateWithValue();
-            cnvxRlxStructures.AddMatrixUpdateObject(qVar, LUpd);
-            cnvxRlxStructures.AddMatrixUpdateObject(xVar, LUpd);
+            mtxUpdtr = new RHSExpressionUpdate(rhsTerm, pEqnEnvCE);
+            mtxUpdtr.UpdateWithValue();
+            cnvxRlxStructures.AddMatrixUpdateObject(qVar, mtxUpdtr);
+            cnvxRlxStructures.AddMatrixUpdateObject(xVar, mtxUpdtr);
 
             if (cnvxRlxStructures.GenerationControls.RelaxConvexEnvelopeRhs)
             {
@@ -161,13 +161,13 @@ namespace PimsGOalgorithm
             pModelBuilder.MakeAddLinearNonZeroNew(pEqnEnvCE, XNLPVariable, 1);
 
             envNonZElem = pModelBuilder.MakeAddLinearNonZeroNew(pEqnEnvCE, xVar, -qVar.BoundLower);
-            LUpd = new LinNonZeroCoeffBoundUpdate(BoundUpdateType.BoundLower, qVar, -1.0, envNonZElem);
-            cnvxRlxStructures.AddMatrixUpdateObject(qVar, LUpd);
+            mtxUpdtr = new LinNonZeroCoeffBoundUpdate(BoundUpdateType.BoundLower, qVar, -1.0, envNonZElem);
+            cnvxRlxStructures.AddMatrixUpdateObject(qVar, mtxUpdtr);
 
 
             envNonZElem = pModelBuilder.MakeAddLinearNonZeroNew(pEqnEnvCE, qVar, -xVar.BoundUpper);
-            LUpd = new LinNonZeroCoeffBoundUpdate(BoundUpdateType.BoundUpper, xVar, -1.0, envNonZElem);
-            cnvxRlxStructures.AddMatrixUpdateObject(xVar, LUpd);
+            mtxUpdtr = new LinNonZeroCoeffBoundUpdate(BoundUpdateType.BoundUpper, xVar, -1.0, envNonZElem);
+            cnvxRlxStructures.AddMatrixUpdateObject(xVar, mtxUpdtr);
         }
 
         public override void SetWVariableAttributes(ConvexRlxStructures cnvxRlxStructures)

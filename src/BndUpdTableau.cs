@@ -166,22 +166,22 @@ namespace PimsGOalgorithm
             }
             // Both branches add the same terms, so the row type does not change the result.
             // Entries 0.5 and 2 with flows 4 and 1 give 1+2+2 = 5.
-            double product = 1;
+            double rowSum = 1;
             if (tRow.RbalRow.RowTypeCode == (Int32)eRowType.eRbnd)
             {
                 foreach (ITableauEntry tEntry in workingEntryList)
                 {
-                    product = product + tEntry.WorkingEntryValue * tEntry.Column.WorkingFlow;
+                    rowSum = rowSum + tEntry.WorkingEntryValue * tEntry.Column.WorkingFlow;
                 }
             }
             else
             {
                 foreach (ITableauEntry tEntry in workingEntryList)
                 {
-                    product = product + tEntry.WorkingEntryValue * tEntry.Column.WorkingFlow;
+                    rowSum = rowSum + tEntry.WorkingEntryValue * tEntry.Column.WorkingFlow;
                 }
             }
-            return product;
+            return rowSum;
         }
     }
 }

@@ -266,13 +266,13 @@ namespace PimsGOalgorithm
 			// Loop once more to create P-calculation entry table (2-key)
 			for (i=0; i < numPCalcRows; ++i)
 			{
-				// Row names pack a 3-character pool code followed by a 3-character quality code;
-				// shorter names throw here.
-				string qualName = pCalcRowNames[i].Substring(3,3);
-				string poolName = pCalcRowNames[i].Substring(0,3);
+				// Row names pack a 3-character target stream ID followed by a 3-character source
+				// stream ID; shorter names throw here.
+				string srcStreamID = pCalcRowNames[i].Substring(3,3);
+				string targStreamID = pCalcRowNames[i].Substring(0,3);
 				for (j=0; j < numPCalcCols; ++j)
 				{
-					PCalcEntry newEntry = new PCalcEntry(qualName, poolName, pCalcColNames[j],
+					PCalcEntry newEntry = new PCalcEntry(srcStreamID, targStreamID, pCalcColNames[j],
 														 pCalcValues[i,j], pCalcLogValues[i,j]);
 					qBndUpdDataMgr.PCalcMgr.AddPCalcEntry(newEntry);
 				}

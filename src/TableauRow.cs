@@ -223,20 +223,20 @@ namespace PimsGOalgorithm
 			wrkEntryList.Sort();
 			wrkEntryList.Reverse();
 
-			double qd = EvalQualAtMinFlows(qBndUpdData);
+			double blendQuality = EvalQualAtMinFlows(qBndUpdData);
 			// With every minimum flow at zero there is no starting blend; flipping to -1e+30 lets
 			// the first entry always be taken.
-			if (qd == 1e+30) qd = -qd;
+			if (blendQuality == 1e+30) blendQuality = -blendQuality;
 			for(int i = 0; i < wrkEntryList.Count; i++)
 			{
 				ITableauEntry nextEntry = (ITableauEntry)wrkEntryList[i];
 				// An entry at or below the current blend can only lower it, and entries after it
 				// are smaller still.
-				if (nextEntry.WorkingEntryValue <= qd) break;
+				if (nextEntry.WorkingEntryValue <= blendQuality) break;
 				nextEntry.Column.WorkingFlow = nextEntry.Column.FlowMax;
-				qd = CalculateQuality();
+				blendQuality = CalculateQuality();
 			}
-			QMax = qd;
+			QMax = blendQuality;
 		}
 		/// <summary>
 		/// Sets every column to its minimum flow and leaves it there, which is the starting state
@@ -294,15 +294,15 @@ namespace PimsGOalgorithm
 				wEntry.WorkingEntryValue = wEntry.EvaluatedMinValue;
 
 			wrkEntryList.Sort();
-			double qd = EvalQualAtMinFlows(qBndUpdData);
+			double blendQuality = EvalQualAtMinFlows(qBndUpdData);
 			for(int i = 0; i < wrkEntryList.Count; i++)
 			{
 				ITableauEntry nextEntry = (ITableauEntry)wrkEntryList[i];
-				if (nextEntry.WorkingEntryValue >= qd) break;
+				if (nextEntry.WorkingEntryValue >= blendQuality) break;
 				nextEntry.Column.WorkingFlow = nextEntry.Column.FlowMax;
-				qd = CalculateQuality();
+				blendQuality = CalculateQuality();
 			}
-			QMin = qd;
+			QMin = blendQuality;
 		}
 		/// <summary>
 		/// Flow-weighted average of the working entry values, e.g. values 2 and 4 at flows 1 and 3

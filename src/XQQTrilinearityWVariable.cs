@@ -1134,7 +1134,7 @@ namespace PimsGOalgorithm
 			// This is the substitute variable of the inner bilinear term, which stands in for the
 			// product of Q with itself. The cuts are linear in X, in this variable, and in the
 			// substitute variable of this term.
-			IXLPVariable WVar = (sourceTerm as UniqueXQQTrilinearity).InnerUniqueBilinearTerm.TermWVariable.XNLPVariable;
+			IXLPVariable innerWVar = (sourceTerm as UniqueXQQTrilinearity).InnerUniqueBilinearTerm.TermWVariable.XNLPVariable;
 
 			// X must have a finite, non-negative lower bound before the envelope is built. The
 			// test is written as a negation so that a NaN bound also fails the check.
@@ -1152,7 +1152,7 @@ namespace PimsGOalgorithm
 
 			IMatrixValueUpdate mtxUpdtr;
 			IUpdateTerm qsqUpdtr;
-			IUpdateTerm termUpdtrN;
+			IUpdateTerm termUpdtr;
 
 			// Vertex Polyhedral Convex Envelope
 			// V1 (w :=  2 * XVar.BoundLower * QVai.Value - XVar.BoundLower * QVar.BoundLower^2) 
@@ -1176,7 +1176,7 @@ namespace PimsGOalgorithm
 			cnvxRlxStructures.AddMatrixUpdateObject (QVar, mtxUpdtr);
 
 			double coeffVal = 2 * QVar.BoundLower;
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, WVar, coeffVal);
+			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, innerWVar, coeffVal);
 			// The W coefficient equals 2 times Q's lower bound and is kept in step with that bound
 			// whenever it moves.
 			mtxUpdtr = new LinNonZeroCoeffBoundUpdate (BoundUpdateType.BoundLower, QVar, 2d, linNZ);
@@ -1202,20 +1202,20 @@ namespace PimsGOalgorithm
 			// The coefficient on X is minus the midpoint of Q's range squared. The same midpoint
 			// term is added twice as a child, which squares it. For example, with Q in [1, 3] the
 			// midpoint is 2, so the coefficient is -4.
-			termUpdtrN = new UpdateTermProd (-1);
-			termUpdtrN.AddChildTerm (cntrUpdateTerm);
-			termUpdtrN.AddChildTerm (cntrUpdateTerm);
+			termUpdtr = new UpdateTermProd (-1);
+			termUpdtr.AddChildTerm (cntrUpdateTerm);
+			termUpdtr.AddChildTerm (cntrUpdateTerm);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XVar, termUpdtrN.Evaluate ());
-			mtxUpdtr = new NZExpressionUpdate (termUpdtrN, linNZ);
+			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XVar, termUpdtr.Evaluate ());
+			mtxUpdtr = new NZExpressionUpdate (termUpdtr, linNZ);
 			cnvxRlxStructures.AddMatrixUpdateObject (QVar, mtxUpdtr);
 
 			// The W coefficient is twice the midpoint of Q's range.
-			termUpdtrN = new UpdateTermProd (2.0d);
-			termUpdtrN.AddChildTerm (cntrUpdateTerm);
+			termUpdtr = new UpdateTermProd (2.0d);
+			termUpdtr.AddChildTerm (cntrUpdateTerm);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, WVar, termUpdtrN.Evaluate ());
-			mtxUpdtr = new NZExpressionUpdate (termUpdtrN, linNZ);
+			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, innerWVar, termUpdtr.Evaluate ());
+			mtxUpdtr = new NZExpressionUpdate (termUpdtr, linNZ);
 			cnvxRlxStructures.AddMatrixUpdateObject (QVar, mtxUpdtr);
 			cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1);
 
@@ -1233,7 +1233,7 @@ namespace PimsGOalgorithm
 			cnvxRlxStructures.AddMatrixUpdateObject (QVar, mtxUpdtr);
 
 			coeffVal = 2 * QVar.BoundUpper;
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, WVar, coeffVal);
+			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, innerWVar, coeffVal);
 
 			// The W coefficient equals 2 times Q's upper bound and is kept in step with that bound
 			// as it changes.
@@ -1249,20 +1249,20 @@ namespace PimsGOalgorithm
 			cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, 1d);
 			// UpdateVarSum is built with -1, so the coefficient on the inner bilinear variable is
 			// minus the sum of Q's bounds.
-			IUpdateTerm qdiffSqTerm = new UpdateVarSum (-1d);
-			qdiffSqTerm.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundUpper));
-			qdiffSqTerm.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundLower));
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, WVar, qdiffSqTerm.Evaluate ());
-			mtxUpdtr = new NZExpressionUpdate (qdiffSqTerm, linNZ);
+			IUpdateTerm qBndSumTerm = new UpdateVarSum (-1d);
+			qBndSumTerm.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundUpper));
+			qBndSumTerm.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundLower));
+			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, innerWVar, qBndSumTerm.Evaluate ());
+			mtxUpdtr = new NZExpressionUpdate (qBndSumTerm, linNZ);
 			cnvxRlxStructures.AddMatrixUpdateObject (QVar, mtxUpdtr);
 
 			// This coefficient on X is Q's upper bound times Q's lower bound, and it is
 			// re-evaluated whenever Q's bounds change.
-			termUpdtrN = new UpdateVarProd (1d);
-			termUpdtrN.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundUpper));
-			termUpdtrN.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundLower));
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XVar, termUpdtrN.Evaluate ());
-			mtxUpdtr = new NZExpressionUpdate (termUpdtrN, linNZ);
+			termUpdtr = new UpdateVarProd (1d);
+			termUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundUpper));
+			termUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundLower));
+			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XVar, termUpdtr.Evaluate ());
+			mtxUpdtr = new NZExpressionUpdate (termUpdtr, linNZ);
 			cnvxRlxStructures.AddMatrixUpdateObject (QVar, mtxUpdtr);
 		}
 
@@ -1276,43 +1276,43 @@ namespace PimsGOalgorithm
 			// When the generation control turns W bounds off, the substitute variable keeps
 			// whatever bounds it already has.
 			if (genControl.IncludeWVarBounds == (int)nptype.FALSE) return;
-			UniqueXQQTrilinearity wxq = (UniqueXQQTrilinearity)this.sourceTerm;
+			UniqueXQQTrilinearity uxqq = (UniqueXQQTrilinearity)this.sourceTerm;
 			// The range of X*Q*Q is taken from its values at the four corners of the bound box.
-			// value2 tracks the running minimum and value3 the running maximum, and both start at
-			// the first corner.
-			double value1 = wxq.XVar.BoundLower * wxq.QVar.BoundLower * wxq.QVar.BoundLower;
-			double value2 = value1;
-			double value3 = value1;
+			// minValue tracks the running minimum and maxValue the running maximum, and both start
+			// at the first corner.
+			double termValue = uxqq.XVar.BoundLower * uxqq.QVar.BoundLower * uxqq.QVar.BoundLower;
+			double minValue = termValue;
+			double maxValue = termValue;
 
-			value1 = wxq.XVar.BoundLower * wxq.QVar.BoundUpper * wxq.QVar.BoundUpper;
-			value2 = Math.Min (value2, value1);
-			value3 = Math.Max (value3, value1);
+			termValue = uxqq.XVar.BoundLower * uxqq.QVar.BoundUpper * uxqq.QVar.BoundUpper;
+			minValue = Math.Min (minValue, termValue);
+			maxValue = Math.Max (maxValue, termValue);
 
 			// The third and fourth corners use X's upper bound, so all four combinations of X and
 			// Q bounds are tried.
-			value1 = wxq.XVar.BoundUpper * wxq.QVar.BoundUpper * wxq.QVar.BoundUpper;
-			value2 = Math.Min (value2, value1);
-			value3 = Math.Max (value3, value1);
+			termValue = uxqq.XVar.BoundUpper * uxqq.QVar.BoundUpper * uxqq.QVar.BoundUpper;
+			minValue = Math.Min (minValue, termValue);
+			maxValue = Math.Max (maxValue, termValue);
 
-			value1 = wxq.XVar.BoundUpper * wxq.QVar.BoundLower * wxq.QVar.BoundLower;
-			value2 = Math.Min (value2, value1);
-			value3 = Math.Max (value3, value1);
+			termValue = uxqq.XVar.BoundUpper * uxqq.QVar.BoundLower * uxqq.QVar.BoundLower;
+			minValue = Math.Min (minValue, termValue);
+			maxValue = Math.Max (maxValue, termValue);
 
 			// The four corner products miss the interior zero that a sign change produces. If Q's
 			// range straddles zero, Q^2 reaches 0 inside the box. If X straddles zero, the product
 			// passes through 0. In either case zero is pulled into the range.
-			if ((Math.Sign (wxq.QVar.BoundLower) < 0 && Math.Sign (wxq.QVar.BoundUpper) > 0)
-				|| (Math.Sign (wxq.XVar.BoundLower) < 0 && Math.Sign (wxq.XVar.BoundUpper) > 0)) {
-				value2 = Math.Min (value2, 0.0);
-				value3 = Math.Max (value3, 0.0);
+			if ((Math.Sign (uxqq.QVar.BoundLower) < 0 && Math.Sign (uxqq.QVar.BoundUpper) > 0)
+				|| (Math.Sign (uxqq.XVar.BoundLower) < 0 && Math.Sign (uxqq.XVar.BoundUpper) > 0)) {
+				minValue = Math.Min (minValue, 0.0);
+				maxValue = Math.Max (maxValue, 0.0);
 			}
 
 			// The box bounds are widened by 5% of their own magnitude on each side, so a relaxed
 			// value at a corner is not cut off by rounding. For example, corners spanning -4 to 18
 			// give bounds -4.2 and 18.9. A zero corner stays exactly zero, so no padding is added
 			// there.
-			xnlpVar.BoundLower = value2 - Math.Abs (value2) * 0.05;
-			xnlpVar.BoundUpper = value3 + Math.Abs (value3) * 0.05;
+			xnlpVar.BoundLower = minValue - Math.Abs (minValue) * 0.05;
+			xnlpVar.BoundUpper = maxValue + Math.Abs (maxValue) * 0.05;
 		}
 	}
 }

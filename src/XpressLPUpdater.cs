@@ -217,29 +217,29 @@ namespace PimsGOalgorithm
 		/// to be severe enough to warrant a clearing of the objective coefficients.
 		public void ClearObjectiveCoefficients()
 		{
-			int idxarr;
+			int numCols;
 			// The integer attribute 1018 gives the number of entries to zero. Its return code is
 			// not checked.
-			XpressLibWrapper.XPRSgetintattrib( xpressWrap.ProblemPtr, 1018, out idxarr );
+			XpressLibWrapper.XPRSgetintattrib( xpressWrap.ProblemPtr, 1018, out numCols );
 			bool remake = false;
 			// The buffers are only reallocated when they are too short, so a larger earlier size
 			// is reused.
 			if( longIdxArray == null )
 				remake = true;
-			else if( longIdxArray.Length < idxarr )
+			else if( longIdxArray.Length < numCols )
 				remake = true;
 			if( remake )
 			{
-				longIdxArray = new int [idxarr];
-				longValArray = new double[idxarr];
+				longIdxArray = new int [numCols];
+				longValArray = new double[numCols];
 			}
-			for( int l= 0; l < idxarr; l++ )
+			for( int col= 0; col < numCols; col++ )
 			{
-				longIdxArray[l] = l;
-				longValArray[l] = 0;
+				longIdxArray[col] = col;
+				longValArray[col] = 0;
 			}
 			// Unlike the other updates, a failed return code here is ignored.
-			XpressLibWrapper.XPRSchgobj(xpressWrap.ProblemPtr, idxarr, longIdxArray, longValArray );
+			XpressLibWrapper.XPRSchgobj(xpressWrap.ProblemPtr, numCols, longIdxArray, longValArray );
 		}
 
 		public XpressLibWrapper XpressWrap
