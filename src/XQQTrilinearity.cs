@@ -17,7 +17,7 @@ namespace PimsGOalgorithm
 		protected UniqueXQQTrilinearity uniqueParent;
 
 		/// <summary>
-		/// Constructs a Multilinearity using an IXNLPNonLinearity object - looks for specific {(x),(q,q)} combination.
+		/// Constructs a Multilinearity using an IXLPNonLinearity object - looks for specific {(x),(q,q)} combination.
 		/// </summary>
 		public XQQTrilinearity( IXLPNonLinearity xqqTerm )
 		{
