@@ -76,7 +76,7 @@ namespace PimsGOalgorithm
             tableauRowList.Add(tRowEntry);
             // Rows are keyed by property ID followed by stream ID, so a repeated key throws from
             // Hashtable.Add.
-            string hashedKey = (tRowEntry.RowPropertyID + (tRowEntry as TableauRow).RowStreamID);
+            string hashedKey = (tRowEntry.RowPropertyID + tRowEntry.RowStreamID);
             hashedRowTable.Add(hashedKey, tRowEntry);
             if (tRowEntry.IsRbalRow)
             {
@@ -122,7 +122,7 @@ namespace PimsGOalgorithm
                     // coefficients. This pairs entries by position, so both rows must have the
                     // same number of entries in the same column order.
                     tRow.RbalRow = (TableauRow)hashedRowTable[rBalRowKey];
-                    if (tRow.RowTypeCode != -1)
+                    if (tRow.RowTypeCode != (Int32)eRowType.eRHSFix)
                     {
                         SortedList tRowEnts = (SortedList)tableauRowTable[tRow.RowIndex];
                         SortedList RBalRowEnts = (SortedList)tableauRowTable[tRow.RbalRow.RowIndex];
@@ -166,22 +166,22 @@ namespace PimsGOalgorithm
             }
             // Both branches add the same terms, so the row type does not change the result.
             // Entries 0.5 and 2 with flows 4 and 1 give 1+2+2 = 5.
-            double product = 1;
+            double rowSum = 1;
             if (tRow.RbalRow.RowTypeCode == (Int32)eRowType.eRbnd)
             {
                 foreach (ITableauEntry tEntry in workingEntryList)
                 {
-                    product = product + tEntry.WorkingEntryValue * tEntry.Column.WorkingFlow;
+                    rowSum = rowSum + tEntry.WorkingEntryValue * tEntry.Column.WorkingFlow;
                 }
             }
             else
             {
                 foreach (ITableauEntry tEntry in workingEntryList)
                 {
-                    product = product + tEntry.WorkingEntryValue * tEntry.Column.WorkingFlow;
+                    rowSum = rowSum + tEntry.WorkingEntryValue * tEntry.Column.WorkingFlow;
                 }
             }
-            return product;
+            return rowSum;
         }
     }
 }

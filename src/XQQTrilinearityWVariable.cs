@@ -63,12 +63,10 @@ namespace PimsGOalgorithm
 
 			IMatrixValueUpdate mtxUpdtr;
 			IUpdateTerm qxUpdtr, qsqUpdtr, wUpdtr, wplusUpdtr, wminusUpdtr;
-			// UpdateVarSq squares the single bound it is given. Despite the names, qupSqUpdtr
-			// squares Q's lower bound and qloSqUpdtr squares Q's upper bound.
-			IUpdateTerm qupSqUpdtr = new UpdateVarSq (1d);
-			qupSqUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundLower));
-			IUpdateTerm qloSqUpdtr = new UpdateVarSq (1d);
-			qloSqUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundUpper));
+			IUpdateTerm qLoSqUpdtr = new UpdateVarSq (1d);
+			qLoSqUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundLower));
+			IUpdateTerm qUpSqUpdtr = new UpdateVarSq (1d);
+			qUpSqUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundUpper));
 			IUpdateTerm qbilinUpdtr = new UpdateVarProd (1d);
 			qbilinUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundUpper));
 			qbilinUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundLower));
@@ -85,7 +83,7 @@ namespace PimsGOalgorithm
 			// (xminus*qsq)
 			qsqUpdtr = new UpdateTermProd (2d);
 			qsqUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundLower));
-			qsqUpdtr.AddChildTerm (qupSqUpdtr);
+			qsqUpdtr.AddChildTerm (qLoSqUpdtr);
 
 			mtxUpdtr = new RHSExpressionUpdate (qsqUpdtr, cnvxEpigraphEquation);
 			mtxUpdtr.UpdateWithValue ();
@@ -93,8 +91,8 @@ namespace PimsGOalgorithm
 			// registered under X and under Q.
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XVar, (qupSqUpdtr.Evaluate ()));
-			mtxUpdtr = new NZExpressionUpdate (qupSqUpdtr, linNZ);
+			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XVar, (qLoSqUpdtr.Evaluate ()));
+			mtxUpdtr = new NZExpressionUpdate (qLoSqUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, QVar);
 
 			// (xplus*qplussq)
@@ -105,7 +103,7 @@ namespace PimsGOalgorithm
 			mtxUpdtr = new NZExpressionUpdate (wplusUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
+			cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
 
 			// Right Sum Terms
 			// (-qminussq] * xplus)
@@ -113,13 +111,13 @@ namespace PimsGOalgorithm
 			cnvxEpigraphEquation.EqnType = (short)LinearEquationType.GreaterThanEquation;
 			qxUpdtr = new UpdateTermProd (2d);
 			qxUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundUpper));
-			qxUpdtr.AddChildTerm (qloSqUpdtr);
+			qxUpdtr.AddChildTerm (qUpSqUpdtr);
 			mtxUpdtr = new RHSExpressionUpdate (qxUpdtr, cnvxEpigraphEquation);
 			mtxUpdtr.UpdateWithValue ();
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XVar, (qloSqUpdtr.Evaluate ()));
-			mtxUpdtr = new NZExpressionUpdate (qloSqUpdtr, linNZ);
+			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XVar, (qUpSqUpdtr.Evaluate ()));
+			mtxUpdtr = new NZExpressionUpdate (qUpSqUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, QVar);
 
 			// (-qplussq]*xminus)
@@ -131,7 +129,7 @@ namespace PimsGOalgorithm
 			mtxUpdtr = new NZExpressionUpdate (wminusUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
+			cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
 
 			// + (2*xplus*xminus*qplus*qminus)
 			cnvxEpigraphEquation = GetNewEnvelopeEquation (cnvxRlxModelBldr, Name + "_XQQCE_3");
@@ -169,7 +167,7 @@ namespace PimsGOalgorithm
 			mtxUpdtr = new NZExpressionUpdate (xSumUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
+			cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
 
 			// Dcc = (qsq - (qplussq))
 			cnvxEpigraphEquation = GetNewEnvelopeEquation (cnvxRlxModelBldr, Name + "_XQQCE_4");
@@ -181,17 +179,16 @@ namespace PimsGOalgorithm
 			DccUpdtr.AddChildTerm (wUpdtr);
 			wUpdtr = new UpdateTermProd (-1d);
 			wUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundLower));
-			wUpdtr.AddChildTerm (qloSqUpdtr);
+			wUpdtr.AddChildTerm (qUpSqUpdtr);
 			DccUpdtr.AddChildTerm (wUpdtr);
 			wUpdtr = new UpdateTermProd (-1d);
 			wUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundUpper));
-			wUpdtr.AddChildTerm (qupSqUpdtr);
+			wUpdtr.AddChildTerm (qLoSqUpdtr);
 			DccUpdtr.AddChildTerm (wUpdtr);
 
 			// D1cc = Dcc/(b-a)
-			IUpdateTerm D1ccUpdtr = DccUpdtr;
 			IUpdateTerm qsqDccUpdtr = new UpdateTermProd (1d);
-			qsqDccUpdtr.AddChildTerm (D1ccUpdtr);
+			qsqDccUpdtr.AddChildTerm (DccUpdtr);
 			qsqDccUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundLower));
 			IUpdateTerm xpluscDiffUpdtr = new UpdateTermRatio (1d);
 			xpluscDiffUpdtr.AddChildTerm (qsqDccUpdtr);
@@ -211,7 +208,7 @@ namespace PimsGOalgorithm
 			xSumUpdtr.AddChildTerm (wUpdtr);
 			wUpdtr = new UpdateTermProd (-1d);
 			wUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundLower));
-			wUpdtr.AddChildTerm (qloSqUpdtr);
+			wUpdtr.AddChildTerm (qUpSqUpdtr);
 			xSumUpdtr.AddChildTerm (wUpdtr);
 
 			mtxUpdtr = new RHSExpressionUpdate (xSumUpdtr, cnvxEpigraphEquation);
@@ -233,7 +230,7 @@ namespace PimsGOalgorithm
 			mtxUpdtr = new NZExpressionUpdate (qxCrossUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
+			cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
 
 			// D = (qsq - (qplussq))
 			cnvxEpigraphEquation = GetNewEnvelopeEquation (cnvxRlxModelBldr, Name + "_XQQCE_5");
@@ -245,15 +242,15 @@ namespace PimsGOalgorithm
 			xSumUpdtr.AddChildTerm (wUpdtr);
 			wUpdtr = new UpdateTermProd (-1d);
 			wUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundUpper));
-			wUpdtr.AddChildTerm (qupSqUpdtr);
+			wUpdtr.AddChildTerm (qLoSqUpdtr);
 			xSumUpdtr.AddChildTerm (wUpdtr);
 			wUpdtr = new UpdateTermProd (-1d);
 			wUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundLower));
-			wUpdtr.AddChildTerm (qloSqUpdtr);
+			wUpdtr.AddChildTerm (qUpSqUpdtr);
 			xSumUpdtr.AddChildTerm (wUpdtr);
 
 			// D1cc = D/(b-a)
-			D1ccUpdtr = xSumUpdtr;
+			IUpdateTerm D1ccUpdtr = xSumUpdtr;
 			qsqDccUpdtr = new UpdateTermProd (1d);
 			qsqDccUpdtr.AddChildTerm (D1ccUpdtr);
 			qsqDccUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundUpper));
@@ -273,7 +270,7 @@ namespace PimsGOalgorithm
 			xSumUpdtr.AddChildTerm (wUpdtr);
 			wUpdtr = new UpdateTermProd (-1d);
 			wUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundUpper));
-			wUpdtr.AddChildTerm (qupSqUpdtr);
+			wUpdtr.AddChildTerm (qLoSqUpdtr);
 			xSumUpdtr.AddChildTerm (wUpdtr);
 			mtxUpdtr = new RHSExpressionUpdate (xSumUpdtr, cnvxEpigraphEquation);
 			mtxUpdtr.UpdateWithValue ();
@@ -293,7 +290,7 @@ namespace PimsGOalgorithm
 			mtxUpdtr = new NZExpressionUpdate (qxCrossUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
+			cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
 		}
 
 		/// <summary>
@@ -309,11 +306,11 @@ namespace PimsGOalgorithm
 			IXLPVariable XVar = (sourceTerm as UniqueXQQTrilinearity).XVar;
 
 			IMatrixValueUpdate mtxUpdtr;
-			IUpdateTerm qxUpdtr, qsqUpdtr, wUpdtr;
-			IUpdateTerm qupSqUpdtr = new UpdateVarSq (1d);
-			qupSqUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundLower));
-			IUpdateTerm qloSqUpdtr = new UpdateVarSq (1d);
-			qloSqUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundUpper));
+			IUpdateTerm qxUpdtr, qsqUpdtr;
+			IUpdateTerm qLoSqUpdtr = new UpdateVarSq (1d);
+			qLoSqUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundLower));
+			IUpdateTerm qUpSqUpdtr = new UpdateVarSq (1d);
+			qUpSqUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundUpper));
 			IUpdateTerm qbilinUpdtr = new UpdateVarProd (1d);
 			qbilinUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundUpper));
 			qbilinUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundLower));
@@ -337,7 +334,7 @@ namespace PimsGOalgorithm
 
 			qxUpdtr = new UpdateTermProd (1d);
 			qxUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundUpper));
-			qxUpdtr.AddChildTerm (qupSqUpdtr);
+			qxUpdtr.AddChildTerm (qLoSqUpdtr);
 
 			qsqUpdtr.AddChildTerm (qxUpdtr);
 
@@ -346,8 +343,8 @@ namespace PimsGOalgorithm
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
 			// + (-qminussq*xplus)
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XVar, (qupSqUpdtr.Evaluate ()));
-			mtxUpdtr = new NZExpressionUpdate (qupSqUpdtr, linNZ);
+			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XVar, (qLoSqUpdtr.Evaluate ()));
+			mtxUpdtr = new NZExpressionUpdate (qLoSqUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, QVar);
 
 			// + (-qplussq*xminus)
@@ -362,7 +359,7 @@ namespace PimsGOalgorithm
 			mtxUpdtr = new NZExpressionUpdate (qxUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
+			cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
 
 			// + (2*xplus*xminus*qplus*qminus)
 			cnvxEpigraphEquation = GetNewEnvelopeEquation (cnvxRlxModelBldr, Name + "_XQQCH_2");
@@ -399,7 +396,7 @@ namespace PimsGOalgorithm
 			mtxUpdtr = new NZExpressionUpdate (xSumUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
+			cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
 
 			// Dcc = (qsq - (qplussq)) * xplus
 			cnvxEpigraphEquation = GetNewEnvelopeEquation (cnvxRlxModelBldr, Name + "_XQQCH_3");
@@ -408,7 +405,7 @@ namespace PimsGOalgorithm
 
 			qsqUpdtr = new UpdateTermProd (1d);
 			qsqUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundLower));
-			qsqUpdtr.AddChildTerm (qloSqUpdtr);
+			qsqUpdtr.AddChildTerm (qUpSqUpdtr);
 			DccUpdtr.AddChildTerm (qsqUpdtr);
 
 			qsqUpdtr = new UpdateTermProd (1d);
@@ -420,8 +417,8 @@ namespace PimsGOalgorithm
 			mtxUpdtr.UpdateWithValue ();
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XVar, (qloSqUpdtr.Evaluate ()));
-			mtxUpdtr = new NZExpressionUpdate (qloSqUpdtr, linNZ);
+			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XVar, (qUpSqUpdtr.Evaluate ()));
+			mtxUpdtr = new NZExpressionUpdate (qUpSqUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, QVar);
 
 			xSumUpdtr = new UpdateTermSum (1d);
@@ -439,7 +436,7 @@ namespace PimsGOalgorithm
 			mtxUpdtr = new NZExpressionUpdate (xSumUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
+			cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
 		}
 
 		/// <summary>
@@ -461,10 +458,10 @@ namespace PimsGOalgorithm
 
 			IMatrixValueUpdate mtxUpdtr;
 			IUpdateTerm qxUpdtr, qsqUpdtr, wUpdtr, wplusUpdtr, wminusUpdtr, wmiddleUpdtr;
-			IUpdateTerm qupSqUpdtr = new UpdateVarSq (1d);
-			qupSqUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundLower));
-			IUpdateTerm qloSqUpdtr = new UpdateVarSq (1d);
-			qloSqUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundUpper));
+			IUpdateTerm qLoSqUpdtr = new UpdateVarSq (1d);
+			qLoSqUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundLower));
+			IUpdateTerm qUpSqUpdtr = new UpdateVarSq (1d);
+			qUpSqUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundUpper));
 			IUpdateTerm qbilinUpdtr = new UpdateVarProd (1d);
 			qbilinUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundUpper));
 			qbilinUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundLower));
@@ -482,14 +479,14 @@ namespace PimsGOalgorithm
 			cnvxEpigraphEquation.EqnType = (short)LinearEquationType.GreaterThanEquation;
 			qsqUpdtr = new UpdateTermProd (2d);
 			qsqUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundUpper));
-			qsqUpdtr.AddChildTerm (qloSqUpdtr);
+			qsqUpdtr.AddChildTerm (qUpSqUpdtr);
 
 			mtxUpdtr = new RHSExpressionUpdate (qsqUpdtr, cnvxEpigraphEquation);
 			mtxUpdtr.UpdateWithValue ();
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XVar, (qloSqUpdtr.Evaluate ()));
-			mtxUpdtr = new NZExpressionUpdate (qloSqUpdtr, linNZ);
+			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XVar, (qUpSqUpdtr.Evaluate ()));
+			mtxUpdtr = new NZExpressionUpdate (qUpSqUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, QVar);
 
 			// (xminus*qplussq)
@@ -500,7 +497,7 @@ namespace PimsGOalgorithm
 			mtxUpdtr = new NZExpressionUpdate (wplusUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
+			cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
 
 			// Right Sum Terms
 			// [- qminussq*xplus)
@@ -508,13 +505,13 @@ namespace PimsGOalgorithm
 			cnvxEpigraphEquation.EqnType = (short)LinearEquationType.GreaterThanEquation;
 			qxUpdtr = new UpdateTermProd (2d);
 			qxUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundUpper));
-			qxUpdtr.AddChildTerm (qupSqUpdtr);
+			qxUpdtr.AddChildTerm (qLoSqUpdtr);
 			mtxUpdtr = new RHSExpressionUpdate (qxUpdtr, cnvxEpigraphEquation);
 			mtxUpdtr.UpdateWithValue ();
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XVar, (qupSqUpdtr.Evaluate ()));
-			mtxUpdtr = new NZExpressionUpdate (qupSqUpdtr, linNZ);
+			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XVar, (qLoSqUpdtr.Evaluate ()));
+			mtxUpdtr = new NZExpressionUpdate (qLoSqUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, QVar);
 
 			wminusUpdtr = new UpdateVarProd (2d);
@@ -525,7 +522,7 @@ namespace PimsGOalgorithm
 			mtxUpdtr = new NZExpressionUpdate (wminusUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
+			cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
 
 			// 3.)
 
@@ -542,7 +539,7 @@ namespace PimsGOalgorithm
 
 			wUpdtr = new UpdateTermProd (1d);
 			wUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundLower));
-			wUpdtr.AddChildTerm (qloSqUpdtr);
+			wUpdtr.AddChildTerm (qUpSqUpdtr);
 			wmiddleUpdtr.AddChildTerm (wUpdtr);
 
 			mtxUpdtr = new RHSExpressionUpdate (wmiddleUpdtr, cnvxEpigraphEquation);
@@ -562,7 +559,7 @@ namespace PimsGOalgorithm
 			mtxUpdtr = new NZExpressionUpdate (xSumUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
+			cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
 
 			// 4.)
 
@@ -578,7 +575,7 @@ namespace PimsGOalgorithm
 
 			wUpdtr = new UpdateTermProd (1d);
 			wUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundLower));
-			wUpdtr.AddChildTerm (qloSqUpdtr);
+			wUpdtr.AddChildTerm (qUpSqUpdtr);
 			wmiddleUpdtr.AddChildTerm (wUpdtr);
 
 			mtxUpdtr = new RHSExpressionUpdate (wmiddleUpdtr, cnvxEpigraphEquation);
@@ -598,7 +595,7 @@ namespace PimsGOalgorithm
 			mtxUpdtr = new NZExpressionUpdate (xSumUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
+			cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
 
 			// 5.)
 			// D = (qsq - (qplussq))
@@ -607,7 +604,7 @@ namespace PimsGOalgorithm
 			IUpdateTerm qplusqDccUpdtr = new UpdateTermSum (1d);
 			wUpdtr = new UpdateTermProd (1d);
 			wUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundLower));
-			wUpdtr.AddChildTerm (qupSqUpdtr);
+			wUpdtr.AddChildTerm (qLoSqUpdtr);
 			qplusqDccUpdtr.AddChildTerm (wUpdtr);
 
 			wUpdtr = new UpdateTermProd (-1d);
@@ -635,7 +632,7 @@ namespace PimsGOalgorithm
 			qplusqDccUpdtr.AddChildTerm (qcDiffUpdtr);
 			wUpdtr = new UpdateTermProd (1d);
 			wUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundLower));
-			wUpdtr.AddChildTerm (qupSqUpdtr);
+			wUpdtr.AddChildTerm (qLoSqUpdtr);
 			qplusqDccUpdtr.AddChildTerm (wUpdtr);
 
 			//RHS
@@ -663,7 +660,7 @@ namespace PimsGOalgorithm
 			mtxUpdtr = new NZExpressionUpdate (xSumUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
+			cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
 
 			// 6.)
 			// Dcc = (qsq - (qplussq))
@@ -672,7 +669,7 @@ namespace PimsGOalgorithm
 			qplusqDccUpdtr = new UpdateTermSum (1d);
 			wUpdtr = new UpdateTermProd (1d);
 			wUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundLower));
-			wUpdtr.AddChildTerm (qloSqUpdtr);
+			wUpdtr.AddChildTerm (qUpSqUpdtr);
 			qplusqDccUpdtr.AddChildTerm (wUpdtr);
 
 			wUpdtr = new UpdateTermProd (-1d);
@@ -700,7 +697,7 @@ namespace PimsGOalgorithm
 			qplusqDccUpdtr.AddChildTerm (qcDiffUpdtr);
 			wUpdtr = new UpdateTermProd (1d);
 			wUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundLower));
-			wUpdtr.AddChildTerm (qloSqUpdtr);
+			wUpdtr.AddChildTerm (qUpSqUpdtr);
 			qplusqDccUpdtr.AddChildTerm (wUpdtr);
 
 			//RHS
@@ -713,10 +710,9 @@ namespace PimsGOalgorithm
 			mtxUpdtr = new NZExpressionUpdate (qbilinUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, QVar);
 
-			IUpdateTerm uterm = D1ccUpdtr;
 			xSumUpdtr = new UpdateTermSum (1d);
 			xpluscCrossUpdtr = new UpdateTermRatio (1d);
-			xpluscCrossUpdtr.AddChildTerm (uterm);
+			xpluscCrossUpdtr.AddChildTerm (D1ccUpdtr);
 			xpluscCrossUpdtr.AddChildTerm (qDiffUpdtr);
 			xSumUpdtr.AddChildTerm (xpluscCrossUpdtr);
 
@@ -728,7 +724,7 @@ namespace PimsGOalgorithm
 			mtxUpdtr = new NZExpressionUpdate (xSumUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
+			cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
 		}
 
 		/// <summary>
@@ -747,11 +743,11 @@ namespace PimsGOalgorithm
 			}
 
 			IMatrixValueUpdate mtxUpdtr;
-			IUpdateTerm qxUpdtr, qsqUpdtr, wUpdtr, wplusUpdtr, wminusUpdtr, wmiddleUpdtr;
-			IUpdateTerm qupSqUpdtr = new UpdateVarSq (1d);
-			qupSqUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundLower));
-			IUpdateTerm qloSqUpdtr = new UpdateVarSq (1d);
-			qloSqUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundUpper));
+			IUpdateTerm qxUpdtr, qsqUpdtr;
+			IUpdateTerm qLoSqUpdtr = new UpdateVarSq (1d);
+			qLoSqUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundLower));
+			IUpdateTerm qUpSqUpdtr = new UpdateVarSq (1d);
+			qUpSqUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundUpper));
 			IUpdateTerm qbilinUpdtr = new UpdateVarProd (1d);
 			qbilinUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundUpper));
 			qbilinUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundLower));
@@ -788,7 +784,7 @@ namespace PimsGOalgorithm
 			mtxUpdtr = new NZExpressionUpdate (qxUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
+			cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
 
 			// 3.)
 
@@ -798,7 +794,7 @@ namespace PimsGOalgorithm
 			qsqUpdtr = new UpdateTermSum (1d);
 			qxUpdtr = new UpdateTermProd (1d);
 			qxUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundLower));
-			qxUpdtr.AddChildTerm (qloSqUpdtr);
+			qxUpdtr.AddChildTerm (qUpSqUpdtr);
 			qsqUpdtr.AddChildTerm (qxUpdtr);
 
 			qxUpdtr = new UpdateTermProd (1d);
@@ -811,8 +807,8 @@ namespace PimsGOalgorithm
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
 			//LHS
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XVar, (qloSqUpdtr.Evaluate ()));
-			mtxUpdtr = new NZExpressionUpdate (qloSqUpdtr, linNZ);
+			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XVar, (qUpSqUpdtr.Evaluate ()));
+			mtxUpdtr = new NZExpressionUpdate (qUpSqUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, QVar);
 
 			xSumUpdtr = new UpdateTermSum (1d);
@@ -829,7 +825,7 @@ namespace PimsGOalgorithm
 			mtxUpdtr = new NZExpressionUpdate (xSumUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
+			cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
 
 			// 6.)
 			// Dcc = (qsq - (qplussq))*xplus
@@ -839,17 +835,17 @@ namespace PimsGOalgorithm
 			xSumUpdtr = new UpdateTermSum (1d);
 			qxUpdtr = new UpdateTermProd (1d);
 			qxUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundUpper));
-			qxUpdtr.AddChildTerm (qupSqUpdtr);
+			qxUpdtr.AddChildTerm (qLoSqUpdtr);
 			xSumUpdtr.AddChildTerm (qxUpdtr);
 
 			qxUpdtr = new UpdateTermProd (-1d);
 			qxUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundUpper));
-			qxUpdtr.AddChildTerm (qloSqUpdtr);
+			qxUpdtr.AddChildTerm (qUpSqUpdtr);
 			xSumUpdtr.AddChildTerm (qxUpdtr);
 
 			qxUpdtr = new UpdateTermProd (-1d);
 			qxUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundLower));
-			qxUpdtr.AddChildTerm (qupSqUpdtr);
+			qxUpdtr.AddChildTerm (qLoSqUpdtr);
 			xSumUpdtr.AddChildTerm (qxUpdtr);
 
 			qxUpdtr = new UpdateTermProd (1d);
@@ -876,7 +872,7 @@ namespace PimsGOalgorithm
 			qplusqXpluscUpdtr.AddChildTerm (qplusqcDiffUpdtr);
 			qxUpdtr = new UpdateTermProd (1d);
 			qxUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundUpper));
-			qxUpdtr.AddChildTerm (qupSqUpdtr);
+			qxUpdtr.AddChildTerm (qLoSqUpdtr);
 			qplusqXpluscUpdtr.AddChildTerm (qxUpdtr);
 			qxUpdtr = new UpdateTermProd (1d);
 			qxUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundLower));
@@ -884,7 +880,7 @@ namespace PimsGOalgorithm
 			qplusqXpluscUpdtr.AddChildTerm (qxUpdtr);
 			qxUpdtr = new UpdateTermProd (-1d);
 			qxUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundUpper));
-			qxUpdtr.AddChildTerm (qloSqUpdtr);
+			qxUpdtr.AddChildTerm (qUpSqUpdtr);
 			qplusqXpluscUpdtr.AddChildTerm (qxUpdtr);
 
 			//RHS
@@ -893,8 +889,8 @@ namespace PimsGOalgorithm
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
 			// LHS
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XVar, (qupSqUpdtr.Evaluate ()));
-			mtxUpdtr = new NZExpressionUpdate (qupSqUpdtr, linNZ);
+			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XVar, (qLoSqUpdtr.Evaluate ()));
+			mtxUpdtr = new NZExpressionUpdate (qLoSqUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, QVar);
 
 			IUpdateTerm xpluscCrossUpdtr = new UpdateTermRatio (1d);
@@ -911,7 +907,7 @@ namespace PimsGOalgorithm
 			mtxUpdtr = new NZExpressionUpdate (xSumUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
+			cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
 		}
 
 		/// <summary>
@@ -931,11 +927,11 @@ namespace PimsGOalgorithm
 			}
 
 			IMatrixValueUpdate mtxUpdtr;
-			IUpdateTerm qxUpdtr, qsqUpdtr, wUpdtr, wplusUpdtr, wminusUpdtr, wmiddleUpdtr;
-			IUpdateTerm qupSqUpdtr = new UpdateVarSq (1d);
-			qupSqUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundLower));
-			IUpdateTerm qloSqUpdtr = new UpdateVarSq (1d);
-			qloSqUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundUpper));
+			IUpdateTerm qxUpdtr, qsqUpdtr;
+			IUpdateTerm qLoSqUpdtr = new UpdateVarSq (1d);
+			qLoSqUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundLower));
+			IUpdateTerm qUpSqUpdtr = new UpdateVarSq (1d);
+			qUpSqUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundUpper));
 			IUpdateTerm qbilinUpdtr = new UpdateVarProd (1d);
 			qbilinUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundUpper));
 			qbilinUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundLower));
@@ -972,7 +968,7 @@ namespace PimsGOalgorithm
 			mtxUpdtr = new NZExpressionUpdate (qxUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
+			cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
 
 			// 3.)
 
@@ -982,7 +978,7 @@ namespace PimsGOalgorithm
 			qsqUpdtr = new UpdateTermSum (1d);
 			qxUpdtr = new UpdateTermProd (1d);
 			qxUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundLower));
-			qxUpdtr.AddChildTerm (qupSqUpdtr);
+			qxUpdtr.AddChildTerm (qLoSqUpdtr);
 			qsqUpdtr.AddChildTerm (qxUpdtr);
 
 			qxUpdtr = new UpdateTermProd (1d);
@@ -995,8 +991,8 @@ namespace PimsGOalgorithm
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
 			//LHS
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XVar, (qupSqUpdtr.Evaluate ()));
-			mtxUpdtr = new NZExpressionUpdate (qupSqUpdtr, linNZ);
+			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XVar, (qLoSqUpdtr.Evaluate ()));
+			mtxUpdtr = new NZExpressionUpdate (qLoSqUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, QVar);
 
 			xSumUpdtr = new UpdateTermSum (1d);
@@ -1013,7 +1009,7 @@ namespace PimsGOalgorithm
 			mtxUpdtr = new NZExpressionUpdate (xSumUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
+			cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
 
 			// 6.)
 			// Dcc = (qsq - (qplussq))*xplus
@@ -1023,17 +1019,17 @@ namespace PimsGOalgorithm
 			xSumUpdtr = new UpdateTermSum (1d);
 			qxUpdtr = new UpdateTermProd (1d);
 			qxUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundUpper));
-			qxUpdtr.AddChildTerm (qloSqUpdtr);
+			qxUpdtr.AddChildTerm (qUpSqUpdtr);
 			xSumUpdtr.AddChildTerm (qxUpdtr);
 
 			qxUpdtr = new UpdateTermProd (-1d);
 			qxUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundUpper));
-			qxUpdtr.AddChildTerm (qupSqUpdtr);
+			qxUpdtr.AddChildTerm (qLoSqUpdtr);
 			xSumUpdtr.AddChildTerm (qxUpdtr);
 
 			qxUpdtr = new UpdateTermProd (-1d);
 			qxUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundLower));
-			qxUpdtr.AddChildTerm (qloSqUpdtr);
+			qxUpdtr.AddChildTerm (qUpSqUpdtr);
 			xSumUpdtr.AddChildTerm (qxUpdtr);
 
 			qxUpdtr = new UpdateTermProd (1d);
@@ -1061,15 +1057,15 @@ namespace PimsGOalgorithm
 			qplusqXpluscUpdtr.AddChildTerm (qplusqcDiffUpdtr);
 			qxUpdtr = new UpdateTermProd (1d);
 			qxUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundUpper));
-			qxUpdtr.AddChildTerm (qloSqUpdtr);
+			qxUpdtr.AddChildTerm (qUpSqUpdtr);
 			qplusqXpluscUpdtr.AddChildTerm (qxUpdtr);
 			qxUpdtr = new UpdateTermProd (1d);
 			qxUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundLower));
-			qxUpdtr.AddChildTerm (qloSqUpdtr);
+			qxUpdtr.AddChildTerm (qUpSqUpdtr);
 			qplusqXpluscUpdtr.AddChildTerm (qxUpdtr);
 			qxUpdtr = new UpdateTermProd (-1d);
 			qxUpdtr.AddTermVar (new VarBndTypePair (XVar, BoundUpdateType.BoundUpper));
-			qxUpdtr.AddChildTerm (qupSqUpdtr);
+			qxUpdtr.AddChildTerm (qLoSqUpdtr);
 			qplusqXpluscUpdtr.AddChildTerm (qxUpdtr);
 
 			//RHS
@@ -1078,8 +1074,8 @@ namespace PimsGOalgorithm
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
 			// LHS
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XVar, (qloSqUpdtr.Evaluate ()));
-			mtxUpdtr = new NZExpressionUpdate (qloSqUpdtr, linNZ);
+			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XVar, (qUpSqUpdtr.Evaluate ()));
+			mtxUpdtr = new NZExpressionUpdate (qUpSqUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, QVar);
 
 			xSumUpdtr = new UpdateTermSum (1d);
@@ -1098,7 +1094,7 @@ namespace PimsGOalgorithm
 			mtxUpdtr = new NZExpressionUpdate (xSumUpdtr, linNZ);
 			AssignUpdateObjectToMap (mtxUpdtr, XVar, QVar);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
+			cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1d);
 		}
 
 		#endregion // end trig
@@ -1138,7 +1134,7 @@ namespace PimsGOalgorithm
 			// This is the substitute variable of the inner bilinear term, which stands in for the
 			// product of Q with itself. The cuts are linear in X, in this variable, and in the
 			// substitute variable of this term.
-			IXLPVariable WVar = (sourceTerm as UniqueXQQTrilinearity).InnerUniqueBilinearTerm.TermWVariable.XNLPVariable;
+			IXLPVariable innerWVar = (sourceTerm as UniqueXQQTrilinearity).InnerUniqueBilinearTerm.TermWVariable.XNLPVariable;
 
 			// X must have a finite, non-negative lower bound before the envelope is built. The
 			// test is written as a negation so that a NaN bound also fails the check.
@@ -1156,7 +1152,7 @@ namespace PimsGOalgorithm
 
 			IMatrixValueUpdate mtxUpdtr;
 			IUpdateTerm qsqUpdtr;
-			IUpdateTerm termUpdtrN;
+			IUpdateTerm termUpdtr;
 
 			// Vertex Polyhedral Convex Envelope
 			// V1 (w :=  2 * XVar.BoundLower * QVai.Value - XVar.BoundLower * QVar.BoundLower^2) 
@@ -1180,12 +1176,12 @@ namespace PimsGOalgorithm
 			cnvxRlxStructures.AddMatrixUpdateObject (QVar, mtxUpdtr);
 
 			double coeffVal = 2 * QVar.BoundLower;
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, WVar, coeffVal);
+			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, innerWVar, coeffVal);
 			// The W coefficient equals 2 times Q's lower bound and is kept in step with that bound
 			// whenever it moves.
 			mtxUpdtr = new LinNonZeroCoeffBoundUpdate (BoundUpdateType.BoundLower, QVar, 2d, linNZ);
 			cnvxRlxStructures.AddMatrixUpdateObject (QVar, mtxUpdtr);
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1);
+			cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1);
 
 			// V2 (w :=  ((QVar.BoundLower + QVar.BoundUpper) / 2) * (2 * QVar.Value - 0.5 * LB - 0.5 * UB);
 			cnvxEpigraphEquation = GetNewEnvelopeEquation (cnvxRlxModelBldr, Name + "_CE2");
@@ -1206,22 +1202,22 @@ namespace PimsGOalgorithm
 			// The coefficient on X is minus the midpoint of Q's range squared. The same midpoint
 			// term is added twice as a child, which squares it. For example, with Q in [1, 3] the
 			// midpoint is 2, so the coefficient is -4.
-			termUpdtrN = new UpdateTermProd (-1);
-			termUpdtrN.AddChildTerm (cntrUpdateTerm);
-			termUpdtrN.AddChildTerm (cntrUpdateTerm);
+			termUpdtr = new UpdateTermProd (-1);
+			termUpdtr.AddChildTerm (cntrUpdateTerm);
+			termUpdtr.AddChildTerm (cntrUpdateTerm);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XVar, termUpdtrN.Evaluate ());
-			mtxUpdtr = new NZExpressionUpdate (termUpdtrN, linNZ);
+			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XVar, termUpdtr.Evaluate ());
+			mtxUpdtr = new NZExpressionUpdate (termUpdtr, linNZ);
 			cnvxRlxStructures.AddMatrixUpdateObject (QVar, mtxUpdtr);
 
 			// The W coefficient is twice the midpoint of Q's range.
-			termUpdtrN = new UpdateTermProd (2.0d);
-			termUpdtrN.AddChildTerm (cntrUpdateTerm);
+			termUpdtr = new UpdateTermProd (2.0d);
+			termUpdtr.AddChildTerm (cntrUpdateTerm);
 
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, WVar, termUpdtrN.Evaluate ());
-			mtxUpdtr = new NZExpressionUpdate (termUpdtrN, linNZ);
+			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, innerWVar, termUpdtr.Evaluate ());
+			mtxUpdtr = new NZExpressionUpdate (termUpdtr, linNZ);
 			cnvxRlxStructures.AddMatrixUpdateObject (QVar, mtxUpdtr);
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1);
+			cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1);
 
 			// V3 (w = 2 * XVar.BoundUpper * QVar.Value - XVar.BoundUpper * QVar.BoundUpper^2);
 			cnvxEpigraphEquation = GetNewEnvelopeEquation (cnvxRlxModelBldr, Name + "_CE3");
@@ -1237,36 +1233,36 @@ namespace PimsGOalgorithm
 			cnvxRlxStructures.AddMatrixUpdateObject (QVar, mtxUpdtr);
 
 			coeffVal = 2 * QVar.BoundUpper;
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, WVar, coeffVal);
+			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, innerWVar, coeffVal);
 
 			// The W coefficient equals 2 times Q's upper bound and is kept in step with that bound
 			// as it changes.
 			mtxUpdtr = new LinNonZeroCoeffBoundUpdate (BoundUpdateType.BoundUpper, QVar, 2d, linNZ);
 			cnvxRlxStructures.AddMatrixUpdateObject (QVar, mtxUpdtr);
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1);
+			cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, -1);
 
 			// V6 (w = XVar.Value * QVar.Value^2 + (QVar.BoundLower^2 - QVar.BoundUpper^2) * (XVar.Value - XVar.BoundLower) / (XVar.BoundUpper - XVar.BoundLower) + 2 * XVar.BoundLower * (QVar.Value * (QVar.BoundUpper - QVar.BoundLower));
 			cnvxEpigraphEquation = GetNewEnvelopeEquation (cnvxRlxModelBldr, Name + "_CE4");
 			cnvxEpigraphEquation.EqnType = (short)LinearEquationType.GreaterThanEquation;
 			// This cut puts the substitute variable on the positive side, unlike the other three
 			// cuts. Its right-hand side is left at whatever GetNewEnvelopeEquation sets.
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, 1d);
+			cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XNLPVariable, 1d);
 			// UpdateVarSum is built with -1, so the coefficient on the inner bilinear variable is
 			// minus the sum of Q's bounds.
-			IUpdateTerm qdiffSqTerm = new UpdateVarSum (-1d);
-			qdiffSqTerm.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundUpper));
-			qdiffSqTerm.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundLower));
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, WVar, qdiffSqTerm.Evaluate ());
-			mtxUpdtr = new NZExpressionUpdate (qdiffSqTerm, linNZ);
+			IUpdateTerm qBndSumTerm = new UpdateVarSum (-1d);
+			qBndSumTerm.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundUpper));
+			qBndSumTerm.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundLower));
+			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, innerWVar, qBndSumTerm.Evaluate ());
+			mtxUpdtr = new NZExpressionUpdate (qBndSumTerm, linNZ);
 			cnvxRlxStructures.AddMatrixUpdateObject (QVar, mtxUpdtr);
 
 			// This coefficient on X is Q's upper bound times Q's lower bound, and it is
 			// re-evaluated whenever Q's bounds change.
-			termUpdtrN = new UpdateVarProd (1d);
-			termUpdtrN.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundUpper));
-			termUpdtrN.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundLower));
-			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XVar, termUpdtrN.Evaluate ());
-			mtxUpdtr = new NZExpressionUpdate (termUpdtrN, linNZ);
+			termUpdtr = new UpdateVarProd (1d);
+			termUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundUpper));
+			termUpdtr.AddTermVar (new VarBndTypePair (QVar, BoundUpdateType.BoundLower));
+			linNZ = cnvxRlxModelBldr.MakeAddLinearNonZeroNew (cnvxEpigraphEquation, XVar, termUpdtr.Evaluate ());
+			mtxUpdtr = new NZExpressionUpdate (termUpdtr, linNZ);
 			cnvxRlxStructures.AddMatrixUpdateObject (QVar, mtxUpdtr);
 		}
 
@@ -1279,44 +1275,44 @@ namespace PimsGOalgorithm
 		{
 			// When the generation control turns W bounds off, the substitute variable keeps
 			// whatever bounds it already has.
-			if (genControl.IncludeWVarBounds == 0) return;
-			UniqueXQQTrilinearity wxq = (UniqueXQQTrilinearity)this.sourceTerm;
+			if (genControl.IncludeWVarBounds == (int)nptype.FALSE) return;
+			UniqueXQQTrilinearity uxqq = (UniqueXQQTrilinearity)this.sourceTerm;
 			// The range of X*Q*Q is taken from its values at the four corners of the bound box.
-			// value2 tracks the running minimum and value3 the running maximum, and both start at
-			// the first corner.
-			double value1 = wxq.XVar.BoundLower * wxq.QVar.BoundLower * wxq.QVar.BoundLower;
-			double value2 = value1;
-			double value3 = value1;
+			// minValue tracks the running minimum and maxValue the running maximum, and both start
+			// at the first corner.
+			double termValue = uxqq.XVar.BoundLower * uxqq.QVar.BoundLower * uxqq.QVar.BoundLower;
+			double minValue = termValue;
+			double maxValue = termValue;
 
-			value1 = wxq.XVar.BoundLower * wxq.QVar.BoundUpper * wxq.QVar.BoundUpper;
-			value2 = Math.Min (value2, value1);
-			value3 = Math.Max (value3, value1);
+			termValue = uxqq.XVar.BoundLower * uxqq.QVar.BoundUpper * uxqq.QVar.BoundUpper;
+			minValue = Math.Min (minValue, termValue);
+			maxValue = Math.Max (maxValue, termValue);
 
 			// The third and fourth corners use X's upper bound, so all four combinations of X and
 			// Q bounds are tried.
-			value1 = wxq.XVar.BoundUpper * wxq.QVar.BoundUpper * wxq.QVar.BoundUpper;
-			value2 = Math.Min (value2, value1);
-			value3 = Math.Max (value3, value1);
+			termValue = uxqq.XVar.BoundUpper * uxqq.QVar.BoundUpper * uxqq.QVar.BoundUpper;
+			minValue = Math.Min (minValue, termValue);
+			maxValue = Math.Max (maxValue, termValue);
 
-			value1 = wxq.XVar.BoundUpper * wxq.QVar.BoundLower * wxq.QVar.BoundLower;
-			value2 = Math.Min (value2, value1);
-			value3 = Math.Max (value3, value1);
+			termValue = uxqq.XVar.BoundUpper * uxqq.QVar.BoundLower * uxqq.QVar.BoundLower;
+			minValue = Math.Min (minValue, termValue);
+			maxValue = Math.Max (maxValue, termValue);
 
 			// The four corner products miss the interior zero that a sign change produces. If Q's
 			// range straddles zero, Q^2 reaches 0 inside the box. If X straddles zero, the product
 			// passes through 0. In either case zero is pulled into the range.
-			if ((Math.Sign (wxq.QVar.BoundLower) < 0 && Math.Sign (wxq.QVar.BoundUpper) > 0)
-				|| (Math.Sign (wxq.XVar.BoundLower) < 0 && Math.Sign (wxq.XVar.BoundUpper) > 0)) {
-				value2 = Math.Min (value2, 0.0);
-				value3 = Math.Max (value3, 0.0);
+			if ((Math.Sign (uxqq.QVar.BoundLower) < 0 && Math.Sign (uxqq.QVar.BoundUpper) > 0)
+				|| (Math.Sign (uxqq.XVar.BoundLower) < 0 && Math.Sign (uxqq.XVar.BoundUpper) > 0)) {
+				minValue = Math.Min (minValue, 0.0);
+				maxValue = Math.Max (maxValue, 0.0);
 			}
 
 			// The box bounds are widened by 5% of their own magnitude on each side, so a relaxed
 			// value at a corner is not cut off by rounding. For example, corners spanning -4 to 18
 			// give bounds -4.2 and 18.9. A zero corner stays exactly zero, so no padding is added
 			// there.
-			xnlpVar.BoundLower = value2 - Math.Abs (value2) * 0.05;
-			xnlpVar.BoundUpper = value3 + Math.Abs (value3) * 0.05;
+			xnlpVar.BoundLower = minValue - Math.Abs (minValue) * 0.05;
+			xnlpVar.BoundUpper = maxValue + Math.Abs (maxValue) * 0.05;
 		}
 	}
 }
