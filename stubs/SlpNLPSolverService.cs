@@ -220,15 +220,15 @@ namespace PimsGOSolvers
 			double radius = InitialRadius, merit = Merit(x);
 			double[] d = new double[n], trial = new double[n];
 			for (int iter = 0; iter < MaxIterations; iter++) {
-				double modelGain;
-				if (!SolveStepLP(x, radius, d, out modelGain))
+				double modelMerit;
+				if (!SolveStepLP(x, radius, d, out modelMerit))
 					return false;
 				double step = 0;
 				for (int j = 0; j < n; j++) {
 					trial[j] = Math.Min(Math.Max(x[j] + d[j], lo[j]), up[j]);
 					step = Math.Max(step, Math.Abs(trial[j] - x[j]) / Scale(j, x[j]));
 				}
-				double predicted = modelGain - merit;
+				double predicted = modelMerit - merit;
 				if (predicted <= 1e-9 * (1 + Math.Abs(merit)) || step <= StepTol)
 					return Feasible(x);
 				double trialMerit = Merit(trial);
