@@ -35,7 +35,7 @@ namespace PimsGOexample
 		/// <summary>Adds the product term coef * vars[0] * vars[1] ... to a row.</summary>
 		public static void AddProduct(IXLPMgr mgr, IXLPEquation row, double coef, params IXLPVariable[] vars)
 		{
-			IXLPNonLinearity nln = ((IXLPNonLinearityList)mgr.INonLinearModel).CreateNonLinearityObject((short)XLPNLRType.Product);
+			IXLPNonLinearity nln = mgr.INonLinearityCollection.CreateNonLinearityObject((short)XLPNLRType.Product);
 			nln.EquationPtr = row;
 			nln.AddNLConstantObject(coef);
 			foreach (IXLPVariable v in vars)
@@ -52,7 +52,7 @@ namespace PimsGOexample
 		{
 			IXLPMgr mgr = new XLPMgr();
 			IXLPModelBuilder b = mgr.GetModelBuilderIntf();
-			((IXLPMgrLP)mgr).ModelTitle = "Haverly HP1";
+			mgr.ModelTitle = "Haverly HP1";
 			IXLPVariable obj = Var(b, "_ObjVal", -1e20, 1e20);
 			IXLPVariable fa = Var(b, "FA_P", 0, 300);
 			IXLPVariable fb = Var(b, "FB_P", 0, 300);
@@ -71,9 +71,9 @@ namespace PimsGOexample
 			Row(b, "YDEM", le, 200, fpy, 1.0, fcy, 1.0);
 			AddProduct(mgr, Row(b, "XSPEC", le, 0, fpx, -2.5, fcx, -0.5), 1.0, fpx, q);
 			AddProduct(mgr, Row(b, "YSPEC", le, 0, fpy, -1.5, fcy, 0.5), 1.0, fpy, q);
-			((IXLPMgrLP)mgr).ObjectiveRow = objRow;
-			((IXLPMgrLP)mgr).ObjectiveVar = obj;
-			((IXLPMgrLP)mgr).ProcessFullCollection();
+			mgr.ObjectiveRow = objRow;
+			mgr.ObjectiveVar = obj;
+			mgr.ProcessFullCollection();
 			return mgr;
 		}
 

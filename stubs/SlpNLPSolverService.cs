@@ -57,20 +57,20 @@ namespace PimsGOSolvers
 		{
 			if (!activated)
 				throw new InvalidOperationException("The NLP solver service is not activated.");
-			if (baseNLP == null || ((IXLPMgrLP)baseNLP).ObjectiveVar == null)
+			if (baseNLP == null || baseNLP.ObjectiveVar == null)
 				throw new ArgumentException("The NLP model has no objective variable.");
 			model = baseNLP;
 			this.mpsFileName = mpsFileName;
 			vars = new List<IXLPVariable>();
 			colByName = new Dictionary<string, int>();
 			Dictionary<IXLPVariable, int> colOf = new Dictionary<IXLPVariable, int>();
-			foreach (IXLPVariable v in ((IXLPMgrLP)model).IVariableCollection) {
+			foreach (IXLPVariable v in model.IVariableCollection) {
 				colOf[v] = vars.Count;
 				colByName[v.Name] = vars.Count;
 				vars.Add(v);
 			}
 			int n = vars.Count;
-			objCol = colOf[((IXLPMgrLP)model).ObjectiveVar];
+			objCol = colOf[model.ObjectiveVar];
 			lo = new double[n]; up = new double[n]; start = new double[n]; solution = new double[n];
 			inProduct = new bool[n];
 			for (int j = 0; j < n; j++) {
@@ -80,8 +80,8 @@ namespace PimsGOSolvers
 			}
 			rows = new List<SlpRow>();
 			productCount = 0;
-			IXLPMatrix matrix = ((IXLPMgrLP)model).IMatrix;
-			foreach (IXLPEquation e in ((IXLPMgrLP)model).IEquationCollection) {
+			IXLPMatrix matrix = model.IMatrix;
+			foreach (IXLPEquation e in model.IEquationCollection) {
 				if (e.EqnType < 2 || e.EqnType > 4)
 					continue; // free and objective-definition rows do not bind
 				SlpRow row = new SlpRow();
@@ -117,7 +117,7 @@ namespace PimsGOSolvers
 		public void LogNLPServiceSummary(StreamWriter log)
 		{
 			log.WriteLine(" NLP solver service: SLP stand-in (GLOP linear steps, random multi-start)");
-			log.WriteLine("  Model " + ((IXLPMgrLP)model).ModelTitle + ": " + vars.Count + " variables, " + rows.Count
+			log.WriteLine("  Model " + model.ModelTitle + ": " + vars.Count + " variables, " + rows.Count
 				+ " binding rows, " + productCount + " product terms; exchange file " + mpsFileName);
 			log.WriteLine("  Penalty " + Penalty + ", feasibility tolerance " + FeasibilityTol + ", step tolerance " + StepTol
 				+ ", initial trust radius " + InitialRadius + ", iteration limit " + MaxIterations);

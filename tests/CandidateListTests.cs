@@ -45,14 +45,14 @@ public class CandidateListTests : IDisposable
 	{
 		IXLPMgr mgr = new XLPMgr();
 		IXLPModelBuilder b = mgr.GetModelBuilderIntf();
-		((IXLPMgrLP)mgr).ModelTitle = "XQQ";
+		mgr.ModelTitle = "XQQ";
 		IXLPVariable obj = Var(b, "_ObjVal", -1e20, 1e20);
 		IXLPVariable f = Var(b, "F_P", 0, 50);
 		IXLPVariable q = Var(b, "QSULA", 1, 3);
-		((IXLPMgrLP)mgr).ObjectiveRow = Row(b, "OBJ", 2, 0, obj, 1.0, f, -1.0, q, -30.0);
+		mgr.ObjectiveRow = Row(b, "OBJ", 2, 0, obj, 1.0, f, -1.0, q, -30.0);
 		AddProduct(mgr, Row(b, "QQROW", 3, 100), 1.0, f, q, q);
-		((IXLPMgrLP)mgr).ObjectiveVar = obj;
-		((IXLPMgrLP)mgr).ProcessFullCollection();
+		mgr.ObjectiveVar = obj;
+		mgr.ProcessFullCollection();
 		return mgr;
 	}
 
@@ -63,7 +63,7 @@ public class CandidateListTests : IDisposable
 		IXLPMgr hp1 = BuildHaverlyHP1();
 		IXLPVariableList vars = hp1.IVariableCollection;
 		Row(hp1.GetModelBuilderIntf(), "XCAP", 3, 50, vars.VarNameLookup("FP_X"), 1.0, vars.VarNameLookup("FC_Y"), -1.0);
-		((IXLPMgrLP)hp1).ProcessFullCollection();
+		hp1.ProcessFullCollection();
 		GPoolAlgorithm alg = Run(hp1, null, c => c.MaxCandidateVarListSize = 1);
 		Assert.Single(alg.AlgBoundUpdData.MasterBoundUpdCandidateList);
 		Assert.Equal(alg.ConvexRlxStructures.WVariableList.Count, alg.AlgBoundUpdData.MasterOrigWvarScreenList.Count + alg.AlgBoundUpdData.MasterRLTWvarScreenList.Count);

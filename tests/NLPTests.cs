@@ -41,7 +41,7 @@ public class NLPTests : IDisposable
 
 	private static IXLPVariable CRVar(GPoolAlgorithm ga, string name)
 	{
-		return ((IXLPMgrLP)ga.ConvexRlxStructures.ConvexRelaxationXNLP).IVariableCollection.VarNameLookup(name);
+		return ga.ConvexRlxStructures.ConvexRelaxationXNLP.IVariableCollection.VarNameLookup(name);
 	}
 
 	[Fact]
@@ -53,7 +53,7 @@ public class NLPTests : IDisposable
 		try {
 			GPoolAlgorithm ga = BuildAlgorithm();
 			// From this start a single local solve ends at the local optimum 100 (pool at 3 % feeding X).
-			IXLPVariableList nlpVars = ((IXLPMgrLP)ga.WorkingNLPProblem).IVariableCollection;
+			IXLPVariableList nlpVars = ga.WorkingNLPProblem.IVariableCollection;
 			nlpVars.VarNameLookup("QSULPL1").Value = 3;
 			nlpVars.VarNameLookup("FA_P").Value = 100;
 			nlpVars.VarNameLookup("FP_X").Value = 100;

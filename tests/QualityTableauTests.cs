@@ -59,7 +59,7 @@ public class QualityTableauTests : IDisposable
 	{
 		IXLPMgr mgr = new XLPMgr();
 		IXLPModelBuilder b = mgr.GetModelBuilderIntf();
-		((IXLPMgrLP)mgr).ModelTitle = "TABMDL";
+		mgr.ModelTitle = "TABMDL";
 		IXLPVariable obj = Var(b, "_ObjVal", -1e20, 1e20);
 		IXLPVariable fa = Var(b, "SPL1CRA", 0, 300);
 		IXLPVariable fb = Var(b, "SPL1CRB", 0, 300);
@@ -83,9 +83,9 @@ public class QualityTableauTests : IDisposable
 		AddProduct(mgr, xspec, 1.0, fpx, qs);
 		IXLPEquation yspec = Row(b, "YSPEC", 3, 0, fpy, -1.5, fcy, 0.5);
 		AddProduct(mgr, yspec, 1.0, fpy, qs);
-		((IXLPMgrLP)mgr).ObjectiveRow = objRow;
-		((IXLPMgrLP)mgr).ObjectiveVar = obj;
-		((IXLPMgrLP)mgr).ProcessFullCollection();
+		mgr.ObjectiveRow = objRow;
+		mgr.ObjectiveVar = obj;
+		mgr.ProcessFullCollection();
 		return mgr;
 	}
 

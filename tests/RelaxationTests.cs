@@ -378,7 +378,7 @@ public class RelaxationTests
 	{
 		IXLPMgr mgr = new XLPMgr();
 		IXLPModelBuilder b = mgr.GetModelBuilderIntf();
-		((IXLPMgrLP)mgr).ModelTitle = "TRI";
+		mgr.ModelTitle = "TRI";
 		IXLPVariable obj = Program.Var(b, "_ObjVal", -1e20, 1e20);
 		IXLPVariable f = Program.Var(b, "F_P", 0, 50);
 		IXLPVariable qa = Program.Var(b, "QSULA", qaLo, 3);
@@ -388,9 +388,9 @@ public class RelaxationTests
 		Program.AddProduct(mgr, spec, 1.0, f, qa, qb);
 		Program.AddProduct(mgr, Program.Row(b, "BROW", 3, 80), 1.0, f, qa);
 		Program.AddProduct(mgr, Program.Row(b, "QQROW", 3, 100), 1.0, f, qa, qa);
-		((IXLPMgrLP)mgr).ObjectiveRow = objRow;
-		((IXLPMgrLP)mgr).ObjectiveVar = obj;
-		((IXLPMgrLP)mgr).ProcessFullCollection();
+		mgr.ObjectiveRow = objRow;
+		mgr.ObjectiveVar = obj;
+		mgr.ProcessFullCollection();
 		return mgr;
 	}
 }
