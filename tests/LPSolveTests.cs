@@ -146,10 +146,9 @@ public class LPSolveTests
 	public void InfeasibleAndUnboundedLPsReportTheirStatus()
 	{
 		Lp lp = new Lp();
-		double obj;
 		lp.C2.Rhs = 20;
 		lp.Updater.UpdateEquationRHS(new EqnRHSEdit(lp.C2));
-		Assert.Equal(XPRDLL.XPRS_LP_INFEAS, lp.Solve(true, out obj));
+		Assert.Equal(XPRDLL.XPRS_LP_INFEAS, lp.Solve(true, out _));
 		lp.C2.Rhs = 1;
 		lp.Updater.UpdateEquationRHS(new EqnRHSEdit(lp.C2));
 		lp.Updater.UpdateObjCoef(new ObjCoefEdit(lp.X, 1));
@@ -158,7 +157,7 @@ public class LPSolveTests
 		bound.NewBoundUpper = 1e20;
 		lp.Updater.UpdateBound(bound);
 		lp.Updater.UpdateEquationType(new EqnTypeEdit(lp.C1, (short)EqnInfo.qETObjective));
-		Assert.Equal(XPRDLL.XPRS_LP_UNBOUNDED, lp.Solve(true, out obj));
+		Assert.Equal(XPRDLL.XPRS_LP_UNBOUNDED, lp.Solve(true, out _));
 		lp.Mgr.DestroyMgr();
 	}
 
