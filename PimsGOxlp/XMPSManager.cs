@@ -74,13 +74,13 @@ namespace PimsGOxlp
 		/// <summary>E, L, G for EqnType 2, 3, 4; N for free and objective-definition rows.</summary>
 		private static string RowType(short eqnType)
 		{
-			return eqnType == 2 ? "E" : eqnType == 3 ? "L" : eqnType == 4 ? "G" : "N";
+			return eqnType == (short)XLPEqnType.EqualTo ? "E" : eqnType == (short)XLPEqnType.LessThanOrEqualTo ? "L" : eqnType == (short)XLPEqnType.GreaterThanOrEqualTo ? "G" : "N";
 		}
 
 		/// <summary>FX for a fixed variable, else UP and LO lines; MI, PL or FR for infinite bounds.</summary>
 		private static void WriteBounds(StreamWriter w, IXLPVariable v)
 		{
-			bool infLo = v.BoundLower <= -1e20, infUp = v.BoundUpper >= 1e20;
+			bool infLo = v.BoundLower <= -XLPMgr.Infinity, infUp = v.BoundUpper >= XLPMgr.Infinity;
 			if (v.BoundLower == v.BoundUpper) {
 				w.WriteLine(BoundLine("FX", v.Name, v.BoundUpper));
 			} else if (infLo && infUp) {

@@ -82,15 +82,15 @@ namespace PimsGOSolvers
 			productCount = 0;
 			IXLPMatrix matrix = model.IMatrix;
 			foreach (IXLPEquation e in model.IEquationCollection) {
-				if (e.EqnType < 2 || e.EqnType > 4)
+				if (e.EqnType < (short)XLPEqnType.EqualTo || e.EqnType > (short)XLPEqnType.GreaterThanOrEqualTo)
 					continue; // free and objective-definition rows do not bind
 				SlpRow row = new SlpRow();
 				row.Name = e.Name;
 				if (e.Range != 0) {
 					row.Lo = e.RhsLo; row.Up = e.RhsUp;
 				} else {
-					row.Lo = e.EqnType == 3 ? double.NegativeInfinity : e.Rhs;
-					row.Up = e.EqnType == 4 ? double.PositiveInfinity : e.Rhs;
+					row.Lo = e.EqnType == (short)XLPEqnType.LessThanOrEqualTo ? double.NegativeInfinity : e.Rhs;
+					row.Up = e.EqnType == (short)XLPEqnType.GreaterThanOrEqualTo ? double.PositiveInfinity : e.Rhs;
 				}
 				for (IXLPNonZero nz = matrix.RowFrstNonZeroObject(e); nz != null; nz = matrix.RowNextNonZeroObject()) {
 					if (nz.Coefficient == 0) continue;

@@ -7,6 +7,7 @@ using System.Globalization;
 using System.IO;
 using System.Text;
 using Google.OrTools.LinearSolver;
+using PimsGOxlp;
 
 namespace PimsGOSolvers
 {
@@ -415,7 +416,7 @@ namespace PimsGOSolvers
 				for (int j = 0; j < p.NCols; j++)
 					if (Inf(p.Lb[j]) > Inf(p.Ub[j]))
 					{
-						p.LPStatus = 2;
+						p.LPStatus = XPRDLL.XPRS_LP_INFEAS;
 						Log(p, call + ": column " + p.ColNames[j] + " has lower bound > upper bound: infeasible");
 						return 0;
 					}
@@ -436,7 +437,7 @@ namespace PimsGOSolvers
 				switch (r)
 				{
 					case Solver.ResultStatus.OPTIMAL:
-						p.LPStatus = 1;
+						p.LPStatus = XPRDLL.XPRS_LP_OPTIMAL;
 						p.ObjValue = s.Objective().Value();
 						p.X = new double[p.NCols];
 						p.Duals = new double[p.NRows];
@@ -444,15 +445,15 @@ namespace PimsGOSolvers
 						// GLOP's duals already follow Xpress's sign: d(objective)/d(rhs) in the sense solved.
 						for (int i = 0; i < p.NRows; i++) p.Duals[i] = p.Cons[i].DualValue();
 						break;
-					case Solver.ResultStatus.INFEASIBLE: p.LPStatus = 2; break;
-					case Solver.ResultStatus.UNBOUNDED: p.LPStatus = 5; break;
+					case Solver.ResultStatus.INFEASIBLE: p.LPStatus = XPRDLL.XPRS_LP_INFEAS; break;
+					case Solver.ResultStatus.UNBOUNDED: p.LPStatus = XPRDLL.XPRS_LP_UNBOUNDED; break;
 					case Solver.ResultStatus.FEASIBLE:
-					case Solver.ResultStatus.NOT_SOLVED: p.LPStatus = 4; break;
+					case Solver.ResultStatus.NOT_SOLVED: p.LPStatus = XPRDLL.XPRS_LP_UNFINISHED; break;
 					case Solver.ResultStatus.ABNORMAL: p.LPStatus = XPRS_LP_UNSOLVED; break;
 					default: return Fail(p, call + ": GLOP rejected the model (" + r + ")");
 				}
 				Log(p, string.Format(CultureInfo.InvariantCulture, "{0}(\"{1}\"): GLOP {2}, LP status {3}, objective {4:R}, {5} iterations",
-					call, flags, r, p.LPStatus, p.LPStatus == 1 ? p.ObjValue : 0, s.Iterations()));
+					call, flags, r, p.LPStatus, p.LPStatus == XPRDLL.XPRS_LP_OPTIMAL ? p.ObjValue : 0, s.Iterations()));
 			}
 			catch (Exception e)
 			{
