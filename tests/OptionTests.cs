@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Text;
 using PimsGOalgorithm;
+using PimsGOxlp;
 using Xunit;
 
 public class OptionTests
@@ -159,7 +160,7 @@ public class OptionTests
 
 		GPoolAlgorithmControl alg = new GPoolAlgorithmControl();
 		alg.MultiStartK1 = 7;
-		alg.LPAlgorithmBaseCR = 2;
+		alg.LPAlgorithmBaseCR = (int)PimsLpMatrix.eSltnAlg.Dual;
 		alg.AlgBoundUpdateControls.NumberBoundUpdatePasses = 3;
 		string algText = Show(alg.Display);
 		Assert.Contains(string.Format(Strings.MultiStartK1, 7), algText);

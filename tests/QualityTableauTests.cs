@@ -107,7 +107,7 @@ public class QualityTableauTests : IDisposable
 		IXLPVariable qd = t.IVariableCollection.VarNameLookup("QDENPL1");
 		Assert.Equal(new[] { 1.25, 2.75 }, new[] { qs.BoundLower, qs.BoundUpper });
 		Assert.Equal(new[] { 0.875, 0.875 }, new[] { qd.BoundLower, qd.BoundUpper });
-		Assert.Equal(3, qd.Status);
+		Assert.Equal((int)eXmpsVariableStatus.Fixed, qd.Status);
 		Assert.Null(t.IEquationCollection.EqnNameLookup("RDENPL1"));
 		Assert.NotNull(t.IEquationCollection.EqnNameLookup("RSULPL1"));
 	}

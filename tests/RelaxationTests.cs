@@ -201,7 +201,7 @@ public class RelaxationTests
 			"LRLT_QSULPL1_OBJ", "LRLT_QSULPL1_PBAL", "NRLTlo_XSPEC", "NRLTlo_YSPEC", "NRLTup_XSPEC", "NRLTup_YSPEC" },
 			crs.RLTRowInfoList.Cast<ConvexRlxStructures.RLTrowInfo>().Select(i => i.RLTRow.Name).OrderBy(n => n, StringComparer.Ordinal));
 		IXLPEquation rlt = E(cr, "LRLTLo_QSULPL1_XDEM");
-		Assert.Equal(((short)3, -100.0), (rlt.EqnType, rlt.Rhs));
+		Assert.Equal(((short)XLPEqnType.LessThanOrEqualTo, -100.0), (rlt.EqnType, rlt.Rhs));
 		Assert.Equal(Dict(("WXQ_FP_X_QSULPL1", 1), ("WXQ_FC_X_QSULPL1", 1), ("FP_X", -1), ("FC_X", -1), ("QSULPL1", -100)), Coefs(cr, rlt));
 
 		// McCormick rows of W = FP_X * Q with FP_X in [0, 100] and Q in [1, 3]
@@ -214,7 +214,7 @@ public class RelaxationTests
 		foreach ((string suffix, double rhs, (string, double)[] coefs) in ce)
 		{
 			IXLPEquation row = E(cr, w + suffix);
-			Assert.Equal(((short)3, rhs), (row.EqnType, row.Rhs));
+			Assert.Equal(((short)XLPEqnType.LessThanOrEqualTo, rhs), (row.EqnType, row.Rhs));
 			Assert.Equal(Dict(coefs), Coefs(cr, row));
 		}
 		IEnumerable<WVariable> bilinearW = crs.WVariableList.OfType<BilinearityWVariable>();
