@@ -37,7 +37,7 @@ public class TransformSlipTests : IDisposable
 		return obj;
 	}
 
-	// Items 1-2: RBALC gives C = A + 2B, so CAP's C + B is A + 3B; LNK gives QPY = 1 * QSULPL1, so
+	// RBALC gives C = A + 2B, so CAP's C + B is A + 3B; LNK gives QPY = 1 * QSULPL1, so
 	// FP_Y*QPY*QPY keeps its coefficient 1 (r^2, not 2r); DEF gives S = 1 * X*Y, so Z*S*S likewise.
 	[Fact]
 	public void SubstitutedRowsKeepTheirValues()
@@ -76,7 +76,7 @@ public class TransformSlipTests : IDisposable
 			Assert.Equal(Activity(orig, E(orig, e.Name)), Activity(t, e), 9);
 	}
 
-	// Items 3-4: DEF: S + X*QY = 0 with S in [-3, -1] is kept, as -X*QY spans [-4, -1], so the
+	// DEF: S + X*QY = 0 with S in [-3, -1] is kept, as -X*QY spans [-4, -1], so the
 	// relaxation of max 1 - S stays at 4; S = -2 D with S in [0, 16] maps D into [-8, 0].
 	[Fact]
 	public void NegativeReplacementCoefficientKeepsTheBoundsInOrder()
@@ -105,7 +105,7 @@ public class TransformSlipTests : IDisposable
 		Assert.Equal((-8.0, 0.0), (d.BoundLower, d.BoundUpper));
 	}
 
-	// Item 5: a tableau covering pool PL2 only leaves HP1's QSULPL1 (R row RSULPL1) alone, so the
+	// A tableau covering pool PL2 only leaves HP1's QSULPL1 (R row RSULPL1) alone, so the
 	// relaxation still gives 400.
 	[Fact]
 	public void PinchedQualityStepLeavesAQualityOutsideTheTableauAlone()
@@ -130,7 +130,7 @@ public class TransformSlipTests : IDisposable
 		Assert.Equal(400, MaxLP(Relax(orig, gen).ConvexRlxStructures.ConvexRelaxationXNLP), 6);
 	}
 
-	// Items 6-7: HP1 with XLINK: FP_X - FC_X in [-50, 0] and TOT: FA_P + FB_P + FC_X + FC_Y in [0, 400].
+	// HP1 with XLINK: FP_X - FC_X in [-50, 0] and TOT: FA_P + FB_P + FC_X + FC_Y in [0, 400].
 	// The optimum holds every relaxation row (XLINK's RLT rows use each half-row's rhs), and the
 	// min-infeasibility form, which splits both ranged rows, solves to 0.
 	[Fact]
