@@ -12,9 +12,9 @@ using static RelaxationTests;
 /// The transformers' substitutions and the relaxation of ranged rows keep the model; each
 /// case is a small model taken through the transformer and the relaxation as the example joins them.
 /// </summary>
-public class TransformSlipTests : IDisposable
+public class TransformerTests : IDisposable
 {
-	readonly string dir = Directory.CreateTempSubdirectory("slip").FullName;
+	readonly string dir = Directory.CreateTempSubdirectory("transformer").FullName;
 
 	public void Dispose() { Directory.Delete(dir, true); }
 
@@ -26,7 +26,7 @@ public class TransformSlipTests : IDisposable
 	/// <summary>The LP maximum of the model's objective variable; NaN when the LP is not optimal.</summary>
 	static double MaxLP(IXLPMgr m)
 	{
-		XnlpXpressDataMgr lp = new XnlpXpressDataMgr(m, new XpressControlData(), "slip");
+		XnlpXpressDataMgr lp = new XnlpXpressDataMgr(m, new XpressControlData(), "transformer");
 		IntPtr p = lp.XpressWrapper.ProblemPtr;
 		XpressLibWrapper.XPRSchgobj(p, 1, new[] { m.ObjectiveVar.Index - 1 }, new[] { 1.0 });
 		XpressLibWrapper.XPRSmaxim(p, "b");
