@@ -57,20 +57,20 @@ namespace PimsGOSolvers
 		{
 			if (!activated)
 				throw new InvalidOperationException("The NLP solver service is not activated.");
-			if (baseNLP == null || ((IXLPMgrLP)baseNLP).ObjectiveVar == null)
+			if (baseNLP == null || baseNLP.ObjectiveVar == null)
 				throw new ArgumentException("The NLP model has no objective variable.");
 			model = baseNLP;
 			this.mpsFileName = mpsFileName;
 			vars = new List<IXLPVariable>();
 			colByName = new Dictionary<string, int>();
 			Dictionary<IXLPVariable, int> colOf = new Dictionary<IXLPVariable, int>();
-			foreach (IXLPVariable v in ((IXLPMgrLP)model).IVariableCollection) {
+			foreach (IXLPVariable v in model.IVariableCollection) {
 				colOf[v] = vars.Count;
 				colByName[v.Name] = vars.Count;
 				vars.Add(v);
 			}
 			int n = vars.Count;
-			objCol = colOf[((IXLPMgrLP)model).ObjectiveVar];
+			objCol = colOf[model.ObjectiveVar];
 			lo = new double[n]; up = new double[n]; start = new double[n]; solution = new double[n];
 			inProduct = new bool[n];
 			for (int j = 0; j < n; j++) {
@@ -80,17 +80,17 @@ namespace PimsGOSolvers
 			}
 			rows = new List<SlpRow>();
 			productCount = 0;
-			IXLPMatrix matrix = ((IXLPMgrLP)model).IMatrix;
-			foreach (IXLPEquation e in ((IXLPMgrLP)model).IEquationCollection) {
-				if (e.EqnType < 2 || e.EqnType > 4)
+			IXLPMatrix matrix = model.IMatrix;
+			foreach (IXLPEquation e in model.IEquationCollection) {
+				if (e.EqnType < (short)XLPEqnType.EqualTo || e.EqnType > (short)XLPEqnType.GreaterThanOrEqualTo)
 					continue; // free and objective-definition rows do not bind
 				SlpRow row = new SlpRow();
 				row.Name = e.Name;
 				if (e.Range != 0) {
 					row.Lo = e.RhsLo; row.Up = e.RhsUp;
 				} else {
-					row.Lo = e.EqnType == 3 ? double.NegativeInfinity : e.Rhs;
-					row.Up = e.EqnType == 4 ? double.PositiveInfinity : e.Rhs;
+					row.Lo = e.EqnType == (short)XLPEqnType.LessThanOrEqualTo ? double.NegativeInfinity : e.Rhs;
+					row.Up = e.EqnType == (short)XLPEqnType.GreaterThanOrEqualTo ? double.PositiveInfinity : e.Rhs;
 				}
 				for (IXLPNonZero nz = matrix.RowFrstNonZeroObject(e); nz != null; nz = matrix.RowNextNonZeroObject()) {
 					if (nz.Coefficient == 0) continue;
@@ -117,7 +117,7 @@ namespace PimsGOSolvers
 		public void LogNLPServiceSummary(StreamWriter log)
 		{
 			log.WriteLine(" NLP solver service: SLP stand-in (GLOP linear steps, random multi-start)");
-			log.WriteLine("  Model " + ((IXLPMgrLP)model).ModelTitle + ": " + vars.Count + " variables, " + rows.Count
+			log.WriteLine("  Model " + model.ModelTitle + ": " + vars.Count + " variables, " + rows.Count
 				+ " binding rows, " + productCount + " product terms; exchange file " + mpsFileName);
 			log.WriteLine("  Penalty " + Penalty + ", feasibility tolerance " + FeasibilityTol + ", step tolerance " + StepTol
 				+ ", initial trust radius " + InitialRadius + ", iteration limit " + MaxIterations);
@@ -220,15 +220,15 @@ namespace PimsGOSolvers
 			double radius = InitialRadius, merit = Merit(x);
 			double[] d = new double[n], trial = new double[n];
 			for (int iter = 0; iter < MaxIterations; iter++) {
-				double modelGain;
-				if (!SolveStepLP(x, radius, d, out modelGain))
+				double modelMerit;
+				if (!SolveStepLP(x, radius, d, out modelMerit))
 					return false;
 				double step = 0;
 				for (int j = 0; j < n; j++) {
 					trial[j] = Math.Min(Math.Max(x[j] + d[j], lo[j]), up[j]);
 					step = Math.Max(step, Math.Abs(trial[j] - x[j]) / Scale(j, x[j]));
 				}
-				double predicted = modelGain - merit;
+				double predicted = modelMerit - merit;
 				if (predicted <= 1e-9 * (1 + Math.Abs(merit)) || step <= StepTol)
 					return Feasible(x);
 				double trialMerit = Merit(trial);

@@ -59,7 +59,7 @@ public class QualityTableauTests : IDisposable
 	{
 		IXLPMgr mgr = new XLPMgr();
 		IXLPModelBuilder b = mgr.GetModelBuilderIntf();
-		((IXLPMgrLP)mgr).ModelTitle = "TABMDL";
+		mgr.ModelTitle = "TABMDL";
 		IXLPVariable obj = Var(b, "_ObjVal", -1e20, 1e20);
 		IXLPVariable fa = Var(b, "SPL1CRA", 0, 300);
 		IXLPVariable fb = Var(b, "SPL1CRB", 0, 300);
@@ -83,9 +83,9 @@ public class QualityTableauTests : IDisposable
 		AddProduct(mgr, xspec, 1.0, fpx, qs);
 		IXLPEquation yspec = Row(b, "YSPEC", 3, 0, fpy, -1.5, fcy, 0.5);
 		AddProduct(mgr, yspec, 1.0, fpy, qs);
-		((IXLPMgrLP)mgr).ObjectiveRow = objRow;
-		((IXLPMgrLP)mgr).ObjectiveVar = obj;
-		((IXLPMgrLP)mgr).ProcessFullCollection();
+		mgr.ObjectiveRow = objRow;
+		mgr.ObjectiveVar = obj;
+		mgr.ProcessFullCollection();
 		return mgr;
 	}
 
@@ -107,7 +107,7 @@ public class QualityTableauTests : IDisposable
 		IXLPVariable qd = t.IVariableCollection.VarNameLookup("QDENPL1");
 		Assert.Equal(new[] { 1.25, 2.75 }, new[] { qs.BoundLower, qs.BoundUpper });
 		Assert.Equal(new[] { 0.875, 0.875 }, new[] { qd.BoundLower, qd.BoundUpper });
-		Assert.Equal(3, qd.Status);
+		Assert.Equal((int)eXmpsVariableStatus.Fixed, qd.Status);
 		Assert.Null(t.IEquationCollection.EqnNameLookup("RDENPL1"));
 		Assert.NotNull(t.IEquationCollection.EqnNameLookup("RSULPL1"));
 	}
